@@ -1,0 +1,8 @@
+namespace TorroZo.Core.Payments;
+
+/// <summary>
+/// Holds no members.
+/// </summary>
+public class WorldpayManager
+{
+}

@@ -1,0 +1,24 @@
+namespace TorroZo.Core;
+
+public class SystemEntityFactory
+{
+    public static Task<BaseEntity> CreateSystemEntityAsync(Type type, object data)
+    {
+        var messageEntityBuilder = GetEntityBuilder(type);
+        // With no matching builder, the result is null rather than an exception.
+        return messageEntityBuilder == null
+            ? Task.FromResult<BaseEntity>(null)
+            : messageEntityBuilder.CreateSystemEntityAsync(data);
+    }
+
+    /// <summary>
+    /// The builder is found by naming convention: a type called
+    /// "&lt;type.Name&gt;SystemEntityBuilder" in TorroZo.Core.Entities.SystemEntityBuilders within
+    /// this assembly.
+    /// </summary>
+    private static ISystemEntityBuilder GetEntityBuilder(Type type)
+    {
+        return Activator.CreateInstance(typeof(SystemEntityFactory).Assembly.GetType(
+            $"TorroZo.Core.Entities.SystemEntityBuilders.{type.Name}SystemEntityBuilder")) as ISystemEntityBuilder;
+    }
+}

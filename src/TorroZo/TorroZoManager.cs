@@ -1,0 +1,12 @@
+namespace TorroZo.Core.TorroZo
+{
+    public class TorroZoManager
+    {
+        /// <summary>
+        /// Holds no state, and the constructor does nothing.
+        /// </summary>
+        public TorroZoManager()
+        {
+        }
+    }
+}

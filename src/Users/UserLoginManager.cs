@@ -1,0 +1,5 @@
+namespace TorroZo.Core.Users;
+
+public class UserLoginManager
+{
+}

@@ -1,0 +1,9 @@
+namespace TorroZo.Core.Workflows;
+
+/// <summary>
+/// A background job run through a single call.
+/// </summary>
+public interface IJobProcessor
+{
+    void Run();
+}
