@@ -1,4 +1,4 @@
-namespace TorroZo.Core.TorroZo
+namespace TorroZo.Core
 {
     public class TorroZoManager
     {

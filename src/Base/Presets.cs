@@ -1,0 +1,10 @@
+namespace OeCore.Presets;
+
+/// <summary>
+/// Names of the preset records that the managers seed. There is one language of presets, so the
+/// name is returned as it is for every account.
+/// </summary>
+public static class OePresetDataTranslator
+{
+    public static Task<string> TranslateAsync(string presetName, long accountId) => Task.FromResult(presetName);
+}

@@ -1,0 +1,49 @@
+// Replacement of the maker's TorroZo.Restme client library (not served by any registry): only the
+// members that src/ calls, doing real HTTP with HttpClient and JSON with Newtonsoft.Json.
+using System.Text;
+using Newtonsoft.Json;
+
+namespace TorroZo.Restme;
+
+public enum RestMode
+{
+    Basic,
+    SynchronousExecution,
+    Async
+}
+
+public partial class RestConfig
+{
+    public RestMode OperationMode { get; set; }
+}
+
+public partial class Rest : IDisposable
+{
+    private readonly HttpClient _http = new();
+
+    public Rest(string endpoint, RestConfig config = null)
+    {
+        Endpoint = endpoint;
+        Config = config ?? new RestConfig();
+    }
+
+    public string Endpoint { get; }
+    public RestConfig Config { get; }
+
+    public void AddAuthorizationHeader(string value) =>
+        _http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", value);
+
+    /// <summary>POSTs the payload as JSON to the endpoint joined with the path; a string result is the body as it came.</summary>
+    public async Task<T> PostAsync<T>(string path, object payload)
+    {
+        var url = path.Length == 0 ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
+        using var content = new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
+        using var response = await _http.PostAsync(url, content);
+        var body = await response.Content.ReadAsStringAsync();
+        response.EnsureSuccessStatusCode();
+        if (typeof(T) == typeof(string)) return (T)(object)body;
+        return JsonConvert.DeserializeObject<T>(body);
+    }
+
+    public void Dispose() => _http.Dispose();
+}
