@@ -18,3 +18,9 @@ su postgres -c "psql -tAc \"select 1 from pg_roles where rolname='torrozo'\"" | 
   su postgres -c "psql -qc \"create role torrozo login superuser password 'torrozo'\""
 su postgres -c "psql -tAc \"select 1 from pg_database where datname='torrozo'\"" | grep -q 1 ||
   su postgres -c "createdb -O torrozo torrozo"
+
+# The other hosts: one script each.
+for script in "$(dirname "$0")"/services.d/*.sh; do
+  [ -e "$script" ] && bash "$script"
+done
+exit 0
