@@ -26,7 +26,7 @@ public class SlackWebhook : BaseEntity
         IconEmoji = iconEmoji;
     }
 
-    public static SlackWebhook TorroZoWebhook => new(TemporaryWebhookUrlForTorroZoStaff);
+    public static SlackWebhook TorroZoWebhook => new(OeCore.Instance?.StaffChatWebhookUrl ?? TemporaryWebhookUrlForTorroZoStaff);
 
     /// <summary>
     /// Does nothing when accountId is zero or negative. The channel is "#" plus the id, an

@@ -1,0 +1,2 @@
+namespace TorroZo.Common.Inventory { }
+namespace TorroZo.Data.Inventory { }

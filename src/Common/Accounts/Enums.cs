@@ -1,0 +1,9 @@
+namespace TorroZo.Common.Accounts;
+
+public enum TorroZoAccountType
+{
+    Undefined,
+    Business,
+    Individual,
+    Partner
+}

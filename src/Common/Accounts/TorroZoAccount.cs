@@ -1,0 +1,15 @@
+namespace TorroZo.Common.Accounts;
+
+public class TorroZoAccount : BaseEntity
+{
+    public string Name { get; set; }
+    public TorroZoAccountType? AccountType { get; set; }
+    public long PrimaryAdminUserId { get; set; }
+    public long PrimaryAdminUserContactId { get; set; }
+    public long DefaultSiteId { get; set; }
+    public long DefaultCurrencyId { get; set; }
+}
+
+public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>
+{
+}

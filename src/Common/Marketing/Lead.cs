@@ -1,0 +1,15 @@
+namespace TorroZo.Common.Marketing;
+
+public class Lead : BaseEntity
+{
+    public long OwnerAccountId { get; set; }
+    public string Name { get; set; }
+    public long PhotoFileItemId { get; set; }
+    public long ConvertedCustomerId { get; set; }
+    public long ConvertedContactId { get; set; }
+    public long ConvertedByUserId { get; set; }
+}
+
+public class LeadCollection : BaseEntityCollection<Lead>
+{
+}
