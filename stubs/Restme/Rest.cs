@@ -9,7 +9,8 @@ public enum RestMode
 {
     Basic,
     SynchronousExecution,
-    Async
+    Async,
+    Redis
 }
 
 public partial class RestConfig
