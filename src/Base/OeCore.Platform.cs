@@ -19,9 +19,10 @@ public partial class OeCore
 
     public bool ElasticSearchEnabled { get; set; }
     public string ElasticSearchUri { get; set; }
+    /// <summary>The search client at ElasticSearchUri; null when no URI is set.</summary>
     public IElasticClient Elastic
     {
-        get => _elastic ??= new ElasticClient(new Uri(ElasticSearchUri));
+        get => _elastic ??= ElasticSearchUri.IsNullOrEmpty() ? null : new ElasticClient(new Uri(ElasticSearchUri));
         set => _elastic = value;
     }
 
