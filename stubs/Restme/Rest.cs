@@ -31,8 +31,9 @@ public partial class Rest : IDisposable
     public string Endpoint { get; }
     public RestConfig Config { get; }
 
+    /// <summary>A bare token goes as a bearer token; a value with its scheme goes as it is.</summary>
     public void AddAuthorizationHeader(string value) =>
-        _http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", value);
+        _http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", value.Contains(' ') ? value : $"Bearer {value}");
 
     /// <summary>POSTs the payload as JSON to the endpoint joined with the path; a string result is the body as it came.</summary>
     public async Task<T> PostAsync<T>(string path, object payload)
