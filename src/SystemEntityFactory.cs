@@ -18,7 +18,8 @@ public class SystemEntityFactory
     /// </summary>
     private static ISystemEntityBuilder GetEntityBuilder(Type type)
     {
-        return Activator.CreateInstance(typeof(SystemEntityFactory).Assembly.GetType(
-            $"TorroZo.Core.Entities.SystemEntityBuilders.{type.Name}SystemEntityBuilder")) as ISystemEntityBuilder;
+        return typeof(SystemEntityFactory).Assembly.GetType(
+            $"TorroZo.Core.Entities.SystemEntityBuilders.{type.Name}SystemEntityBuilder") is { } builderType
+            ? Activator.CreateInstance(builderType) as ISystemEntityBuilder : null;
     }
 }

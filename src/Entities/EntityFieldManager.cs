@@ -4,14 +4,14 @@ using TorroZo.Data.TypeLoad;
 
 namespace TorroZo.Core.Entities;
 
-public class EntityFieldManager
+public partial class EntityFieldManager
 {
     /// <summary>
     /// Returns an empty collection without querying only when every filter is at its "unset" value.
     /// Because accountId defaults to 1, a call with no arguments still reaches the command layer.
     /// </summary>
     public static Task<EntityFieldCollection> GetFieldsAsync(
-            int accountId = 1, int groupPolicyId = 0,
+            long accountId = 1, int groupPolicyId = 0,
             EntityType entityType = EntityType.NotDefined,
             long groupEntityId = 0,
             EntityFieldType? fieldType = null, long fieldTypeEntitySubTypeId = 0,
@@ -78,6 +78,14 @@ public class EntityFieldManager
         if (0 >= field.Id && 0 >= field.EntityIdReference)
             return null;
         return await OEntityFieldCommand.UpdateEntityFieldAsync(field);
+    }
+
+
+    public static Task<bool> DeleteFieldAsync(long fieldId)
+    {
+        return fieldId <= 0
+            ? Task.FromResult(false)
+            : EntityFieldCommand.DeleteFieldAsync(fieldId);
     }
 
 

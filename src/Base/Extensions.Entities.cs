@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+
+namespace TorroZo.Extensions;
+
+public static class JsonExtensions
+{
+    private static readonly JsonSerializerSettings IgnoreNulls = new() { NullValueHandling = NullValueHandling.Ignore };
+
+    /// <summary>The object as JSON; with ignoreNulls, null members are left out.</summary>
+    public static string JsonSerialize(this object value, bool ignoreNulls = false) =>
+        JsonConvert.SerializeObject(value, ignoreNulls ? IgnoreNulls : null);
+
+    public static T JsonDeserialize<T>(this string json, bool ignoreNulls = false) =>
+        json.IsNullOrEmpty() ? default : JsonConvert.DeserializeObject<T>(json, ignoreNulls ? IgnoreNulls : null);
+
+    public static object JsonDeserialize(this string json, Type type) =>
+        json.IsNullOrEmpty() ? null : JsonConvert.DeserializeObject(json, type);
+}
+
+public static class ObjectExtensions
+{
+    public static void SetPropertyValue(this object target, string propertyName, object value) =>
+        target.GetType().GetProperty(propertyName)?.SetValue(target, value);
+
+    /// <summary>The value as a whole number; 0 when it is none.</summary>
+    public static long GetLongIntegerValueFromObject(this object value) =>
+        value is long l ? l : long.TryParse(value?.ToString(), out var result) ? result : 0;
+}

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Entities;
+
+public class EntityCategoryCollection : BaseEntityCollection<EntityCategory>;

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Entities;
+
+public class EntityFieldValueCollection : BaseEntityCollection<EntityFieldValue>;

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Users;
+
+public class ContactCollection : BaseEntityCollection<Contact>;

@@ -1,0 +1,113 @@
+using TorroZo.Common.Entities;
+using TorroZo.Common.Users;
+using TorroZo.Core.Entities;
+using TorroZo.Core.Entities.SystemEntityBuilders;
+
+namespace TorroZo.Core.Tests.Entities;
+
+public class EntityTests
+{
+    [Fact]
+    public async Task CustomEntitiesAreStoredListedAndDeleted()
+    {
+        var account = TestHost.NewId();
+        var entity = await CustomEntityManager.CreateCustomEntityAsync(new CustomEntity { AccountId = account, Name = "Fleet", CustomEntityType = CustomEntityType.Default });
+        entity.Name = "Fleet 2";
+        Assert.Equal("Fleet 2", (await CustomEntityManager.UpdateCustomEntityAsync(entity)).Name);
+        Assert.Equal("Fleet 2", (await CustomEntityManager.GetCustomEntityAsync(entity.Id)).Name);
+        Assert.Single(await CustomEntityManager.GetCustomEntitiesAsync(0, 10, null, account, 0));
+        Assert.Empty(await CustomEntityManager.GetCustomEntitiesAsync(0, 10, null, 0, 0));
+        Assert.True(await CustomEntityManager.DeleteCustomEntityAsync(entity.Id));
+        Assert.Null(await CustomEntityManager.CreateCustomEntityAsync(new CustomEntity { AccountId = account }));
+    }
+
+    [Fact]
+    public async Task CategoriesAreLinkedReplacedAndUnlinked()
+    {
+        var account = TestHost.NewId();
+        var a = await EntityCategoryManager.CreateEntityCategoryAsync(new EntityCategory { AccountId = account, EntityType = EntityType.SiteContentCategory, Name = "News" });
+        var b = await EntityCategoryManager.CreateEntityCategoryAsync(new EntityCategory { AccountId = account, EntityType = EntityType.SiteContentCategory, Name = "Blog" });
+        Assert.Null(await EntityCategoryManager.CreateEntityCategoryAsync(new EntityCategory { AccountId = account }));
+        var linked = await EntityCategoryManager.UpdateEntityCategoryByAssociationsAsync(account, EntityType.OSite, 5, EntityType.SiteContent, 77,
+            [new EntityCategoryAssociation { EntityId = 77, EntityCategoryId = a.Id }, new EntityCategoryAssociation { EntityId = 77, EntityCategoryId = b.Id }]);
+        Assert.Equal(2, linked.Count);
+        await EntityCategoryManager.UpdateEntityCategoryByAssociationsAsync(account, EntityType.OSite, 5, EntityType.SiteContent, 77,
+            [new EntityCategoryAssociation { EntityId = 77, EntityCategoryId = b.Id }]);
+        Assert.Equal("Blog", Assert.Single(await EntityCategoryManager.GetEntityCategoriesAsync(EntityType.SiteContentCategory, account, 77)).Name);
+        Assert.True(await EntityCategoryManager.DeleteEntityCategoryByAssociationAsync(EntityType.OSite, new EntityCategoryAssociation { EntityId = 5, EntityCategoryId = b.Id },
+            EntityType.SiteContent, new EntityCategoryAssociation { EntityId = 77, EntityCategoryId = b.Id }));
+        Assert.Empty(await EntityCategoryManager.GetEntityCategoriesAsync(EntityType.SiteContentCategory, account, 77));
+        a.Name = "World";
+        Assert.Equal("World", (await EntityCategoryManager.UpdateEntityCategoryAsync(a)).Name);
+        Assert.Equal(2, (await EntityCategoryManager.GetEntityCategoriesAsync(EntityType.SiteContentCategory, account)).Count);
+        Assert.True(await EntityCategoryManager.DeleteEntityCategoryAsync(a.Id));
+        Assert.False(await EntityCategoryManager.DeleteEntityCategoryAsync(a.Id));
+    }
+
+    [Fact]
+    public async Task FieldGroupsAreStoredAndListed()
+    {
+        var account = TestHost.NewId();
+        var group = await EntityFieldGroupManager.CreateGroupAsync(new EntityFieldGroup { AccountId = account, EntityType = EntityType.Product, EntityId = 9, Name = "Size" });
+        group.Name = "Sizes";
+        Assert.Equal("Sizes", (await EntityFieldGroupManager.UpdateGroupAsync(group)).Name);
+        Assert.Single(await EntityFieldGroupManager.GetGroupsAsync(0, 0, EntityType.Product, account, 9));
+        Assert.Empty(await EntityFieldGroupManager.GetGroupsAsync(0, 0, EntityType.None, account, 9));
+        Assert.True(await EntityFieldGroupManager.DeleteGroupAsync(group.Id));
+    }
+
+    [Fact]
+    public async Task FieldDefinitionsNeedALoadedTypeAndAreFoundByTheirRecord()
+    {
+        var account = TestHost.NewId();
+        var field = await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.Product, GroupEntityType = EntityType.Product, GroupEntityId = 42, Name = "Colour" });
+        Assert.True(field.Id > 0);
+        Assert.Null(await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.None, GroupEntityType = EntityType.Product, Name = "x" }));
+        Assert.Null(await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.Product, GroupEntityType = EntityType.None, Name = "x" }));
+        field.Name = "Color";
+        Assert.Equal("Color", (await EntityFieldManager.UpdateFieldAsync(field)).Name);
+        Assert.Equal("Color", Assert.Single(await EntityFieldManager.GetFieldsAsync(account, entityType: EntityType.Product, groupEntityId: 42)).Name);
+        Assert.Equal("Color", (await EntityFieldManager.GetFieldAsync(field.Id)).Name);
+        Assert.False(await EntityFieldManager.DeleteEntityFieldAsync(field.Id, accountId: account + 1));
+        Assert.True(await EntityFieldManager.DeleteEntityFieldAsync(field.Id, accountId: account));
+        var other = await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.Product, GroupEntityType = EntityType.Product, Name = "Size" });
+        Assert.True(await EntityFieldManager.DeleteFieldAsync(other.Id));
+    }
+
+    [Fact]
+    public async Task FieldValuesAreUpsertedAllOrNothing()
+    {
+        var account = TestHost.NewId();
+        var value = await EntityFieldValueManager.CreateValueAsync(new EntityFieldValue { AccountId = account, EntityType = EntityType.Product, EntityId = 3, EntityFieldId = 8, Value = "Red" });
+        value.Value = "Blue";
+        Assert.Equal("Blue", (await EntityFieldValueManager.UpdateValueAsync(value)).GetValue<string>());
+        var bulk = new EntityFieldValueCollection { value, new() { AccountId = account, EntityType = EntityType.Product, EntityId = 3, EntityFieldId = 8, Value = "Green" } };
+        Assert.Equal(2, (await EntityFieldValueManager.UpdateValuesAsync(bulk)).Count);
+        Assert.True(bulk[1].Id > 0);
+        Assert.Empty(await EntityFieldValueManager.UpdateValuesAsync([new EntityFieldValue { Value = "no field" }, value]));
+        Assert.Equal(2, (await EntityFieldValueManager.GetValuesAsync(0, 0, EntityType.Product, account, 3)).Count);
+        Assert.True(await EntityFieldValueManager.DeleteValueAsync(value.Id));
+        Assert.Single(await EntityFieldValueManager.GetValuesAsync(0, 0, EntityType.Product, account, 3));
+    }
+
+    [Fact]
+    public async Task ContactIsCreatedFromCsvValuesThenUpdatedAndSoftDeleted()
+    {
+        var account = TestHost.NewId();
+        var id = await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account,
+            [new("FirstName", "\"Ann\""), new("PrimaryEmail", "\"ann@example.com\""), new("Unknown", "1"), new("LastName", "")],
+            [new("AssociatedCustomerId", 12)]);
+        var contact = await Users.ContactManager.GetContactAsync(id);
+        Assert.Equal(("Ann", "ann@example.com", 12L, EntityStatus.InActive, account), (contact.FirstName, contact.PrimaryEmail, contact.AssociatedCustomerId, contact.Status, contact.OwnerAccountId));
+        var builder = new ContactSystemEntityBuilder();
+        contact.LastName = "Lee";
+        Assert.Equal("Lee", ((Contact)await builder.UpdateSystemEntityAsync(contact)).LastName);
+        Assert.True(await builder.DeleteSystemEntityAsync(id));
+        Assert.Equal(EntityStatus.Deleted, (await Users.ContactManager.GetContactAsync(id)).Status);
+        Assert.Single(await Users.ContactManager.GetContactsAsync(0, 10, account, searchKeywords: "lee"));
+
+        Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account, [new("LastName", "\"NoFirst\"")], []));
+        Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(EntityCategory), account, [], []));
+        Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), 0, [], []));
+    }
+}
