@@ -2,17 +2,8 @@ using Newtonsoft.Json;
 
 namespace TorroZo.Extensions;
 
-public static class JsonExtensions
+public static partial class JsonExtensions
 {
-    private static readonly JsonSerializerSettings IgnoreNulls = new() { NullValueHandling = NullValueHandling.Ignore };
-
-    /// <summary>The object as JSON; with ignoreNulls, null members are left out.</summary>
-    public static string JsonSerialize(this object value, bool ignoreNulls = false) =>
-        JsonConvert.SerializeObject(value, ignoreNulls ? IgnoreNulls : null);
-
-    public static T JsonDeserialize<T>(this string json, bool ignoreNulls = false) =>
-        json.IsNullOrEmpty() ? default : JsonConvert.DeserializeObject<T>(json, ignoreNulls ? IgnoreNulls : null);
-
     public static object JsonDeserialize(this string json, Type type) =>
         json.IsNullOrEmpty() ? null : JsonConvert.DeserializeObject(json, type);
 }

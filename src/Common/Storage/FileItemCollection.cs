@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Storage;
+
+public class FileItemCollection : BaseEntityCollection<FileItem>;
