@@ -17,3 +17,7 @@ public class Contact : BaseEntity
     public DateTime CreatedOnUtc { get; set; }
     public DateTime UpdatedOnUtc { get; set; }
 }
+
+public class ContactCollection : BaseEntityCollection<Contact>
+{
+}

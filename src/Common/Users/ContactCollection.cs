@@ -1,3 +1,0 @@
-namespace TorroZo.Common.Users;
-
-public class ContactCollection : BaseEntityCollection<Contact>;
