@@ -1,4 +1,5 @@
 using TorroZo.Common.Entities;
+using TorroZo.Common.Marketing;
 using TorroZo.Common.Users;
 using TorroZo.Core.Entities;
 using TorroZo.Core.Entities.SystemEntityBuilders;
@@ -109,5 +110,24 @@ public class EntityTests
         Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account, [new("LastName", "\"NoFirst\"")], []));
         Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(EntityCategory), account, [], []));
         Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), 0, [], []));
+    }
+
+    [Fact]
+    public async Task LeadAndTargetAreCreatedFromCsvValuesThenSoftDeleted()
+    {
+        var account = TestHost.NewId();
+        var leadId = await SystemEntityManager.CreateEntityRecordAsync(typeof(Lead), account, [new("FirstName", "\"Bo\""), new("Name", "\"Bo Ltd\"")], []);
+        var targetId = await SystemEntityManager.CreateEntityRecordAsync(typeof(Target), account, [new("Name", "\"Shop\"")], []);
+        var lead = await TorroZo.Core.Marketing.LeadManager.GetLeadAsync(leadId);
+        Assert.Equal(("Bo Ltd", EntityStatus.Incomplete), (lead.Name, lead.Status));
+        lead.Name = "Bo Inc";
+        Assert.Equal("Bo Inc", ((Lead)await new LeadSystemEntityBuilder().UpdateSystemEntityAsync(lead)).Name);
+        Assert.True(await new LeadSystemEntityBuilder().DeleteSystemEntityAsync(leadId));
+        var target = await TorroZo.Core.Marketing.TargetManager.GetTargetAsync(targetId);
+        Assert.Equal(EntityStatus.Incomplete, target.Status);
+        Assert.NotNull(await new TargetSystemEntityBuilder().UpdateSystemEntityAsync(target));
+        Assert.True(await new TargetSystemEntityBuilder().DeleteSystemEntityAsync(targetId));
+        Assert.Equal(EntityStatus.Deleted, (await TorroZo.Core.Marketing.TargetManager.GetTargetAsync(targetId)).Status);
+        Assert.False(await new TargetSystemEntityBuilder().DeleteSystemEntityAsync(targetId + 100000));
     }
 }
