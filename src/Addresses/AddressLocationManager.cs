@@ -6,14 +6,14 @@ namespace TorroZo.Core.Addresses;
 
 public class AddressLocationManager
 {
-    public static Task<AddressLocation> FindAddressLocationAsync(string locationName, string countryName, int level,
-        bool isTownCity = false, long countryId = 0)
+    public static Task<AddressLocation> FindAddressLocationAsync(string locationName, string countryName, int level = 0,
+        bool getFirstIfMoreThanOne = false, long countryId = 0)
     {
         // Needs a name, a country id or name, and a non-negative level. countryId only passes this
         // check and is not sent to the lookup.
         if (locationName.IsNotNullOrEmpty() && (countryId > 0 || countryName.IsNotNullOrEmpty()) && level >= 0)
         {
-            return AddressLocationCommand.FindAddressLocationAsync(locationName, countryName, level, isTownCity);
+            return AddressLocationCommand.FindAddressLocationAsync(locationName, countryName, level, getFirstIfMoreThanOne);
         }
 
         return Task.FromResult<AddressLocation>(null);
@@ -59,7 +59,7 @@ public class AddressLocationManager
     /// </summary>
     public static async Task<GoogleGeoAddress> GetGeoAddressAsync(string path)
     {
-        using (var rest = new Rest(new Uri("https://maps.googleapis.com/maps/api/geocode/")))
+        using (var rest = new Rest(new Uri(OeCore.Instance.GoogleGeocodingEndpoint)))
         {
             var jsonData = await rest.GetAsync<string>(path);
             if (jsonData.IsNotNullOrEmpty())
@@ -84,7 +84,7 @@ public class AddressLocationManager
     /// </summary>
     public static async Task<GeoName[]> GetGeoNamesAsync(decimal lat, decimal lng, decimal radius)
     {
-        using (var rest = new Rest(new Uri("http://api.geonames.org/")))
+        using (var rest = new Rest(new Uri(OeCore.Instance.GeoNamesEndpoint)))
         {
             var path = $"findNearbyPlaceNameJSON?lat={lat}&lng={lng}&radius={radius}&username=YOUR_GEONAMES_USERNAME";
             var jsonData = await rest.GetAsync<string>(path);

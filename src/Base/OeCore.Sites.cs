@@ -1,0 +1,18 @@
+using TorroZo.Restme.GoogleUtils;
+
+namespace TorroZo;
+
+/// <summary>Settings of addresses, domains, mail accounts and the cluster.</summary>
+public partial class OeCore
+{
+    public string GoogleMapApiKey { get; set; }
+
+    /// <summary>Google geocoding API base; also the endpoint of the Restme GeocodingUtils.</summary>
+    public string GoogleGeocodingEndpoint
+    {
+        get => GeocodingUtils.Endpoint;
+        set => GeocodingUtils.Endpoint = value;
+    }
+
+    public string GeoNamesEndpoint { get; set; } = "http://api.geonames.org/";
+}

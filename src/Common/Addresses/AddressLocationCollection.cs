@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Addresses;
+
+public class AddressLocationCollection : BaseEntityCollection<AddressLocation>;

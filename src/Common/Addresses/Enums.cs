@@ -1,0 +1,8 @@
+namespace TorroZo.Common.Addresses;
+
+public enum AddressPurpose
+{
+    Billing,
+    Shipping,
+    Other
+}

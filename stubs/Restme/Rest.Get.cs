@@ -1,0 +1,29 @@
+// Replacement of the maker's TorroZo.Restme client (part): GET over real HTTP.
+using Newtonsoft.Json;
+
+namespace TorroZo.Restme;
+
+public partial class Rest
+{
+    public Rest(Uri endpoint) : this(endpoint.ToString())
+    {
+    }
+
+    /// <summary>GETs the endpoint joined with the path: a string is the body as it came, a stream its bytes, else JSON.</summary>
+    public async Task<T> GetAsync<T>(string path = "")
+    {
+        var url = path.Length == 0 ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
+        using var response = await _http.GetAsync(url);
+        response.EnsureSuccessStatusCode();
+        if (typeof(Stream).IsAssignableFrom(typeof(T)))
+        {
+            var stream = new MemoryStream();
+            await response.Content.CopyToAsync(stream);
+            stream.Position = 0;
+            return (T)(object)stream;
+        }
+
+        var body = await response.Content.ReadAsStringAsync();
+        return typeof(T) == typeof(string) ? (T)(object)body : JsonConvert.DeserializeObject<T>(body);
+    }
+}
