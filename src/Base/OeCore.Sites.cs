@@ -16,3 +16,20 @@ public partial class OeCore
 
     public string GeoNamesEndpoint { get; set; } = "http://api.geonames.org/";
 }
+
+public partial class OeCore
+{
+    /// <summary>Names of the system settings the code reads.</summary>
+    public static partial class SettingNames
+    {
+        public static class Kubernetes
+        {
+            public const string KubernetesConfig = "Kubernetes.KubernetesConfig";
+
+            public static class OSites
+            {
+                public const string SiteIngressTemplate = "Kubernetes.OSites.SiteIngressTemplate";
+            }
+        }
+    }
+}

@@ -44,7 +44,7 @@ public class KubernetesManager
         if (certKeyField.IsNullOrEmpty()) certKeyField = "tls.key";
 
         var k8sClient = await GetK8SAsync();
-        var secret = await k8sClient.ReadNamespacedSecretAsync(secretName: secretName
+        var secret = await k8sClient.ReadNamespacedSecretAsync(name: secretName
                                                               , namespaceParameter: kubernetesNamespace
                                                               , pretty: true);
         byte[] publicKey = null;

@@ -1,5 +1,8 @@
 using TorroZo.Restme.GoogleUtils;
+using TorroZo.Common.Systems;
+using TorroZo.Core.Settings;
 using TorroZo.Stubs;
+using TorroZo.Stubs.Kubernetes;
 
 namespace TorroZo.Core.Tests;
 
@@ -20,4 +23,20 @@ public static class SiteStandIns
     });
 
     public static void StartGeo() => _ = Geo.Value;
+
+    public const string IngressTemplate = "apiVersion: networking.k8s.io/v1\nkind: Ingress\nmetadata:\n  name: \"{{DOMAIN}}\"\n" +
+        "spec:\n  rules:\n  - host: \"{{DOMAIN}}\"\n";
+
+    private static readonly Lazy<LoopbackServer> Kubernetes = new(() =>
+    {
+        var server = KubernetesStandIn.Start("http://127.0.0.1:18092/");
+        SystemSettingManager.UpdateSettingAsync(new SystemSetting
+            { Name = OeCore.SettingNames.Kubernetes.KubernetesConfig, Value = KubernetesStandIn.KubeConfig(server.Url) }, true).Wait();
+        SystemSettingManager.UpdateSettingAsync(new SystemSetting
+            { Name = OeCore.SettingNames.Kubernetes.OSites.SiteIngressTemplate, Value = IngressTemplate }, true).Wait();
+        return server;
+    });
+
+    /// <summary>Starts the cluster stand-in and stores the kubeconfig reaching it and the ingress template as system settings.</summary>
+    public static void StartKubernetes() => _ = Kubernetes.Value;
 }
