@@ -14,3 +14,10 @@ public static partial class StringUtils
         return new StreamReader(stream, Encoding.UTF8).ReadToEnd();
     }
 }
+
+public static partial class StringExtensions
+{
+    /// <summary>The first maxLength characters, with the suffix added when the text was cut; null stays null.</summary>
+    public static string SubString(this string value, int maxLength, string suffix = null) =>
+        value == null || value.Length <= maxLength ? value : value[..maxLength] + suffix;
+}

@@ -15,6 +15,10 @@ public partial class OeCore
     }
 
     public string GeoNamesEndpoint { get; set; } = "http://api.geonames.org/";
+    public string WildDuckServerEndpoint { get; set; }
+    public string WildDuckServerApiKey { get; set; }
+    public string CloudflareAccountName { get; set; }
+    public string CloudflareGlobalApiKey { get; set; }
 }
 
 public partial class OeCore
