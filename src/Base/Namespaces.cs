@@ -1,2 +1,4 @@
 namespace TorroZo.Common.Inventory { }
 namespace TorroZo.Data.Inventory { }
+namespace TorroZo.Common.Finance { }
+namespace TorroZo.Data.Finance { }

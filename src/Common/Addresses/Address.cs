@@ -5,7 +5,12 @@ public class Address : BaseEntity
     public string Name { get; set; }
     public string AddressLine1 { get; set; }
     public string AddressLine2 { get; set; }
+    public string AddressLine3 { get; set; }
     public string TownCity { get; set; }
+    public string StateProvince { get; set; }
+    public string CountryTwoLetterCode { get; set; }
+    public string ContactFullName { get; set; }
+    public string ContactPhoneNumber { get; set; }
     public string ZipPostcode { get; set; }
     public long CountryId { get; set; }
     public long OwnerAccountId { get; set; }

@@ -19,6 +19,6 @@ public static class StripeExtensions
     /// </summary>
     public static IStripeClient Client(this StripeConfigData data)
     {
-        return new StripeClient(apiKey: GetStripeApiKey(data));
+        return new StripeClient(apiKey: GetStripeApiKey(data), apiBase: OeCore.Instance?.StripeApiBase);
     }
 }

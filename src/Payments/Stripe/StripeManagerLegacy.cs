@@ -31,7 +31,7 @@ public class StripeManagerLegacy
                 var setupIntentService = new SetupIntentService(client: stripeConfigData.Client());
                 await setupIntentService.CreateAsync(options: new SetupIntentCreateOptions
                 {
-                    PaymentMethodTypes = new List<string>
+                    AllowedPaymentMethodTypes = new List<string>
                     {
                         "card"
                     },

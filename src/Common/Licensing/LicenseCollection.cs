@@ -1,0 +1,5 @@
+namespace TorroZo.Common.Licensing;
+
+public class LicenseCollection : BaseEntityCollection<License>
+{
+}

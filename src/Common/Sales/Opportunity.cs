@@ -1,0 +1,7 @@
+namespace TorroZo.Common.Sales;
+
+public class Opportunity : BaseEntity
+{
+    public long OwnerAccountId { get; set; }
+    public string Name { get; set; }
+}
