@@ -1,0 +1,10 @@
+namespace TorroZo.Common.Accounts;
+
+public class TorroZoAccount : BaseEntity
+{
+    public string Name { get; set; }
+    public long PrimaryAdminUserId { get; set; }
+    public long PrimaryAdminUserContactId { get; set; }
+    public long DefaultSiteId { get; set; }
+    public long DefaultSalesChannelId { get; set; }
+}

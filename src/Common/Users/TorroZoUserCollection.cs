@@ -1,0 +1,5 @@
+namespace TorroZo.Common.Users;
+
+public class TorroZoUserCollection : BaseEntityCollection<TorroZoUser>
+{
+}
