@@ -74,3 +74,23 @@ public static partial class JsonExtensions
     public static T JsonDeserialize<T>(this string json, bool? ignoreNullValues = null) =>
         string.IsNullOrWhiteSpace(json) ? default : JsonConvert.DeserializeObject<T>(json, Settings(ignoreNullValues));
 }
+
+public static class TorroZoMessageVariableExtensions
+{
+    /// <summary>Name to Data, for rendering templates; null gives an empty dictionary.</summary>
+    public static Dictionary<string, object> GetDictionaryObject(this Dictionary<string, TorroZoMessageVariable> variables) =>
+        variables?.Where(v => v.Value != null).ToDictionary(v => v.Key, v => v.Value.Data) ?? new();
+
+    public static object GetObjectValue(this Dictionary<string, TorroZoMessageVariable> variables, string name) =>
+        variables != null && variables.TryGetValue(name, out var variable) ? variable?.Data : null;
+
+    /// <summary>Reads what JsonSerialize wrote of a variable dictionary.</summary>
+    public static Dictionary<string, TorroZoMessageVariable> GetMessageVariableDictionaryObject(this string json) =>
+        json.JsonDeserialize<Dictionary<string, TorroZoMessageVariable>>();
+}
+
+public static class WorkflowTaskTypeExtensions
+{
+    public static TorroZo.Common.Workflows.JobType ToJobType(this TorroZo.Common.Workflows.WorkflowTaskType taskType) =>
+        Enum.TryParse<TorroZo.Common.Workflows.JobType>(taskType.ToString(), out var jobType) ? jobType : default;
+}

@@ -1,0 +1,7 @@
+using TorroZo.Common.Workflows;
+
+namespace TorroZo.Common.Sales.Workflows;
+
+public class CreateOrderJobEvent : WorkflowJobEvent
+{
+}

@@ -1,0 +1,5 @@
+namespace TorroZo.Common.Workflows;
+
+public class WorkflowTransitionCollection : BaseEntityCollection<WorkflowTransition>
+{
+}
