@@ -1,0 +1,27 @@
+namespace TorroZo.Common.Messaging;
+
+public enum TorroZoMessageType
+{
+    Email,
+    PrintableDocument,
+    Webhook,
+    SMS,
+    WebhookPayload
+}
+
+public enum TorroZoMessageSenderType
+{
+    Noreply,
+    SysAdmin,
+    Customer
+}
+
+public enum TorroZoMessagePurpose
+{
+    Unknown
+}
+
+public enum TorroZoMessageBackendStorageType
+{
+    SearchEngine
+}

@@ -1,0 +1,5 @@
+namespace TorroZo.Common.Messaging;
+
+public class TorroZoMessageTemplateCollection : BaseEntityCollection<TorroZoMessageTemplate>
+{
+}

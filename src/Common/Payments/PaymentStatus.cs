@@ -1,0 +1,8 @@
+namespace TorroZo.Common.Payments;
+
+public enum PaymentStatus
+{
+    Pending,
+    Paid,
+    Failed
+}

@@ -1,0 +1,39 @@
+using TorroZo.Common.Messaging;
+
+namespace TorroZo.Data.Messaging;
+
+/// <summary>Stored messages (webhook payloads are kept as their own kind).</summary>
+public static partial class MessageCommand
+{
+    public static async Task<TorroZoMessage> GetMessageAsync(long id) =>
+        await EntityStore.GetAsync<TorroZoMessage>(id) ?? await EntityStore.GetAsync<WebhookPayload>(id);
+
+    /// <summary>0 or null filters match all; pageIndex is 0-based.</summary>
+    public static async Task<TC> GetMessagesAsync<T, TC>(int pageIndex, int pageSize, TorroZoMessageType? messageType,
+        long createdByUserId, long associatedTemplateId, EntityStatus? status, long associatedJobId)
+        where T : TorroZoMessage where TC : BaseEntityCollection<T>
+    {
+        var rows = (await EntityStore.ListAsync<T>()).Where(m => (messageType == null || m.MessageType == messageType)
+            && (createdByUserId <= 0 || m.CreatedByUserId == createdByUserId)
+            && (associatedTemplateId <= 0 || m.AssociatedMessageTemplateId == associatedTemplateId)
+            && (status == null || m.Status == status) && (associatedJobId <= 0 || m.AssociatedJobId == associatedJobId)).ToList();
+        var result = Activator.CreateInstance<TC>();
+        result.TotalRecordsCount = rows.Count;
+        result.AddRange(pageSize > 0 ? rows.Skip(Math.Max(pageIndex, 0) * pageSize).Take(pageSize) : rows);
+        return result;
+    }
+
+    public static async Task<TorroZoMessage> CreateNewMessageAsync(TorroZoMessage message) =>
+        message is WebhookPayload payload ? await EntityStore.InsertAsync(payload) : await EntityStore.InsertAsync(message);
+
+    /// <summary>Marks the message sent now, keeping the response (a webhook's body, a dispatch's results).</summary>
+    public static async Task<bool> MarkMessageAsSentAsync(long id, string responseContent)
+    {
+        var message = await GetMessageAsync(id);
+        if (message == null) return false;
+        message.IsSent = true;
+        message.SentOnUtc = DateTime.UtcNow;
+        message.ResponseContent = responseContent;
+        return (message is WebhookPayload payload ? await EntityStore.UpdateAsync(payload) : await EntityStore.UpdateAsync(message)) != null;
+    }
+}

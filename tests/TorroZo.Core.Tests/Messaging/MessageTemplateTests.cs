@@ -1,0 +1,66 @@
+using TorroZo.Common.Customers;
+using TorroZo.Common.Messaging;
+using TorroZo.Common.Workflows;
+using TorroZo.Core.Messaging;
+using TorroZo.Core.Messaging.TemplateHelpers;
+using TorroZo.Core.Workflows;
+
+namespace TorroZo.Core.Tests.Messaging;
+
+public class MessageTemplateTests
+{
+    [Fact]
+    public async Task TemplatesAreFoundByTaskOrActionWithTheSiteOnesFirst()
+    {
+        var accountId = TestHost.NewId();
+        var general = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate { AccountId = accountId, SystemDefinedActionId = "welcome" });
+        var ofSite = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate { AccountId = accountId, SiteId = 5, SystemDefinedActionId = "welcome" });
+        var ofTask = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate { AccountId = accountId, AssociatedWorkflowTaskId = 9 });
+        Assert.Equal(ofSite.Id, (await MessageTemplateManager.GetTemplateAsync(accountId, 5, 0, "welcome")).Id);
+        Assert.Equal(general.Id, (await MessageTemplateManager.GetTemplateAsync(accountId, 6, 0, "welcome")).Id);
+        Assert.Equal(ofTask.Id, (await MessageTemplateManager.GetTemplateAsync(accountId, associatedWorkflowTaskId: 9)).Id);
+        Assert.Null(await MessageTemplateManager.GetTemplateAsync(accountId));
+
+        ofTask.MessageTitle = "t";
+        Assert.Equal("t", (await MessageTemplateManager.UpdateTemplateAsync(ofTask)).MessageTitle);
+        Assert.Equal(3, (await MessageTemplateManager.GetTemplatesAsync(new TorroZoMessageTemplateQuery { AccountId = accountId })).Count);
+        Assert.True(await MessageTemplateManager.DeleteTemplateAsync(ofTask.Id));
+        Assert.Null(await MessageTemplateManager.GetTemplateByIdAsync(ofTask.Id));
+    }
+
+    [Fact]
+    public async Task SendersAreFilteredByTypeAndUpdated()
+    {
+        var accountId = TestHost.NewId();
+        var sender = await MessageSenderManager.CreateNewMessageSenderAsync(new TorroZoMessageSender
+            { AccountId = accountId, SenderType = TorroZoMessageSenderType.SysAdmin, SenderAddress = "a@x.test" });
+        await MessageSenderManager.CreateNewMessageSenderAsync(new TorroZoMessageSender { AccountId = accountId, MessageType = TorroZoMessageType.SMS });
+        Assert.Null(await MessageSenderManager.CreateNewMessageSenderAsync(new TorroZoMessageSender()));
+        Assert.Equal(sender.Id, Assert.Single(await MessageSenderManager.GetMessageSendersAsync(accountId, senderType: TorroZoMessageSenderType.SysAdmin)).Id);
+        sender.SenderAddress = "b@x.test";
+        await MessageSenderManager.UpdateMessageSenderAsync(sender);
+        Assert.True(await MessageSenderManager.DeleteMessageSenderAsync(sender.Id));
+        Assert.Equal(TorroZoMessageType.SMS, Assert.Single(await MessageSenderManager.GetMessageSendersAsync(accountId)).MessageType);
+    }
+
+    [Fact]
+    public async Task WebhookDataKeepsTheTargetTypesVariablesOrTheChatText()
+    {
+        var definition = await WorkflowDefinitionManager.CreateDefinitionAsync(new WorkflowDefinition
+            { AccountId = TestHost.NewId(), IsSystemDefined = true, TargetSystemEntityFullClassName = typeof(Customer).FullName });
+        var variables = new Dictionary<string, TorroZoMessageVariable>
+        {
+            ["customer"] = new() { VariableName = "customer", Data = new Customer { Id = 3, Name = "Acme" } },
+            ["user"] = new() { VariableName = "user", Data = "u" }
+        };
+        var template = new TorroZoMessageTemplate { Id = 1, AssociatedWorkflowDefinitionId = definition.Id, MessageTitle = "_put" };
+        Assert.Equal(["customer"], (await template.GetWebhookDataAsync(variables)).Keys);
+        Assert.Equal(HttpMethod.Put, template.GetWebhookHttpMethod());
+
+        template.AssociatedWorkflowStageExecutionTriggerType = WorkflowExecutionTriggerType.OnAdd;
+        template.AssociatedWorkflowSystemDefinitionFullClassName = typeof(Customer).FullName;
+        template.TemplateJsonConfig = "{\"MessageFormat\":1}";
+        var chat = await template.GetWebhookDataAsync(variables);
+        Assert.Contains("Acme", (string)chat["text"]);
+    }
+}
