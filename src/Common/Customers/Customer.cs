@@ -15,3 +15,7 @@ public class Customer : BaseEntity
     public DateTime CreatedOnUtc { get; set; }
     public List<long> CustomerGroupIds { get; set; } = new();
 }
+
+public class CustomerCollection : BaseEntityCollection<Customer>
+{
+}

@@ -10,3 +10,7 @@ public class Contact : BaseEntity
     public string PrimaryEmail { get; set; }
     public string AssociatedUserEmail { get; set; }
 }
+
+public class ContactCollection : BaseEntityCollection<Contact>
+{
+}
