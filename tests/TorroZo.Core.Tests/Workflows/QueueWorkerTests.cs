@@ -1,0 +1,58 @@
+using System.Collections.Concurrent;
+using TorroZo.Common.Workflows;
+using TorroZo.Core.Workflows;
+
+namespace TorroZo.Core.Tests.Workflows;
+
+public class QueueWorkerTests
+{
+    public class TestEvent : IWorkflowEvent
+    {
+        public string EventId { get; set; }
+        public int FailedAttemptsThreshold { get; set; } = 1;
+        public int FailedAttemptsSinceLastSuccessfulRun { get; set; }
+        public DateTime ScheduledNextRunOnUtc { get; set; }
+    }
+
+    public class TestJobEvent : WorkflowJobEvent;
+
+    public class Processor : JobProcessor<TestEvent>
+    {
+        public static readonly ConcurrentDictionary<string, DateTime> Seen = new();
+        protected override Task<bool> ProcessAsync(TestEvent message) => Task.FromResult(Seen.TryAdd(message.EventId, DateTime.UtcNow));
+    }
+
+    public class Handler : JobEventHandler<TestJobEvent>
+    {
+        public static readonly ConcurrentBag<string> Seen = new();
+        protected override Task<bool> HandleAsync(TestJobEvent message)
+        {
+            Seen.Add(message.EntityId);
+            return Task.FromResult(true);
+        }
+    }
+
+    private static async Task WaitFor(Func<bool> done)
+    {
+        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(200);
+        Assert.True(done());
+    }
+
+    [Fact]
+    public async Task WorkersConsumeDueEventsLaterScheduledOnesAndDropHardFailures()
+    {
+        Assert.Throws<TorroZoException>(() => new JobProcessor(new OeCore()));
+        var id = TestHost.NewId().ToString();
+        var queuedOn = DateTime.UtcNow;
+        OeCore.Instance.QueueJob(new TestEvent { EventId = id + "now" });
+        OeCore.Instance.QueueJob(new TestEvent { EventId = id + "later", ScheduledNextRunOnUtc = DateTime.UtcNow.AddSeconds(3) });
+        OeCore.Instance.QueueJob(new TestEvent { EventId = id + "failed", FailedAttemptsSinceLastSuccessfulRun = 2 });
+        OeCore.Instance.QueueJob(new TestJobEvent { EntityId = id, FailedAttemptsThreshold = 1 });
+        _ = Task.Run(() => new JobProcessor(OeCore.Instance).Register<Processor>().Process());
+        _ = Task.Run(() => new WorkflowEventHandler(OeCore.Instance).Register<Handler>().Handle());
+
+        await WaitFor(() => Processor.Seen.ContainsKey(id + "now") && Handler.Seen.Contains(id) && Processor.Seen.ContainsKey(id + "later"));
+        Assert.True(Processor.Seen[id + "later"] >= queuedOn.AddSeconds(3));
+        Assert.False(Processor.Seen.ContainsKey(id + "failed"));
+    }
+}
