@@ -23,17 +23,21 @@ public static class ElasticStandIn
     private static HttpListener _listener;
     private static long _seqNo;
 
-    /// <summary>Listens on 127.0.0.1 at the port of the uri, once per process. A port already taken
-    /// (another run's stand-in) is left to the server there.</summary>
-    public static void Start(string uri)
+    /// <summary>Listens on 127.0.0.1 at the port of the uri (another free port when it is taken),
+    /// once per process; returns the uri it answers at.</summary>
+    public static string Start(string uri)
     {
         var listener = new HttpListener();
         lock (Indices)
         {
-            if (_listener != null) return;
-            listener.Prefixes.Add($"http://127.0.0.1:{new Uri(uri).Port}/");
-            try { listener.Start(); }
-            catch (HttpListenerException) { return; }
+            if (_listener != null) return _listener.Prefixes.First();
+            for (var port = new Uri(uri).Port; ; port = 20000 + Random.Shared.Next(20000))
+            {
+                listener.Prefixes.Clear();
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                try { listener.Start(); break; }
+                catch (HttpListenerException) { listener = new HttpListener(); }
+            }
             _listener = listener;
         }
         _ = Task.Run(async () =>
@@ -44,6 +48,7 @@ public static class ElasticStandIn
                 _ = Task.Run(() => Answer(context));
             }
         });
+        return listener.Prefixes.First();
     }
 
     private static void Answer(HttpListenerContext context)
