@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Domains;
+
+public class DomainNameCollection : BaseEntityCollection<DomainName>;
