@@ -1,2 +1,3 @@
 namespace TorroZo.Common.Inventory { }
 namespace TorroZo.Data.Inventory { }
+namespace TorroZo.Common.Boilerplate { }
