@@ -2,3 +2,4 @@ namespace TorroZo.Common.Inventory { }
 namespace TorroZo.Data.Inventory { }
 namespace TorroZo.Common.Finance { }
 namespace TorroZo.Data.Finance { }
+namespace TorroZo.Common.Boilerplate { }

@@ -8,6 +8,7 @@ public class TorroZoAccount : BaseEntity
     public long PrimaryAdminUserContactId { get; set; }
     public long DefaultSiteId { get; set; }
     public long DefaultCurrencyId { get; set; }
+    public long DefaultSalesChannelId { get; set; }
 }
 
 public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>

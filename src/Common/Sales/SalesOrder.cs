@@ -32,5 +32,12 @@ public class SalesOrder : BaseEntity
     public decimal PaymentAdditionalChargesExclTax { get; set; }
     public decimal PaymentAdditionalChargesTax { get; set; }
     public decimal OrderTotal { get; set; }
+    public string AccountName { get; set; }
+    public string CustomerName { get; set; }
+    public string CustomerContactFirstName { get; set; }
+    public string CustomerContactLastName { get; set; }
+    public string CustomerContactEmail { get; set; }
+    public string CustomerContactUserEmail { get; set; }
+    public string CurrencyDisplay { get; set; }
     public SalesOrderItemCollection OrderItems { get; set; } = new();
 }

@@ -16,6 +16,7 @@ public class Contact : BaseEntity
     public string MobileNumber { get; set; }
     public DateTime CreatedOnUtc { get; set; }
     public DateTime UpdatedOnUtc { get; set; }
+    public string AssociatedUserEmail { get; set; }
 }
 
 public class ContactCollection : BaseEntityCollection<Contact>
