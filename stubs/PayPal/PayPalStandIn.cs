@@ -30,8 +30,11 @@ public static class PayPalStandIn
             {
                 case PaymentCreateRequest { Body: Payment payment }:
                     var amount = payment.Transactions?.FirstOrDefault()?.Amount;
-                    if (payment.Intent is not ("sale" or "authorize") || amount?.Currency is null or "" ||
-                        !decimal.TryParse(amount.Total, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out _))
+                    var items = payment.Transactions?.SelectMany(t => t.ItemList?.Items ?? []).ToList() ?? [];
+                    var d = amount?.Details;
+                    if (payment.Intent is not ("sale" or "authorize") || amount?.Currency is null or "" || !Number(amount.Total) ||
+                        new[] { d?.Subtotal, d?.Tax, d?.Shipping, d?.ShippingDiscount, d?.HandlingFee }.Any(v => v != null && !Number(v)) ||
+                        items.Any(i => !Number(i.Price) || i.Tax != null && !Number(i.Tax) || !int.TryParse(i.Quantity, NumberStyles.None, CultureInfo.InvariantCulture, out _)))
                         throw new HttpException(HttpStatusCode.BadRequest, "VALIDATION_ERROR");
                     var created = Copy(payment);
                     created.Id = $"PAYID-{Guid.NewGuid():N}".ToUpperInvariant();
@@ -56,6 +59,10 @@ public static class PayPalStandIn
                     throw new HttpException(HttpStatusCode.BadRequest, "MALFORMED_REQUEST");
             }
     }
+
+    /// <summary>PayPal's amount format: digits with an optional sign and decimal point, no group separators.</summary>
+    private static bool Number(string value) =>
+        decimal.TryParse(value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out _);
 
     private static Payment Copy(Payment payment) =>
         JsonConvert.DeserializeObject<Payment>(JsonConvert.SerializeObject(payment));

@@ -66,5 +66,8 @@ public enum WorkflowExecutionTriggerType
     OnDelete,
     PostCreate,
     PostUpdate,
-    PostDelete
+    PostDelete,
+    PaymentRecordCreated,
+    PaymentRecordUpdated,
+    PaymentRecordDeleted
 }
