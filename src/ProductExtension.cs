@@ -92,9 +92,9 @@ public static class ProductExtension
                     var discountPrice = await promotion.GetDiscountedPriceAsync(account,
                         unitPriceToApplyPromotion,
                         availablePromotionCriteria,
-                        itemOrderQuantity: itemOrderQuantity,
+                        itemOrderQuantityToAdd: itemOrderQuantity,
                         itemOrderQuantityVolumeInBaseUnit: itemOrderQuantityVolumeInBaseUnit,
-                        product: product);
+                        forProductNotInOrder: product);
 
                     if (discountPrice < priceToCompute)
                     {
@@ -160,7 +160,7 @@ public static class ProductExtension
         // Products without a positive Id get a rate of 0.
         if (product?.Id > 0)
         {
-            var taxRates = await TaxManager.GetTaxRatesAsync(accountId: account.Id);
+            var taxRates = await TaxManager.GetTaxRatesAsync(0, 0, accountId: account.Id);
             // Without a tax country the rate is 0. When several rates match, the first one wins.
             if (taxCountryId > 0)
             {
@@ -181,7 +181,7 @@ public static class ProductExtension
     {
         // The rate follows the tax category of the ordered product, looked up by its Id.
         var product = await ProductManager.GetProductAsync(orderItem.ProductId);
-        var taxRates = await TaxManager.GetTaxRatesAsync(accountId: account.Id);
+        var taxRates = await TaxManager.GetTaxRatesAsync(0, 0, accountId: account.Id);
         if (taxCountryId > 0)
         {
             var taxRate = taxRates?.FirstOrDefault(item => item.CountryId == taxCountryId
@@ -202,7 +202,7 @@ public static class ProductExtension
         // Variants without a positive Id get a rate of 0.
         if (variant?.Id > 0)
         {
-            var taxRates = await TaxManager.GetTaxRatesAsync(accountId: account.Id);
+            var taxRates = await TaxManager.GetTaxRatesAsync(0, 0, accountId: account.Id);
             if (taxCountryId > 0)
             {
                 var taxRate = taxRates?.FirstOrDefault(item => item.CountryId == taxCountryId

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
 namespace TorroZo.Extensions;
@@ -16,4 +17,11 @@ public static class ObjectExtensions
     /// <summary>The value as a whole number; 0 when it is none.</summary>
     public static long GetLongIntegerValueFromObject(this object value) =>
         value is long l ? l : long.TryParse(value?.ToString(), out var result) ? result : 0;
+}
+
+public static partial class StringExtensions
+{
+    /// <summary>Lower case words of letters and digits joined with hyphens ("Default Location" gives "default-location").</summary>
+    public static string ToSeoFriendly(this string value) =>
+        value == null ? null : Regex.Replace(value.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
 }

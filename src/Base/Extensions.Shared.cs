@@ -31,3 +31,11 @@ public static partial class StringUtils
         return new StreamReader(stream, Encoding.UTF8).ReadToEnd();
     }
 }
+
+public static partial class DateTimeUtils
+{
+    private static readonly DateTime SqlMin = new(1753, 1, 1), SqlMax = new(9999, 12, 31);
+
+    /// <summary>False for dates outside SQL's datetime range, such as MinValue and MaxValue.</summary>
+    public static bool IsValidSqlDateTime(this DateTime value) => value > SqlMin && value < SqlMax;
+}

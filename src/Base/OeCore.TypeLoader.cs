@@ -6,6 +6,8 @@ public partial class OeCore
 {
     public static EntityTypeLoader TypeLoader { get; } = new();
 
+    public static void LogError(string message, string stackTrace) => LogError($"{message}{Environment.NewLine}{stackTrace}");
+
     /// <summary>The default names the managers seed.</summary>
     public static class DefaultNames
     {

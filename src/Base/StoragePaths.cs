@@ -32,4 +32,13 @@ public static class FileUtils
 {
     /// <summary>The extension with its dot (".css"), or empty.</summary>
     public static string GetFileExtensionName(string fileName) => Path.GetExtension(fileName ?? "");
+
+    /// <summary>The stream's bytes from its start.</summary>
+    public static byte[] ReadStreamToEnd(Stream stream)
+    {
+        stream.Position = 0;
+        using var copy = new MemoryStream();
+        stream.CopyTo(copy);
+        return copy.ToArray();
+    }
 }

@@ -229,9 +229,9 @@ public static class ProductManager
                         }
                     }
 
-                    var tierPrices = await TierPriceManager.GetTierPricesAsync(
+                    var tierPrices = await TierPriceManager.GetTierPricesAsync(0, 0,
                         productId: productId,
-                        statuses: EntityStatus.Active);
+                        status: EntityStatus.Active);
                     // Copies only product-level tiers (ProductVariantId 0) and skips the current
                     // unit price, which presumably travels with the serialized product itself.
                     // Variant prices are copied later, with the variants.
@@ -544,7 +544,7 @@ public static class ProductManager
         if (productId > 0)
         {
             return EntityFieldManager.GetFieldsAsync(entityType: EntityType.Product,
-                entityId: productId, skipCache: skipCache);
+                accountId: 0, groupEntityId: productId, skipCache: skipCache);
         }
 
         return Task.FromResult(new EntityFieldCollection());

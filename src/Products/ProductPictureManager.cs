@@ -37,9 +37,9 @@ public class ProductPictureManager
                             Name = file.FileName,
                             IsPublic = true,
                             Status = EntityStatus.Published,
-                            FileType = FileType.File,
+                            FileType = FileType.GenericFile,
                             FileSize = file.Length,
-                            StorageType = StorageType.OeMediaFileStorage,
+                            StorageType = StorageType.Product,
                             DirectAccessPath = OeStoragePaths.Products.ProductPicture(accountId, productId,file.FileName),
                             DirectAccessDomain = OeCore.InstanceDefault.ProductImagesStorageEndpoint,
                         };

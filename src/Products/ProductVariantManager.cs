@@ -133,17 +133,16 @@ public static class ProductVariantManager
             if (product?.Id == productId)
             {
                 EntityFieldValueCollection entityFieldDefinitionValues =
-                    await Entities.EntityFieldValueManager.GetValuesAsync(
-                        parentEntityType: EntityType.Product,
+                    await Entities.EntityFieldValueManager.GetValuesAsync(0, 0,
+                        entityType: EntityType.Product,
                         accountId: product.AccountId,
-                        entityId: product.Id,
-                        includeFields: true);
+                        entityId: product.Id);
 
                 EntityFieldCollection variantFields =
                     await Entities.EntityFieldManager.GetFieldsAsync(
                         entityType: EntityType.Product,
                         accountId: product.AccountId,
-                        parentId: productId);
+                        groupEntityId: productId);
 
                 IEnumerable<List<EntityFieldValue>> variantPool =
                     GenerateVariants(variantFields, entityFieldDefinitionValues);

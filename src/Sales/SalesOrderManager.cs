@@ -355,7 +355,7 @@ public static class SalesOrderManager
                 // Stock is compared in base volume units, so the requested quantity is first
                 // multiplied by the item's measure volume. Example: a limit of 10 base units with
                 // a measure volume of 4 gives Floor(10/4) = 2 units.
-                var maxAllowedQuantity= await ProductStockManager.GetMaxAllowedQuantityInBaseVolumeAsync(item.ProductId, item.ProductVariantId, updateResponse.Order.OrderStockLocationId);
+                var maxAllowedQuantity= await ProductStockManager.GetMaxAllowedQuantityInBaseVolumeAsync(product.AccountId, item.ProductId, item.ProductVariantId, updateResponse.Order.OrderStockLocationId);
                 if(item.Quantity * item.MeasureVolumeInBaseUnit > maxAllowedQuantity)
                 {
                     // Quantity is rounded down to whole units of the item's measure. A result of 0

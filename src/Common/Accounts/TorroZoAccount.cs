@@ -8,6 +8,8 @@ public class TorroZoAccount : BaseEntity
     public long PrimaryAdminUserContactId { get; set; }
     public long DefaultSiteId { get; set; }
     public long DefaultCurrencyId { get; set; }
+    public PriceVatCalculationType ProductPriceVatCalculationType { get; set; }
+    public int CurrencyDecimals { get; set; } = 2;
 }
 
 public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Inventory;
+
+public class MeasureUnitCollection : BaseEntityCollection<MeasureUnit>;

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Products;
+
+public class ProductCollection : BaseEntityCollection<Product>;

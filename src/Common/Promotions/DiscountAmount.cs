@@ -1,0 +1,7 @@
+namespace TorroZo.Common.Promotions;
+
+public class DiscountAmount
+{
+    public decimal AmountExclTax { get; set; }
+    public decimal AmountTax { get; set; }
+}

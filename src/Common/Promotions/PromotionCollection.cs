@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Promotions;
+
+public class PromotionCollection : BaseEntityCollection<Promotion>;

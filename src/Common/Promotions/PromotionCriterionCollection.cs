@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Promotions;
+
+public class PromotionCriterionCollection : BaseEntityCollection<PromotionCriterion>;

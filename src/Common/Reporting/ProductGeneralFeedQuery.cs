@@ -1,0 +1,7 @@
+namespace TorroZo.Common.Reporting;
+
+public class ProductGeneralFeedQuery
+{
+    public long AccountId { get; set; }
+    public EntityStatus? Status { get; set; }
+}

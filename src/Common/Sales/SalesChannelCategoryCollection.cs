@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Sales;
+
+public class SalesChannelCategoryCollection : BaseEntityCollection<SalesChannelCategory>;
