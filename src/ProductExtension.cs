@@ -43,7 +43,7 @@ public static class ProductExtension
         // A previous price of zero or less is replaced by the current price, so the earlier price
         // is never shown as free. This changes the product passed in.
         if (usePreviousPrice
-            && product.PreviousUnitPrice is { UnitPrice: <= 0 })
+            && product.PreviousUnitPrice is null or { UnitPrice: <= 0 })
         {
             product.AssignCurrentPriceAsPreviousPrice();
         }

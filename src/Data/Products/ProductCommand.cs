@@ -63,10 +63,12 @@ public static class ProductCommand
         var variantMatches = query.UniqueProductOrVariantSearch && query.NameKeywords.IsNotNullOrEmpty()
             ? (await EntityStore.ListAsync<ProductVariant>(v => $"{v.Sku} {v.Barcode}".MatchesKeywords(query.NameKeywords))).Select(v => v.ProductId).ToHashSet()
             : [];
-        return (await EntityStore.ListAsync<Product>(p => (query.AccountId <= 0 || p.AccountId == query.AccountId) &&
+        var page = (await EntityStore.ListAsync<Product>(p => (query.AccountId <= 0 || p.AccountId == query.AccountId) &&
                 (query.Status == null ? p.Status != EntityStatus.Deleted : p.Status == query.Status) &&
                 ($"{p.Name} {p.Sku} {p.Barcode}".MatchesKeywords(query.NameKeywords) || variantMatches.Contains(p.Id))))
             .OrderBy(p => p.SortOrder).ThenBy(p => p.Id).Page<Product, ProductCollection>(query.PageIndex, query.PageSize);
+        for (var i = 0; i < page.Count; i++) page[i] = await GetProductAsync(page[i].Id);
+        return page;
     }
 
     public static Task<bool> UpdateProductStatusAsync(long productId, EntityStatus status) => UpdateProductStatusAsync([productId], status);
