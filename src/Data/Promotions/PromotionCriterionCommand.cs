@@ -17,7 +17,7 @@ public static class PromotionCriterionCommand
             (c.MinimumOrderValue <= 0 || f.OrderValue >= c.MinimumOrderValue) && (c.MaximumOrderValue <= 0 || f.OrderValue <= c.MaximumOrderValue))
         .ToCollection<PromotionCriterion, PromotionCriterionCollection>();
 
-    /// <summary>Each criterion carries its promotion's type, discount, status, dates, code requirement, site and channel.</summary>
+    /// <summary>Each criterion carries its promotion's type, discount, status, dates, code requirement, site and channel, where the promotion sets them.</summary>
     private static async Task<List<PromotionCriterion>> WithPromotionsAsync(List<PromotionCriterion> criteria)
     {
         foreach (var group in criteria.GroupBy(c => c.PromotionId))
@@ -26,14 +26,13 @@ public static class PromotionCriterionCommand
             if (promotion == null) continue;
             foreach (var c in group)
             {
-                c.PromotionType = promotion.PromotionType;
-                c.DiscountType = promotion.DiscountType;
-                c.Discount = promotion.Discount;
-                c.RequirePromotionCode = promotion.RequirePromotionCode;
-                c.PromotionStartOnUtc = promotion.PromotionStartOnUtc;
-                c.PromotionEndOnUtc = promotion.PromotionEndOnUtc;
-                c.AssociatedSiteId = promotion.AssociatedSiteId;
-                c.AssociatedSalesChannelId = promotion.AssociatedSalesChannelId;
+                if (promotion.PromotionType != PromotionType.NotDefined) c.PromotionType = promotion.PromotionType;
+                if (promotion.Discount != 0) (c.DiscountType, c.Discount) = (promotion.DiscountType, promotion.Discount);
+                c.RequirePromotionCode |= promotion.RequirePromotionCode;
+                if (promotion.PromotionStartOnUtc != default) c.PromotionStartOnUtc = promotion.PromotionStartOnUtc;
+                if (promotion.PromotionEndOnUtc != default) c.PromotionEndOnUtc = promotion.PromotionEndOnUtc;
+                if (promotion.AssociatedSiteId > 0) c.AssociatedSiteId = promotion.AssociatedSiteId;
+                if (promotion.AssociatedSalesChannelId > 0) c.AssociatedSalesChannelId = promotion.AssociatedSalesChannelId;
                 if (promotion.Status != EntityStatus.Active) c.Status = promotion.Status;
             }
         }
