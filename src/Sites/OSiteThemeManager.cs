@@ -77,7 +77,7 @@ public static class OSiteThemeManager
             forEntityId: themeTemplateId, customEntityType: CustomEntityType.Default, skipSystemFields: false,
             parentEntityFieldId: themeId, skipCache: false);
         var fields = await EntityFieldManager.GetFieldsAsync(entityType: EntityType.SiteThemeTemplate,
-            forEntityId: themeTemplateId, skipCache: false, parentEntityFieldId: themeId);
+            groupEntityId: themeTemplateId, skipCache: false, entityIdReferenceId: themeId);
 
         values?.GenerateMissingEntityFieldValues(fields);
 
