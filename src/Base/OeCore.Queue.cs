@@ -2,22 +2,11 @@ using TorroZo.Common.Workflows;
 
 namespace TorroZo;
 
-/// <summary>The job queues: RabbitMQ settings, the client, and QueueJob.</summary>
+/// <summary>Queueing a job by its queue type (the client and its settings are in OeCore.Workflows.cs).</summary>
 public partial class OeCore
 {
-    private RabbitMq _rabbitMq;
-
-    public string RabbitMqHostName { get; set; } = "localhost";
-    public int RabbitMqPort { get; set; } = 5672;
-    public string RabbitMqUserName { get; set; } = "guest";
-    public string RabbitMqPassword { get; set; } = "guest";
-    public string RabbitMqVirtualHost { get; set; } = "/";
-
-    public RabbitMq RabbitMq
-    {
-        get => _rabbitMq ??= new RabbitMq(RabbitMqHostName, RabbitMqPort, RabbitMqUserName, RabbitMqPassword, RabbitMqVirtualHost);
-        set => _rabbitMq = value;
-    }
+    /// <summary>The exchange the queue-type jobs go through; each queue type is bound to it under its own name.</summary>
+    public const string JobQueueExchangeName = "TorroZo.JobQueue";
 
     /// <summary>Publishes the payload to the queue of the type, as a job about the payload's own class.</summary>
     public bool QueueJob(JobQueueType queueType, object payload) => Publish(queueType, payload?.GetType().FullName, payload);
@@ -30,7 +19,7 @@ public partial class OeCore
         try
         {
             var job = new QueuedJob { QueueType = queueType, DataFullClassName = dataFullClassName, Data = payload, QueuedOnUtc = DateTime.UtcNow };
-            RabbitMq.PublishAsync(queueType.ToString(), job.JsonSerialize()).GetAwaiter().GetResult();
+            RabbitMq.PublishAsync(job, JobQueueExchangeName, queueType.ToString()).GetAwaiter().GetResult();
             return true;
         }
         catch (Exception e)

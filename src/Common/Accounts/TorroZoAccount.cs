@@ -10,6 +10,7 @@ public class TorroZoAccount : BaseEntity
     public long DefaultCurrencyId { get; set; }
     public PriceVatCalculationType ProductPriceVatCalculationType { get; set; }
     public int CurrencyDecimals { get; set; } = 2;
+    public long DefaultSalesChannelId { get; set; }
 }
 
 public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>

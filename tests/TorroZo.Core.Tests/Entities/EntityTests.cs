@@ -98,14 +98,14 @@ public class EntityTests
         var id = await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account,
             [new("FirstName", "\"Ann\""), new("PrimaryEmail", "\"ann@example.com\""), new("Unknown", "1"), new("LastName", "")],
             [new("AssociatedCustomerId", 12)]);
-        var contact = await Users.ContactManager.GetContactAsync(id);
+        var contact = await TorroZo.Core.Users.ContactManager.GetContactAsync(id);
         Assert.Equal(("Ann", "ann@example.com", 12L, EntityStatus.InActive, account), (contact.FirstName, contact.PrimaryEmail, contact.AssociatedCustomerId, contact.Status, contact.OwnerAccountId));
         var builder = new ContactSystemEntityBuilder();
         contact.LastName = "Lee";
         Assert.Equal("Lee", ((Contact)await builder.UpdateSystemEntityAsync(contact)).LastName);
         Assert.True(await builder.DeleteSystemEntityAsync(id));
-        Assert.Equal(EntityStatus.Deleted, (await Users.ContactManager.GetContactAsync(id)).Status);
-        Assert.Single(await Users.ContactManager.GetContactsAsync(0, 10, account, searchKeywords: "lee"));
+        Assert.Equal(EntityStatus.Deleted, (await TorroZo.Core.Users.ContactManager.GetContactAsync(id)).Status);
+        Assert.Single(await TorroZo.Core.Users.ContactManager.GetContactsAsync(0, 10, account, searchKeywords: "lee"));
 
         Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account, [new("LastName", "\"NoFirst\"")], []));
         Assert.Equal(-1, await SystemEntityManager.CreateEntityRecordAsync(typeof(EntityCategory), account, [], []));

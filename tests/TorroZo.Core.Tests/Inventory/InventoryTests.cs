@@ -86,7 +86,7 @@ public class InventoryTests
         Assert.Null(await ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, units[0].Id, stock.Id), product.AccountId + 1));
         Assert.Null(await ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, units[0].Id, stock.Id), 0, 8));
 
-        var factory = new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName };
+        var factory = new ConnectionFactory { Uri = new Uri(OeCore.Instance.RabbitMqUri) };
         await using var connection = await factory.CreateConnectionAsync();
         await using var channel = await connection.CreateChannelAsync();
         var found = false;
