@@ -1,5 +1,6 @@
 using TorroZo.Common.Entities;
 using TorroZo.Common.Marketing;
+using TorroZo.Common.Storage;
 using TorroZo.Common.Users;
 using TorroZo.Core.Entities;
 using TorroZo.Core.Entities.SystemEntityBuilders;
@@ -92,12 +93,21 @@ public class EntityTests
     }
 
     [Fact]
-    public async Task ContactIsCreatedFromCsvValuesThenUpdatedAndSoftDeleted()
+    public async Task ContactIsCreatedFromACsvRowThenUpdatedAndSoftDeleted()
     {
         var account = TestHost.NewId();
-        var id = await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account,
-            [new("FirstName", "\"Ann\""), new("PrimaryEmail", "\"ann@example.com\""), new("Unknown", "1"), new("LastName", "")],
-            [new("AssociatedCustomerId", 12)]);
+        var config = new ImportExportConfig
+        {
+            CsvHeaderMappers = [new("FirstName", "First"), new("PrimaryEmail", "Mail"), new("Unknown", "Mail"), new("LastName", "Last")],
+            EntityAssociations = [new("AssociatedCustomerId", "Customer")]
+        };
+        using var csv = new CsvHelper.CsvReader(new StringReader("First,Last,Mail,Customer\n\"\"\"Ann\"\"\",,\"\"\"ann@example.com\"\"\",12\n"),
+            System.Globalization.CultureInfo.InvariantCulture);
+        csv.Read();
+        csv.ReadHeader();
+        csv.Read();
+        var id = await SystemEntityManager.CreateEntityRecordAsync(typeof(Contact), account, config.GenerateCsvRowFieldValues(csv),
+            config.GenerateCsvRowFieldAssociationValues(csv));
         var contact = await TorroZo.Core.Users.ContactManager.GetContactAsync(id);
         Assert.Equal(("Ann", "ann@example.com", 12L, EntityStatus.InActive, account), (contact.FirstName, contact.PrimaryEmail, contact.AssociatedCustomerId, contact.Status, contact.OwnerAccountId));
         var builder = new ContactSystemEntityBuilder();
