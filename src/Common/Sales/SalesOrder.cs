@@ -5,6 +5,10 @@ public class SalesOrder : BaseEntity
     public long AccountId { get; set; }
     public long CustomerId { get; set; }
     public long CustomerContactId { get; set; }
+    public long ShippingMethodId { get; set; }
+    public decimal OrderTotalExclTax { get; set; }
+    public decimal OrderTotalTax { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
     public string CustomerEmail { get; set; }
     public string CustomerPhoneNumber { get; set; }
     public string CustomerContactMobileNumber { get; set; }

@@ -12,4 +12,5 @@ public class SalesOrderItem : BaseEntity
     public decimal UnitPriceExclTax { get; set; }
     public decimal UnitPriceTax { get; set; }
     public decimal Discount { get; set; }
+    public decimal MeasureVolumeInBaseUnit { get; set; } = 1;
 }
