@@ -4,13 +4,23 @@ namespace TorroZo;
 
 public partial class OeCore
 {
+    #region The same as the publish side (src/Base/OeCore.Queue.cs), until that is merged; then drop this region.
+
     private RabbitMq _rabbitMq;
 
-    /// <summary>AMQP uri of the RabbitMQ broker, e.g. amqp://guest:guest@127.0.0.1:5672/.</summary>
-    public string RabbitMqUri { get; set; }
+    public string RabbitMqHostName { get; set; } = "localhost";
+    public int RabbitMqPort { get; set; } = 5672;
+    public string RabbitMqUserName { get; set; } = "guest";
+    public string RabbitMqPassword { get; set; } = "guest";
+    public string RabbitMqVirtualHost { get; set; } = "/";
 
-    /// <summary>The broker connection, opened at first use.</summary>
-    [Newtonsoft.Json.JsonIgnore] public RabbitMq RabbitMq => _rabbitMq ??= new RabbitMq(RabbitMqUri);
+    public RabbitMq RabbitMq
+    {
+        get => _rabbitMq ??= new RabbitMq(RabbitMqHostName, RabbitMqPort, RabbitMqUserName, RabbitMqPassword, RabbitMqVirtualHost);
+        set => _rabbitMq = value;
+    }
+
+    #endregion
 
     /// <summary>The queue of an event type: its name, with "_Retry" or "_Scheduled" for those queues.</summary>
     public string GetMessageQueueName<T>(bool retry = false, bool scheduled = false) =>
@@ -18,7 +28,7 @@ public partial class OeCore
 
     public string GetMessageQueueExchangeName<T>() => $"TorroZo.{typeof(T).Name}";
 
-    /// <summary>Publishes the event to its queue; one due later waits until then and arrives on its "_Scheduled" queue.</summary>
+    /// <summary>Puts the event on its queue; one due later waits until then and arrives on its "_Scheduled" queue.</summary>
     public void QueueJob<T>(T message)
     {
         var due = message switch
@@ -28,7 +38,7 @@ public partial class OeCore
             _ => default
         };
         var delay = due.IsValidSqlDateTime() ? due - DateTime.UtcNow : TimeSpan.Zero;
-        RabbitMq.PublishAsync(message, GetMessageQueueExchangeName<T>(), GetMessageQueueName<T>(), "direct", delay,
-            GetMessageQueueName<T>(scheduled: true)).GetAwaiter().GetResult();
+        RabbitMq.PublishAsync(GetMessageQueueName<T>(scheduled: delay > TimeSpan.Zero), message.JsonSerialize(), delay)
+            .GetAwaiter().GetResult();
     }
 }

@@ -126,7 +126,7 @@ public class JobManager
                     {
                         //Messages can be sent to multiple queues Email and; If includes sms for same job
                         var associatedMessages = await TorroZo.Core.Messaging.MessageManager.GetMessagesAsync(
-                            parentMessageId: job.Id);
+                            0, 0, associatedJobId: job.Id);
                         // When stored messages exist, only the ones not yet sent go out again. A
                         // template is looked up only when the job has no messages.
                         if (associatedMessages != null && associatedMessages.Count() > 0)
@@ -145,9 +145,9 @@ public class JobManager
                                         , job.Id
                                         , job.AttemptedByWorkflowTaskId
                                         , job.AttemptedByUserId
-                                        , messageTemplateId: associatedMessage.AssociatedMessageTemplateId
-                                        , associatedMessageId: associatedMessage
-                                        , isNewMessage: !(associatedMessage?.Id > 0)
+                                        , associatedTemplateId: associatedMessage.AssociatedMessageTemplateId
+                                        , message: associatedMessage
+                                        , saveMessage: !(associatedMessage?.Id > 0)
                                     );
                                 }
                             }
@@ -174,9 +174,9 @@ public class JobManager
                                     , job.Id
                                     , job.AttemptedByWorkflowTaskId
                                     , job.AttemptedByUserId
-                                    , messageTemplateId: messageTemplate.Id
-                                    , messageTemplate: messageTemplate
-                                    , isNewMessage: true
+                                    , associatedTemplateId: messageTemplate.Id
+                                    , associatedTemplate: messageTemplate
+                                    , saveMessage: true
                                 );
                             }
                         }
@@ -187,6 +187,7 @@ public class JobManager
                     // unlocked.
                     throw new NotSupportedException("Job Type [" + job.JobType.ToString() + "] Not Supported.");
             }
+            job.JobStatus = JobStatus.Completed;
         }
         catch (Exception e)
         {
@@ -195,7 +196,7 @@ public class JobManager
         }
 
         // Runs after success or failure alike, so a job never stays locked after an error.
-        // JobStatus is left as InProgress.
+        // A job that failed is left InProgress.
         job.IsLocked = false;
         job = await JobManager.UpdateJobAsync(job);
 

@@ -148,7 +148,7 @@ public static class WorkflowManager
                                                                              customEntityId);
                                     if (uncompletedProcessJobs?.Count > 0)
                                     {
-                                        return;
+                                        continue;
                                     }
                                 }
 

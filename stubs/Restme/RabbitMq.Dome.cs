@@ -1,5 +1,5 @@
 // Replacement of the maker's Restme RabbitMq client (not served by any registry), over the real
-// RabbitMQ.Client: the consumer side (Dome), with the connection and a plain publish that it needs.
+// RabbitMQ.Client: the consumer side (Dome) and a delayed publish.
 using System.Text;
 using Newtonsoft.Json;
 using RabbitMQ.Client;
@@ -9,59 +9,56 @@ namespace TorroZo.Restme;
 
 public partial class RabbitMq
 {
-    private readonly IConnection _connection;
+    #region The same as the publish side (stubs/Restme/RabbitMq.cs), until that is merged; then drop this region.
 
-    /// <summary>Connects to the broker at the AMQP uri; Initialized tells whether that worked.</summary>
-    public RabbitMq(string uri)
+    private readonly ConnectionFactory _factory;
+    private IConnection _connection;
+
+    public RabbitMq(string hostName, int port, string userName, string password, string virtualHost = "/") =>
+        _factory = new ConnectionFactory { HostName = hostName, Port = port, UserName = userName, Password = password, VirtualHost = virtualHost ?? "/" };
+
+    /// <summary>True when the server answers: the connection is open or could be opened now.</summary>
+    public bool Initialized
     {
-        if (string.IsNullOrEmpty(uri)) return;
-        try
+        get
         {
-            _connection = new ConnectionFactory { Uri = new Uri(uri) }.CreateConnectionAsync().GetAwaiter().GetResult();
-            Initialized = true;
-        }
-        catch (Exception)
-        {
-            Initialized = false;
+            try { return ConnectionAsync().GetAwaiter().GetResult().IsOpen; }
+            catch (Exception) { return false; }
         }
     }
 
-    public bool Initialized { get; private set; }
+    protected async Task<IConnection> ConnectionAsync()
+    {
+        if (_connection is { IsOpen: true }) return _connection;
+        return _connection = await _factory.CreateConnectionAsync();
+    }
+
+    #endregion
 
     /// <summary>
-    /// Publishes the message as JSON on the exchange under the routing key (to the durable queue of that name). With a delay it waits in
-    /// the queue "routingKey_Delayed" for that time, then goes to the exchange under delayedRoutingKey.
+    /// Publishes the text as a persistent message to the durable queue of the name; with a delay it
+    /// first waits that long in the queue "queueName_Delayed" (queues are declared when missing).
     /// </summary>
-    public async Task PublishAsync(object message, string exchangeName, string routingKey, string exchangeType = "direct",
-        TimeSpan delay = default, string delayedRoutingKey = null)
+    public async Task PublishAsync(string queueName, string message, TimeSpan delay)
     {
-        await using var channel = await _connection.CreateChannelAsync();
-        await channel.ExchangeDeclareAsync(exchangeName, exchangeType, true, false);
-        // the queue that gets the message is declared here too, so that it waits there for its consumer
-        var target = delay > TimeSpan.Zero ? delayedRoutingKey ?? routingKey : routingKey;
-        await channel.QueueDeclareAsync(target, true, false, false);
-        await channel.QueueBindAsync(target, exchangeName, target);
+        await using var channel = await (await ConnectionAsync()).CreateChannelAsync();
+        await channel.QueueDeclareAsync(queueName, true, false, false);
         var properties = new BasicProperties { Persistent = true, ContentType = "application/json" };
         if (delay > TimeSpan.Zero)
         {
-            var holdingQueue = routingKey + "_Delayed";
-            await channel.QueueDeclareAsync(holdingQueue, true, false, false, new Dictionary<string, object>
-            {
-                ["x-dead-letter-exchange"] = exchangeName, ["x-dead-letter-routing-key"] = target
-            });
+            await channel.QueueDeclareAsync(queueName + "_Delayed", true, false, false,
+                new Dictionary<string, object> { ["x-dead-letter-exchange"] = "", ["x-dead-letter-routing-key"] = queueName });
             properties.Expiration = ((long)delay.TotalMilliseconds).ToString();
-            exchangeName = "";
-            routingKey = holdingQueue;
         }
 
-        await channel.BasicPublishAsync(exchangeName, routingKey, false, properties,
-            Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)));
+        await channel.BasicPublishAsync("", delay > TimeSpan.Zero ? queueName + "_Delayed" : queueName, false, properties,
+            Encoding.UTF8.GetBytes(message));
     }
 
     /// <summary>
-    /// Consumes the queue (bound to the exchange under the routing key, or its own name) until stop
-    /// answers true: each message is read as T and handed to onMessage; true acks it, false or an
-    /// unreadable body nacks it (requeued once, then dropped).
+    /// Consumes the queue (also bound to the exchange under the routing key, or its own name) until
+    /// stop answers true: each message is read as T and handed to onMessage; true acks it, false or
+    /// an unreadable body nacks it (requeued once, then dropped).
     /// </summary>
     public void Dome<T>(Func<T, Task<bool>> onMessage, Func<Task<bool>> stop, string exchangeName, string queueName,
         string routingKey, ushort prefetchCount, bool durable, bool exclusive, bool autoDelete, string exchangeType) =>
@@ -71,7 +68,7 @@ public partial class RabbitMq
     private async Task DomeAsync<T>(Func<T, Task<bool>> onMessage, Func<Task<bool>> stop, string exchangeName, string queueName,
         string routingKey, ushort prefetchCount, bool durable, bool exclusive, bool autoDelete, string exchangeType)
     {
-        await using var channel = await _connection.CreateChannelAsync();
+        await using var channel = await (await ConnectionAsync()).CreateChannelAsync();
         await channel.ExchangeDeclareAsync(exchangeName, exchangeType, durable, false);
         await channel.QueueDeclareAsync(queueName, durable, exclusive, autoDelete);
         await channel.QueueBindAsync(queueName, exchangeName, routingKey ?? queueName);

@@ -41,7 +41,7 @@ public class QueueWorkerTests
     [Fact]
     public async Task WorkersConsumeDueEventsLaterScheduledOnesAndDropHardFailures()
     {
-        Assert.Throws<TorroZoException>(() => new JobProcessor(new OeCore()));
+        Assert.Throws<TorroZoException>(() => new JobProcessor(new OeCore { RabbitMqPort = 1 }));
         var id = TestHost.NewId().ToString();
         var queuedOn = DateTime.UtcNow;
         OeCore.Instance.QueueJob(new TestEvent { EventId = id + "now" });
