@@ -1,14 +1,8 @@
-using Newtonsoft.Json;
-
 namespace TorroZo.Extensions;
 
 public static partial class StringExtensions
 {
     public static string GetStringValueOrEmpty(this object value, bool trim = false) => StringUtils.GetStringValueOrEmpty(value, trim);
-
-    /// <summary>The first maxLength characters, with the suffix added when the text was cut; null stays null.</summary>
-    public static string SubString(this string value, int maxLength, string suffix = null) =>
-        value == null || value.Length <= maxLength ? value : value[..maxLength] + suffix;
 }
 
 public static partial class StringUtils
@@ -58,21 +52,6 @@ public static partial class ThreadUtils
 public static partial class TaskExtensions
 {
     public static T WaitAndGetResult<T>(this Task<T> task) => task.GetAwaiter().GetResult();
-}
-
-public static partial class JsonExtensions
-{
-    private static JsonSerializerSettings Settings(bool? ignoreNullValues) => new()
-    {
-        NullValueHandling = ignoreNullValues == true ? NullValueHandling.Ignore : NullValueHandling.Include,
-        ReferenceLoopHandling = ReferenceLoopHandling.Ignore
-    };
-
-    public static string JsonSerialize(this object value, bool? ignoreNullValues = null) =>
-        JsonConvert.SerializeObject(value, Settings(ignoreNullValues));
-
-    public static T JsonDeserialize<T>(this string json, bool? ignoreNullValues = null) =>
-        string.IsNullOrWhiteSpace(json) ? default : JsonConvert.DeserializeObject<T>(json, Settings(ignoreNullValues));
 }
 
 public static class TorroZoMessageVariableExtensions

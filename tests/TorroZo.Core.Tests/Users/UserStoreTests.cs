@@ -2,7 +2,7 @@ using System.Collections.Immutable;
 using TorroZo.Common.Users;
 using TorroZo.Core.Users;
 
-namespace TorroZo.Core.Tests.Users;
+namespace TorroZo.Core.Tests.UserTests;
 
 public class UserStoreTests
 {

@@ -2,7 +2,7 @@ using TorroZo.Common.Workflows;
 using TorroZo.Core.Workflows;
 using TorroZo.Data;
 
-namespace TorroZo.Core.Tests.Workflows;
+namespace TorroZo.Core.Tests.WorkflowTests;
 
 public class WorkflowDefinitionTests
 {

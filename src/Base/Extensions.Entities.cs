@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+
+namespace TorroZo.Extensions;
+
+public static partial class JsonExtensions
+{
+    public static object JsonDeserialize(this string json, Type type) =>
+        json.IsNullOrEmpty() ? null : JsonConvert.DeserializeObject(json, type);
+}
+
+public static class ObjectExtensions
+{
+    public static void SetPropertyValue(this object target, string propertyName, object value) =>
+        target.GetType().GetProperty(propertyName)?.SetValue(target, value);
+
+    /// <summary>The value as a whole number; 0 when it is none.</summary>
+    public static long GetLongIntegerValueFromObject(this object value) =>
+        value is long l ? l : long.TryParse(value?.ToString(), out var result) ? result : 0;
+}
