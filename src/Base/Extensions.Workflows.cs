@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 namespace TorroZo.Extensions;
 
 public static partial class StringExtensions

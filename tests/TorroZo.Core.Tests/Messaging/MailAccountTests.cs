@@ -6,7 +6,7 @@ using TorroZo.Restme.WildDuck.Models.Mailbox.TransferObjects;
 using TorroZo.Restme.WildDuck.Models.Message;
 using TorroZo.Restme.WildDuck.Models.Message.TransferObjects;
 
-namespace TorroZo.Core.Tests.Messaging;
+namespace TorroZo.Core.Tests.MessagingTests;
 
 public class MailAccountTests
 {

@@ -5,7 +5,7 @@ using TorroZo.Core.Messaging;
 using TorroZo.Core.Messaging.TemplateHelpers;
 using TorroZo.Core.Workflows;
 
-namespace TorroZo.Core.Tests.Messaging;
+namespace TorroZo.Core.Tests.MessagingTests;
 
 public class MessageTemplateTests
 {

@@ -2,7 +2,7 @@ using System.Collections.Concurrent;
 using TorroZo.Common.Workflows;
 using TorroZo.Core.Workflows;
 
-namespace TorroZo.Core.Tests.Workflows;
+namespace TorroZo.Core.Tests.WorkflowTests;
 
 public class QueueWorkerTests
 {
@@ -41,13 +41,16 @@ public class QueueWorkerTests
     [Fact]
     public async Task WorkersConsumeDueEventsLaterScheduledOnesAndDropHardFailures()
     {
-        Assert.Throws<TorroZoException>(() => new JobProcessor(new OeCore()));
+        Assert.Throws<TorroZoException>(() => new JobProcessor(new OeCore { RabbitMqPort = 1 }));
         var id = TestHost.NewId().ToString();
         var queuedOn = DateTime.UtcNow;
         OeCore.Instance.QueueJob(new TestEvent { EventId = id + "now" });
         OeCore.Instance.QueueJob(new TestEvent { EventId = id + "later", ScheduledNextRunOnUtc = DateTime.UtcNow.AddSeconds(3) });
         OeCore.Instance.QueueJob(new TestEvent { EventId = id + "failed", FailedAttemptsSinceLastSuccessfulRun = 2 });
         OeCore.Instance.QueueJob(new TestJobEvent { EntityId = id, FailedAttemptsThreshold = 1 });
+        // each host and listener holds a pool thread for good, as a worker host does
+        ThreadPool.GetMinThreads(out var workers, out var io);
+        ThreadPool.SetMinThreads(Math.Max(workers, 32), io);
         _ = Task.Run(() => new JobProcessor(OeCore.Instance).Register<Processor>().Process());
         _ = Task.Run(() => new WorkflowEventHandler(OeCore.Instance).Register<Handler>().Handle());
 
