@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+using TorroZo.Common.Sites;
 using TorroZo.Restme.GoogleUtils;
 
 namespace TorroZo;
@@ -19,6 +21,33 @@ public partial class OeCore
     public string WildDuckServerApiKey { get; set; }
     public string CloudflareAccountName { get; set; }
     public string CloudflareGlobalApiKey { get; set; }
+    /// <summary>The platform operator's own account.</summary>
+    public long TorroZoAccountId { get; set; }
+
+    public static void LogWarning(string message, Exception exception) => Log(Microsoft.Extensions.Logging.LogLevel.Warning, default, exception, message);
+
+    /// <summary>
+    /// The URL of a content: its type's folder, then the name as a slug ("/posts/my-first-post"), or the id when
+    /// standardized or nameless ("/products/42").
+    /// </summary>
+    public static string GetContentUrl(OSiteContentType contentType, string name, long id, bool standardized)
+    {
+        var slug = standardized ? null : Regex.Replace(name?.ToLowerInvariant() ?? "", "[^a-z0-9]+", "-").Trim('-');
+        var folder = contentType switch
+        {
+            OSiteContentType.Page => "",
+            OSiteContentType.Post => "/posts",
+            OSiteContentType.PostCategory => "/blog",
+            OSiteContentType.ProductCategory => "/categories",
+            OSiteContentType.Product => "/products",
+            OSiteContentType.NewsPage => "/news",
+            OSiteContentType.Forum => "/forums",
+            OSiteContentType.PromotionCoupon => "/promotions",
+            OSiteContentType.File => "/files",
+            _ => "/" + contentType.ToString().ToLowerInvariant()
+        };
+        return $"{folder}/{(slug.IsNullOrEmpty() ? id.ToString() : slug)}";
+    }
 }
 
 public partial class OeCore

@@ -44,7 +44,7 @@ public static class OSiteManager
         fqdn = fqdn.Replace(".beta.torrozo.site", string.Empty)
                    .Replace(".uat.torrozo.site", string.Empty)
                    .Replace(".dev.torrozo.site", string.Empty)
-                   .Replace("torrozo.site", string.Empty);
+                   .Replace(".torrozo.site", string.Empty);
         return OSiteCommand.GetOSiteByFqdnAsync(fqdn);
     }
 

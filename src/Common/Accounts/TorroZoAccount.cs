@@ -9,6 +9,8 @@ public class TorroZoAccount : BaseEntity
     public long DefaultSiteId { get; set; }
     public long DefaultCurrencyId { get; set; }
     public long DefaultSalesChannelId { get; set; }
+    public long DefaultCountryId { get; set; }
+    public long DefaultLanguageId { get; set; }
 }
 
 public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>

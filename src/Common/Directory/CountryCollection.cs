@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Directory;
+
+public class CountryCollection : BaseEntityCollection<Country>;

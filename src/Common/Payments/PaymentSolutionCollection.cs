@@ -1,0 +1,5 @@
+namespace TorroZo.Common.Payments;
+
+public class PaymentSolutionCollection : BaseEntityCollection<PaymentSolution>
+{
+}

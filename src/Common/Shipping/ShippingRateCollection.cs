@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Shipping;
+
+public class ShippingRateCollection : BaseEntityCollection<ShippingRate>;

@@ -1,0 +1,32 @@
+using TorroZo.Common.Directory;
+
+namespace TorroZo.Data.Languages;
+
+public static class LanguageCommand
+{
+    private const string Account = "Account", Site = "Site";
+
+    public static async Task<LanguageCollection> GetAllLanguagesInSystemAsync() =>
+        (await EntityStore.ListAsync<Language>()).OrderBy(l => l.Name).ToCollection<Language, LanguageCollection>();
+
+    private static async Task<LanguageCollection> EnabledAsync(string scope, long scopeId)
+    {
+        var ids = (await EntityStore.ListAsync<LanguageAssociation>(a => a.ScopeType == scope && a.ScopeId == scopeId))
+            .Select(a => a.LanguageId).ToHashSet();
+        return (await GetAllLanguagesInSystemAsync()).Where(l => ids.Contains(l.Id)).ToCollection<Language, LanguageCollection>();
+    }
+
+    private static async Task<LanguageCollection> AssociateAsync(string scope, long scopeId, long[] languageIds)
+    {
+        await EntityStore.DeleteManyAsync<LanguageAssociation>(
+            (await EntityStore.ListAsync<LanguageAssociation>(a => a.ScopeType == scope && a.ScopeId == scopeId)).Select(a => a.Id));
+        foreach (var id in (languageIds ?? []).Distinct())
+            await EntityStore.InsertAsync(new LanguageAssociation { ScopeType = scope, ScopeId = scopeId, LanguageId = id });
+        return await EnabledAsync(scope, scopeId);
+    }
+
+    public static Task<LanguageCollection> GetEnabledLanguagesBySiteAsync(long siteId) => EnabledAsync(Site, siteId);
+    public static Task<LanguageCollection> GetEnabledLanguagesByAccountAsync(long accountId) => EnabledAsync(Account, accountId);
+    public static Task<LanguageCollection> AssociateLanguageToSiteAsync(long siteId, long[] languageIds) => AssociateAsync(Site, siteId, languageIds);
+    public static Task<LanguageCollection> AssociateLanguageToAccountAsync(long accountId, long[] languageIds) => AssociateAsync(Account, accountId, languageIds);
+}
