@@ -73,11 +73,11 @@ public static class OSiteThemeManager
     /// </summary>
     public static async Task<EntityFieldValueCollection> GetThemeSettingsAsync(long themeTemplateId, long themeId)
     {
-        var values = await EntityFieldValueManager.GetValuesAsync(entityType: EntityType.SiteThemeTemplate,
-            forEntityId: themeTemplateId, customEntityType: CustomEntityType.Default, skipSystemFields: false,
-            parentEntityFieldId: themeId, skipCache: false);
-        var fields = await EntityFieldManager.GetFieldsAsync(entityType: EntityType.SiteThemeTemplate,
-            forEntityId: themeTemplateId, skipCache: false, parentEntityFieldId: themeId);
+        var values = await EntityFieldValueManager.GetValuesAsync(0, 0, entityType: EntityType.SiteThemeTemplate,
+            entityId: themeTemplateId, customEntityType: CustomEntityType.Default,
+            customEntityId: themeId, skipCache: false);
+        var fields = await EntityFieldManager.GetFieldsAsync(accountId: 0, entityType: EntityType.SiteThemeTemplate,
+            groupEntityId: themeTemplateId, skipCache: false);
 
         values?.GenerateMissingEntityFieldValues(fields);
 

@@ -515,7 +515,7 @@ public class OccUiManager
     /// </summary>
     private static async Task<List<OccUiNavigationItem>> GetSiteOccUiNavigationItemsAsync(long accountId)
     {
-        var sites = await OSiteManager.GetSitesAsync(accountId: accountId);
+        var sites = await OSiteManager.GetSitesAsync(0, 0, accountId: accountId);
         var webNav = new List<OccUiNavigationItem>();
         if(sites?.Count > 0)
         {

@@ -2,6 +2,7 @@ using TorroZo.Common.Directory;
 using TorroZo.Common.Entities;
 using TorroZo.Common.Sites;
 using TorroZo.Core.Sites;
+using TorroZo.Core.Ui;
 using TorroZo.Data;
 
 namespace TorroZo.Core.Tests.Sites;
@@ -53,5 +54,20 @@ public class SiteTests
         var cache = await OSiteManager.GetSiteCacheAsync(site.Id);
         Assert.Equal(("Cacheland", "title"), (Assert.Single(cache.Countries).Name, Assert.Single(cache.SiteSettings).EntityFieldAlias));
         Assert.Null(await OSiteManager.RebuildSiteCacheAsync(0));
+    }
+
+    [Fact]
+    public async Task TheControlPanelTreeListsTheAccountSitesAndTheOperationsOnlyForTheOperator()
+    {
+        var site = await SiteTests.NewSiteAsync();
+        var other = await OSiteManager.CreateSiteAsync(new OSite { AccountId = site.AccountId, Name = "Z shop", Status = EntityStatus.Active });
+        var nav = await OccUiManager.GetUserNavigationSettingAsync(TestHost.NewId(), site.AccountId);
+
+        var web = nav.Default.Single(i => i.Id == "web").Children;
+        Assert.Equal([$"sites-{other.Id}", $"sites-{site.Id}", "sites-divider"], web.Single(i => i.Id == "websites").Children.Select(i => i.Id));
+        Assert.Equal(["emails-settings"], web.Single(i => i.Id == "emails").Children.Select(i => i.Id));
+        Assert.DoesNotContain(nav.Default, i => i.Id == "occ");
+        Assert.Equal("occ", (await OccUiManager.GetUserNavigationSettingAsync(1, OeCore.Instance.TorroZoAccountId)).Default.Last().Id);
+        Assert.Equal(["dashboard"], (await OccUiManager.GetUserNavigationSettingAsync(1, 0)).Default.Select(i => i.Id));
     }
 }
