@@ -1,3 +1,5 @@
 namespace TorroZo.Common.Inventory { }
 namespace TorroZo.Data.Inventory { }
+namespace TorroZo.Common.Finance { }
+namespace TorroZo.Data.Finance { }
 namespace TorroZo.Common.Boilerplate { }

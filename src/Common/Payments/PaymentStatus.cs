@@ -2,7 +2,16 @@ namespace TorroZo.Common.Payments;
 
 public enum PaymentStatus
 {
+    None,
     Pending,
     Paid,
-    Failed
+    Authorised,
+    PartiallyCaptured,
+    Refunded,
+    PartiallyRefunded,
+    Failed,
+    Void,
+    Overdue,
+    Declined,
+    Confirmed
 }
