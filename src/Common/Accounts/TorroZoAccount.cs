@@ -11,6 +11,8 @@ public class TorroZoAccount : BaseEntity
     public PriceVatCalculationType ProductPriceVatCalculationType { get; set; }
     public int CurrencyDecimals { get; set; } = 2;
     public long DefaultSalesChannelId { get; set; }
+    public long DefaultCountryId { get; set; }
+    public long DefaultLanguageId { get; set; }
 }
 
 public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>
