@@ -56,10 +56,10 @@ public static class PromotionExtensions
         if (order is not null)
         {
             if ((criterion.MinimumOrderValue > decimal.Zero &&
-                 criterion.MinimumOrderValue <=
+                 criterion.MinimumOrderValue >
                  order.ItemsSubtotalExclTax + order.ItemsSubtotalTax) ||
                 (criterion.MaximumOrderValue > decimal.Zero &&
-                 criterion.MaximumOrderValue >=
+                 criterion.MaximumOrderValue <
                  order.ItemsSubtotalExclTax + order.ItemsSubtotalTax) ||
                 (criterion.AssociatedShippingMethodId > 0 &&
                  criterion.AssociatedShippingMethodId != order.ShippingMethodId &&
@@ -82,7 +82,7 @@ public static class PromotionExtensions
         if (forProductNotInOrder is not null || forItemToAddToOrder is not null ||
             forProductVariantNotInOrder is not null)
         {
-            if (sandboxItems.Count(item => (item.Id == forProductNotInOrder?.Id ||
+            if (sandboxItems.Count(item => (item.ProductId == forProductNotInOrder?.Id ||
                                             item.Id == forItemToAddToOrder?.Id) &&
                                            (item.ProductVariantId == forProductNotInOrder?.DefaultVariant?.Id ||
                                             item.ProductVariantId == forItemToAddToOrder?.ProductVariantId ||
@@ -122,10 +122,10 @@ public static class PromotionExtensions
                         (c.AssociatedProductVariantId == 0 ||
                          c.AssociatedProductVariantId == item.ProductVariantId) &&
                         ((c.MinimumItemQuantity > 0 &&
-                          c.MinimumItemQuantity > item.Quantity * item.MeasureVolumeInBaseUnit) ||
+                          c.MinimumItemQuantity <= item.Quantity * item.MeasureVolumeInBaseUnit) ||
                          c.MinimumItemQuantity <= 0) &&
                         ((c.MaximumItemQuantity > 0 &&
-                          c.MaximumItemQuantity < item.Quantity * item.MeasureVolumeInBaseUnit) ||
+                          c.MaximumItemQuantity >= item.Quantity * item.MeasureVolumeInBaseUnit) ||
                          c.MaximumItemQuantity <= 0) &&
                         (c.AssociatedShippingMethodId == 0 ||
                          c.AssociatedShippingMethodId == order.ShippingMethodId ||

@@ -95,4 +95,18 @@ public class PromotionTests
         Assert.Equal(10, await mix.GetDiscountedPriceAsync(new TorroZoAccount { Id = account }, 10, null, itemOrderQuantityToAdd: 2, forProductNotInOrder: product));
         Assert.Equal(8, await mix.GetDiscountedPriceAsync(new TorroZoAccount { Id = account }, 10, null, itemOrderQuantityToAdd: 4, forProductNotInOrder: product));
     }
+
+    [Fact]
+    public async Task OrderValueLimitsGateTheDiscount()
+    {
+        var mix = new PromotionCriterion { Id = 1, PromotionType = PromotionType.ProductsMix, DiscountType = DiscountType.FixedValue, Discount = 2,
+            AssociatedProductId = 5, MinimumOrderValue = 50, MaximumOrderValue = 500 };
+        var product = new Product { Id = 5, CurrentUnitPrice = new TierPrice() };
+        Task<decimal> PriceAsync(decimal subtotal) => mix.GetDiscountedPriceAsync(new TorroZoAccount(), 10, null,
+            new SalesOrder { ItemsSubtotalExclTax = subtotal }, forProductNotInOrder: product);
+        Assert.Equal(8, await PriceAsync(100));
+        Assert.Equal(10, await PriceAsync(20));
+        Assert.Equal(10, await PriceAsync(600));
+    }
+
 }
