@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using TorroZo.Common.Workflows;
 
 namespace TorroZo;
@@ -20,13 +21,49 @@ public partial class OeCore
         set => _rabbitMq = value;
     }
 
+    /// <summary>Publishes the payload to the queue of the type, as a job about the payload's own class.</summary>
+    public bool QueueJob(JobQueueType queueType, object payload)
+    {
+        try
+        {
+            var job = new QueuedJob { QueueType = queueType, DataFullClassName = payload?.GetType().FullName, Data = payload, QueuedOnUtc = DateTime.UtcNow };
+            RabbitMq.PublishAsync(queueType.ToString(), job.JsonSerialize(), TimeSpan.Zero).GetAwaiter().GetResult();
+            return true;
+        }
+        catch (Exception e)
+        {
+            LogError($"Queueing {queueType} job failed: {e.Message}", e);
+            return false;
+        }
+    }
+
     #endregion
+
+    public static void LogInformation(string message, Exception exception) => Log(LogLevel.Information, default, exception, message);
+    public static void LogWarning(string message, Exception exception) => Log(LogLevel.Warning, default, exception, message);
+
+    // Messaging: the SMTP relay, SendGrid and Twilio (sent only in production), and the addresses
+    // that get the messages outside production.
+    public string PlatformTransactionalEmailSmtpHost { get; set; }
+    public int PlatformTransactionalEmailSmtpHostPort { get; set; } = 25;
+    public string PlatformMarketingEmailSmtpUser { get; set; }
+    public string PlatformTransactionalEmailSmtpPassword { get; set; }
+    public string SendGridApiSecret { get; set; }
+    public string TwilioAccountSid { get; set; }
+    public string TwilioAuthToken { get; set; }
+    public string TwilioDefaultSmsNumber { get; set; }
+    public string TwilioDefaultCountryCode { get; set; }
+    public string EmailBccMonitorAddresses { get; set; }
+    public string SmsBccMonitorAddresses { get; set; }
+
+    /// <summary>Put before the names of the event queues (keeps the queues of several hosts on one broker apart).</summary>
+    public string MessageQueueNamePrefix { get; set; }
 
     /// <summary>The queue of an event type: its name, with "_Retry" or "_Scheduled" for those queues.</summary>
     public string GetMessageQueueName<T>(bool retry = false, bool scheduled = false) =>
-        typeof(T).Name + (retry ? "_Retry" : "") + (scheduled ? "_Scheduled" : "");
+        MessageQueueNamePrefix + typeof(T).Name + (retry ? "_Retry" : "") + (scheduled ? "_Scheduled" : "");
 
-    public string GetMessageQueueExchangeName<T>() => $"TorroZo.{typeof(T).Name}";
+    public string GetMessageQueueExchangeName<T>() => $"TorroZo.{MessageQueueNamePrefix}{typeof(T).Name}";
 
     /// <summary>Puts the event on its queue; one due later waits until then and arrives on its "_Scheduled" queue.</summary>
     public void QueueJob<T>(T message)
@@ -41,4 +78,13 @@ public partial class OeCore
         RabbitMq.PublishAsync(GetMessageQueueName<T>(scheduled: delay > TimeSpan.Zero), message.JsonSerialize(), delay)
             .GetAwaiter().GetResult();
     }
+}
+
+/// <summary>The message of a queued job (the same as the publish side's, until that is merged).</summary>
+public class QueuedJob
+{
+    public JobQueueType QueueType { get; set; }
+    public string DataFullClassName { get; set; }
+    public object Data { get; set; }
+    public DateTime QueuedOnUtc { get; set; }
 }

@@ -6,7 +6,7 @@ using TorroZo.Core.Accounts;
 using TorroZo.Core.Customers.MessageTemplates;
 using TorroZo.Core.Sales;
 using TorroZo.Data.Customers;
-using SlackWebhook;
+using static TorroZo.SlackWebhook;
 
 namespace TorroZo.Core.Customers;
 

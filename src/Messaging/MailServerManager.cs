@@ -57,8 +57,8 @@ public class MailServerManager
         {
             #region Create MIMEMESSAGE FROM BYTE MESSAGE
 
-            var message = await DataManager.FindById<TorroZoMessage>(courier.MessageId) ?? throw new TorroZoException(
-                $"unable to resolve the messageId [{courier.MessageId}] for [{courier.SearchIndexId}]");
+            var message = await DataManager.FindById<TorroZoMessage>(courier.TorroZoMessageId) ?? throw new TorroZoException(
+                $"unable to resolve the messageId [{courier.TorroZoMessageId}] for [{courier.SearchIndexId}]");
             if (!courier.OriginalEmailResentMessageId.IsNotNullOrEmpty())
                 courier.OriginalEmailResentMessageId = message.MessageUid;
 
@@ -138,7 +138,7 @@ public class MailServerManager
                             $"Breeze. Message {courier.SearchIndexId} {string.Join(',', mimeMessage.From?.Mailboxes)} => {string.Join(',', courier?.MxDeliveryRecord?.MatchedRecipients)} : {args?.Response} ");
                         if (message?.Id > 0 && courier.RequireMarkAsSentIfSuccessful)
                             await MessageManager.MarkMessageAsSentAsync(messageId: message.Id,
-                                dispatchResult: courier.DispatchResults.JsonSerialize());
+                                responseContent: courier.DispatchResults.JsonSerialize());
                         await PlatformIndex.IndexDeleteAsync(metric: courier,
                             indexName: "oemails_out");
                     };

@@ -16,6 +16,6 @@ public static class WebhookPayloadManager
     public static Task<WebhookPayloadCollection>
         GetPayloadsAsync(int pageIndex, int pageSize, long associatedJobId)
         => MessageManager.GetMessagesAsync<WebhookPayload, WebhookPayloadCollection>(
-            pageIndex, pageSize, TorroZoMessageType.WebhookPayload, 0, 0, null, associatedJobId);
+            pageIndex, pageSize, TorroZoMessageType.Webhook, 0, 0, null, associatedJobId);
 
 }

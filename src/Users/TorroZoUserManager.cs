@@ -36,7 +36,7 @@ public static class TorroZoUserManager
                         ownerAccountId: createdByTorroZoAccountId,
                         operatorUserId: createdByOperatorUserId,
                         siteId: createdByOSiteId,
-                        triggeringUserId: result.UserId)
+                        systemEntityRecordId: result.UserId)
                     .InjectParams(result.User, result.Contact, result.Customer)
                     .ProcessImmediateWorkflow();
             }
@@ -105,7 +105,7 @@ public static class TorroZoUserManager
                     ownerAccountId: ownerAccountId,
                     operatorUserId: createdByOperatorUserId,
                     siteId: createdBySiteId,
-                    triggeringUserId: result.UserId)
+                    systemEntityRecordId: result.UserId)
                 .InjectParams(result.User, result.Contact, result.Customer)
                 .ProcessImmediateWorkflow();
             // Send Slack webhook message
@@ -137,7 +137,7 @@ public static class TorroZoUserManager
                     WorkflowExecutionTriggerType.User_UserDeleted,
                     ownerAccountId: deleteFromTorroZoAccountId,
                     siteId: deleteFromOSiteId,
-                    triggeringUserId: result.UserId)
+                    systemEntityRecordId: result.UserId)
                 .InjectParams(result.User, result.Contact, result.Customer)
                 .ProcessImmediateWorkflow();
         }
@@ -198,7 +198,7 @@ public static class TorroZoUserManager
                     ownerAccountId: requestedByTorroZoAccountId,
                     operatorUserId: requestedByOperatorUserId,
                     siteId: requestedBySiteId,
-                    triggeringUserId: result.UserId)
+                    systemEntityRecordId: result.UserId)
                 .InjectParams(result.User, result.Contact, result.Customer)
                 .ProcessImmediateWorkflow();
         }
@@ -282,7 +282,7 @@ public static class TorroZoUserManager
     {
         return userId <= 0
             ? Task.CompletedTask
-            : TorroZoUserCommand.SetPasswordHashAsync(userId, securityStamp);
+            : TorroZoUserCommand.SetSecurityStampAsync(userId, securityStamp);
     }
 
     public static Task<TorroZoUser> GetPrimaryAdminUserAsync(long accountId)
@@ -338,7 +338,7 @@ public static class TorroZoUserManager
                 ownerAccountId: ownerAccountId,
                 operatorUserId: operatorUserId,
                 siteId: siteId,
-                triggeringUserId: userId)
+                systemEntityRecordId: userId)
             .InjectParams(passwordResetToken: resetToken)
             .ProcessImmediateWorkflow();
 
@@ -355,8 +355,8 @@ public static class TorroZoUserManager
                 ownerAccountId: ownerAccountId,
                 operatorUserId: operatorUserId,
                 siteId: siteId,
-                triggeringUserId: userId)
-            .InjectParams(isPasswordChanged: true)
+                systemEntityRecordId: userId)
+            .InjectParams(passwordChanged: true)
             .ProcessImmediateWorkflow();
         return true;
     }

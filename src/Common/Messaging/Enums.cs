@@ -5,8 +5,8 @@ public enum TorroZoMessageType
     Email,
     PrintableDocument,
     Webhook,
-    SMS,
-    WebhookPayload
+    SMS
+
 }
 
 public enum TorroZoMessageSenderType

@@ -8,4 +8,13 @@ public class TorroZoMailMessageCourier : BaseEntity
     public DateTime ReceivedOnUtc { get; set; }
     /// <summary>Kept in the dropped-mail store rather than the quarantine.</summary>
     public bool IsDropped { get; set; }
+    /// <summary>The stored message the courier delivers; marked sent when delivered and RequireMarkAsSentIfSuccessful.</summary>
+    public long TorroZoMessageId { get; set; }
+    public bool RequireMarkAsSentIfSuccessful { get; set; }
+    public string OriginalSender { get; set; }
+    public List<string> Recipients { get; set; } = new();
+    /// <summary>The MIME message as sent (left out of the queued copy).</summary>
+    public byte[] OriginalMessage { get; set; }
+    public TorroZoMessagePurpose Purpose { get; set; }
+    public DateTime CreatedOnUtc { get; set; }
 }

@@ -1,30 +1,30 @@
+using Newtonsoft.Json.Linq;
 using TorroZo.Common.Messaging;
 
 namespace TorroZo.Data.Messaging;
 
-/// <summary>Stored messages (webhook payloads are kept as their own kind).</summary>
+/// <summary>Stored messages of every type (webhook payloads among them) under one kind.</summary>
 public static partial class MessageCommand
 {
-    public static async Task<TorroZoMessage> GetMessageAsync(long id) =>
-        await EntityStore.GetAsync<TorroZoMessage>(id) ?? await EntityStore.GetAsync<WebhookPayload>(id);
+    public static Task<TorroZoMessage> GetMessageAsync(long id) => EntityStore.GetAsync<TorroZoMessage>(id);
 
-    /// <summary>0 or null filters match all; pageIndex is 0-based.</summary>
+    /// <summary>0 or null filters match all; pageIndex is 0-based; rows come as T.</summary>
     public static async Task<TC> GetMessagesAsync<T, TC>(int pageIndex, int pageSize, TorroZoMessageType? messageType,
         long createdByUserId, long associatedTemplateId, EntityStatus? status, long associatedJobId)
         where T : TorroZoMessage where TC : BaseEntityCollection<T>
     {
-        var rows = (await EntityStore.ListAsync<T>()).Where(m => (messageType == null || m.MessageType == messageType)
+        var rows = (await EntityStore.ListAsync<TorroZoMessage>(m => (messageType == null || m.MessageType == messageType)
             && (createdByUserId <= 0 || m.CreatedByUserId == createdByUserId)
             && (associatedTemplateId <= 0 || m.AssociatedMessageTemplateId == associatedTemplateId)
-            && (status == null || m.Status == status) && (associatedJobId <= 0 || m.AssociatedJobId == associatedJobId)).ToList();
+            && (status == null || m.Status == status) && (associatedJobId <= 0 || m.AssociatedJobId == associatedJobId)))
+            .Select(m => m as T ?? JToken.FromObject(m).ToObject<T>()).ToList();
         var result = Activator.CreateInstance<TC>();
         result.TotalRecordsCount = rows.Count;
         result.AddRange(pageSize > 0 ? rows.Skip(Math.Max(pageIndex, 0) * pageSize).Take(pageSize) : rows);
         return result;
     }
 
-    public static async Task<TorroZoMessage> CreateNewMessageAsync(TorroZoMessage message) =>
-        message is WebhookPayload payload ? await EntityStore.InsertAsync(payload) : await EntityStore.InsertAsync(message);
+    public static Task<TorroZoMessage> CreateNewMessageAsync(TorroZoMessage message) => EntityStore.InsertAsync(message);
 
     /// <summary>Marks the message sent now, keeping the response (a webhook's body, a dispatch's results).</summary>
     public static async Task<bool> MarkMessageAsSentAsync(long id, string responseContent)
@@ -34,6 +34,6 @@ public static partial class MessageCommand
         message.IsSent = true;
         message.SentOnUtc = DateTime.UtcNow;
         message.ResponseContent = responseContent;
-        return (message is WebhookPayload payload ? await EntityStore.UpdateAsync(payload) : await EntityStore.UpdateAsync(message)) != null;
+        return await EntityStore.UpdateAsync(message) != null;
     }
 }

@@ -81,7 +81,7 @@ public class UserMessageHelper : TorroZoMessageTemplateHelper
                                                                                , DataFullClassName = typeof(string).FullName
                                                                              };
     /// <summary>
-    /// Data is set only for the password change trigger and only when passwordChanged is true. For
+    /// Data is set only for the password change and reset triggers and only when passwordChanged is true. For
     /// every other case it keeps whatever value it already had.
     /// </summary>
     private readonly TorroZoMessageVariable _varPasswordChanged    = new() {
@@ -174,10 +174,10 @@ public class UserMessageHelper : TorroZoMessageTemplateHelper
                                         , TorroZoTokens.User.Purpose.EmailActivation(TargetUser?.Email)
                                         , default)
                                         .WaitAndGetResult();
-            _varActivationLink.Data = $"{(!(Site?.SalesChannelId > 0) && Site?.Id > 0 ? "http":"https")}://{(Site?.DefaultDomainName.IsNotNullOrEmpty() ? Site?.DefaultDomainName : OeCore.Instance.TorroZoPortalUrl)}/account/verify-email/{TargetUser?.Id}?token={HttpUtility.UrlEncode(token?.Value)}";
+            _varActivationLink.Data = $"{(!(Site?.SalesChannelId > 0) && Site?.Id > 0 ? "http":"https")}://{(Site?.DefaultDomainName.IsNotNullOrEmpty() == true ? Site?.DefaultDomainName : OeCore.Instance.TorroZoPortalUrl)}/account/verify-email/{TargetUser?.Id}?token={HttpUtility.UrlEncode(token?.Value)}";
         }
 
-        if (TriggerType is WorkflowExecutionTriggerType.SitePasswordChanged)
+        if (TriggerType is WorkflowExecutionTriggerType.SitePasswordChanged or WorkflowExecutionTriggerType.User_PasswordResetRequested)
         {
             
             // No link is built without a token, so templates must handle password_reset_link being
@@ -186,7 +186,7 @@ public class UserMessageHelper : TorroZoMessageTemplateHelper
             {
                 // Uses the same scheme and host rules as the activation link. The token is
                 // URL-encoded so characters such as '+' or '/' survive the query string.
-                _varPasswordResetLink.Data = $"{(!(Site?.SalesChannelId > 0) && Site?.Id > 0 ? "http":"https")}://{(Site?.DefaultDomainName.IsNotNullOrEmpty() ? Site?.DefaultDomainName : OeCore.Instance.TorroZoPortalUrl)}/account/forgot-password/reset/{TargetUser?.Id}?token={HttpUtility.UrlEncode(passwordResetToken)}";    
+                _varPasswordResetLink.Data = $"{(!(Site?.SalesChannelId > 0) && Site?.Id > 0 ? "http":"https")}://{(Site?.DefaultDomainName.IsNotNullOrEmpty() == true ? Site?.DefaultDomainName : OeCore.Instance.TorroZoPortalUrl)}/account/forgot-password/reset/{TargetUser?.Id}?token={HttpUtility.UrlEncode(passwordResetToken)}";    
             }
 
             if (passwordChanged == true)

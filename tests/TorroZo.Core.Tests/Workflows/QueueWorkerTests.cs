@@ -42,6 +42,7 @@ public class QueueWorkerTests
     public async Task WorkersConsumeDueEventsLaterScheduledOnesAndDropHardFailures()
     {
         Assert.Throws<TorroZoException>(() => new JobProcessor(new OeCore { RabbitMqPort = 1 }));
+        OeCore.Instance.MessageQueueNamePrefix = $"test{Environment.ProcessId}_"; // apart from other runs on this broker
         var id = TestHost.NewId().ToString();
         var queuedOn = DateTime.UtcNow;
         OeCore.Instance.QueueJob(new TestEvent { EventId = id + "now" });

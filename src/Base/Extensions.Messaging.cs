@@ -1,0 +1,25 @@
+using MimeKit;
+using SendGrid.Helpers.Mail;
+using TorroZo.Common.Messaging;
+
+namespace TorroZo.Extensions;
+
+public static class MailMessageCourierExtensions
+{
+    /// <summary>
+    /// The couriers that carry the written MIME message to its recipients: one per recipient domain,
+    /// each with a search index id of its own.
+    /// </summary>
+    public static Task<List<TorroZoMailMessageCourier>> GenerateCouriersAsync(this MimeMessage message, byte[] rawMessage,
+        string sender, IEnumerable<string> recipients, TorroZoMessageBackendStorageType storageType,
+        TorroZoMessagePurpose purpose = TorroZoMessagePurpose.Unknown) =>
+        Task.FromResult((recipients ?? []).Where(r => r.IsNotNullOrEmpty())
+            .GroupBy(r => r[(r.LastIndexOf('@') + 1)..].ToLowerInvariant())
+            .Select(domain => new TorroZoMailMessageCourier
+            {
+                SearchIndexId = Guid.NewGuid().ToString("N"), OriginalSender = sender, Recipients = domain.ToList(),
+                OriginalMessage = rawMessage, Purpose = purpose, CreatedOnUtc = DateTime.UtcNow, Status = EntityStatus.Active
+            }).ToList());
+
+    public static MailboxAddress ToMailboxAddress(this EmailAddress address) => new(address.Name, address.Email);
+}

@@ -1,0 +1,8 @@
+namespace TorroZo.Common.Payments;
+
+public enum PaymentType
+{
+    Unknown,
+    Payment,
+    Refund
+}

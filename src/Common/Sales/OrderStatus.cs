@@ -1,0 +1,10 @@
+namespace TorroZo.Common.Sales;
+
+public enum OrderStatus
+{
+    Pending,
+    Processing,
+    Completed,
+    Cancelled,
+    Archived
+}

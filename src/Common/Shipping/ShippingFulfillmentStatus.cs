@@ -1,0 +1,8 @@
+namespace TorroZo.Common.Shipping;
+
+public enum ShippingFulfillmentStatus
+{
+    NotFulfilled,
+    PartiallyFulfilled,
+    Fulfilled
+}
