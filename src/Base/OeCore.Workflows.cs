@@ -5,8 +5,6 @@ namespace TorroZo;
 
 public partial class OeCore
 {
-    #region The same as the publish side (src/Base/OeCore.Queue.cs), until that is merged; then drop this region.
-
     private RabbitMq _rabbitMq;
 
     public string RabbitMqHostName { get; set; } = "localhost";
@@ -20,24 +18,6 @@ public partial class OeCore
         get => _rabbitMq ??= new RabbitMq(RabbitMqHostName, RabbitMqPort, RabbitMqUserName, RabbitMqPassword, RabbitMqVirtualHost);
         set => _rabbitMq = value;
     }
-
-    /// <summary>Publishes the payload to the queue of the type, as a job about the payload's own class.</summary>
-    public bool QueueJob(JobQueueType queueType, object payload)
-    {
-        try
-        {
-            var job = new QueuedJob { QueueType = queueType, DataFullClassName = payload?.GetType().FullName, Data = payload, QueuedOnUtc = DateTime.UtcNow };
-            RabbitMq.PublishAsync(queueType.ToString(), job.JsonSerialize(), TimeSpan.Zero).GetAwaiter().GetResult();
-            return true;
-        }
-        catch (Exception e)
-        {
-            LogError($"Queueing {queueType} job failed: {e.Message}", e);
-            return false;
-        }
-    }
-
-    #endregion
 
     public static void LogInformation(string message, Exception exception) => Log(LogLevel.Information, default, exception, message);
     public static void LogWarning(string message, Exception exception) => Log(LogLevel.Warning, default, exception, message);
@@ -78,13 +58,4 @@ public partial class OeCore
         RabbitMq.PublishAsync(GetMessageQueueName<T>(scheduled: delay > TimeSpan.Zero), message.JsonSerialize(), delay)
             .GetAwaiter().GetResult();
     }
-}
-
-/// <summary>The message of a queued job (the same as the publish side's, until that is merged).</summary>
-public class QueuedJob
-{
-    public JobQueueType QueueType { get; set; }
-    public string DataFullClassName { get; set; }
-    public object Data { get; set; }
-    public DateTime QueuedOnUtc { get; set; }
 }

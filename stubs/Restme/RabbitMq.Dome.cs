@@ -1,5 +1,5 @@
 // Replacement of the maker's Restme RabbitMq client (not served by any registry), over the real
-// RabbitMQ.Client: the consumer side (Dome) and a delayed publish.
+// RabbitMQ.Client: the connection, publishing (to an exchange, or delayed to a queue) and the consumer side (Dome).
 using System.Text;
 using Newtonsoft.Json;
 using RabbitMQ.Client;
@@ -9,8 +9,6 @@ namespace TorroZo.Restme;
 
 public partial class RabbitMq
 {
-    #region The same as the publish side (stubs/Restme/RabbitMq.cs), until that is merged; then drop this region.
-
     private readonly ConnectionFactory _factory;
     private IConnection _connection;
 
@@ -33,7 +31,16 @@ public partial class RabbitMq
         return _connection = await _factory.CreateConnectionAsync();
     }
 
-    #endregion
+    /// <summary>Publishes the message as JSON on the durable exchange under the routing key, to the durable queue of that name.</summary>
+    public async Task PublishAsync(object message, string exchangeName, string routingKey)
+    {
+        await using var channel = await (await ConnectionAsync()).CreateChannelAsync();
+        await channel.ExchangeDeclareAsync(exchangeName, ExchangeType.Direct, true, false);
+        await channel.QueueDeclareAsync(routingKey, true, false, false);
+        await channel.QueueBindAsync(routingKey, exchangeName, routingKey);
+        await channel.BasicPublishAsync(exchangeName, routingKey, false, new BasicProperties { Persistent = true, ContentType = "application/json" },
+            Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)));
+    }
 
     /// <summary>
     /// Publishes the text as a persistent message to the durable queue of the name; with a delay it

@@ -13,7 +13,6 @@ public class Customer : BaseEntity
     public string WebsiteUrl { get; set; }
     public string PrimaryEmail { get; set; }
     public DateTime CreatedOnUtc { get; set; }
-    public List<long> CustomerGroupIds { get; set; } = new();
 }
 
 public class CustomerCollection : BaseEntityCollection<Customer>

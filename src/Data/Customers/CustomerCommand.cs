@@ -1,24 +1,47 @@
 using TorroZo.Common.Customers;
 using TorroZo.Common.Customers.Reports;
+using TorroZo.Common.Entities;
 
 namespace TorroZo.Data.Customers;
 
 public static partial class CustomerCommand
 {
-    public static async Task<CustomerCollection> GetCustomersAsync(CustomerQuery query) =>
-        (await EntityStore.ListAsync<Customer>(c => c.OwnerAccountId == query.OwnerAccountId && c.Status != EntityStatus.Deleted
-                && (query.Status == null || c.Status == query.Status)
-                && (!(query.CustomerGroupIds?.Length > 0) || c.CustomerGroupIds.Any(query.CustomerGroupIds.Contains))
-                && $"{c.Name} {c.PrimaryEmail}".MatchesKeywords(query.Keywords)))
-        .Page<Customer, CustomerCollection>(query.PageIndex, query.PageSize);
+    /// <summary>The customers of the account (in any of the groups, when given).</summary>
+    public static async Task<CustomerCollection> GetCustomersAsync(CustomerQuery query)
+    {
+        HashSet<long> inGroups = null;
+        if (query.CustomerGroupIds?.Length > 0)
+        {
+            inGroups = new HashSet<long>();
+            foreach (var groupId in query.CustomerGroupIds)
+                inGroups.UnionWith((await EntityStore.GetAsync<EntityCategory>(groupId))?.EntityIds ?? []);
+        }
 
-    /// <summary>Stores the customer in the groups, created now and active unless a status is given.</summary>
+        return (await EntityStore.ListAsync<Customer>(c => c.OwnerAccountId == query.OwnerAccountId && c.Status != EntityStatus.Deleted
+                && (query.Status == null || c.Status == query.Status) && (inGroups == null || inGroups.Contains(c.Id))
+                && $"{c.Name} {c.PrimaryEmail}".MatchesKeywords(query.Keywords)))
+            .Page<Customer, CustomerCollection>(query.PageIndex, query.PageSize);
+    }
+
+    /// <summary>Stores the customer (created now, active unless a status is given) and adds it to the groups.</summary>
     public static async Task<Customer> CreateCustomerAsync(Customer customer, long[] customerGroupIds)
     {
-        customer.CustomerGroupIds = (customerGroupIds ?? []).Union(customer.CustomerGroupIds ?? []).Distinct().ToList();
         customer.CreatedOnUtc = DateTime.UtcNow;
         if (customer.Status == EntityStatus.Undefined) customer.Status = EntityStatus.Active;
-        return await EntityStore.InsertAsync(customer);
+        customer = await EntityStore.InsertAsync(customer);
+        await AddToGroupsAsync(customer.Id, customerGroupIds);
+        return customer;
+    }
+
+    /// <summary>Customer groups are entity categories listing their customers' ids.</summary>
+    public static async Task AddToGroupsAsync(long customerId, long[] customerGroupIds)
+    {
+        foreach (var groupId in customerGroupIds ?? [])
+            if (await EntityStore.GetAsync<EntityCategory>(groupId) is { } group && !group.EntityIds.Contains(customerId))
+            {
+                group.EntityIds.Add(customerId);
+                await EntityStore.UpdateAsync(group);
+            }
     }
 
     public static async Task<Customer> GetCustomerAsync(long id, long accountId = 0, bool skipCache = false) =>

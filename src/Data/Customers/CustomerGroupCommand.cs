@@ -1,18 +1,11 @@
-using TorroZo.Common.Customers;
 using TorroZo.Common.Entities;
 
 namespace TorroZo.Data.Customers;
 
-/// <summary>Customer groups are entity categories; a customer holds the ids of its groups.</summary>
-public static partial class CustomerGroupCommand
+public static class CustomerGroupCommand
 {
-    public static async Task<EntityCategoryCollection> GetCustomerGroupsByCustomerIdAsync(long customerId, EntityStatus? status)
-    {
-        var result = new EntityCategoryCollection();
-        foreach (var id in (await EntityStore.GetAsync<Customer>(customerId))?.CustomerGroupIds ?? [])
-            if (await EntityStore.GetAsync<EntityCategory>(id) is { } group && (status == null || group.Status == status))
-                result.Add(group);
-        result.TotalRecordsCount = result.Count;
-        return result;
-    }
+    /// <summary>The customer groups (categories of customers) the customer is in; a null status is any.</summary>
+    public static async Task<EntityCategoryCollection> GetCustomerGroupsByCustomerIdAsync(long customerId, EntityStatus? status) =>
+        (await EntityStore.ListAsync<EntityCategory>(c => c.EntityType == EntityType.Customer && c.EntityIds.Contains(customerId) &&
+            (status == null || c.Status == status))).ToCollection<EntityCategory, EntityCategoryCollection>();
 }

@@ -10,6 +10,6 @@ internal static class ElasticStandInHost
     internal static void Start()
     {
         if (OeCore.Instance == null) TestHost.Init();
-        ElasticStandIn.Start(OeCore.Instance.ElasticSearchUri);
+        OeCore.Instance.ElasticSearchUri = ElasticStandIn.Start(OeCore.Instance.ElasticSearchUri);
     }
 }
