@@ -24,7 +24,6 @@ public partial class OeCore
     /// <summary>The platform operator's own account.</summary>
     public long TorroZoAccountId { get; set; }
 
-    public static void LogWarning(string message, Exception exception) => Log(Microsoft.Extensions.Logging.LogLevel.Warning, default, exception, message);
 
     /// <summary>
     /// The URL of a content: its type's folder, then the name as a slug ("/posts/my-first-post"), or the id when

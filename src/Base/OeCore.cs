@@ -26,8 +26,8 @@ public partial class OeCore
     }
 
     public static void LogDebug(string message) => Log(LogLevel.Debug, default, null, message);
-    public static void LogInformation(string message) => Log(LogLevel.Information, default, null, message);
-    public static void LogWarning(string message) => Log(LogLevel.Warning, default, null, message);
+    public static void LogInformation(string message, Exception exception = null) => Log(LogLevel.Information, default, exception, message);
+    public static void LogWarning(string message, Exception exception = null) => Log(LogLevel.Warning, default, exception, message);
     public static void LogWarning(EventId eventId, string message, object data = null) =>
         Log(LogLevel.Warning, eventId, null, data == null ? message : $"{message} {JsonConvert.SerializeObject(data)}");
     public static void LogError(string message, Exception exception = null) => Log(LogLevel.Error, default, exception, message);

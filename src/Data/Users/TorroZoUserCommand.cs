@@ -74,9 +74,8 @@ public static class TorroZoUserCommand
             customer = newCustomer;
         }
 
-        foreach (var groupId in customerGroupIds ?? [])
-            if (!customer.CustomerGroupIds.Contains(groupId)) customer.CustomerGroupIds.Add(groupId);
-        customer = customer.Id > 0 ? await EntityStore.UpdateAsync(customer) : await EntityStore.InsertAsync(customer);
+        if (customer.Id <= 0) customer = await EntityStore.InsertAsync(customer);
+        await TorroZo.Data.Customers.CustomerCommand.AddToGroupsAsync(customer.Id, customerGroupIds);
         var result = await InsertAsync(user, ownerAccountId, newContact, forContactId, customer.Id, siteId, 0, hashedPassword);
         if (result.Result != UserActionResultDescriber.Succeeded) return result;
         if (newAddress != null)
