@@ -79,7 +79,7 @@ public static class LicenseManager
                 attemptPaymentAuthorise,
                 attemptPaymentCharge:
                 attemptPaymentCharge,
-                voidOrderWhenPaymentFailure:
+                voidOrderOnPaymentFailure:
                 voidOrderWhenPaymentFailure,
                 createdBySiteId:
                 createdBySiteId));

@@ -68,10 +68,10 @@ public static class PaymentTransactionManager
                                                                                       WorkflowExecutionTriggerType
                                                                                          .PaymentRecordCreated,
                                                                                       transaction.AccountId,
-                                                                                      operatedByUserId: operatedByUserId,
-                                                                                      paymentTransactionId: transaction
+                                                                                      operatorUserId: operatedByUserId,
+                                                                                      systemEntityRecordId: transaction
                                                                                          .Id)
-                                                                                  .InjectParams(entityRef: transaction));
+                                                                                  .InjectParams(currentPaymentTransaction: transaction));
                 // A zero amount counts as paid, so no gateway call is made. This status is only in
                 // memory until the update below.
                 if (transaction.Amount == decimal.Zero) transaction.PaymentStatus = PaymentStatus.Paid;
@@ -169,9 +169,9 @@ public static class PaymentTransactionManager
                                                                                   WorkflowExecutionTriggerType
                                                                                      .PaymentRecordUpdated,
                                                                                   transaction.AccountId,
-                                                                                  operatedByUserId: operatedByUserId,
-                                                                                  paymentTransactionId: transaction.Id)
-                                                                              .InjectParams(entityRef: transaction));
+                                                                                  operatorUserId: operatedByUserId,
+                                                                                  systemEntityRecordId: transaction.Id)
+                                                                              .InjectParams(currentPaymentTransaction: transaction));
 
                 if (transaction.SalesOrderId > 0L)
                 {
@@ -183,16 +183,16 @@ public static class PaymentTransactionManager
                                                                           messageHelper: new SalesOrderMessageHelper(
                                                                                              WorkflowExecutionTriggerType
                                                                                                 .PaymentRecordUpdated,
-                                                                                             transaction
-                                                                                                .SalesOrderId,
-                                                                                             operatedByUserId:
+                                                                                             order
+                                                                                                .AccountId,
+                                                                                             operatorUserId:
                                                                                              operatedByUserId,
                                                                                              salesChannelId: order
                                                                                                 .SalesChannelId,
-                                                                                             salesChannelOrderId: order
+                                                                                             systemEntityRecordId: order
                                                                                                 .Id)
-                                                                                        .InjectParams(entityRef: order,
-                                                                                                      items: order
+                                                                                        .InjectParams(order: order,
+                                                                                                      orderItems: order
                                                                                                          .OrderItems));
                 }
             }
@@ -227,11 +227,11 @@ public static class PaymentTransactionManager
                                                                                           WorkflowExecutionTriggerType
                                                                                              .PaymentRecordDeleted,
                                                                                           transaction.AccountId,
-                                                                                          operatedByUserId:
+                                                                                          operatorUserId:
                                                                                           operatedByUserId,
-                                                                                          paymentTransactionId:
+                                                                                          systemEntityRecordId:
                                                                                           transaction.Id)
-                                                                                     .InjectParams(entityRef:
+                                                                                     .InjectParams(currentPaymentTransaction:
                                                                                                        transaction));
                 }));
                 return true;

@@ -111,10 +111,10 @@ public static class SalesOrderManager
             var newUserResult = await TorroZoUserManager.CreateUserForCustomerAsync(
                 newUser,
                 order.AccountId,
-                newCustomerContactId: newOrder.CustomerContactId,
-                newCustomerId: newOrder.CustomerId,
+                createdForContactId: newOrder.CustomerContactId,
+                createdForCustomerId: newOrder.CustomerId,
                 createdBySiteId: createdBySiteId,
-                userPassword: newUserPassword
+                password: newUserPassword
                 );
             if (newUserResult.Result == UserActionResultDescriber.Success)
             {
@@ -247,7 +247,7 @@ public static class SalesOrderManager
 
             // A paid order with neither a new shipping address line nor a saved shipping address
             // is parked until an address is supplied.
-            if (transaction?.PaymentStatus == PaymentStatus.Confirmed
+            if (transaction?.PaymentStatus == PaymentStatus.Paid
                 && (StringExtensions.IsNullOrEmpty(newShippingAddress?.AddressLine1))
                 && newOrder?.ShippingAddressId <= 0)
             {
@@ -281,9 +281,9 @@ public static class SalesOrderManager
                         createdOrder.AccountId, 0,
                             operatedByUserId, 0, createdBySiteId, createdOrder.SalesChannelId,
                             createdOrder.Id)
-                        .InjectParams(data1: createdOrder, orderItems: createdOrder.OrderItems,
-                            paymentTransaction: transaction, newCustomer: newCustomer, contact: newContact,
-                            oeUser: newUser,
+                        .InjectParams(order: createdOrder, orderItems: createdOrder.OrderItems,
+                            paymentTransaction: transaction, customer: newCustomer, contact: newContact,
+                            user: newUser,
                             shippingAddress: createdOrder.ShippingAddress, billingAddress: createdOrder.BillingAddress)
                 );
             }
@@ -499,7 +499,7 @@ public static class SalesOrderManager
         // list is replaced with that filtered set, so invalid codes drop out silently.
         var autoApplyPromotionCodes =
             await PromotionCodeManager.GetValidPromotionCodesAsync(account.Id,
-                codes: updateResponse.Order.AppliedCouponCodes);
+                promotionCodes: updateResponse.Order.AppliedCouponCodes);
         updateResponse.Order.AppliedCouponCodes = autoApplyPromotionCodes?.Select(item => item.Code).ToList();
         var orderLevelDiscount = await updateResponse.Order.CalculateDiscountAsync(promotionCriterias,
             PromotionType.OrderTotal,
@@ -601,7 +601,7 @@ public static class SalesOrderManager
                             , updatedOrder.AccountId, 0,
                             operatedByUserId, 0,
                             0, updatedOrder.SalesChannelId, updatedOrder.Id)
-                        .InjectParams(data1: updatedOrder, orderItems: updatedOrder.OrderItems,
+                        .InjectParams(order: updatedOrder, orderItems: updatedOrder.OrderItems,
                             shippingAddress: updatedOrder.ShippingAddress, billingAddress: updatedOrder.BillingAddress)
                 );
             }
@@ -649,7 +649,7 @@ public static class SalesOrderManager
                             order.AccountId, 0,
                             operatedByUserId, 0,
                             0, order.SalesChannelId, order.Id)
-                        .InjectParams(data1: order, orderItems: order.OrderItems,
+                        .InjectParams(order: order, orderItems: order.OrderItems,
                             shippingAddress: order.ShippingAddress,
                             billingAddress: order.BillingAddress)
                 );
@@ -976,10 +976,10 @@ public static class SalesOrderManager
                     new SalesOrderMessageHelper(WorkflowExecutionTriggerType.DirectSystemTriggerFromClient,
                             order.AccountId, 0,
                             order.CreatedByOperatorUserId, 0, 0, order.SalesChannelId, order.Id)
-                        .InjectParams(data1: order, orderItems: order.OrderItems, shippingAddress: order.ShippingAddress,
+                        .InjectParams(order: order, orderItems: order.OrderItems, shippingAddress: order.ShippingAddress,
                             billingAddress: order.BillingAddress)
                         .GenerateInput(), order.AccountId, 0, order.SalesChannelId, systemActionId,
-                    messageTemplate: messageTemplate, customTemplateOnly: true);
+                    associatedTemplate: messageTemplate);
 
                 if (orderPdfMessage?.Count > 0)
                 {

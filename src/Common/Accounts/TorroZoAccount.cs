@@ -13,6 +13,7 @@ public class TorroZoAccount : BaseEntity
     public long DefaultSalesChannelId { get; set; }
     public long DefaultCountryId { get; set; }
     public long DefaultLanguageId { get; set; }
+    public Taxes.TaxDependencyType TaxDependencyType { get; set; }
 }
 
 public class TorroZoAccountCollection : BaseEntityCollection<TorroZoAccount>

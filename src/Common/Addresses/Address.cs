@@ -13,6 +13,7 @@ public class Address : BaseEntity
     public string ContactPhoneNumber { get; set; }
     public string ZipPostcode { get; set; }
     public long CountryId { get; set; }
+    public string Country { get; set; }
     public long OwnerAccountId { get; set; }
     public long OwnerCustomerId { get; set; }
     public long OwnerContactId { get; set; }

@@ -13,6 +13,8 @@ public class Customer : BaseEntity
     public string WebsiteUrl { get; set; }
     public string PrimaryEmail { get; set; }
     public DateTime CreatedOnUtc { get; set; }
+    public string BusinessTaxNumber { get; set; }
+    public bool EuTaxReverseChargeAllowed { get; set; }
 }
 
 public class CustomerCollection : BaseEntityCollection<Customer>

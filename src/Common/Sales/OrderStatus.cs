@@ -6,5 +6,7 @@ public enum OrderStatus
     Processing,
     Completed,
     Cancelled,
-    Archived
+    Archived,
+    Void,
+    WaitingForShippingAddress
 }

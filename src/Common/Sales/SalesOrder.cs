@@ -44,4 +44,19 @@ public class SalesOrder : BaseEntity
     public string CustomerContactUserEmail { get; set; }
     public string CurrencyDisplay { get; set; }
     public SalesOrderItemCollection OrderItems { get; set; } = new();
+    public OrderStatus OrderStatus { get; set; }
+    public long AssociatedSiteId { get; set; }
+    public long OrderStockLocationId { get; set; }
+    public long CreatedByOperatorUserId { get; set; }
+    public long? LatestPaymentTransactionId { get; set; }
+    public Addresses.Address ShippingAddress { get; set; }
+    public Addresses.Address BillingAddress { get; set; }
+    public string CustomerVatNumber { get; set; }
+    public string ShippingAddressCountry { get; set; }
+    public string ShippingAddressPostcode { get; set; }
+    public string DocOrderPdfPath { get; set; }
+    public string DocPackingSlipPdfPath { get; set; }
+    public string DocInvoicePdfPath { get; set; }
+    public List<string> AppliedCouponCodes { get; set; }
+    public DateTime UpdatedOnUtc { get; set; }
 }

@@ -13,4 +13,7 @@ public class SalesOrderItem : BaseEntity
     public decimal UnitPriceTax { get; set; }
     public decimal Discount { get; set; }
     public decimal MeasureVolumeInBaseUnit { get; set; } = 1;
+    public decimal SubtotalExclTax { get; set; }
+    public decimal SubtotalTax { get; set; }
+    public decimal TaxRate { get; set; }
 }

@@ -71,10 +71,10 @@ public class StripeManager
             try
             {
                 var existingSavedPaymentMethod = (
-                    await PaymentMethodManager.GetPaymentMethodsAsync(ownerAccountId: customer.OwnerAccountId,
+                    await PaymentMethodManager.GetPaymentMethodsAsync(0, 0, vendorAccountId: customer.OwnerAccountId,
                         customerId: customer.Id))
                     ?.FirstOrDefault(item => item.SolutionType == PaymentSolutionType.Stripe
-                                             && item.Status == EntityStatus.Active);
+                                             && item.Status is EntityStatus.Active or EntityStatus.Main);
                 // When a saved method exists but its JSON holds no customer id, no new customer is
                 // created, and the empty id below skips the setup intent.
                 if (existingSavedPaymentMethod is not null && existingSavedPaymentMethod.Id > 0)
@@ -107,7 +107,7 @@ public class StripeManager
                         options: new SetupIntentCreateOptions()
                         {
                             Customer = stripePaymentMethodSetting.CustomerId!,
-                            PaymentMethodTypes = ["card"],
+                            AllowedPaymentMethodTypes = ["card"],
                             ReturnUrl = scaReturnUrl
                         });
                 }

@@ -1,0 +1,81 @@
+using System.Text;
+using RabbitMQ.Client;
+using TorroZo.Common.Addresses;
+using TorroZo.Common.Customers;
+using TorroZo.Common.Directory;
+using TorroZo.Common.Payments;
+using TorroZo.Common.Payments.Cash;
+using TorroZo.Common.Payments.Stripe;
+using TorroZo.Common.Sales;
+using TorroZo.Common.Users;
+using TorroZo.Core.Payments;
+using TorroZo.Core.Sales;
+using TorroZo.Data;
+using TorroZo.Extensions;
+using TorroZo.Stubs.Stripe;
+
+namespace TorroZo.Core.Tests.Sales;
+
+public class SalesOrderTests
+{
+    /// <summary>Takes the queue's messages; true when one holds the text.</summary>
+    internal static async Task<bool> QueuedAsync(string queue, string text)
+    {
+        await using var connection = await new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName }.CreateConnectionAsync();
+        await using var channel = await connection.CreateChannelAsync();
+        var found = false;
+        while (await channel.BasicGetAsync(queue, true) is { } message)
+            found |= Encoding.UTF8.GetString(message.Body.ToArray()).Contains(text);
+        return found;
+    }
+
+    internal static async Task<SalesOrder> NewOrderAsync(PaymentSolutionType type, object config = null, long customerId = 0)
+    {
+        var account = TestHost.NewId();
+        var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "GBP" });
+        var solution = await EntityStore.InsertAsync(new PaymentSolution { AccountId = account, SolutionType = type,
+            SolutionSettingJson = (config ?? new { }).JsonSerialize(), Status = EntityStatus.Active });
+        return new SalesOrder { AccountId = account, CurrencyId = currency.Id, PaymentSolutionId = solution.Id, CustomerId = customerId,
+            OrderTotalExclTax = 20, OrderTotalTax = 4, OrderItems = [new SalesOrderItem { ProductId = 1, Quantity = 2, UnitPriceExclTax = 10 }] };
+    }
+
+    [Fact]
+    public async Task PaidOrderWithoutShippingAddressMakesTheCustomerAndUserAndWaitsForAnAddress()
+    {
+        var order = await NewOrderAsync(PaymentSolutionType.Cash);
+        var result = await SalesOrderManager.CreateSalesOrderAsync(order,
+            new Customer { Name = "Ann", OwnerAccountId = order.AccountId, PrimaryEmail = "ann@example.com" },
+            new Address { AddressLine1 = "1 High St" }, newContact: new Contact { FirstName = "Ann", MobileNumber = "+447700900123" },
+            newUserEmail: $"ann{order.AccountId}@example.com", newUserPassword: "Secret-123!", createNewUserRequested: true,
+            paymentCashData: new PaymentCashData { CashReceipt = 30, Change = 6, TotalReceivable = 24 });
+        Assert.Equal(PaymentStatus.Paid, result.PaymentStatus);
+        Assert.Equal(OrderStatus.WaitingForShippingAddress, result.OrderStatus);
+        Assert.True(result.NewUserId > 0 && result.CustomerContactId > 0 && result.PaymentTransactionId > 0);
+        var stored = await SalesOrderManager.GetSalesOrderAsync(result.OrderId, true, true);
+        Assert.Equal("1 High St", stored.BillingAddress.AddressLine1);
+        Assert.Equal(result.CustomerId, stored.CustomerId);
+        Assert.Equal(24, (await PaymentTransactionManager.GetTransactionAsync(result.PaymentTransactionId)).Amount);
+        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{result.OrderId}"));
+        foreach (var queue in new[] { "WarehouseProductStockSalesActionHandler", "WarehouseProductStockQuickViewUpdateHandler", "WarehouseProductStockUpdateHandler" })
+            Assert.True(await QueuedAsync(queue, $"\"Id\":{result.OrderId},"));
+    }
+
+    [Fact]
+    public async Task StripeOrderSavesTheMethodAsMainAndTheNextOrderReusesItsStripeCustomer()
+    {
+        var order = await NewOrderAsync(PaymentSolutionType.Stripe, new StripeConfigData { TestSecretKey = "sk", TestPublishableKey = "pk" });
+        var customer = await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Bob", PrimaryEmail = "bob@example.com" });
+        order.CustomerId = customer.Id;
+        var first = await SalesOrderManager.CreateSalesOrderAsync(order, voidOrderOnPaymentFailure: true);
+        Assert.Equal(PaymentStatus.Pending, first.PaymentStatus);
+        Assert.True(first.PaymentTransactionResult.StripeRequiresAction);
+        var method = await PaymentMethodManager.GetPaymentMethodAsync(first.PaymentMethodId);
+        Assert.Equal(EntityStatus.Main, method.Status);
+        StripeStandIn.Approve(method.MethodSettingJson.JsonDeserialize<StripePaymentMethodSetting>().CustomerId);
+
+        order.Id = 0;
+        var second = await SalesOrderManager.CreateSalesOrderAsync(order);
+        Assert.Equal(PaymentStatus.Paid, second.PaymentStatus);
+        Assert.NotEqual(first.PaymentMethodId, second.PaymentMethodId);
+    }
+}
