@@ -180,15 +180,15 @@ public partial class OSiteContentManager
 
 		// Never returns null; an empty collection stands in for a missing result.
 		return await TorroZo.Core.Entities.EntityFieldValueManager.GetValuesAsync(
-			       siteId: 0
-			       , ownerAccountId: 0
+			       pageIndex: 0
+			       , pageSize: 0
 			       , entityType: EntityType.Any
-			       , entityParentId: 0
+			       , accountId: 0
 			       , entityId: contentId
 			       ,
-			       languages: null, languageId: 0, customEntityId: 0
+			       entityFieldAlias: null, entityFieldId: 0, entityFieldGroupId: 0
 			       , settingsCEType
-			       , hideEmptyFieldValues: false
+			       , isFieldDefinitionValue: null
 			       , themeCustomEntityId, skipCache)
 		       ?? new EntityFieldValueCollection();
 	}

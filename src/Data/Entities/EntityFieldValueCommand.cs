@@ -11,7 +11,7 @@ public static class EntityFieldValueCommand
     public static async Task<EntityFieldValueCollection> GetValuesAsync(int pageIndex, int pageSize, EntityType entityType, long accountId,
         long entityId, string entityFieldAlias, long entityFieldId, long entityFieldGroupId, CustomEntityType customEntityType,
         bool? isFieldDefinitionValue, long customEntityId, bool skipCache) =>
-        (await EntityStore.ListAsync<EntityFieldValue>(v => (entityType == EntityType.None || v.EntityType == entityType) &&
+        (await EntityStore.ListAsync<EntityFieldValue>(v => (entityType is EntityType.None or EntityType.Any || v.EntityType == entityType) &&
             (accountId <= 0 || v.AccountId == accountId) && (entityId <= 0 || v.EntityId == entityId) &&
             (entityFieldAlias.IsNullOrEmpty() || v.EntityFieldAlias == entityFieldAlias) &&
             (entityFieldId <= 0 || v.EntityFieldId == entityFieldId) && (entityFieldGroupId <= 0 || v.EntityFieldGroupId == entityFieldGroupId) &&
