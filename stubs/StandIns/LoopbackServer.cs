@@ -7,7 +7,7 @@ namespace TorroZo.Stubs;
 
 public sealed class LoopbackServer : IDisposable
 {
-    private readonly HttpListener _listener = new();
+    private HttpListener _listener = new();
 
     /// <summary>Listens on the port of the url given (another free port when it is taken); Url tells where.</summary>
     public LoopbackServer(string url, Func<HttpListenerRequest, string, (int Status, string Body)> handler)
@@ -24,6 +24,7 @@ public sealed class LoopbackServer : IDisposable
             }
             catch (HttpListenerException) when (attempt < 20)
             {
+                _listener = new HttpListener(); // a listener that failed to start is disposed
                 port = 20000 + Random.Shared.Next(20000);
             }
         }
