@@ -35,8 +35,8 @@ public class SalesQuoteManager
         quote.CurrencyThreeLetterCode = currency.ThreeLetterCode;
         foreach (var item in quote.QuoteItems)
         {
-            var product = await Sites.OSiteProductManager.GetSiteProductAsync(productId: item.ProductId,
-                productVariantId: item.ProductVariantId);
+            var product = await Sites.OSiteProductManager.GetSiteProductAsync(new Common.Sites.SiteProductSearchQuery
+                { ProductId = item.ProductId, ProductVariantId = item.ProductVariantId });
             if (product?.Id > 0)
             {
                 item.ItemName = product.Name;

@@ -1,0 +1,10 @@
+using TorroZo.Common.Products;
+
+namespace TorroZo.Common.Sites;
+
+/// <summary>A product as a site shows it, with the site categories (product category menu items) it is in.</summary>
+public class OSiteProduct : Product
+{
+    public long SiteId { get; set; }
+    public OSiteNavigationItemCollection AssociatedSiteProductCategories { get; set; } = new();
+}

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Sites;
+
+public class OSiteProductCollection : BaseEntityCollection<OSiteProduct>;
