@@ -11,4 +11,5 @@ public class OSite : BaseEntity
     public long DefaultLanguageId { get; set; }
     public long DefaultCurrencyId { get; set; }
     public long ActiveThemeId { get; set; }
+    public long SalesChannelId { get; set; }
 }
