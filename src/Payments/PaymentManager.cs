@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.Http.Json;
 using System.Net.Security;
 using System.Security.Cryptography;
@@ -117,14 +118,14 @@ public class PaymentManager
                                         Amount = new PayPal.v1.Payments.Amount
                                         {
                                             Currency = paymentTransaction.CurrencyThreeLetterCode,
-                                            Total = total.ToString("n2"),
+                                            Total = total.ToString("0.00", CultureInfo.InvariantCulture),
                                             Details = new PayPal.v1.Payments.AmountDetails
                                             {
-                                                Subtotal = subtotal.ToString("n2"),
-                                                Tax = tax.ToString("n2"),
-                                                Shipping = shipping.ToString("n2"),
-                                                ShippingDiscount = shippingDiscount.ToString("n2"),
-                                                HandlingFee = handlingFee.ToString("n2")
+                                                Subtotal = subtotal.ToString("0.00", CultureInfo.InvariantCulture),
+                                                Tax = tax.ToString("0.00", CultureInfo.InvariantCulture),
+                                                Shipping = shipping.ToString("0.00", CultureInfo.InvariantCulture),
+                                                ShippingDiscount = shippingDiscount.ToString("0.00", CultureInfo.InvariantCulture),
+                                                HandlingFee = handlingFee.ToString("0.00", CultureInfo.InvariantCulture)
                                             }
                                         },
                                         ItemList = salesOrder.ToPaypalItemList(billingAddress),

@@ -47,7 +47,7 @@ public class SalesQuoteManager
                 if (item.MeasureUnitId > 0)
                 {
                     var measureUnitData = await Inventory.ProductMeasureUnitManager
-                        .GetUnitAsync(productId: item.ProductId, measureUnitId: item.MeasureUnitId);
+                        .GetUnitAsync(productId: item.ProductId, unitId: item.MeasureUnitId);
                     if (measureUnitData?.Id == item.MeasureUnitId)
                     {
                         item.MeasureUnitName = measureUnitData.Name;
@@ -70,10 +70,10 @@ public class SalesQuoteManager
         if (quote.ShippingMethodId > 0)
         {
             var shippingRateList = await TorroZo.Core.Shippings.ShippingRateManager
-                .GetShippingRatesAsync (accountId: quote.AccountId,
+                .GetShippingRatesAsync (0, 0, accountId: quote.AccountId,
                     shippingMethodId: quote.ShippingMethodId,
                     countryId: shippingCountryId,
-                    postcode: shippingPostcode
+                    shippingPostcode: shippingPostcode
                 );
             if (shippingRateList?.Count > 0)
             {

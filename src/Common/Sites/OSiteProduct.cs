@@ -7,4 +7,8 @@ public class OSiteProduct : Product
 {
     public long SiteId { get; set; }
     public OSiteNavigationItemCollection AssociatedSiteProductCategories { get; set; } = new();
+    public string DefaultVariantSku => DefaultVariant?.Sku;
+    public string DefaultVariantName => DefaultVariant?.Name;
+    public string DefaultPictureDirectAccessPath { get; set; }
+    public string DefaultPictureDirectAccessDomain { get; set; }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using PayPal.v1.Payments;
 using PhoneNumbers;
 using TorroZo.Common.Addresses;
@@ -26,9 +27,9 @@ public static class PaypalExtensions
                     {
                         Currency = orderWithItems.CurrencyThreeLetterCode,
                         Name = item.ItemName,
-                        Price = item.UnitPriceExclTax.ToString(format: "n2"),
-                        Quantity = item.Quantity.ToString(format: "n0"),
-                        Tax = item.UnitPriceTax.ToString(format: "n2"),
+                        Price = item.UnitPriceExclTax.ToString(format: "0.00", CultureInfo.InvariantCulture),
+                        Quantity = item.Quantity.ToString(format: "0", CultureInfo.InvariantCulture),
+                        Tax = item.UnitPriceTax.ToString(format: "0.00", CultureInfo.InvariantCulture),
                         Sku = item.ProductVariantSku.IsNotNullOrEmpty() ? item.ProductVariantSku : item.ProductSku,
                     };
                     itemList.Items.Add(item: product);
@@ -41,9 +42,9 @@ public static class PaypalExtensions
                         {
                             Currency = orderWithItems.CurrencyThreeLetterCode,
                             Name = item.ItemName + " Discount",
-                            Price = (item.Discount * -1).ToString("n2"),
-                            Quantity = item.Quantity.ToString(format: "n0"),
-                            Tax = item.UnitPriceTax.ToString(format: "n2"),
+                            Price = (item.Discount * -1).ToString("0.00", CultureInfo.InvariantCulture),
+                            Quantity = item.Quantity.ToString(format: "0", CultureInfo.InvariantCulture),
+                            Tax = item.UnitPriceTax.ToString(format: "0.00", CultureInfo.InvariantCulture),
                             Sku = item.ProductVariantSku.IsNotNullOrEmpty() ? item.ProductVariantSku : item.ProductSku
                         });
                     }
@@ -57,9 +58,9 @@ public static class PaypalExtensions
                     {
                         Currency = orderWithItems.CurrencyThreeLetterCode,
                         Name = "Order Discount",
-                        Price = (-1 * orderWithItems.OrderLevelDiscountExclTax).ToString(format: "n2"),
+                        Price = (-1 * orderWithItems.OrderLevelDiscountExclTax).ToString(format: "0.00", CultureInfo.InvariantCulture),
                         Quantity = "1",
-                        Tax = ((-1) * orderWithItems.OrderLevelDiscountTax).ToString("n2"),
+                        Tax = ((-1) * orderWithItems.OrderLevelDiscountTax).ToString("0.00", CultureInfo.InvariantCulture),
                     });
                 }
             }

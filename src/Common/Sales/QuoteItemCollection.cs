@@ -1,0 +1,5 @@
+namespace TorroZo.Common.Sales;
+
+public class QuoteItemCollection : BaseEntityCollection<QuoteItem>
+{
+}
