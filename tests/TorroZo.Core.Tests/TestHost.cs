@@ -3,11 +3,11 @@ using System.Runtime.CompilerServices;
 
 namespace TorroZo.Core.Tests;
 
-/// <summary>Loads the test settings once, before any test runs, and hands out fresh ids.</summary>
+/// <summary>Loads the test settings once (the stand-in hosts may load them first), before any test runs, and hands out fresh ids.</summary>
 public static class TestHost
 {
     [ModuleInitializer]
-    public static void Init() => OeCore.Initialize(Path.Combine(AppContext.BaseDirectory, "settings.json"));
+    public static void Init() { if (OeCore.Instance == null) OeCore.Initialize(Path.Combine(AppContext.BaseDirectory, "settings.json")); }
 
     private static long _next = DateTime.UtcNow.Ticks / 10_000 % 1_000_000_000 * 1000;
 
