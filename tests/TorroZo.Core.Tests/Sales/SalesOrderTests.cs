@@ -8,6 +8,7 @@ using TorroZo.Common.Payments.Cash;
 using TorroZo.Common.Payments.Stripe;
 using TorroZo.Common.Sales;
 using TorroZo.Common.Users;
+using TorroZo.Common.Workflows;
 using TorroZo.Core.Payments;
 using TorroZo.Core.Sales;
 using TorroZo.Data;
@@ -18,14 +19,14 @@ namespace TorroZo.Core.Tests.Sales;
 
 public class SalesOrderTests
 {
-    /// <summary>Takes the queue's messages; true when one holds the text.</summary>
-    internal static async Task<bool> QueuedAsync(string queue, string text)
+    /// <summary>Takes the queue's messages; true when one holds all the texts.</summary>
+    internal static async Task<bool> QueuedAsync(string queue, params string[] texts)
     {
         await using var connection = await new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName }.CreateConnectionAsync();
         await using var channel = await connection.CreateChannelAsync();
         var found = false;
         while (await channel.BasicGetAsync(queue, true) is { } message)
-            found |= Encoding.UTF8.GetString(message.Body.ToArray()).Contains(text);
+            found |= texts.All(Encoding.UTF8.GetString(message.Body.ToArray()).Contains);
         return found;
     }
 
@@ -77,5 +78,32 @@ public class SalesOrderTests
         var second = await SalesOrderManager.CreateSalesOrderAsync(order);
         Assert.Equal(PaymentStatus.Paid, second.PaymentStatus);
         Assert.NotEqual(first.PaymentMethodId, second.PaymentMethodId);
+    }
+
+    [Fact]
+    public async Task OrdersAndItemsAreReadReportedUpdatedAndArchivedWithTheirNotices()
+    {
+        var order = await NewOrderAsync(PaymentSolutionType.Cash);
+        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Eve" })).Id;
+        var id = (await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId;
+        var stored = await SalesOrderManager.GetSalesOrderAsync(id);
+        Assert.Equal(2, (await SalesOrderManager.GetSalesOrderItemAsync(Assert.Single(stored.OrderItems).Id)).Quantity);
+        Assert.Single(await SalesOrderManager.GetSalesOrderItemsAsync(id));
+        var daily = await SalesOrderManager.GetSalesPerformanceReportAsync(order.AccountId);
+        Assert.Equal((1, 24m, 1), (daily.OrderCount, daily.OrderValue, Assert.Single(daily.Data).OrderCount));
+        var monthly = await SalesOrderManager.GetSalesPerformanceReportAsync(order.AccountId, DateTime.UtcNow.AddMonths(-2), interval: "monthly");
+        Assert.Equal(24m, monthly.Data.Sum(d => d.OrderValue));
+
+        stored.OrderItems.Add(new SalesOrderItem { ProductId = 2, Quantity = 1, UnitPriceExclTax = 5 });
+        stored.Status = EntityStatus.Archived;
+        Assert.Equal(2, (await SalesOrderManager.UpdateSalesOrderAsync(stored)).OrderItems.Count);
+        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}",
+            $"\"TriggerType\":{(int)WorkflowExecutionTriggerType.OrderStatusChangedToArchived}"));
+        Assert.True(await SalesOrderManager.UpdateSalesOrderStatusAsync([id], OrderStatus.Completed));
+        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}"));
+        var listed = Assert.Single(await SalesOrderManager.GetSalesOrdersAsync(new SalesOrderQuery { AccountId = order.AccountId, Status = EntityStatus.Archived }));
+        Assert.Equal(OrderStatus.Completed, listed.OrderStatus);
+        Assert.Equal(1, (await SalesOrderManager.GetSalesOrderSummaryReportAsync(order.AccountId)).OrderCountByStatus[OrderStatus.Completed]);
+        Assert.Equal(0, (await SalesOrderManager.GetSalesPerformanceReportAsync(order.AccountId)).OrderCount);
     }
 }
