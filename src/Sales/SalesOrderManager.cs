@@ -1010,7 +1010,7 @@ public static class SalesOrderManager
                                 Name = fileInfo.Name,
                                 IsPublic = false,
                                 Status = EntityStatus.Active,
-                                FileType = FileType.Unknown,
+                                FileType = FileType.GenericFile,
                                 FileSize = bytes.Length,
                                 StorageType = StorageType.AzureBlob,
                                 DirectAccessPath = pdfDocPath,

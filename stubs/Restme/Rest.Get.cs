@@ -9,11 +9,15 @@ public partial class Rest
     {
     }
 
-    /// <summary>GETs the endpoint joined with the path: a string is the body as it came, a stream its bytes, else JSON.</summary>
+    /// <summary>
+    /// GETs the endpoint joined with the path: a string is the body as it came, a stream its bytes, else JSON;
+    /// nothing (default) when there is nothing at the path, as for a blob not stored yet.
+    /// </summary>
     public async Task<T> GetAsync<T>(string path = "")
     {
         var url = path.Length == 0 ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
         using var response = await _http.GetAsync(url);
+        if (response.StatusCode == System.Net.HttpStatusCode.NotFound) return default;
         response.EnsureSuccessStatusCode();
         if (typeof(Stream).IsAssignableFrom(typeof(T)))
         {

@@ -17,7 +17,8 @@ public enum StorageType
     Test = 12,
     SiteContent = 13,
     SearchEngine = 14,
-    AzureBlob = 15
+    // Sales documents are kept "in blob storage": the business data store.
+    AzureBlob = BizGeneric
 }
 
 public enum FileType

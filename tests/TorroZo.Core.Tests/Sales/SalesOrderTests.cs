@@ -9,8 +9,13 @@ using TorroZo.Common.Payments.Stripe;
 using TorroZo.Common.Sales;
 using TorroZo.Common.Users;
 using TorroZo.Common.Workflows;
+using TorroZo.Common.Messaging;
+using TorroZo.Common.Storage;
+using TorroZo.Core.Messaging;
 using TorroZo.Core.Payments;
+using TorroZo.Core.Storage;
 using TorroZo.Core.Sales;
+using TorroZo.Core.Sales.MessageTemplates;
 using TorroZo.Data;
 using TorroZo.Extensions;
 using TorroZo.Stubs.Stripe;
@@ -105,5 +110,31 @@ public class SalesOrderTests
         Assert.Equal(OrderStatus.Completed, listed.OrderStatus);
         Assert.Equal(1, (await SalesOrderManager.GetSalesOrderSummaryReportAsync(order.AccountId)).OrderCountByStatus[OrderStatus.Completed]);
         Assert.Equal(0, (await SalesOrderManager.GetSalesPerformanceReportAsync(order.AccountId)).OrderCount);
+    }
+
+    [Fact]
+    public async Task InvoicePdfIsRenderedFromTheAccountTemplateStoredAndThenServedFromStorage()
+    {
+        var order = await NewOrderAsync(PaymentSolutionType.Cash);
+        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Hal" })).Id;
+        order.DocInvoicePdfPath = $"orders/{order.AccountId}/invoice.pdf";
+        order = await SalesOrderManager.GetSalesOrderAsync((await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId);
+        Assert.Null(await SalesOrderManager.GenerateSalesDocPdfAsync(order, isInvoice: true));
+        await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate { AccountId = order.AccountId, IsDocument = true,
+            MessageType = TorroZoMessageType.PrintableDocument, SystemDefinedActionId = "msg.sales.order.invoice",
+            MessageContent = "<p>Invoice {{ order.Id }} for {{ customer.Name }}</p>" });
+        var pdf = await SalesOrderManager.GenerateSalesDocPdfAsync(order, isInvoice: true);
+        Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
+        var file = await FileItemManager.GetFileItemByPath(order.AccountId, StorageType.AzureBlob, order.DocInvoicePdfPath);
+        Assert.Equal((pdf.Length, "invoice.pdf"), ((int)file.FileSize, file.Name));
+        Assert.Equal(pdf, await SalesOrderManager.GenerateSalesDocPdfAsync(order, isInvoice: true));
+
+        var helper = new SalesOrderMessageHelper(WorkflowExecutionTriggerType.DirectSystemTriggerFromClient, order.AccountId,
+            systemEntityRecordId: order.Id).InjectParams();
+        helper.ValidateMandatoryParams();
+        Assert.Equal(("Hal", 1), (helper.TargetCustomer.Name, helper.TargetSalesOrderItems.Count));
+        var rendered = await MessageManager.SendMessageFromTemplateAsync(helper.GenerateInput(), order.AccountId,
+            systemDefinedActionId: "msg.sales.order.invoice", saveMessage: false);
+        Assert.Equal($"<p>Invoice {order.Id} for Hal</p>", rendered[0].Content);
     }
 }
