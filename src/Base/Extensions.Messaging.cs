@@ -23,3 +23,12 @@ public static class MailMessageCourierExtensions
 
     public static MailboxAddress ToMailboxAddress(this EmailAddress address) => new(address.Name, address.Email);
 }
+
+public static class MailDispatchExtensions
+{
+    /// <summary>The start of the day, moved by the given days: the lower bound of "same day" index queries.</summary>
+    public static DateTime DateTimeToTorroZoTimestamp(this DateTime time, int daysToAdd = 0) => time.Date.AddDays(daysToAdd);
+
+    public static async Task<MimeMessage> FromBytesAsync(this MimeMessage _, byte[] payload) =>
+        payload == null ? null : await MimeMessage.LoadAsync(new MemoryStream(payload));
+}

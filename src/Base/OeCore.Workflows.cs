@@ -27,6 +27,12 @@ public partial class OeCore
     public string PlatformMarketingEmailSmtpUser { get; set; }
     public string PlatformTransactionalEmailSmtpPassword { get; set; }
     public string SendGridApiSecret { get; set; }
+    /// <summary>SendGrid's API address (null: SendGrid's own).</summary>
+    public string SendGridApiHost { get; set; }
+    /// <summary>The port of the receiving (MX) hosts that couriers deliver to.</summary>
+    public int MxDeliveryPort { get; set; } = 25;
+    /// <summary>Sites that answer with the caller's public IP address (null: the public ones the code names).</summary>
+    public string[] PublicIpDiscoveryUrls { get; set; }
     public string TwilioAccountSid { get; set; }
     public string TwilioAuthToken { get; set; }
     public string TwilioDefaultSmsNumber { get; set; }

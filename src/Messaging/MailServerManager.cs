@@ -18,7 +18,7 @@ public class MailServerManager
     public static async Task<string> GetCurrentServerIpAsync()
     {
         string ipAddress = string.Empty;
-        string[] discoveryUrls =
+        string[] discoveryUrls = OeCore.Instance.PublicIpDiscoveryUrls ??
         [
             // Public-facing sites that reliably return the current caller IP
             "http://ifconfig.me",
@@ -122,7 +122,7 @@ public class MailServerManager
                 {
                     mailClient.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
                     mailClient.LocalDomain = serverFqdn;
-                    await mailClient.ConnectAsync(host: mailServerName, port: 25, options: SecureSocketOptions.Auto)
+                    await mailClient.ConnectAsync(host: mailServerName, port: OeCore.Instance.MxDeliveryPort, options: SecureSocketOptions.Auto)
                         .ConfigureAwait(continueOnCapturedContext: false);
 
                     mimeMessage.From.Clear();

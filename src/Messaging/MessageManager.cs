@@ -293,6 +293,7 @@ public static class MessageManager
             {
                 // The message is saved before sending so its id can be passed to the sender and
                 // marked as sent once delivery succeeds.
+                message.RecipientAddressesInString ??= string.Join(";", recepientAddresses.Select(a => a.Email));
                 if (saveMessage && message.Id <= 0)
                 {
                     var result = await CreateNewMessageAsync(message);
@@ -395,6 +396,7 @@ public static class MessageManager
                 {
                     await mimeMessage.WriteToAsync(ms);
                     ms.Position = 0;
+                    await MessageCommand.SavePayloadAsync(message.Id, ms.ToArray(), mimeMessage.MessageId);
                     // Only the To list is given as recipients for courier generation; Cc and Bcc
                     // appear only inside the MIME body.
                     var couriers = await mimeMessage.GenerateCouriersAsync(ms.ToArray(), message.SenderAddress,
@@ -778,6 +780,7 @@ public static class MessageManager
                         var ms = new MemoryStream();
                         await mimeMessage.WriteToAsync(ms);
                         ms.Position = 0;
+                        await MessageCommand.SavePayloadAsync(updateMessageIdOnCompletion, ms.ToArray(), mimeMessage.MessageId);
                         // generate mail couriers to upload all mail to index for validation and future references
                         var recipients = new List<string>();
                         toEmails?.ForEach(item =>
@@ -911,7 +914,7 @@ public static class MessageManager
 
                 if (useSendgrid)
                 {
-                    var mailResponse = await new SendGridClient(OeCore.InstanceDefault.SendGridApiSecret).
+                    var mailResponse = await new SendGridClient(OeCore.InstanceDefault.SendGridApiSecret, OeCore.InstanceDefault.SendGridApiHost).
                         SendEmailAsync(msg);
                     if (mailResponse?.StatusCode == HttpStatusCode.Accepted ||
                         mailResponse?.StatusCode == HttpStatusCode.OK)

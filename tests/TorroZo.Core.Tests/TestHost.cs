@@ -19,6 +19,9 @@ public static class TestHost
     {
         private readonly HttpListener _listener = new();
         public readonly List<string> Bodies = new();
+        /// <summary>Requests answered 500 before the others get 200 with Reply.</summary>
+        public int FailFirst;
+        public string Reply = "";
         public string Url { get; }
 
         public Listener()
@@ -34,8 +37,10 @@ public static class TestHost
                     var context = await _listener.GetContextAsync();
                     using var reader = new StreamReader(context.Request.InputStream);
                     var body = await reader.ReadToEndAsync();
-                    lock (Bodies) Bodies.Add(body);
-                    context.Response.StatusCode = 200;
+                    int count;
+                    lock (Bodies) { Bodies.Add(body); count = Bodies.Count; }
+                    context.Response.StatusCode = count > FailFirst ? 200 : 500;
+                    await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(Reply));
                     context.Response.Close();
                 }
             });

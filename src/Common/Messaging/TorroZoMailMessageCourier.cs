@@ -1,7 +1,9 @@
+using TorroZo.Data.Messaging;
+
 namespace TorroZo.Common.Messaging;
 
 /// <summary>An e-mail on its way; quarantined inbound mail is kept by its search index id.</summary>
-public class TorroZoMailMessageCourier : BaseEntity
+public class TorroZoMailMessageCourier : BaseEntity, IPlatformIndexModel
 {
     public string SearchIndexId { get; set; }
     public string RecipientMailbox { get; set; }
@@ -17,4 +19,16 @@ public class TorroZoMailMessageCourier : BaseEntity
     public byte[] OriginalMessage { get; set; }
     public TorroZoMessagePurpose Purpose { get; set; }
     public DateTime CreatedOnUtc { get; set; }
+    /// <summary>The Message-Id of the stored message this courier (re)sends.</summary>
+    public string OriginalEmailResentMessageId { get; set; }
+    /// <summary>The hosts that receive mail for the recipients' domain, tried in turn (set by the courier's worker).</summary>
+    public List<string> MxRecipientHostsAvailable { get; set; } = new();
+    public MxDeliveryRecord MxDeliveryRecord { get; set; }
+    public List<TorroZoDispatchResult> DispatchResults { get; set; } = new();
+    public bool IsDispatchResultSaved { get; set; }
+    public DateTime UpdatedDateUtc { get; set; }
+
+    public void AddDispatchAttemptResult(TorroZoDispatchResult dispatchResult) => DispatchResults.Add(dispatchResult);
+
+    public Task<TorroZoMessage> GetOriginalMessageObjectAsync() => DataManager.FindById<TorroZoMessage>(TorroZoMessageId);
 }

@@ -36,4 +36,13 @@ public static partial class MessageCommand
         message.ResponseContent = responseContent;
         return await EntityStore.UpdateAsync(message) != null;
     }
+
+    /// <summary>Keeps the message's MIME form (for its couriers' delivery), its Message-Id and a hash of it.</summary>
+    public static async Task SavePayloadAsync(long id, byte[] payload, string messageUid)
+    {
+        if (id <= 0 || await GetMessageAsync(id) is not { } message) return;
+        (message.Payload, message.MessageUid) = (payload, messageUid);
+        message.ContentHashKey = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(payload));
+        await EntityStore.UpdateAsync(message);
+    }
 }

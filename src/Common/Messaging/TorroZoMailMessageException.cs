@@ -1,0 +1,6 @@
+namespace TorroZo.Common.Messaging;
+
+public class TorroZoMailMessageException : Exception
+{
+    public TorroZoDispatchResult DispatchResult { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace TorroZo.Common.Messaging;
+
+public class TorroZoMailServerCollection : BaseEntityCollection<TorroZoMailServer>;

@@ -1,0 +1,118 @@
+using DotLiquid;
+using Nest;
+using Template = DotLiquid.Template;
+using TorroZo.Common.Messaging;
+using TorroZo.Core.Messaging;
+using TorroZo.Core.Messaging.TemplateHelpers;
+using TorroZo.Core.Searchers;
+using TorroZo.Data;
+
+namespace TorroZo.Core.Tests.MessagingTests;
+
+public class MessageSendTests
+{
+    /// <summary>The mail that the local SMTP host (dev/services.d/smtp.sh) has received with the text in it.</summary>
+    private static async Task<string> ReceivedAsync(string text)
+    {
+        for (var i = 0; i < 50; i++, await Task.Delay(200))
+            foreach (var file in System.IO.Directory.GetFiles("/tmp/smtp/maildir/new"))
+                if (File.ReadAllText(file) is var mail && mail.Contains(text)) return mail;
+        return null;
+    }
+
+    private static async Task<TorroZoMessage> SentAsync(long id)
+    {
+        for (var i = 0; i < 50 && !(await MessageManager.GetMessageAsync(id)).IsSent; i++) await Task.Delay(200);
+        return await MessageManager.GetMessageAsync(id);
+    }
+
+    private static Dictionary<string, TorroZoMessageVariable> Vars(string name) => new() { ["name"] = new() { VariableName = "name", Data = name } };
+
+    [Fact]
+    public async Task ATemplatedEmailIsQueuedAsACourierAndDeliveredToItsMxHost()
+    {
+        var tag = TestHost.NewId().ToString();
+        var template = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
+        {
+            AccountId = TestHost.NewId(), MessageType = TorroZoMessageType.Email, RecipientAddressesInString = "{{ name }}@shop.example",
+            MessageSenderAddress = "noreply@shop.example", MessageTitle = "Hello {{ name }} " + tag, MessageContent = "<p>Hi</p>"
+        });
+        var message = Assert.Single(await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), template.AccountId, associatedTemplate: template));
+        Assert.Equal("bob@shop.example", (await MessageManager.GetMessageAsync(message.Id)).RecipientAddressesInString);
+
+        var courier = Assert.Single(await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>("oemails_out", q => q.Term(c => c.TorroZoMessageId, message.Id)));
+        courier.MxRecipientHostsAvailable = ["no-such-host.invalid", "127.0.0.1"];
+        courier.MxDeliveryRecord = new MxDeliveryRecord { MatchedRecipients = courier.Recipients };
+        var dispatched = await MailServerManager.DispatchEmailMessageAsync(courier, "mx.shop.example", "127.0.0.1");
+
+        Assert.Equal([false, true], dispatched.DispatchResults.Select(r => r.IsMailDispatchedSuccessful));
+        Assert.Contains("bob@shop.example", await ReceivedAsync(tag));
+        Assert.True((await SentAsync(message.Id)).IsSent);
+    }
+
+    [Fact]
+    public async Task PlainEmailGoesThroughTheSmtpRelayOrSendGridToTheMonitorOutsideProduction()
+    {
+        var tag = TestHost.NewId().ToString();
+        var from = MessageManager.GetEmailAddress("ann@shop.example", "Ann");
+        Assert.True(await MessageManager.SendEmailAsync(from, [MessageManager.GetEmailAddress("bob@shop.example")], null, null,
+            "Relay " + tag, "<p>Hi</p>", useInternalMailDispatcher: false, useSmtpRelay: true));
+        Assert.Contains("bob@shop.example", await ReceivedAsync("Relay " + tag));
+
+        using var sendGrid = new TestHost.Listener();
+        OeCore.Instance.SendGridApiHost = sendGrid.Url;
+        var stored = await MessageManager.CreateNewMessageAsync(new TorroZoMessage { AssociatedMessageTemplateId = 1, RecipientAddressesInString = "bob@shop.example" });
+        Assert.True(await MessageManager.SendEmailAsync(from, [MessageManager.GetEmailAddress("bob@shop.example")], null, null,
+            "Grid", "<p>Hi</p>", stored.Id, useInternalMailDispatcher: false, useSendgrid: true));
+        Assert.Contains("monitor@shop.example", sendGrid.Bodies[0]);
+        Assert.DoesNotContain("bob@shop.example", sendGrid.Bodies[0]);
+        Assert.True((await MessageManager.GetMessageAsync(stored.Id)).IsSent);
+    }
+
+    [Fact]
+    public async Task SmsAndDocumentsAreMadeFromTemplatesAndWebhooksRetry()
+    {
+        var accountId = TestHost.NewId();
+        var sms = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
+        {
+            AccountId = accountId, MessageType = TorroZoMessageType.SMS, RecipientAddressesInString = "+44 20 7123 4567",
+            MessageSenderAddress = "+442071234568", MessageContent = "Hi {{ name }}"
+        });
+        Assert.Single(await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), accountId, associatedTemplate: sms));
+        var stored = Assert.Single(await MessageManager.GetMessagesAsync(0, 10, TorroZoMessageType.SMS, associatedTemplateId: sms.Id));
+        Assert.Equal(("+442071234567", "Hi bob", true), (stored.RecipientAddressesInString, stored.Content, stored.IsSent));
+
+        var document = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
+            { AccountId = accountId, MessageType = TorroZoMessageType.PrintableDocument, IsDocument = true, MessageContent = "Invoice for {{ name }}" });
+        Assert.Equal("Invoice for bob", Assert.Single(await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), accountId, associatedTemplate: document)).Content);
+
+        using var hook = new TestHost.Listener { FailFirst = 2, Reply = "ok" };
+        Assert.True(await MessageManager.SendWebhookAsync(new Uri(hook.Url), HttpMethod.Post, new { a = 1 }, stored.Id));
+        Assert.Equal(3, hook.Bodies.Count);
+        Assert.Equal("ok", (await MessageManager.GetMessageAsync(stored.Id)).ResponseContent);
+        hook.FailFirst = 10;
+        Assert.False(await MessageManager.SendWebhookAsync(new Uri(hook.Url), HttpMethod.Post, new { a = 1 }));
+        Assert.Equal(7, hook.Bodies.Count);
+    }
+
+    [Fact]
+    public async Task TheServerKnowsItsPublicIpAndWhetherItMayDeliver()
+    {
+        using var discovery = new TestHost.Listener { Reply = "127.0.0.1" };
+        OeCore.Instance.PublicIpDiscoveryUrls = [discovery.Url];
+        var ip = await MailServerManager.GetCurrentServerIpAsync();
+        Assert.Equal("127.0.0.1", ip);
+        var server = await EntityStore.InsertAsync(new TorroZoMailServer("mx" + TestHost.NewId(), ip) { Status = EntityStatus.Active });
+        Assert.Contains(await MailServerManager.GetAuthorizedMailServersByIpAsync(ip), s => s.Id == server.Id);
+        Assert.DoesNotContain(await MailServerManager.GetAuthorizedMailServersByIpAsync("10.0.0.1"), s => s.Id == server.Id);
+        Assert.Contains(await MailServerManager.GetAllAuthorizedMailServersAsync(), s => s.Id == server.Id);
+    }
+
+    [Fact]
+    public void LiquidFiltersFormatNumbersAndDates()
+    {
+        Template.RegisterFilter(typeof(FormatFilter));
+        var hash = Hash.FromAnonymousObject(new { total = 1234.5m, on = new DateTime(2024, 3, 5), never = DateTime.MinValue });
+        Assert.Equal("1,234.50|05 Mar 2024|2024-03|", Template.Parse("{{ total | oestring: 'N2' }}|{{ on | oedate }}|{{ on | oedate: 'yyyy-MM' }}|{{ never | oedate }}").Render(hash));
+    }
+}
