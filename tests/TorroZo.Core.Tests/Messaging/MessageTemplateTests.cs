@@ -1,9 +1,13 @@
+using TorroZo.Common.Accounts;
 using TorroZo.Common.Customers;
+using TorroZo.Common.Promotions;
 using TorroZo.Common.Messaging;
 using TorroZo.Common.Workflows;
 using TorroZo.Core.Messaging;
 using TorroZo.Core.Messaging.TemplateHelpers;
+using TorroZo.Core.Promotions.MessageTemplates;
 using TorroZo.Core.Workflows;
+using TorroZo.Data;
 
 namespace TorroZo.Core.Tests.MessagingTests;
 
@@ -62,5 +66,22 @@ public class MessageTemplateTests
         template.TemplateJsonConfig = "{\"MessageFormat\":1}";
         var chat = await template.GetWebhookDataAsync(variables);
         Assert.Contains("Acme", (string)chat["text"]);
+        template.AssociatedWorkflowStageExecutionTriggerType = WorkflowExecutionTriggerType.PostUpdate;
+        template.TemplateJsonConfig = "{\"MessageFormat\":0}";
+        Assert.Contains("Customer *3* updated", (string)(await template.GetWebhookDataAsync(variables))["text"]);
+    }
+
+    [Fact]
+    public async Task PromotionAndSpamReportHelpersGiveTheirTemplateVariables()
+    {
+        var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", Status = EntityStatus.Active });
+        var promotion = await EntityStore.InsertAsync(new Promotion { AccountId = account.Id, Name = "Spring" });
+        const WorkflowExecutionTriggerType trigger = WorkflowExecutionTriggerType.OnAdd;
+        var input = new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id).InjectParams().GenerateInput();
+        Assert.Equal(("Spring", "Shop"), (((Promotion)input["Promotion"].Data).Name, ((TorroZoAccount)input["account"].Data).Name));
+        Assert.Throws<TorroZoSecurityException>(() => new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id + 1).InjectParams().GenerateInput());
+
+        var report = new OEMailSpamReportTemplateHelper(trigger, account.Id, systemEntityRecordId: 1).GenerateInput();
+        Assert.Equal(account.Id, ((TorroZoAccount)report["account"].Data).Id);
     }
 }

@@ -1,5 +1,9 @@
 using System.Collections.Concurrent;
+using Microsoft.Extensions.Logging;
+using TorroZo.Common.Sales.Workflows;
 using TorroZo.Common.Workflows;
+using TorroZo.Core.Sales.JobProcessors;
+using TorroZo.Core.Sales.Workflows;
 using TorroZo.Core.Workflows;
 
 namespace TorroZo.Core.Tests.WorkflowTests;
@@ -58,5 +62,39 @@ public class QueueWorkerTests
         await WaitFor(() => Processor.Seen.ContainsKey(id + "now") && Handler.Seen.Contains(id) && Processor.Seen.ContainsKey(id + "later"));
         Assert.True(Processor.Seen[id + "later"] >= queuedOn.AddSeconds(3));
         Assert.False(Processor.Seen.ContainsKey(id + "failed"));
+    }
+
+    private sealed class Captured : ILogger
+    {
+        public readonly ConcurrentQueue<string> Lines = new();
+        public IDisposable BeginScope<TState>(TState state) => null;
+        public bool IsEnabled(LogLevel logLevel) => true;
+        public void Log<TState>(LogLevel level, EventId id, TState state, Exception e, Func<TState, Exception, string> formatter) => Lines.Enqueue(formatter(state, e));
+    }
+
+    [Fact]
+    public async Task TheJobEventHandlerHostRunsTheCreateOrderConsumersAndTheRetryQueue()
+    {
+        OeCore.Instance.MessageQueueNamePrefix = $"test{Environment.ProcessId}_";
+        var id = TestHost.NewId().ToString();
+        var log = new Captured();
+        var previous = OeCore.Logger;
+        OeCore.Logger = log;
+        try
+        {
+            OeCore.Instance.QueueJob(new CreateOrderEvent { EventId = id, FailedAttemptsThreshold = 1 });
+            OeCore.Instance.QueueJob(new CreateOrderJobEvent { EntityId = id, FailedAttemptsThreshold = 1 });
+            await OeCore.Instance.RabbitMq.PublishAsync(OeCore.Instance.GetMessageQueueName<TestEvent>(retry: true),
+                Newtonsoft.Json.JsonConvert.SerializeObject(new TestEvent { EventId = id + "retry" }), TimeSpan.Zero);
+            ThreadPool.GetMinThreads(out var workers, out var io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), io);
+            _ = Task.Run(() => new JobEventHandler(OeCore.Instance).Register<SalesOrderJobProcessor>().Register<SalesOrderJobEventHandler>()
+                .Register<Processor>().Handle());
+            await WaitFor(() => log.Lines.Count(l => l == "I am not implemented yet") == 2 && Processor.Seen.ContainsKey(id + "retry"));
+        }
+        finally
+        {
+            OeCore.Logger = previous;
+        }
     }
 }
