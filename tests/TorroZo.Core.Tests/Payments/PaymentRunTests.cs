@@ -35,7 +35,8 @@ public class PaymentRunTests
     public async Task Stripe()
     {
         var (solution, t) = await Setup(PaymentSolutionType.Stripe, new StripeConfigData { TestSecretKey = "sk", TestPublishableKey = "pk" });
-        var method = await PaymentMethodManager.GetPaymentMethodAsync(t.PaymentMethodId);
+        var method = Assert.Single(await PaymentMethodManager.GetPaymentMethodsAsync(0, 0, solution.AccountId, t.CustomerId));
+        Assert.Equal((t.PaymentMethodId, PaymentSolutionType.Stripe), (method.Id, method.SolutionType));
         var setting = method.MethodSettingJson.JsonDeserialize<StripePaymentMethodSetting>();
         Assert.StartsWith("seti_", setting.SetupIntent.Id);
         t = await PaymentManager.ExecutePaymentAsync(t, solution, true, true);
