@@ -1,6 +1,7 @@
 // Plain stand-in for PayPal's v1 payments API, behind the PayPal.Core replacement: keeps the payments
 // created in memory. A payment can be executed only after a test approves it for a payer (as the
-// payer would on PayPal's page); otherwise execution is refused and the payment stays unpaid.
+// payer would on PayPal's page); otherwise execution is refused and the payment stays unpaid. A test
+// may have PayPal deny the next payment it is sent.
 using System.Globalization;
 using System.Net;
 using BraintreeHttp;
@@ -14,6 +15,13 @@ public static class PayPalStandIn
 {
     private static readonly Dictionary<string, Payment> Payments = new();
     private static readonly Dictionary<string, string> ApprovedPayers = new();
+    private static bool _denyNext;
+
+    /// <summary>PayPal denies the next payment it is sent, as its risk checks may.</summary>
+    public static void DenyNextPayment()
+    {
+        lock (Payments) _denyNext = true;
+    }
 
     /// <summary>The payer approves the payment, as on PayPal's approval page.</summary>
     public static void Approve(string paymentId, string payerId)
@@ -38,7 +46,8 @@ public static class PayPalStandIn
                         throw new HttpException(HttpStatusCode.BadRequest, "VALIDATION_ERROR");
                     var created = Copy(payment);
                     created.Id = $"PAYID-{Guid.NewGuid():N}".ToUpperInvariant();
-                    created.State = "created";
+                    created.State = _denyNext ? "denied" : "created";
+                    _denyNext = false;
                     var token = $"EC-{Guid.NewGuid():N}"[..20].ToUpperInvariant();
                     created.Links =
                     [

@@ -18,6 +18,8 @@ using TorroZo.Core.Sales;
 using TorroZo.Core.Sales.MessageTemplates;
 using TorroZo.Data;
 using TorroZo.Extensions;
+using TorroZo.Common.Payments.Paypal;
+using TorroZo.Stubs.PayPal;
 using TorroZo.Stubs.Stripe;
 
 namespace TorroZo.Core.Tests.Sales;
@@ -83,6 +85,23 @@ public class SalesOrderTests
         var second = await SalesOrderManager.CreateSalesOrderAsync(order);
         Assert.Equal(PaymentStatus.Paid, second.PaymentStatus);
         Assert.NotEqual(first.PaymentMethodId, second.PaymentMethodId);
+    }
+
+    [Fact]
+    public async Task DeniedPaymentVoidsTheOrderOnlyWhenAsked()
+    {
+        async Task<SalesOrder> PayPalOrderAsync() => await NewOrderAsync(PaymentSolutionType.PaypalWebApi,
+            new PaypalWebApiConfigData { ClientId = "c", Secret = "s" }, (await EntityStore.InsertAsync(new Customer { Name = "Cy" })).Id);
+        PayPalStandIn.DenyNextPayment();
+        var voided = await SalesOrderManager.CreateSalesOrderAsync(await PayPalOrderAsync(), voidOrderOnPaymentFailure: true);
+        Assert.Equal((PaymentStatus.Failed, OrderStatus.Void), (voided.PaymentStatus, voided.OrderStatus));
+        Assert.Equal(OrderStatus.Void, (await SalesOrderManager.GetSalesOrderAsync(voided.OrderId)).OrderStatus);
+
+        var order = await PayPalOrderAsync();
+        PayPalStandIn.DenyNextPayment();
+        var kept = await SalesOrderManager.CreateSalesOrderAsync(order);
+        Assert.Equal(PaymentStatus.Failed, kept.PaymentStatus);
+        Assert.NotEqual(OrderStatus.Void, (await SalesOrderManager.GetSalesOrderAsync(kept.OrderId)).OrderStatus);
     }
 
     [Fact]
