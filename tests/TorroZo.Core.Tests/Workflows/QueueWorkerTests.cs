@@ -36,6 +36,20 @@ public class QueueWorkerTests
         }
     }
 
+    public class Runner : TorroZo.Core.Jobs.IJobRunner
+    {
+        public static int Runs;
+        public void Run() => Interlocked.Increment(ref Runs);
+    }
+
+    [Fact]
+    public void JobRunnerRunsEachRegisteredRunnerAndNeedsTheBroker()
+    {
+        Assert.Throws<TorroZoException>(() => new TorroZo.Core.Jobs.JobRunner(new OeCore { RabbitMqPort = 1 }));
+        new TorroZo.Core.Jobs.JobRunner(OeCore.Instance).Register<Runner>().Register<Runner>().Run();
+        Assert.Equal(2, Runner.Runs);
+    }
+
     private static async Task WaitFor(Func<bool> done)
     {
         for (var i = 0; i < 100 && !done(); i++) await Task.Delay(200);

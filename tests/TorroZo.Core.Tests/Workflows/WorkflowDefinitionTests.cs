@@ -50,27 +50,27 @@ public class WorkflowDefinitionTests
         var definition = await WorkflowDefinitionManager.CreateDefinitionAsync(new WorkflowDefinition { AccountId = accountId, SiteId = 7 });
         var stage = await WorkflowDefinitionStageManager.CreateWorkflowStageAsync(new WorkflowDefinitionStage
             { WorkflowDefinitionId = definition.Id, Name = "s", ExecutionTriggerType = WorkflowExecutionTriggerType.Controlled });
-        Assert.Null(await WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition { AccountId = accountId }));
-        var entry = await WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition
+        Assert.Null(await TorroZo.Core.Workflows.WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition { AccountId = accountId }));
+        var entry = await TorroZo.Core.Workflows.WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition
         {
             AccountId = accountId, WorkflowDefinitionId = definition.Id, TransitToStageId = stage.Id,
             ExecutionTriggerType = WorkflowExecutionTriggerType.CustomerCreated
         });
-        var next = await WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition
+        var next = await TorroZo.Core.Workflows.WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition
             { AccountId = accountId, WorkflowDefinitionId = definition.Id, TransitFromStageId = stage.Id, TransitToStageId = stage.Id + 1 });
 
-        var found = Assert.Single(await WorkflowTransitionManager.GetTransitionsAsync(accountId, WorkflowExecutionTriggerType.CustomerCreated, null, null, 0, 7));
+        var found = Assert.Single(await TorroZo.Core.Workflows.WorkflowTransitionManager.GetTransitionsAsync(accountId, WorkflowExecutionTriggerType.CustomerCreated, null, null, 0, 7));
         Assert.Equal(entry.Id, found.Id);
         Assert.Equal(WorkflowExecutionTriggerType.Controlled, found.ToStageExecutionTriggerType);
-        Assert.Empty(await WorkflowTransitionManager.GetTransitionsAsync(accountId, WorkflowExecutionTriggerType.CustomerCreated, null, null, 0, 8));
-        Assert.Empty(await WorkflowTransitionManager.GetTransitionsAsync(accountId, WorkflowExecutionTriggerType.CustomerUpdated));
-        Assert.Equal(next.Id, Assert.Single(await WorkflowTransitionManager.GetTransitionsAsync(accountId, null, stage.Id, null)).Id);
-        Assert.Equal(2, (await WorkflowTransitionManager.GetTransitionsAsync(definition.Id, null, null)).Count);
+        Assert.Empty(await TorroZo.Core.Workflows.WorkflowTransitionManager.GetTransitionsAsync(accountId, WorkflowExecutionTriggerType.CustomerCreated, null, null, 0, 8));
+        Assert.Empty(await TorroZo.Core.Workflows.WorkflowTransitionManager.GetTransitionsAsync(accountId, WorkflowExecutionTriggerType.CustomerUpdated));
+        Assert.Equal(next.Id, Assert.Single(await TorroZo.Core.Workflows.WorkflowTransitionManager.GetTransitionsAsync(accountId, null, stage.Id, null)).Id);
+        Assert.Equal(2, (await TorroZo.Core.Workflows.WorkflowTransitionManager.GetTransitionsAsync(definition.Id, null, null)).Count);
 
         next.TransitToStageId = 0;
         next.TransitFromStageId = 0;
-        Assert.Null(await WorkflowTransitionManager.UpdateTransitionAsync(next));
-        Assert.True(await WorkflowTransitionManager.DeleteTransitionAsync(next.Id));
-        Assert.Single(await WorkflowTransitionManager.GetTransitionsAsync(definition.Id, null, stage.Id));
+        Assert.Null(await TorroZo.Core.Workflows.WorkflowTransitionManager.UpdateTransitionAsync(next));
+        Assert.True(await TorroZo.Core.Workflows.WorkflowTransitionManager.DeleteTransitionAsync(next.Id));
+        Assert.Single(await TorroZo.Core.Workflows.WorkflowTransitionManager.GetTransitionsAsync(definition.Id, null, stage.Id));
     }
 }
