@@ -43,7 +43,7 @@ public class CloudFlareClient : IDisposable
             lock (zones)
             {
                 if (zones.Any(z => z.Name.Equals(newZone.Name, StringComparison.OrdinalIgnoreCase)))
-                    return Task.FromResult(new CloudFlareResult<Zone> { Errors = [$"{newZone.Name} already exists"] });
+                    return Task.FromResult(new CloudFlareResult<Zone>());
                 var zone = new Zone { Id = Guid.NewGuid().ToString("N"), Name = newZone.Name.ToLowerInvariant() };
                 zones.Add(zone);
                 return Task.FromResult(Ok(zone));
@@ -60,14 +60,14 @@ public class CloudFlareClient : IDisposable
         }
 
         private static DnsRecord Copy(DnsRecord r) => new()
-            { Id = r.Id, ZoneId = r.ZoneId, ZoneName = r.ZoneName, Name = r.Name, Content = r.Content, Type = r.Type, Proxied = r.Proxied, Ttl = r.Ttl };
+            { Id = r.Id, ZoneId = r.ZoneId, Name = r.Name, Content = r.Content, Type = r.Type, Proxied = r.Proxied, Ttl = r.Ttl };
 
         public Task<CloudFlareResult<IReadOnlyList<DnsRecord>>> GetAsync(string zoneId, DnsRecordFilter filter = null, CancellationToken ct = default)
         {
             lock (zones)
             {
                 var zone = zones.FirstOrDefault(z => z.Id == zoneId);
-                if (zone == null) return Task.FromResult(new CloudFlareResult<IReadOnlyList<DnsRecord>> { Errors = ["Invalid zone identifier"] });
+                if (zone == null) return Task.FromResult(new CloudFlareResult<IReadOnlyList<DnsRecord>>());
                 return Task.FromResult(Ok<IReadOnlyList<DnsRecord>>(records.Where(r => r.ZoneId == zoneId &&
                     (filter?.Name == null || r.Name == FullName(zone, filter.Name)) && (filter?.Type == null || r.Type == filter.Type)).Select(Copy).ToList()));
             }
@@ -78,10 +78,10 @@ public class CloudFlareClient : IDisposable
             lock (zones)
             {
                 var zone = zones.FirstOrDefault(z => z.Id == zoneId);
-                if (zone == null) return Task.FromResult(new CloudFlareResult<DnsRecord> { Errors = ["Invalid zone identifier"] });
+                if (zone == null) return Task.FromResult(new CloudFlareResult<DnsRecord>());
                 var added = new DnsRecord
                 {
-                    Id = Guid.NewGuid().ToString("N"), ZoneId = zoneId, ZoneName = zone.Name, Name = FullName(zone, record.Name),
+                    Id = Guid.NewGuid().ToString("N"), ZoneId = zoneId, Name = FullName(zone, record.Name),
                     Type = record.Type, Content = record.Content, Proxied = record.Proxied ?? false, Ttl = record.Ttl ?? 1
                 };
                 records.Add(added);
@@ -95,7 +95,7 @@ public class CloudFlareClient : IDisposable
             {
                 var zone = zones.FirstOrDefault(z => z.Id == zoneId);
                 var existing = records.FirstOrDefault(r => r.ZoneId == zoneId && r.Id == identifier);
-                if (zone == null || existing == null) return Task.FromResult(new CloudFlareResult<DnsRecord> { Errors = ["Record not found"] });
+                if (zone == null || existing == null) return Task.FromResult(new CloudFlareResult<DnsRecord>());
                 existing.Name = FullName(zone, record.Name);
                 existing.Type = record.Type;
                 existing.Content = record.Content;

@@ -1,7 +1,7 @@
 // Replacement of CloudFlare.Client (not served by the registry): the models DomainNameManager uses.
 namespace CloudFlare.Client.Enumerators
 {
-    public enum DnsRecordType { A, Aaaa, Cname, Mx, Ns, Txt, Srv, Caa }
+    public enum DnsRecordType { Txt }
 }
 
 namespace CloudFlare.Client.Api.Result
@@ -10,7 +10,6 @@ namespace CloudFlare.Client.Api.Result
     {
         public bool Success { get; set; }
         public T Result { get; set; }
-        public List<string> Errors { get; set; } = new();
     }
 }
 
@@ -41,7 +40,6 @@ namespace CloudFlare.Client.Api.Zones.DnsRecord
     {
         public string Id { get; set; }
         public string ZoneId { get; set; }
-        public string ZoneName { get; set; }
         public string Name { get; set; }
         public string Content { get; set; }
         public DnsRecordType Type { get; set; }

@@ -20,12 +20,10 @@ public static class GeocodingUtils
         string Name(string type) => components.FirstOrDefault(c => c["types"]?.Values<string>().Contains(type) == true)?["long_name"]?.ToString();
         return new GeoAddress
         {
-            FormattedAddress = results[0]["formatted_address"]?.ToString(),
             CountryFullName = Name("country"),
             RegionStateFullName = Name("administrative_area_level_1"),
             CountyProvinceFullName = Name("administrative_area_level_2"),
-            TownCityFullName = Name("postal_town") ?? Name("locality"),
-            Postcode = Name("postal_code")
+            TownCityFullName = Name("postal_town") ?? Name("locality")
         };
     }
 }

@@ -3,10 +3,8 @@ namespace TorroZo.Restme.GoogleUtils.Models;
 
 public class GeoAddress
 {
-    public string FormattedAddress { get; set; }
     public string CountryFullName { get; set; }
     public string RegionStateFullName { get; set; }
     public string CountyProvinceFullName { get; set; }
     public string TownCityFullName { get; set; }
-    public string Postcode { get; set; }
 }

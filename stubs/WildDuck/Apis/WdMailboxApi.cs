@@ -15,7 +15,7 @@ public static class WdMailboxApi
                 Success = true,
                 Results = api.MailboxesOf(user).Select(m => new WdMailboxInfo
                 {
-                    Id = m.Id, Name = m.Path.Split('/')[^1], Path = m.Path, SpecialUse = m.SpecialUse,
+                    Id = m.Id, Name = m.Path.Split('/')[^1], Path = m.Path,
                     Total = m.Messages.Count, Unseen = m.Messages.Count(x => !x.Seen)
                 }).ToList()
             });

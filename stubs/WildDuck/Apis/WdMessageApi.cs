@@ -148,7 +148,7 @@ public static class WdMessageApi
             m.Date = DateTime.UtcNow;
             sent.Messages.Add(m);
             return Task.FromResult(new SubmitStoredMessageResult
-                { Success = true, QueueId = WildDuckApi.NewId(), Message = new WdMessageRef { Id = m.Id, Mailbox = sent.Id } });
+                { Success = true, Message = new WdMessageRef { Id = m.Id, Mailbox = sent.Id } });
         }
     }
 

@@ -11,7 +11,5 @@ public class WdBaseEntityCollectionResponse<T> : WdResult
 {
     public int Total { get; set; }
     public int Page { get; set; }
-    public string PreviousCursor { get; set; }
-    public string NextCursor { get; set; }
     public List<T> Results { get; set; } = new();
 }

@@ -6,7 +6,6 @@ namespace TorroZo.Restme.WildDuck.Models.Mailbox
         public string Id { get; set; }
         public string Name { get; set; }
         public string Path { get; set; }
-        public string SpecialUse { get; set; }
         public int Total { get; set; }
         public int Unseen { get; set; }
     }
@@ -14,8 +13,5 @@ namespace TorroZo.Restme.WildDuck.Models.Mailbox
 
 namespace TorroZo.Restme.WildDuck.Models.Mailbox.TransferObjects
 {
-    public class GetMailboxesRequest
-    {
-        public bool? Counters { get; set; }
-    }
+    public class GetMailboxesRequest;
 }

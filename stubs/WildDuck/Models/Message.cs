@@ -97,10 +97,7 @@ namespace TorroZo.Restme.WildDuck.Models.Message.TransferObjects
         public string MoveTo { get; set; }
     }
 
-    public class SubmitStoredMessageRequest
-    {
-        public bool DeleteFiles { get; set; }
-    }
+    public class SubmitStoredMessageRequest;
 
     public class DeleteMessagesResult : WdResult;
 
@@ -117,7 +114,6 @@ namespace TorroZo.Restme.WildDuck.Models.Message.TransferObjects
 
     public class SubmitStoredMessageResult : WdResult
     {
-        public string QueueId { get; set; }
         public WdMessageRef Message { get; set; }
     }
 }
