@@ -1,6 +1,6 @@
 // Replacement of the Braintree SDK: only the members src/ uses. Instead of calling Braintree the
-// gateway keeps its transactions in memory (plain stand-in): a sale is declined unless a test
-// approves its payment method nonce first (as a card that the processor accepts).
+// gateway decides each sale itself (plain stand-in): a sale is declined unless a test approves its
+// payment method nonce first (as a card that the processor accepts).
 using System.Text;
 using Newtonsoft.Json;
 
@@ -20,7 +20,6 @@ public class TransactionStatus
     public static readonly TransactionStatus SUBMITTED_FOR_SETTLEMENT = new("submitted_for_settlement");
     public static readonly TransactionStatus SETTLING = new("settling");
     public static readonly TransactionStatus SETTLED = new("settled");
-    public static readonly TransactionStatus PROCESSOR_DECLINED = new("processor_declined");
     private TransactionStatus(string value) => Value = value;
     public string Value { get; }
     public override string ToString() => Value;
@@ -44,7 +43,6 @@ public class Transaction
     public string Id { get; set; }
     public decimal Amount { get; set; }
     public TransactionStatus Status { get; set; }
-    public string ProcessorResponseText { get; set; }
 }
 
 public class Result<T>(T target, string message)
@@ -59,7 +57,6 @@ public class AuthenticationException() : Exception("Braintree credentials are mi
 public class BraintreeGateway
 {
     private static readonly HashSet<string> ApprovedNonces = new();
-    private static readonly List<Transaction> Sales = new();
 
     public Environment Environment { get; set; }
     public string MerchantId { get; set; }
@@ -71,7 +68,7 @@ public class BraintreeGateway
     /// <summary>Stand-in control: sales paid with this nonce are accepted by the processor.</summary>
     public static void ApproveNonce(string nonce)
     {
-        lock (Sales) ApprovedNonces.Add(nonce);
+        lock (ApprovedNonces) ApprovedNonces.Add(nonce);
     }
 
     internal void CheckCredentials()
@@ -83,20 +80,14 @@ public class BraintreeGateway
     internal Result<Transaction> Sale(TransactionRequest request)
     {
         CheckCredentials();
-        lock (Sales)
+        lock (ApprovedNonces)
+            if (request.PaymentMethodNonce == null || !ApprovedNonces.Contains(request.PaymentMethodNonce))
+                return new Result<Transaction>(null, "Do Not Honor");
+        return new Result<Transaction>(new Transaction
         {
-            var approved = request.PaymentMethodNonce != null && ApprovedNonces.Contains(request.PaymentMethodNonce);
-            var sale = new Transaction
-            {
-                Id = Guid.NewGuid().ToString("N")[..8], Amount = request.Amount,
-                Status = !approved ? TransactionStatus.PROCESSOR_DECLINED
-                    : request.Options?.SubmitForSettlement == true ? TransactionStatus.SUBMITTED_FOR_SETTLEMENT
-                    : TransactionStatus.AUTHORIZED,
-                ProcessorResponseText = approved ? "Approved" : "Do Not Honor"
-            };
-            Sales.Add(sale);
-            return new Result<Transaction>(approved ? sale : null, approved ? null : sale.ProcessorResponseText);
-        }
+            Id = Guid.NewGuid().ToString("N")[..8], Amount = request.Amount,
+            Status = request.Options?.SubmitForSettlement == true ? TransactionStatus.SUBMITTED_FOR_SETTLEMENT : TransactionStatus.AUTHORIZED
+        }, null);
     }
 }
 
