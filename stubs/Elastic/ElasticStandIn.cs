@@ -1,10 +1,9 @@
-// Plain stand-in for an Elasticsearch 7 server, for NEST: an HttpListener on 127.0.0.1 that keeps the
+// Plain stand-in for an Elasticsearch 7 server, for NEST: a LoopbackServer on 127.0.0.1 that keeps the
 // documents of each index in memory and answers index, get, delete, update (partial doc, upsert) and
 // search (match_all, term, terms, match, range with date math, exists, ids, bool; from/size) in
 // Elasticsearch's own wire format.
 using System.Globalization;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -20,41 +19,19 @@ public static class ElasticStandIn
     }
 
     private static readonly Dictionary<string, Dictionary<string, Doc>> Indices = new();
-    private static HttpListener _listener;
+    private static LoopbackServer _server;
     private static long _seqNo;
 
     /// <summary>Listens on 127.0.0.1 at the port of the uri (another free port when it is taken),
     /// once per process; returns the uri it answers at.</summary>
     public static string Start(string uri)
     {
-        var listener = new HttpListener();
         lock (Indices)
-        {
-            if (_listener != null) return _listener.Prefixes.First();
-            for (var port = new Uri(uri).Port; ; port = 20000 + Random.Shared.Next(20000))
-            {
-                listener.Prefixes.Clear();
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-                try { listener.Start(); break; }
-                catch (HttpListenerException) { listener = new HttpListener(); }
-            }
-            _listener = listener;
-        }
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                var context = await listener.GetContextAsync();
-                _ = Task.Run(() => Answer(context));
-            }
-        });
-        return listener.Prefixes.First();
+            return (_server ??= new LoopbackServer(uri, Answer, new Dictionary<string, string> { ["X-Elastic-Product"] = "Elasticsearch" })).Url;
     }
 
-    private static void Answer(HttpListenerContext context)
+    private static (int, string) Answer(HttpListenerRequest request, string text)
     {
-        var request = context.Request;
-        var text = new StreamReader(request.InputStream).ReadToEnd();
         var body = text.Trim().Length == 0 ? null
             : JObject.Load(new JsonTextReader(new StringReader(text)) { DateParseHandling = DateParseHandling.None });
         var path = request.RawUrl.Split('?')[0].Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
@@ -68,12 +45,7 @@ public static class ElasticStandIn
         {
             (status, reply) = Error(400, "parsing_exception", e.Message);
         }
-        var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
-        context.Response.StatusCode = status;
-        context.Response.ContentType = "application/json; charset=UTF-8";
-        context.Response.Headers["X-Elastic-Product"] = "Elasticsearch";
-        context.Response.OutputStream.Write(bytes);
-        context.Response.Close();
+        return (status, reply.ToString(Formatting.None));
     }
 
     private static (int, JObject) Handle(string method, string[] path, JObject body)

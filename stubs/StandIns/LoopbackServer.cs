@@ -1,5 +1,5 @@
 // Helper of the plain stand-in servers in stubs/: an HttpListener on 127.0.0.1 handing each request
-// to a handler that answers with a status and a body.
+// to a handler that answers with a status and a JSON body (with the headers given, on every answer).
 using System.Net;
 using System.Text;
 
@@ -10,7 +10,8 @@ public sealed class LoopbackServer : IDisposable
     private HttpListener _listener = new();
 
     /// <summary>Listens on the port of the url given (another free port when it is taken); Url tells where.</summary>
-    public LoopbackServer(string url, Func<HttpListenerRequest, string, (int Status, string Body)> handler)
+    public LoopbackServer(string url, Func<HttpListenerRequest, string, (int Status, string Body)> handler,
+        IReadOnlyDictionary<string, string> headers = null)
     {
         var port = new Uri(url).Port;
         for (var attempt = 0; ; attempt++)
@@ -44,6 +45,7 @@ public sealed class LoopbackServer : IDisposable
                     var bytes = Encoding.UTF8.GetBytes(answer.Body ?? "");
                     context.Response.StatusCode = answer.Status;
                     context.Response.ContentType = "application/json";
+                    foreach (var (name, value) in headers ?? new Dictionary<string, string>()) context.Response.Headers[name] = value;
                     context.Response.OutputStream.Write(bytes);
                     context.Response.Close();
                 });
