@@ -1,6 +1,4 @@
 // Replacement of the maker's TorroZo.Restme client (part): GET over real HTTP.
-using Newtonsoft.Json;
-
 namespace TorroZo.Restme;
 
 public partial class Rest
@@ -15,8 +13,7 @@ public partial class Rest
     /// </summary>
     public async Task<T> GetAsync<T>(string path = "")
     {
-        var url = path.Length == 0 ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
-        using var response = await _http.GetAsync(url);
+        using var response = await _http.GetAsync(Url(path));
         if (response.StatusCode == System.Net.HttpStatusCode.NotFound) return default;
         response.EnsureSuccessStatusCode();
         if (typeof(Stream).IsAssignableFrom(typeof(T)))
@@ -27,7 +24,6 @@ public partial class Rest
             return (T)(object)stream;
         }
 
-        var body = await response.Content.ReadAsStringAsync();
-        return typeof(T) == typeof(string) ? (T)(object)body : JsonConvert.DeserializeObject<T>(body);
+        return Read<T>(await response.Content.ReadAsStringAsync());
     }
 }

@@ -23,8 +23,7 @@ public partial class Rest
     /// <summary>Sends the data as JSON (none for GET) with the method to the endpoint joined with the path; any status is answered.</summary>
     public async Task<RestFullResponse<T>> HttpRequestFullAsync<T>(HttpMethod method, string path, object data)
     {
-        var url = string.IsNullOrEmpty(path) ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
-        using var request = new HttpRequestMessage(method, url);
+        using var request = new HttpRequestMessage(method, Url(path));
         if (data != null && method != HttpMethod.Get)
             request.Content = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
         using var response = await _http.SendAsync(request);
@@ -32,7 +31,7 @@ public partial class Rest
         return new RestFullResponse<T>
         {
             StatusCode = response.StatusCode, DataInString = body,
-            Data = typeof(T) == typeof(string) ? (T)(object)body : response.IsSuccessStatusCode ? JsonConvert.DeserializeObject<T>(body) : default
+            Data = typeof(T) == typeof(string) || response.IsSuccessStatusCode ? Read<T>(body) : default
         };
     }
 }

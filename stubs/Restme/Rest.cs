@@ -38,14 +38,18 @@ public partial class Rest : IDisposable
     /// <summary>POSTs the payload as JSON to the endpoint joined with the path; a string result is the body as it came.</summary>
     public async Task<T> PostAsync<T>(string path, object payload)
     {
-        var url = path.Length == 0 ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
         using var content = new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
-        using var response = await _http.PostAsync(url, content);
+        using var response = await _http.PostAsync(Url(path), content);
         var body = await response.Content.ReadAsStringAsync();
         response.EnsureSuccessStatusCode();
-        if (typeof(T) == typeof(string)) return (T)(object)body;
-        return JsonConvert.DeserializeObject<T>(body);
+        return Read<T>(body);
     }
+
+    /// <summary>The endpoint joined with the path (the endpoint itself for none).</summary>
+    private string Url(string path) => string.IsNullOrEmpty(path) ? Endpoint : $"{Endpoint.TrimEnd('/')}/{path.TrimStart('/')}";
+
+    /// <summary>A string result is the body as it came; any other is read from JSON.</summary>
+    private static T Read<T>(string body) => typeof(T) == typeof(string) ? (T)(object)body : JsonConvert.DeserializeObject<T>(body);
 
     public void Dispose() => _http.Dispose();
 }
