@@ -1,5 +1,4 @@
 using Stripe;
-using TorroZo.Common.Workflows;
 
 namespace TorroZo;
 
@@ -24,7 +23,4 @@ public partial class OeCore
         if (StripeApiKey.IsNotNullOrEmpty())
             StripeConfiguration.StripeClient = new StripeClient(StripeApiKey, apiBase: StripeApiBase);
     }
-
-    /// <summary>Queues a template helper (payment and order events) as a job about a T.</summary>
-    public bool QueueJob<T>(JobQueueType queueType, T messageHelper) => QueueJob<T>(queueType, (object)messageHelper);
 }

@@ -8,17 +8,15 @@ public partial class OeCore
     /// <summary>The exchange the queue-type jobs go through; each queue type is bound to it under its own name.</summary>
     public const string JobQueueExchangeName = "TorroZo.JobQueue";
 
-    /// <summary>Publishes the payload to the queue of the type, as a job about the payload's own class.</summary>
-    public bool QueueJob(JobQueueType queueType, object payload) => Publish(queueType, payload?.GetType().FullName, payload);
+    /// <summary>Queues the payload as a job about its declared type T (template helpers, couriers, orders).</summary>
+    public bool QueueJob<T>(JobQueueType queueType, T messageHelper) => QueueJob<T>(queueType, (object)messageHelper);
 
     /// <summary>Publishes the payload (an entity id or the entity) to the queue of the type, as a job about a T.</summary>
-    public bool QueueJob<T>(JobQueueType queueType, object payload) => Publish(queueType, typeof(T).FullName, payload);
-
-    private bool Publish(JobQueueType queueType, string dataFullClassName, object payload)
+    public bool QueueJob<T>(JobQueueType queueType, object payload)
     {
         try
         {
-            var job = new QueuedJob { QueueType = queueType, DataFullClassName = dataFullClassName, Data = payload, QueuedOnUtc = DateTime.UtcNow };
+            var job = new QueuedJob { QueueType = queueType, DataFullClassName = typeof(T).FullName, Data = payload, QueuedOnUtc = DateTime.UtcNow };
             RabbitMq.PublishAsync(job, JobQueueExchangeName, queueType.ToString()).GetAwaiter().GetResult();
             return true;
         }
