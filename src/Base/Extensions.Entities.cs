@@ -14,9 +14,7 @@ public static class ObjectExtensions
     public static void SetPropertyValue(this object target, string propertyName, object value) =>
         target.GetType().GetProperty(propertyName)?.SetValue(target, value);
 
-    /// <summary>The value as a whole number; 0 when it is none.</summary>
-    public static long GetLongIntegerValueFromObject(this object value) =>
-        value is long l ? l : long.TryParse(value?.ToString(), out var result) ? result : 0;
+    public static long GetLongIntegerValueFromObject(this object value) => Restme.Utils.NumericUtils.GetLongIntegerValueFromObject(value);
 }
 
 public static partial class StringExtensions

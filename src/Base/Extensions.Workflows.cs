@@ -1,13 +1,8 @@
 namespace TorroZo.Extensions;
 
-public static partial class StringExtensions
-{
-    public static string GetStringValueOrEmpty(this object value, bool trim = false) => StringUtils.GetStringValueOrEmpty(value, trim);
-}
-
 public static partial class StringUtils
 {
-    public static string GetStringValueOrEmpty(object value, bool trim = false)
+    public static string GetStringValueOrEmpty(this object value, bool trim = false)
     {
         var text = value?.ToString() ?? string.Empty;
         return trim ? text.Trim() : text;

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using TorroZo.Common.Sites;
 using TorroZo.Restme.GoogleUtils;
 
@@ -31,7 +30,7 @@ public partial class OeCore
     /// </summary>
     public static string GetContentUrl(OSiteContentType contentType, string name, long id, bool standardized)
     {
-        var slug = standardized ? null : Regex.Replace(name?.ToLowerInvariant() ?? "", "[^a-z0-9]+", "-").Trim('-');
+        var slug = standardized ? null : name.ToSeoFriendly();
         var folder = contentType switch
         {
             OSiteContentType.Page => "",
