@@ -34,8 +34,6 @@ public class BaseEntityCollection<T> : List<T>
 
 public class TorroZoException : Exception
 {
-    public TorroZoException(string message, bool isUserFriendly = false) : base(message) => IsUserFriendly = isUserFriendly;
-    public TorroZoException(string message, int eventId, string eventName) : base(message) => EventId = new(eventId, eventName);
-    public Microsoft.Extensions.Logging.EventId EventId { get; }
-    public bool IsUserFriendly { get; }
+    public TorroZoException(string message, bool isUserFriendly = false) : base(message) { }
+    public TorroZoException(string message, int eventId, string eventName) : base(message) { }
 }
