@@ -17,7 +17,6 @@ public static class JobCommand
 
     public static async Task<Job> CreateNewJobAsync(Job job) => await WithWorkflowAsync(await EntityStore.InsertAsync(job));
     public static async Task<Job> UpdateJobAsync(Job job) => await WithWorkflowAsync(await EntityStore.UpdateAsync(job));
-    public static async Task<Job> GetJobAsync(long id) => await WithWorkflowAsync(await EntityStore.GetAsync<Job>(id));
 
     private static async Task<Job> FirstAsync(Func<Job, bool> where) => await WithWorkflowAsync((await EntityStore.ListAsync(where)).FirstOrDefault());
 

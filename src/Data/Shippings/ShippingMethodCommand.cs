@@ -13,8 +13,6 @@ public static class ShippingMethodCommand
 
     private static async Task<HashSet<long>> SiteMethodsAsync(long siteId) =>
         (await EntityStore.ListAsync<ShippingMethodSite>(l => l.SiteId == siteId)).Select(l => l.ShippingMethodId).ToHashSet();
-    private static async Task<HashSet<long>> ChannelMethodsAsync(long channelId) =>
-        (await EntityStore.ListAsync<ShippingMethodSalesChannel>(l => l.SalesChannelId == channelId)).Select(l => l.ShippingMethodId).ToHashSet();
     private static async Task<HashSet<long>> CountryMethodsAsync(long countryId) =>
         (await EntityStore.ListAsync<ShippingMethodCountry>(l => l.CountryId == countryId)).Select(l => l.ShippingMethodId).ToHashSet();
     private static async Task<HashSet<long>> LocationMethodsAsync(IEnumerable<long> locationIds)

@@ -20,5 +20,4 @@ public static class WorkflowCommand
     }
 
     public static Task<Workflow> UpdateWorkflowAsync(Workflow workflow) => EntityStore.UpdateAsync(workflow);
-    public static Task<Workflow> GetWorkflowAsync(long id) => EntityStore.GetAsync<Workflow>(id);
 }
