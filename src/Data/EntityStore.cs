@@ -89,6 +89,15 @@ public static class EntityStore
         return await command.ExecuteNonQueryAsync() == 1 ? entity : null;
     }
 
+    /// <summary>Applies the change to the stored entity and stores it; null when there is none with the id.</summary>
+    public static async Task<T> ChangeAsync<T>(long id, Action<T> change) where T : BaseEntity
+    {
+        var entity = await GetAsync<T>(id);
+        if (entity == null) return null;
+        change(entity);
+        return await UpdateAsync(entity);
+    }
+
     public static async Task<bool> DeleteAsync<T>(long id) where T : BaseEntity
     {
         await using var connection = await OpenAsync();
@@ -129,15 +138,16 @@ public static class EntityStore
     /// One page of the rows (pageIndex is 0-based; a pageSize of 0 or less means all rows), with
     /// the count of all rows.
     /// </summary>
-    public static TC Page<T, TC>(this IEnumerable<T> rows, int pageIndex, int pageSize) where TC : BaseEntityCollection<T>, new()
+    public static TC Page<T, TC>(this IEnumerable<T> rows, int pageIndex, int pageSize) where TC : BaseEntityCollection<T>
     {
         var all = rows.ToList();
-        var result = new TC { TotalRecordsCount = all.Count };
+        var result = Activator.CreateInstance<TC>();
+        result.TotalRecordsCount = all.Count;
         result.AddRange(pageSize > 0 ? all.Skip(Math.Max(pageIndex, 0) * pageSize).Take(pageSize) : all);
         return result;
     }
 
-    public static TC ToCollection<T, TC>(this IEnumerable<T> rows) where TC : BaseEntityCollection<T>, new() => rows.Page<T, TC>(0, 0);
+    public static TC ToCollection<T, TC>(this IEnumerable<T> rows) where TC : BaseEntityCollection<T> => rows.Page<T, TC>(0, 0);
 
     public static bool MatchesKeywords(this string value, string keywords) =>
         keywords.IsNullOrEmpty() || (value?.Contains(keywords, StringComparison.OrdinalIgnoreCase) ?? false);

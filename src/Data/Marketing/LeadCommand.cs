@@ -21,13 +21,8 @@ public static class LeadCommand
         (await EntityStore.ListAsync<Lead>(l => l.OwnerAccountId == query.OwnerAccountId && l.Name.MatchesKeywords(query.NameKeywords)))
         .Page<Lead, LeadCollection>(query.PageIndex, query.PageSize);
 
-    public static async Task<bool> UpdateLeadPhotoAsync(long leadId, long photoFileItemId)
-    {
-        var lead = await GetLeadAsync(leadId);
-        if (lead == null) return false;
-        lead.PhotoFileItemId = photoFileItemId;
-        return await UpdateLeadAsync(lead) != null;
-    }
+    public static async Task<bool> UpdateLeadPhotoAsync(long leadId, long photoFileItemId) =>
+        await EntityStore.ChangeAsync<Lead>(leadId, l => l.PhotoFileItemId = photoFileItemId) != null;
 
     /// <summary>Creates the customer and its contact in the lead's account, and marks the lead converted.</summary>
     public static async Task<bool> ConvertCustomer(long leadId, long userId, Customer customer, Contact contact)
@@ -63,13 +58,8 @@ public static class TargetCommand
             && (query.AssignedToUserId <= 0 || t.AssignedToUserId == query.AssignedToUserId) && t.Name.MatchesKeywords(query.NameKeywords)))
         .Page<Target, TargetCollection>(query.PageIndex, query.PageSize);
 
-    public static async Task<bool> UpdateTargetPhotoAsync(long targetId, long photoFileItemId)
-    {
-        var target = await GetTargetAsync(targetId);
-        if (target == null) return false;
-        target.PhotoFileItemId = photoFileItemId;
-        return await UpdateTargetAsync(target) != null;
-    }
+    public static async Task<bool> UpdateTargetPhotoAsync(long targetId, long photoFileItemId) =>
+        await EntityStore.ChangeAsync<Target>(targetId, t => t.PhotoFileItemId = photoFileItemId) != null;
 
     /// <summary>Assigns the owner's targets among the ids to the user; returns how many.</summary>
     public static async Task<int> AssignedToUser(long ownerAccountId, long userId, long[] targetIds)

@@ -22,11 +22,6 @@ public static class MailAccountCommand
 
     public static Task<MailAccount> GetMailAccountAsync(long id) => EntityStore.GetAsync<MailAccount>(id);
 
-    public static async Task<MailAccount> RefreshMailAccountSpamReportDateAsync(long id)
-    {
-        var account = await GetMailAccountAsync(id);
-        if (account == null) return null;
-        account.LastSpamReportSentOnUtc = DateTime.UtcNow;
-        return await EntityStore.UpdateAsync(account);
-    }
+    public static Task<MailAccount> RefreshMailAccountSpamReportDateAsync(long id) =>
+        EntityStore.ChangeAsync<MailAccount>(id, a => a.LastSpamReportSentOnUtc = DateTime.UtcNow);
 }

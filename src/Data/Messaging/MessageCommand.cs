@@ -4,7 +4,7 @@ namespace TorroZo.Data.Messaging;
 
 public static partial class MessageCommand
 {
-    private static async Task<TorroZoMailMessageCourier> QuarantinedAsync(string searchIndexId, bool fromDropped) =>
+    public static async Task<TorroZoMailMessageCourier> GetQuarantinedMessageAsync(string searchIndexId, bool fromDropped) =>
         (await EntityStore.ListAsync<TorroZoMailMessageCourier>(c => c.SearchIndexId == searchIndexId && c.IsDropped == fromDropped &&
             c.Status != EntityStatus.Submitted)).FirstOrDefault();
 
@@ -16,18 +16,15 @@ public static partial class MessageCommand
             (receivedOnUtcFrom == null || c.ReceivedOnUtc >= receivedOnUtcFrom)))
         .OrderByDescending(c => c.ReceivedOnUtc).Page<TorroZoMailMessageCourier, TorroZoMailMessageCourierCollection>(pageIndex, pageSize);
 
-    public static Task<TorroZoMailMessageCourier> GetQuarantinedMessageAsync(string searchIndexId, bool fromDropped) =>
-        QuarantinedAsync(searchIndexId, fromDropped);
-
     /// <summary>Releases the message: it leaves the quarantine, submitted for delivery.</summary>
     public static async Task<bool> RedeliverQuarantinedMessageAsync(string searchIndexId, bool fromDropped)
     {
-        var courier = await QuarantinedAsync(searchIndexId, fromDropped);
+        var courier = await GetQuarantinedMessageAsync(searchIndexId, fromDropped);
         if (courier == null) return false;
         courier.Status = EntityStatus.Submitted;
         return await EntityStore.UpdateAsync(courier) != null;
     }
 
     public static async Task<bool> DeleteQuarantinedMessageAsync(string searchIndexId, bool fromDropped) =>
-        await QuarantinedAsync(searchIndexId, fromDropped) is { } courier && await EntityStore.DeleteAsync<TorroZoMailMessageCourier>(courier.Id);
+        await GetQuarantinedMessageAsync(searchIndexId, fromDropped) is { } courier && await EntityStore.DeleteAsync<TorroZoMailMessageCourier>(courier.Id);
 }

@@ -30,25 +30,17 @@ public static class ProductAttributeCombinationCommand
         return await EntityStore.UpdateAsync(combination);
     }
 
-    private static async Task<ProductAttributeCombination> ChangeAsync(long id, Action<ProductAttributeCombination> change)
-    {
-        var combination = await GetCombinationAsync(id);
-        if (combination == null) return null;
-        change(combination);
-        return await EntityStore.UpdateAsync(combination);
-    }
-
-    public static Task<ProductAttributeCombination> ChangeCombinationStatusAsync(long id, EntityStatus status) => ChangeAsync(id, c => c.Status = status);
+    public static Task<ProductAttributeCombination> ChangeCombinationStatusAsync(long id, EntityStatus status) => EntityStore.ChangeAsync<ProductAttributeCombination>(id, c => c.Status = status);
     public static Task<bool> DeleteCombinationAsync(long id) => EntityStore.DeleteAsync<ProductAttributeCombination>(id);
 
     public static async Task<bool> AddCombinationAttributeValueAsync(long id, long valueId) =>
-        await ChangeAsync(id, c =>
+        await EntityStore.ChangeAsync<ProductAttributeCombination>(id, c =>
         {
             if (!c.AttributeValueIds.Contains(valueId)) c.AttributeValueIds.Add(valueId);
         }) != null;
 
     public static async Task<bool> DeleteCombinationAttributeValueAsync(long id, long valueId) =>
-        await ChangeAsync(id, c => c.AttributeValueIds.Remove(valueId)) != null;
+        await EntityStore.ChangeAsync<ProductAttributeCombination>(id, c => c.AttributeValueIds.Remove(valueId)) != null;
 
     /// <summary>Makes the product's combinations the given set: those already stored (same checksum) stay, the others go.</summary>
     public static async Task<ProductAttributeCombinationCollection> RegenerateCombinationsAsync(long productId,

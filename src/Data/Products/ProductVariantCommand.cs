@@ -47,25 +47,17 @@ public static class ProductVariantCommand
 
     public static Task<bool> DeleteVariantAsync(long id) => EntityStore.DeleteAsync<ProductVariant>(id);
 
-    private static async Task<ProductVariant> ChangeAsync(long id, Action<ProductVariant> change)
-    {
-        var variant = await EntityStore.GetAsync<ProductVariant>(id);
-        if (variant == null) return null;
-        change(variant);
-        return await EntityStore.UpdateAsync(variant);
-    }
-
-    public static Task<ProductVariant> ChangeVariantStatusAsync(long id, EntityStatus status) => ChangeAsync(id, v => v.Status = status);
-    public static Task<ProductVariant> ForceVariantStockAsync(long id, bool forceOutOfStock) => ChangeAsync(id, v => v.ForceOutOfStock = forceOutOfStock);
+    public static Task<ProductVariant> ChangeVariantStatusAsync(long id, EntityStatus status) => EntityStore.ChangeAsync<ProductVariant>(id, v => v.Status = status);
+    public static Task<ProductVariant> ForceVariantStockAsync(long id, bool forceOutOfStock) => EntityStore.ChangeAsync<ProductVariant>(id, v => v.ForceOutOfStock = forceOutOfStock);
 
     public static async Task<bool> AddVariantAttributeValueAsync(long variantId, long entityFieldValueId) =>
-        await ChangeAsync(variantId, v =>
+        await EntityStore.ChangeAsync<ProductVariant>(variantId, v =>
         {
             if (!v.AttributeValueIds.Contains(entityFieldValueId)) v.AttributeValueIds.Add(entityFieldValueId);
         }) != null;
 
     public static async Task<bool> DeleteVariantAttributeValueAsync(long variantId, long entityFieldValueId) =>
-        await ChangeAsync(variantId, v => v.AttributeValueIds.Remove(entityFieldValueId)) != null;
+        await EntityStore.ChangeAsync<ProductVariant>(variantId, v => v.AttributeValueIds.Remove(entityFieldValueId)) != null;
 
     /// <summary>Inserts the new variants with their values, deletes the others; returns the product's variants.</summary>
     public static async Task<ProductVariantCollection> RegenerateVariantsAsync(long productId, Dictionary<ProductVariant, long[]> toInsert, List<ProductVariant> toDelete)

@@ -14,11 +14,6 @@ public static class PromoterProductAssociationCommand
             { AccountId = association.PromoterAccountId, ProductId = association.ProductId, PriceGroupId = param.PriceGroupId });
     }
 
-    public static async Task<bool> DisapproveAsync(long productPromotingId)
-    {
-        var association = await EntityStore.GetAsync<PromoterProductAssociation>(productPromotingId);
-        if (association == null) return false;
-        association.Status = EntityStatus.InActive;
-        return await EntityStore.UpdateAsync(association) != null;
-    }
+    public static async Task<bool> DisapproveAsync(long productPromotingId) =>
+        await EntityStore.ChangeAsync<PromoterProductAssociation>(productPromotingId, a => a.Status = EntityStatus.InActive) != null;
 }

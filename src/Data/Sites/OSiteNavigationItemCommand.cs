@@ -35,19 +35,9 @@ public static class OSiteNavigationItemCommand
     public static async Task<OSiteNavigationItem> GetHomePageNavigationItemAsync(long siteId) =>
         (await EntityStore.ListAsync<OSiteNavigationItem>(i => i.SiteId == siteId && i.IsHomePage && i.Status == EntityStatus.Active)).FirstOrDefault();
 
-    public static async Task<bool> ChangeNavigationItemStatus(long itemId, EntityStatus status)
-    {
-        var item = await EntityStore.GetAsync<OSiteNavigationItem>(itemId);
-        if (item == null) return false;
-        item.Status = status;
-        return await EntityStore.UpdateAsync(item) != null;
-    }
+    public static async Task<bool> ChangeNavigationItemStatus(long itemId, EntityStatus status) =>
+        await EntityStore.ChangeAsync<OSiteNavigationItem>(itemId, i => i.Status = status) != null;
 
-    public static async Task<bool> UpdatePromotionIdsInStringAsync(OSiteNavigationItemAssociation model)
-    {
-        var item = await EntityStore.GetAsync<OSiteNavigationItem>(model?.NavigationItemId ?? 0);
-        if (item == null) return false;
-        item.PromotionIdsInString = model.PromotionIdsInString;
-        return await EntityStore.UpdateAsync(item) != null;
-    }
+    public static async Task<bool> UpdatePromotionIdsInStringAsync(OSiteNavigationItemAssociation model) =>
+        await EntityStore.ChangeAsync<OSiteNavigationItem>(model?.NavigationItemId ?? 0, i => i.PromotionIdsInString = model.PromotionIdsInString) != null;
 }

@@ -70,11 +70,5 @@ public static class FileItemCommand
         i.LastExecutionLog = lastExecutionLog;
     });
 
-    private static void Update(long id, Action<ImportExportFileItem> change)
-    {
-        var item = EntityStore.GetAsync<ImportExportFileItem>(id).GetAwaiter().GetResult();
-        if (item == null) return;
-        change(item);
-        EntityStore.UpdateAsync(item).GetAwaiter().GetResult();
-    }
+    private static void Update(long id, Action<ImportExportFileItem> change) => EntityStore.ChangeAsync(id, change).GetAwaiter().GetResult();
 }

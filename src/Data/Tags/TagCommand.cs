@@ -19,14 +19,9 @@ public static class TagCommand
 
     /// <summary>The tags of the owner entity, or all those of the owner account when isOwnerId.</summary>
     public static async Task<TC> GetEntityTagsAsync<T, TC>(EntityTagOwnerType tagOwnerType, long ownerEntityId, bool isOwnerId)
-        where T : BaseEntity, ITag where TC : BaseEntityCollection<T>
-    {
-        var result = Activator.CreateInstance<TC>();
-        result.AddRange(await EntityStore.ListAsync<T>(t => t.OwnerType == tagOwnerType
-            && (isOwnerId ? t.OwnerAccountId : t.OwnerEntityId) == ownerEntityId));
-        result.TotalRecordsCount = result.Count;
-        return result;
-    }
+        where T : BaseEntity, ITag where TC : BaseEntityCollection<T> =>
+        (await EntityStore.ListAsync<T>(t => t.OwnerType == tagOwnerType
+            && (isOwnerId ? t.OwnerAccountId : t.OwnerEntityId) == ownerEntityId)).ToCollection<T, TC>();
 
     /// <summary>Replaces the owner entity's tags with the ones given.</summary>
     public static async Task<TC> UpdateEntityTagsAsync<T, TC>(EntityTagOwnerType ownerType, long ownerEntityId, IEnumerable<T> tags)

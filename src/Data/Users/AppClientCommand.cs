@@ -23,13 +23,8 @@ public static class AppClientCommand
         if (client != null) await EntityStore.DeleteAsync<AppClient>(client.Id);
     }
 
-    public static async Task SetContentTypeAsync(long id, AppClientConsentType consentType)
-    {
-        var client = await EntityStore.GetAsync<AppClient>(id);
-        if (client == null) return;
-        client.ConsentType = consentType;
-        await EntityStore.UpdateAsync(client);
-    }
+    public static Task SetContentTypeAsync(long id, AppClientConsentType consentType) =>
+        EntityStore.ChangeAsync<AppClient>(id, c => c.ConsentType = consentType);
 
     public static async Task<string> GetAppClientSecretAsync(long id) => (await EntityStore.GetAsync<AppClient>(id))?.ClientSecret;
 

@@ -150,16 +150,10 @@ public static class TorroZoUserCommand
             && $"{u.Username} {u.Email} {u.AssociatedContactFirstName} {u.AssociatedContactLastName}".MatchesKeywords(searchKeyword)))
         .Page<TorroZoUser, TorroZoUserCollection>(pageIndex, pageSize);
 
-    private static async Task<bool> SetAsync(long userId, Action<TorroZoUser> set)
-    {
-        var user = await EntityStore.GetAsync<TorroZoUser>(userId);
-        if (user == null) return false;
-        set(user);
-        return await EntityStore.UpdateAsync(user) != null;
-    }
-
-    public static Task<bool> SetPasswordHashAsync(long userId, string passwordHash) => SetAsync(userId, u => u.PasswordHash = passwordHash);
-    public static Task<bool> SetSecurityStampAsync(long userId, string securityStamp) => SetAsync(userId, u => u.SecurityStamp = securityStamp);
+    public static async Task<bool> SetPasswordHashAsync(long userId, string passwordHash) =>
+        await EntityStore.ChangeAsync<TorroZoUser>(userId, u => u.PasswordHash = passwordHash) != null;
+    public static async Task<bool> SetSecurityStampAsync(long userId, string securityStamp) =>
+        await EntityStore.ChangeAsync<TorroZoUser>(userId, u => u.SecurityStamp = securityStamp) != null;
     public static async Task<string> GetPasswordHashAsync(long userId) => (await GetUserAsync(userId))?.PasswordHash;
     public static async Task<string> GetSecurityStampAsync(long userId) => (await GetUserAsync(userId))?.SecurityStamp;
 
