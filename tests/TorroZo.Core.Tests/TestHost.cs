@@ -1,5 +1,7 @@
 using System.Net;
 using System.Runtime.CompilerServices;
+using System.Text;
+using RabbitMQ.Client;
 
 namespace TorroZo.Core.Tests;
 
@@ -14,10 +16,32 @@ public static class TestHost
     /// <summary>An id that no earlier run used, to keep each test's account apart.</summary>
     public static long NewId() => Interlocked.Increment(ref _next);
 
+    /// <summary>Takes the queue's messages; true when one holds all the texts.</summary>
+    public static async Task<bool> QueuedAsync(string queue, params string[] texts)
+    {
+        await using var connection = await new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName }.CreateConnectionAsync();
+        await using var channel = await connection.CreateChannelAsync();
+        var found = false;
+        while (await channel.BasicGetAsync(queue, true) is { } message)
+            found |= texts.All(Encoding.UTF8.GetString(message.Body.ToArray()).Contains);
+        return found;
+    }
+
+    /// <summary>The texts of a queued job about the T with the id.</summary>
+    public static string[] JobAbout<T>(long id) => [$"\"DataFullClassName\":\"{typeof(T).FullName}\"", $"\"Data\":{id},"];
+
+    /// <summary>A listener that the staff chat notices are sent to.</summary>
+    public static Listener StaffChat()
+    {
+        var listener = new Listener();
+        OeCore.Instance.StaffChatWebhookUrl = listener.Url;
+        return listener;
+    }
+
     /// <summary>A loopback HTTP listener that records the body of each request it is sent.</summary>
     public sealed class Listener : IDisposable
     {
-        private readonly HttpListener _listener = new();
+        private HttpListener _listener = new();
         public readonly List<string> Bodies = new();
         /// <summary>Requests answered 500 before the others get 200 with Reply.</summary>
         public int FailFirst;
@@ -26,10 +50,18 @@ public static class TestHost
 
         public Listener()
         {
-            var port = 20000 + Random.Shared.Next(20000);
-            Url = $"http://127.0.0.1:{port}/";
-            _listener.Prefixes.Add(Url);
-            _listener.Start();
+            for (var attempt = 0; ; attempt++)
+                try
+                {
+                    Url = $"http://127.0.0.1:{20000 + Random.Shared.Next(20000)}/";
+                    _listener.Prefixes.Add(Url);
+                    _listener.Start();
+                    break;
+                }
+                catch (HttpListenerException) when (attempt < 20)
+                {
+                    _listener = new HttpListener(); // another run holds the port
+                }
             _ = Task.Run(async () =>
             {
                 while (_listener.IsListening)

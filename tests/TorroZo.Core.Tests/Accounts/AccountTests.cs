@@ -15,8 +15,7 @@ public class AccountTests
         Assert.True(account.Id > 0);
         Assert.Equal(name, (await AccountManager.GetAccountAsync(account.Id)).Name);
 
-        using var chat = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = chat.Url;
+        using var chat = TestHost.StaffChat();
         account.Name = name + " Co";
         Assert.Equal(account.Id, (await AccountManager.UpdateAccountAsync(account)).Id);
         Assert.Contains($"#{account.Id}_acme-", Assert.Single(chat.Bodies));

@@ -18,8 +18,7 @@ public class CustomerTests
         var other = await EntityStore.InsertAsync(new EntityCategory { EntityType = EntityType.Customer, Status = EntityStatus.Active });
         var channel = await EntityStore.InsertAsync(new SalesChannel { DefaultCustomerGroupId = group.Id, Status = EntityStatus.Active });
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", DefaultSalesChannelId = channel.Id, Status = EntityStatus.Active });
-        using var hook = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = hook.Url;
+        using var hook = TestHost.StaffChat();
         foreach (var trigger in new[] { WorkflowExecutionTriggerType.CustomerUpdated, WorkflowExecutionTriggerType.CustomerDeleted })
             await WorkflowEngineTests.DesignAsync(account.Id, trigger, "true", hook.Url);
 

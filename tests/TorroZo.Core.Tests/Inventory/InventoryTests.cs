@@ -1,7 +1,4 @@
-using System.Text;
-using RabbitMQ.Client;
 using TorroZo.Common.Inventory;
-using TorroZo.Extensions;
 using TorroZo.Core.Inventory;
 using TorroZo.Core.Tests.Products;
 
@@ -85,17 +82,6 @@ public class InventoryTests
         await Assert.ThrowsAsync<TorroZoSecurityException>(() => ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, box.Id, stock.Id)));
         Assert.Null(await ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, units[0].Id, stock.Id), product.AccountId + 1));
         Assert.Null(await ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, units[0].Id, stock.Id), 0, 8));
-
-        var factory = new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName };
-        await using var connection = await factory.CreateConnectionAsync();
-        await using var channel = await connection.CreateChannelAsync();
-        var found = false;
-        while (!found && await channel.BasicGetAsync("ProductStockUpdatedPostProcess", true) is { } message)
-        {
-            var job = Encoding.UTF8.GetString(message.Body.ToArray()).JsonDeserialize<QueuedJob>();
-            found = job.DataFullClassName == typeof(ProductStock).FullName && job.Data.ToString() == product.Id.ToString();
-        }
-
-        Assert.True(found);
+        Assert.True(await TestHost.QueuedAsync("ProductStockUpdatedPostProcess", TestHost.JobAbout<ProductStock>(product.Id)));
     }
 }

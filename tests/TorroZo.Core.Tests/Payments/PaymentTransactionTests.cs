@@ -21,12 +21,12 @@ public class PaymentTransactionTests
         var placed = await SalesOrderManager.CreateSalesOrderAsync(order, attemptPaymentAuthorise: false, attemptPaymentCharge: false);
         var transaction = await PaymentTransactionManager.CreatePaymentTransactionByOrderAsync(placed.OrderId);
         Assert.Equal((24m, PaymentStatus.None), (transaction.Amount, transaction.PaymentStatus));
-        Assert.True(await SalesOrderTests.QueuedAsync("SystemHighP1Queue", $"\"TargetPaymentTransactionId\":{transaction.Id}"));
+        Assert.True(await TestHost.QueuedAsync("SystemHighP1Queue", $"\"TargetPaymentTransactionId\":{transaction.Id}"));
 
         transaction.JsonTransactionResult = new PaymentCashData { CashReceipt = 24, TotalReceivable = 24 }.JsonSerialize();
         transaction = await PaymentTransactionManager.UpdateTransactionAsync(transaction, attemptPaymentCharge: true);
         Assert.Equal(PaymentStatus.Paid, (await PaymentTransactionManager.GetTransactionAsync(transaction.Id)).PaymentStatus);
-        Assert.True(await SalesOrderTests.QueuedAsync("SystemP2Queue", $"\"TargetSalesOrderId\":{placed.OrderId}"));
+        Assert.True(await TestHost.QueuedAsync("SystemP2Queue", $"\"TargetSalesOrderId\":{placed.OrderId}"));
 
         var all = await PaymentTransactionManager.GetTransactionsAsync(0, 0, order.AccountId, salesOrderId: placed.OrderId);
         Assert.Equal(2, all.Count);

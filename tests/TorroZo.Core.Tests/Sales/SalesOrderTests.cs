@@ -1,5 +1,4 @@
 using System.Text;
-using RabbitMQ.Client;
 using TorroZo.Common.Addresses;
 using TorroZo.Common.Customers;
 using TorroZo.Common.Directory;
@@ -26,17 +25,6 @@ namespace TorroZo.Core.Tests.Sales;
 
 public class SalesOrderTests
 {
-    /// <summary>Takes the queue's messages; true when one holds all the texts.</summary>
-    internal static async Task<bool> QueuedAsync(string queue, params string[] texts)
-    {
-        await using var connection = await new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName }.CreateConnectionAsync();
-        await using var channel = await connection.CreateChannelAsync();
-        var found = false;
-        while (await channel.BasicGetAsync(queue, true) is { } message)
-            found |= texts.All(Encoding.UTF8.GetString(message.Body.ToArray()).Contains);
-        return found;
-    }
-
     internal static async Task<SalesOrder> NewOrderAsync(PaymentSolutionType type, object config = null, long customerId = 0)
     {
         var account = TestHost.NewId();
@@ -63,9 +51,9 @@ public class SalesOrderTests
         Assert.Equal("1 High St", stored.BillingAddress.AddressLine1);
         Assert.Equal(result.CustomerId, stored.CustomerId);
         Assert.Equal(24, (await PaymentTransactionManager.GetTransactionAsync(result.PaymentTransactionId)).Amount);
-        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{result.OrderId}"));
+        Assert.True(await TestHost.QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{result.OrderId}"));
         foreach (var queue in new[] { "WarehouseProductStockSalesActionHandler", "WarehouseProductStockQuickViewUpdateHandler", "WarehouseProductStockUpdateHandler" })
-            Assert.True(await QueuedAsync(queue, $"\"Id\":{result.OrderId},"));
+            Assert.True(await TestHost.QueuedAsync(queue, $"\"Id\":{result.OrderId},"));
     }
 
     [Fact]
@@ -121,10 +109,10 @@ public class SalesOrderTests
         stored.OrderItems.Add(new SalesOrderItem { ProductId = 2, Quantity = 1, UnitPriceExclTax = 5 });
         stored.Status = EntityStatus.Archived;
         Assert.Equal(2, (await SalesOrderManager.UpdateSalesOrderAsync(stored)).OrderItems.Count);
-        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}",
+        Assert.True(await TestHost.QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}",
             $"\"TriggerType\":{(int)WorkflowExecutionTriggerType.OrderStatusChangedToArchived}"));
         Assert.True(await SalesOrderManager.UpdateSalesOrderStatusAsync([id], OrderStatus.Completed));
-        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}"));
+        Assert.True(await TestHost.QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}"));
         var listed = Assert.Single(await SalesOrderManager.GetSalesOrdersAsync(new SalesOrderQuery { AccountId = order.AccountId, Status = EntityStatus.Archived }));
         Assert.Equal(OrderStatus.Completed, listed.OrderStatus);
         Assert.Equal(1, (await SalesOrderManager.GetSalesOrderSummaryReportAsync(order.AccountId)).OrderCountByStatus[OrderStatus.Completed]);

@@ -13,8 +13,7 @@ public class SalesQuoteTests
     [Fact]
     public async Task CheckoutQuoteIsPricedFromTheCatalogueShippedSavedAndAnnounced()
     {
-        using var chat = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = chat.Url;
+        using var chat = TestHost.StaffChat();
         var product = await Catalog.NewProductAsync("Mug");
         var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "EUR", Display = "€", IsFiatCurrency = true });
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Quotes", DefaultCurrencyId = currency.Id });

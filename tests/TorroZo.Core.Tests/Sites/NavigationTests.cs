@@ -1,25 +1,11 @@
-using System.Text;
-using RabbitMQ.Client;
 using TorroZo.Common.Entities;
 using TorroZo.Common.Sites;
 using TorroZo.Core.Sites;
-using TorroZo.Extensions;
 
 namespace TorroZo.Core.Tests.Sites;
 
 public class NavigationTests
 {
-    /// <summary>True when the queue of the type holds a job about a T with the id (the other jobs read are dropped).</summary>
-    private static async Task<bool> QueuedAsync<T>(string queue, long id)
-    {
-        await using var connection = await new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName }.CreateConnectionAsync();
-        await using var channel = await connection.CreateChannelAsync();
-        while (await channel.BasicGetAsync(queue, true) is { } message)
-            if (Encoding.UTF8.GetString(message.Body.ToArray()).JsonDeserialize<QueuedJob>() is { } job &&
-                job.DataFullClassName == typeof(T).FullName && job.Data.ToString() == id.ToString()) return true;
-        return false;
-    }
-
     private static OSiteNavigationItem Item(OSite site, string name, OSiteContentType type) =>
         new() { AccountId = site.AccountId, EntityType = EntityType.OSite, EntityId = site.Id, Name = name, SiteContentType = type };
 
@@ -40,14 +26,14 @@ public class NavigationTests
         var site = await SiteTests.NewSiteAsync();
         var created = await OSiteNavigationItemManager.CreateNavigationItemAsync(Item(site, "Mugs", OSiteContentType.ProductCategory));
         Assert.Equal("/categories/mugs", created.SiteProductCategoryPermalink.UrlExpression);
-        Assert.True(await QueuedAsync<OSiteNavigationItem>("OwnerEntityCreated", created.Id));
-        Assert.True(await QueuedAsync<OSite>("UpdateOSiteProperty", site.Id));
+        Assert.True(await TestHost.QueuedAsync("OwnerEntityCreated", TestHost.JobAbout<OSiteNavigationItem>(created.Id)));
+        Assert.True(await TestHost.QueuedAsync("UpdateOSiteProperty", TestHost.JobAbout<OSite>(site.Id)));
 
         created.Name = "Blog";
         created.SiteContentType = OSiteContentType.PostCategory;
         var updated = await OSiteNavigationItemManager.UpdateNavigationItemAsync(created);
         Assert.Equal("/blog/blog", updated.SitePostCategoryPermalink.UrlExpression);
-        Assert.True(await QueuedAsync<OSiteNavigationItem>("UpdateOSiteProperty", created.Id));
+        Assert.True(await TestHost.QueuedAsync("UpdateOSiteProperty", TestHost.JobAbout<OSiteNavigationItem>(created.Id)));
         Assert.Null(await OSiteNavigationItemManager.CreateNavigationItemAsync(new OSiteNavigationItem { AccountId = 1, EntityType = EntityType.OSite, EntityId = TestHost.NewId() }));
     }
 

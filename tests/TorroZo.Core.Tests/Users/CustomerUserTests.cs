@@ -17,8 +17,7 @@ public class CustomerUserTests
     {
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", Status = EntityStatus.Active });
         var group = await EntityStore.InsertAsync(new EntityCategory { EntityType = EntityType.Customer, Status = EntityStatus.Active });
-        using var hook = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = hook.Url;
+        using var hook = TestHost.StaffChat();
         await WorkflowEngineTests.DesignAsync(account.Id, WorkflowExecutionTriggerType.User_PasswordResetRequested,
             "{% if password_changed %}true{% endif %}", hook.Url);
 

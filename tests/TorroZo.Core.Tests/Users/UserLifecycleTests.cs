@@ -13,8 +13,7 @@ public class UserLifecycleTests
     public async Task UsersAreCreatedValidatedUpdatedAndDeletedWithTheirWorkflows()
     {
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", Status = EntityStatus.Active });
-        using var hook = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = hook.Url;
+        using var hook = TestHost.StaffChat();
         await WorkflowEngineTests.DesignAsync(account.Id, WorkflowExecutionTriggerType.User_UserCreated, "{% if user.Email != blank %}true{% endif %}", hook.Url);
         await WorkflowEngineTests.DesignAsync(account.Id, WorkflowExecutionTriggerType.User_PasswordResetRequested,
             "{% if password_reset_link contains 'token=t1' %}true{% endif %}", hook.Url);

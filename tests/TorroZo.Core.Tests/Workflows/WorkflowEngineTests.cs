@@ -63,8 +63,7 @@ public class WorkflowEngineTests
     public async Task ACreatedCustomerStartsTheWorkflowsOfItsAccount()
     {
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", Status = EntityStatus.Active });
-        using var hook = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = hook.Url;
+        using var hook = TestHost.StaffChat();
         await DesignAsync(account.Id, WorkflowExecutionTriggerType.CustomerCreated, "{% if customer.Name == 'Acme' %}true{% endif %}", hook.Url);
 
         var customer = await CustomerManager.CreateCustomerAsync(new Customer { OwnerAccountId = account.Id, Name = "Acme" });
