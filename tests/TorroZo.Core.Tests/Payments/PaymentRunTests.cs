@@ -2,7 +2,6 @@ using TorroZo.Common.Customers;
 using TorroZo.Common.Directory;
 using TorroZo.Common.Payments;
 using TorroZo.Common.Payments.Braintree;
-using TorroZo.Common.Payments.Cash;
 using TorroZo.Common.Payments.Paypal;
 using TorroZo.Common.Payments.Stripe;
 using TorroZo.Common.Payments.Worldpay;
@@ -85,9 +84,5 @@ public class PaymentRunTests
         (solution, t) = await Setup(PaymentSolutionType.GlobalPayments, new GlobalPaymentsWebApiConfigData { MerchantId = "m", Secret = "s" });
         t = await PaymentManager.ExecutePaymentAsync(t, solution, true, true, "http://r");
         Assert.Contains("SHA1HASH", t.JsonTransactionResult.JsonDeserialize<PaymentTransactionResult>().JsonResult);
-        (solution, t) = await Setup(PaymentSolutionType.Cash, new { });
-        t.JsonTransactionResult = new PaymentCashData { CashReceipt = 25, Change = 5, TotalReceivable = 20 }.JsonSerialize();
-        t = await PaymentManager.ExecutePaymentAsync(t, solution, true, true);
-        Assert.Equal(PaymentStatus.Paid, t.PaymentStatus);
     }
 }

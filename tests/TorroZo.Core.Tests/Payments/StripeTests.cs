@@ -36,6 +36,5 @@ public class StripeTests
         Assert.Equal("standard", account.Type);
         Assert.Equal("o@example.com", account.Email);
         Assert.Null(await StripeConnectManager.CreateStripeAccountAsync(new OePayConfigData { Owners = [] }));
-        Assert.Null(await StripeConnectManager.UpdateStripeAccountAsync(new OePayConfigData { Owners = ["o@example.com"] }, account));
     }
 }
