@@ -64,9 +64,9 @@ public class MarketingTests
         Assert.True(await LeadManager.ConvertCustomer(lead.Id, 5, new Customer { Name = "Big Co" }, new Contact { FirstName = "Ann" }));
         var converted = await LeadManager.GetLeadAsync(lead.Id);
         Assert.Equal(77, converted.PhotoFileItemId);
-        var contact = await EntityStore.GetAsync<Contact>(converted.ConvertedContactId);
+        var contact = await TorroZo.Core.Users.ContactManager.GetContactAsync(converted.ConvertedContactId);
         Assert.Equal(converted.ConvertedCustomerId, contact.AssociatedCustomerId);
-        Assert.Equal(accountId, (await EntityStore.GetAsync<Customer>(converted.ConvertedCustomerId)).OwnerAccountId);
+        Assert.Equal(accountId, (await TorroZo.Core.Customers.CustomerManager.GetCustomerAsync(converted.ConvertedCustomerId)).OwnerAccountId);
 
         Assert.Equal(1, await LeadManager.DeleteLeadsAsync(accountId, [lead.Id]));
         Assert.False(await LeadManager.DeleteLeadAsync(lead.Id));
