@@ -1,4 +1,3 @@
-using TorroZo.Common.Customers;
 using TorroZo.Common.Payments;
 using TorroZo.Common.Payments.Cash;
 using TorroZo.Common.Workflows;
@@ -6,7 +5,6 @@ using TorroZo.Core.Payments;
 using TorroZo.Core.Payments.MessageTemplates;
 using TorroZo.Core.Sales;
 using TorroZo.Core.Tests.Sales;
-using TorroZo.Data;
 using TorroZo.Extensions;
 
 namespace TorroZo.Core.Tests.Payments;
@@ -16,8 +14,7 @@ public class PaymentTransactionTests
     [Fact]
     public async Task OrderTransactionIsChargedListedDeletedAndItsEventsAreQueued()
     {
-        var order = await SalesOrderTests.NewOrderAsync(PaymentSolutionType.Cash);
-        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Cy" })).Id;
+        var order = await SalesOrderTests.NewOrderAsync(PaymentSolutionType.Cash, customer: "Cy");
         var placed = await SalesOrderManager.CreateSalesOrderAsync(order, attemptPaymentAuthorise: false, attemptPaymentCharge: false);
         var transaction = await PaymentTransactionManager.CreatePaymentTransactionByOrderAsync(placed.OrderId);
         Assert.Equal((24m, PaymentStatus.None), (transaction.Amount, transaction.PaymentStatus));

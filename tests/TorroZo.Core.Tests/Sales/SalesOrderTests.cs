@@ -25,9 +25,10 @@ namespace TorroZo.Core.Tests.Sales;
 
 public class SalesOrderTests
 {
-    internal static async Task<SalesOrder> NewOrderAsync(PaymentSolutionType type, object config = null, long customerId = 0)
+    internal static async Task<SalesOrder> NewOrderAsync(PaymentSolutionType type, object config = null, string customer = null)
     {
         var account = TestHost.NewId();
+        var customerId = customer == null ? 0 : (await EntityStore.InsertAsync(new Customer { OwnerAccountId = account, Name = customer })).Id;
         var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "GBP" });
         var solution = await EntityStore.InsertAsync(new PaymentSolution { AccountId = account, SolutionType = type,
             SolutionSettingJson = (config ?? new { }).JsonSerialize(), Status = EntityStatus.Active });
@@ -79,7 +80,7 @@ public class SalesOrderTests
     public async Task DeniedPaymentVoidsTheOrderOnlyWhenAsked()
     {
         async Task<SalesOrder> PayPalOrderAsync() => await NewOrderAsync(PaymentSolutionType.PaypalWebApi,
-            new PaypalWebApiConfigData { ClientId = "c", Secret = "s" }, (await EntityStore.InsertAsync(new Customer { Name = "Cy" })).Id);
+            new PaypalWebApiConfigData { ClientId = "c", Secret = "s" }, "Cy");
         PayPalStandIn.DenyNextPayment();
         var voided = await SalesOrderManager.CreateSalesOrderAsync(await PayPalOrderAsync(), voidOrderOnPaymentFailure: true);
         Assert.Equal((PaymentStatus.Failed, OrderStatus.Void), (voided.PaymentStatus, voided.OrderStatus));
@@ -95,8 +96,7 @@ public class SalesOrderTests
     [Fact]
     public async Task OrdersAndItemsAreReadReportedUpdatedAndArchivedWithTheirNotices()
     {
-        var order = await NewOrderAsync(PaymentSolutionType.Cash);
-        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Eve" })).Id;
+        var order = await NewOrderAsync(PaymentSolutionType.Cash, customer: "Eve");
         var id = (await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId;
         var stored = await SalesOrderManager.GetSalesOrderAsync(id);
         Assert.Equal(2, (await SalesOrderManager.GetSalesOrderItemAsync(Assert.Single(stored.OrderItems).Id)).Quantity);
@@ -122,8 +122,7 @@ public class SalesOrderTests
     [Fact]
     public async Task InvoicePdfIsRenderedFromTheAccountTemplateStoredAndThenServedFromStorage()
     {
-        var order = await NewOrderAsync(PaymentSolutionType.Cash);
-        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Hal" })).Id;
+        var order = await NewOrderAsync(PaymentSolutionType.Cash, customer: "Hal");
         order.DocInvoicePdfPath = $"orders/{order.AccountId}/invoice.pdf";
         order = await SalesOrderManager.GetSalesOrderAsync((await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId);
         Assert.Null(await SalesOrderManager.GenerateSalesDocPdfAsync(order, isInvoice: true));
