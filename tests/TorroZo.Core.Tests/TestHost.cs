@@ -30,6 +30,13 @@ public static class TestHost
     /// <summary>The texts of a queued job about the T with the id.</summary>
     public static string[] JobAbout<T>(long id) => [$"\"DataFullClassName\":\"{typeof(T).FullName}\"", $"\"Data\":{id},"];
 
+    /// <summary>Waits up to 20 s for the condition; whether it came true.</summary>
+    public static async Task<bool> Until(Func<bool> done)
+    {
+        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(200);
+        return done();
+    }
+
     /// <summary>A listener that the staff chat notices are sent to.</summary>
     public static Listener StaffChat()
     {

@@ -35,7 +35,7 @@ public class CustomerTests
         Assert.Equal("Acme Ltd", (await CustomerManager.GetCustomerAsync(acme.Id)).Name);
         Assert.Equal(3, hook.Bodies.Count); // two staff chat notices, then the update workflow's webhook
         Assert.True(await CustomerManager.DeleteCustomerAsync(acme.Id));
-        for (var i = 0; i < 50 && hook.Bodies.Count < 4; i++) await Task.Delay(200);
+        await TestHost.Until(() => hook.Bodies.Count >= 4);
         Assert.Equal(4, hook.Bodies.Count);
         Assert.False(await CustomerManager.DeleteCustomerAsync(acme.Id));
 

@@ -50,12 +50,6 @@ public class QueueWorkerTests
         Assert.Equal(2, Runner.Runs);
     }
 
-    private static async Task WaitFor(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(200);
-        Assert.True(done());
-    }
-
     [Fact]
     public async Task WorkersConsumeDueEventsLaterScheduledOnesAndDropHardFailures()
     {
@@ -73,7 +67,7 @@ public class QueueWorkerTests
         _ = Task.Run(() => new JobProcessor(OeCore.Instance).Register<Processor>().Process());
         _ = Task.Run(() => new WorkflowEventHandler(OeCore.Instance).Register<Handler>().Handle());
 
-        await WaitFor(() => Processor.Seen.ContainsKey(id + "now") && Handler.Seen.Contains(id) && Processor.Seen.ContainsKey(id + "later"));
+        Assert.True(await TestHost.Until(() => Processor.Seen.ContainsKey(id + "now") && Handler.Seen.Contains(id) && Processor.Seen.ContainsKey(id + "later")));
         Assert.True(Processor.Seen[id + "later"] >= queuedOn.AddSeconds(3));
         Assert.False(Processor.Seen.ContainsKey(id + "failed"));
     }
@@ -104,7 +98,7 @@ public class QueueWorkerTests
             ThreadPool.SetMinThreads(Math.Max(workers, 32), io);
             _ = Task.Run(() => new JobEventHandler(OeCore.Instance).Register<SalesOrderJobProcessor>().Register<SalesOrderJobEventHandler>()
                 .Register<Processor>().Handle());
-            await WaitFor(() => log.Lines.Count(l => l == "I am not implemented yet") == 2 && Processor.Seen.ContainsKey(id + "retry"));
+            Assert.True(await TestHost.Until(() => log.Lines.Count(l => l == "I am not implemented yet") == 2 && Processor.Seen.ContainsKey(id + "retry")));
         }
         finally
         {
