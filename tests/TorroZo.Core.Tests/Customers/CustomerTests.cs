@@ -18,8 +18,7 @@ public class CustomerTests
         var other = await EntityStore.InsertAsync(new EntityCategory { EntityType = EntityType.Customer, Status = EntityStatus.Active });
         var channel = await EntityStore.InsertAsync(new SalesChannel { DefaultCustomerGroupId = group.Id, Status = EntityStatus.Active });
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", DefaultSalesChannelId = channel.Id, Status = EntityStatus.Active });
-        using var hook = new TestHost.Listener();
-        OeCore.Instance.StaffChatWebhookUrl = hook.Url;
+        using var hook = TestHost.StaffChat();
         foreach (var trigger in new[] { WorkflowExecutionTriggerType.CustomerUpdated, WorkflowExecutionTriggerType.CustomerDeleted })
             await WorkflowEngineTests.DesignAsync(account.Id, trigger, "true", hook.Url);
 
@@ -36,7 +35,7 @@ public class CustomerTests
         Assert.Equal("Acme Ltd", (await CustomerManager.GetCustomerAsync(acme.Id)).Name);
         Assert.Equal(3, hook.Bodies.Count); // two staff chat notices, then the update workflow's webhook
         Assert.True(await CustomerManager.DeleteCustomerAsync(acme.Id));
-        for (var i = 0; i < 50 && hook.Bodies.Count < 4; i++) await Task.Delay(200);
+        await TestHost.Until(() => hook.Bodies.Count >= 4);
         Assert.Equal(4, hook.Bodies.Count);
         Assert.False(await CustomerManager.DeleteCustomerAsync(acme.Id));
 

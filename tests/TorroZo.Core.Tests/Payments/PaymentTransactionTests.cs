@@ -1,4 +1,3 @@
-using TorroZo.Common.Customers;
 using TorroZo.Common.Payments;
 using TorroZo.Common.Payments.Cash;
 using TorroZo.Common.Workflows;
@@ -6,7 +5,6 @@ using TorroZo.Core.Payments;
 using TorroZo.Core.Payments.MessageTemplates;
 using TorroZo.Core.Sales;
 using TorroZo.Core.Tests.Sales;
-using TorroZo.Data;
 using TorroZo.Extensions;
 
 namespace TorroZo.Core.Tests.Payments;
@@ -16,17 +14,16 @@ public class PaymentTransactionTests
     [Fact]
     public async Task OrderTransactionIsChargedListedDeletedAndItsEventsAreQueued()
     {
-        var order = await SalesOrderTests.NewOrderAsync(PaymentSolutionType.Cash);
-        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Cy" })).Id;
+        var order = await SalesOrderTests.NewOrderAsync(PaymentSolutionType.Cash, customer: "Cy");
         var placed = await SalesOrderManager.CreateSalesOrderAsync(order, attemptPaymentAuthorise: false, attemptPaymentCharge: false);
         var transaction = await PaymentTransactionManager.CreatePaymentTransactionByOrderAsync(placed.OrderId);
         Assert.Equal((24m, PaymentStatus.None), (transaction.Amount, transaction.PaymentStatus));
-        Assert.True(await SalesOrderTests.QueuedAsync("SystemHighP1Queue", $"\"TargetPaymentTransactionId\":{transaction.Id}"));
+        Assert.True(await TestHost.QueuedAsync("SystemHighP1Queue", $"\"TargetPaymentTransactionId\":{transaction.Id}"));
 
         transaction.JsonTransactionResult = new PaymentCashData { CashReceipt = 24, TotalReceivable = 24 }.JsonSerialize();
         transaction = await PaymentTransactionManager.UpdateTransactionAsync(transaction, attemptPaymentCharge: true);
         Assert.Equal(PaymentStatus.Paid, (await PaymentTransactionManager.GetTransactionAsync(transaction.Id)).PaymentStatus);
-        Assert.True(await SalesOrderTests.QueuedAsync("SystemP2Queue", $"\"TargetSalesOrderId\":{placed.OrderId}"));
+        Assert.True(await TestHost.QueuedAsync("SystemP2Queue", $"\"TargetSalesOrderId\":{placed.OrderId}"));
 
         var all = await PaymentTransactionManager.GetTransactionsAsync(0, 0, order.AccountId, salesOrderId: placed.OrderId);
         Assert.Equal(2, all.Count);

@@ -1,5 +1,4 @@
 using System.Text;
-using RabbitMQ.Client;
 using TorroZo.Common.Addresses;
 using TorroZo.Common.Customers;
 using TorroZo.Common.Directory;
@@ -26,20 +25,10 @@ namespace TorroZo.Core.Tests.Sales;
 
 public class SalesOrderTests
 {
-    /// <summary>Takes the queue's messages; true when one holds all the texts.</summary>
-    internal static async Task<bool> QueuedAsync(string queue, params string[] texts)
-    {
-        await using var connection = await new ConnectionFactory { HostName = OeCore.Instance.RabbitMqHostName }.CreateConnectionAsync();
-        await using var channel = await connection.CreateChannelAsync();
-        var found = false;
-        while (await channel.BasicGetAsync(queue, true) is { } message)
-            found |= texts.All(Encoding.UTF8.GetString(message.Body.ToArray()).Contains);
-        return found;
-    }
-
-    internal static async Task<SalesOrder> NewOrderAsync(PaymentSolutionType type, object config = null, long customerId = 0)
+    internal static async Task<SalesOrder> NewOrderAsync(PaymentSolutionType type, object config = null, string customer = null)
     {
         var account = TestHost.NewId();
+        var customerId = customer == null ? 0 : (await EntityStore.InsertAsync(new Customer { OwnerAccountId = account, Name = customer })).Id;
         var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "GBP" });
         var solution = await EntityStore.InsertAsync(new PaymentSolution { AccountId = account, SolutionType = type,
             SolutionSettingJson = (config ?? new { }).JsonSerialize(), Status = EntityStatus.Active });
@@ -63,9 +52,9 @@ public class SalesOrderTests
         Assert.Equal("1 High St", stored.BillingAddress.AddressLine1);
         Assert.Equal(result.CustomerId, stored.CustomerId);
         Assert.Equal(24, (await PaymentTransactionManager.GetTransactionAsync(result.PaymentTransactionId)).Amount);
-        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{result.OrderId}"));
+        Assert.True(await TestHost.QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{result.OrderId}"));
         foreach (var queue in new[] { "WarehouseProductStockSalesActionHandler", "WarehouseProductStockQuickViewUpdateHandler", "WarehouseProductStockUpdateHandler" })
-            Assert.True(await QueuedAsync(queue, $"\"Id\":{result.OrderId},"));
+            Assert.True(await TestHost.QueuedAsync(queue, $"\"Id\":{result.OrderId},"));
     }
 
     [Fact]
@@ -91,7 +80,7 @@ public class SalesOrderTests
     public async Task DeniedPaymentVoidsTheOrderOnlyWhenAsked()
     {
         async Task<SalesOrder> PayPalOrderAsync() => await NewOrderAsync(PaymentSolutionType.PaypalWebApi,
-            new PaypalWebApiConfigData { ClientId = "c", Secret = "s" }, (await EntityStore.InsertAsync(new Customer { Name = "Cy" })).Id);
+            new PaypalWebApiConfigData { ClientId = "c", Secret = "s" }, "Cy");
         PayPalStandIn.DenyNextPayment();
         var voided = await SalesOrderManager.CreateSalesOrderAsync(await PayPalOrderAsync(), voidOrderOnPaymentFailure: true);
         Assert.Equal((PaymentStatus.Failed, OrderStatus.Void), (voided.PaymentStatus, voided.OrderStatus));
@@ -107,8 +96,7 @@ public class SalesOrderTests
     [Fact]
     public async Task OrdersAndItemsAreReadReportedUpdatedAndArchivedWithTheirNotices()
     {
-        var order = await NewOrderAsync(PaymentSolutionType.Cash);
-        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Eve" })).Id;
+        var order = await NewOrderAsync(PaymentSolutionType.Cash, customer: "Eve");
         var id = (await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId;
         var stored = await SalesOrderManager.GetSalesOrderAsync(id);
         Assert.Equal(2, (await SalesOrderManager.GetSalesOrderItemAsync(Assert.Single(stored.OrderItems).Id)).Quantity);
@@ -121,10 +109,10 @@ public class SalesOrderTests
         stored.OrderItems.Add(new SalesOrderItem { ProductId = 2, Quantity = 1, UnitPriceExclTax = 5 });
         stored.Status = EntityStatus.Archived;
         Assert.Equal(2, (await SalesOrderManager.UpdateSalesOrderAsync(stored)).OrderItems.Count);
-        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}",
+        Assert.True(await TestHost.QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}",
             $"\"TriggerType\":{(int)WorkflowExecutionTriggerType.OrderStatusChangedToArchived}"));
         Assert.True(await SalesOrderManager.UpdateSalesOrderStatusAsync([id], OrderStatus.Completed));
-        Assert.True(await QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}"));
+        Assert.True(await TestHost.QueuedAsync("PrimarySystemMessage", $"\"TargetSalesOrderId\":{id}"));
         var listed = Assert.Single(await SalesOrderManager.GetSalesOrdersAsync(new SalesOrderQuery { AccountId = order.AccountId, Status = EntityStatus.Archived }));
         Assert.Equal(OrderStatus.Completed, listed.OrderStatus);
         Assert.Equal(1, (await SalesOrderManager.GetSalesOrderSummaryReportAsync(order.AccountId)).OrderCountByStatus[OrderStatus.Completed]);
@@ -134,8 +122,7 @@ public class SalesOrderTests
     [Fact]
     public async Task InvoicePdfIsRenderedFromTheAccountTemplateStoredAndThenServedFromStorage()
     {
-        var order = await NewOrderAsync(PaymentSolutionType.Cash);
-        order.CustomerId = (await EntityStore.InsertAsync(new Customer { OwnerAccountId = order.AccountId, Name = "Hal" })).Id;
+        var order = await NewOrderAsync(PaymentSolutionType.Cash, customer: "Hal");
         order.DocInvoicePdfPath = $"orders/{order.AccountId}/invoice.pdf";
         order = await SalesOrderManager.GetSalesOrderAsync((await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId);
         Assert.Null(await SalesOrderManager.GenerateSalesDocPdfAsync(order, isInvoice: true));
