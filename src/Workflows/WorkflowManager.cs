@@ -631,7 +631,7 @@ public static class WorkflowManager
                     // zero.
                     var totalHoursBetween = hoursFromStartDate > currentTimeUtc
                         ? 0
-                        : DateTimeUtils.TotalHoursBetween(currentTimeUtc, hoursFromStartDate);
+                        : DateTimeUtils.TotalHoursBetween(currentTimeUtc, stage.ExecutionScheduleStartDateTime);
                     // The cycle ends when elapsed hours divided by the interval exceed the cycle
                     // length. For example, with an interval of 2 and a length of 5, 12 elapsed
                     // hours gives 6 > 5, so it stops.
@@ -655,7 +655,7 @@ public static class WorkflowManager
                         : stage.ExecutionScheduleStartDateTime;
                     var totalDaysBetween = daysFromStartDate > currentTimeUtc
                         ? 0
-                        : DateTimeUtils.TotalDaysBetween(currentTimeUtc, daysFromStartDate);
+                        : DateTimeUtils.TotalDaysBetween(currentTimeUtc, stage.ExecutionScheduleStartDateTime);
                     if ((totalDaysBetween / stage.ExecutionScheduleCyclePeriodInterval) >
                         stage.ExecutionScheduleCycleLength)
                     {
@@ -676,7 +676,7 @@ public static class WorkflowManager
                         : stage.ExecutionScheduleStartDateTime;
                     var totalWeeksBetween = weeksFromStartDate > currentTimeUtc
                         ? 0
-                        : DateTimeUtils.TotalWeeksBetween(currentTimeUtc, weeksFromStartDate);
+                        : DateTimeUtils.TotalWeeksBetween(currentTimeUtc, stage.ExecutionScheduleStartDateTime);
                     if ((totalWeeksBetween / stage.ExecutionScheduleCyclePeriodInterval) >
                         stage.ExecutionScheduleCycleLength)
                     {
@@ -697,7 +697,7 @@ public static class WorkflowManager
                         : stage.ExecutionScheduleStartDateTime;
                     var totalMonthsBetween = monthsFromStartDate > currentTimeUtc
                         ? 0
-                        : DateTimeUtils.TotalMonthsBetween(currentTimeUtc, monthsFromStartDate);
+                        : DateTimeUtils.TotalMonthsBetween(currentTimeUtc, stage.ExecutionScheduleStartDateTime);
                     if ((totalMonthsBetween / stage.ExecutionScheduleCyclePeriodInterval) >
                         stage.ExecutionScheduleCycleLength)
                     {
@@ -717,10 +717,10 @@ public static class WorkflowManager
                     var yearsFromStartDate = currentTimeUtc > stage.ExecutionScheduleStartDateTime
                         ? currentTimeUtc
                         : stage.ExecutionScheduleStartDateTime;
-                    // The elapsed count for yearly stages comes from TotalMonthsBetween.
+                    // Elapsed years are counted as whole twelve-month spans.
                     var yearsMonthsBetween = yearsFromStartDate > currentTimeUtc
                         ? 0
-                        : DateTimeUtils.TotalMonthsBetween(currentTimeUtc, yearsFromStartDate);
+                        : DateTimeUtils.TotalMonthsBetween(currentTimeUtc, stage.ExecutionScheduleStartDateTime) / 12;
                     if ((yearsMonthsBetween / stage.ExecutionScheduleCyclePeriodInterval) >
                         stage.ExecutionScheduleCycleLength)
                     {

@@ -34,6 +34,34 @@ public class WorkflowEngineTests
     }
 
     [Fact]
+    public async Task AScheduledStageRepeatsUntilItsCycleIsOver()
+    {
+        async Task<DateTime> NextRunAsync(int hoursSinceScheduleStart)
+        {
+            var accountId = TestHost.NewId();
+            var definition = await WorkflowDefinitionManager.CreateDefinitionAsync(new WorkflowDefinition { AccountId = accountId });
+            var stage = await WorkflowDefinitionStageManager.CreateWorkflowStageAsync(new WorkflowDefinitionStage
+            {
+                WorkflowDefinitionId = definition.Id, Name = "hourly", ExecutionTriggerType = WorkflowExecutionTriggerType.HourlyScheduled,
+                ManualProgressToNextStage = true, ExecutionScheduleCyclePeriodInterval = 1, ExecutionScheduleCycleLength = 3,
+                ExecutionScheduleStartDateTime = DateTime.UtcNow.AddHours(-hoursSinceScheduleStart)
+            });
+            await WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition
+            {
+                AccountId = accountId, WorkflowDefinitionId = definition.Id, TransitToStageId = stage.Id, CriteriaScript = "true",
+                ExecutionTriggerType = WorkflowExecutionTriggerType.OrderCreatedOnClient,
+                CriteriaTranslatorType = WorkflowTransitionCriteriaTranslatorType.DotLiquidTemplate
+            });
+            await WorkflowManager.ProcessImmediateWorkflowAsync(accountId, WorkflowExecutionTriggerType.OrderCreatedOnClient, systemEntityRecordId: 5);
+            var workflow = Assert.Single(await EntityStore.ListAsync<Workflow>(w => w.WorkflowDefinitionId == definition.Id));
+            return (await JobManager.GetWorkflowSchedulerJobAsync(workflow.Id)).NextAttemptOnUtc;
+        }
+
+        Assert.InRange(await NextRunAsync(1), DateTime.UtcNow.AddMinutes(50), DateTime.UtcNow.AddMinutes(70));
+        Assert.Equal(DateTime.MaxValue, await NextRunAsync(10));
+    }
+
+    [Fact]
     public async Task AnEventStartsAMatchingWorkflowWhichRunsItsTaskAndAdvancesToItsEnd()
     {
         var accountId = TestHost.NewId();
