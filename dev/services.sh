@@ -12,7 +12,7 @@ fi
 # PostgreSQL: the core database, user and password torrozo.
 ver=$(ls /usr/lib/postgresql | sort -n | tail -1)
 pg_lsclusters -h | grep -q "^$ver main" || pg_createcluster "$ver" main >/dev/null
-pg_ctlcluster "$ver" main start 2>/dev/null || true
+pg_ctlcluster "$ver" main start >/dev/null 2>&1 || true
 for _ in $(seq 30); do pg_isready -q -h 127.0.0.1 && break; sleep 1; done
 su postgres -c "psql -tAc \"select 1 from pg_roles where rolname='torrozo'\"" | grep -q 1 ||
   su postgres -c "psql -qc \"create role torrozo login superuser password 'torrozo'\""
