@@ -1,6 +1,8 @@
 using TorroZo.Common.Customers;
 using TorroZo.Common.Marketing;
+using TorroZo.Common.Sales;
 using TorroZo.Common.Users;
+using TorroZo.Data.Sales;
 
 namespace TorroZo.Data.Marketing;
 
@@ -74,13 +76,18 @@ public static class TargetCommand
         return count;
     }
 
-    /// <summary>Creates the lead in the targets' account and marks each target converted to it; returns how many.</summary>
+    /// <summary>
+    /// Creates the lead in the targets' account (with an opportunity of its name when asked) and
+    /// marks each target converted to it; returns how many.
+    /// </summary>
     public static async Task<int> ConvertLead(long[] ids, Lead model, bool createOpportunity)
     {
         var targets = await EntityStore.ListAsync<Target>(t => ids.Contains(t.Id));
         if (targets.Count == 0 || model == null) return 0;
         model.OwnerAccountId = targets[0].OwnerAccountId;
         var lead = await EntityStore.InsertAsync(model);
+        if (createOpportunity)
+            await OpportunitiesCommand.CreateOpportunityAsync(new Opportunity { OwnerAccountId = lead.OwnerAccountId, Name = lead.Name, Status = EntityStatus.Active });
         var count = 0;
         foreach (var target in targets.Where(t => t.OwnerAccountId == lead.OwnerAccountId))
         {

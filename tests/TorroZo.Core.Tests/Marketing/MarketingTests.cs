@@ -86,7 +86,8 @@ public class MarketingTests
         Assert.Equal(2, (await TargetManager.GetTargetsAsync(new TargetQuery { OwnerAccountId = accountId, AssignedToUserId = 42 })).Count);
         Assert.Equal(0, await TargetManager.AssignedToUser(TestHost.NewId(), 43, [first.Id]));
 
-        Assert.Equal(2, await TargetManager.ConvertLead([first.Id, second.Id], new Lead { Name = "From targets" }));
+        Assert.Equal(2, await TargetManager.ConvertLead([first.Id, second.Id], new Lead { Name = "From targets" }, true));
+        Assert.Equal("From targets", Assert.Single(await TorroZo.Core.Sales.OpportunitiesManager.GetOpportunitysAsync(new() { OwnerAccountId = accountId })).Name);
         var leadId = (await TargetManager.GetTargetAsync(first.Id)).ConvertedLeadId;
         Assert.Equal(leadId, (await TargetManager.GetTargetAsync(second.Id)).ConvertedLeadId);
         Assert.Equal(accountId, (await LeadManager.GetLeadAsync(leadId)).OwnerAccountId);
