@@ -131,6 +131,32 @@ public static class EntityStore
         return list;
     }
 
+    /// <summary>
+    /// Every stored entity of the kind; when there is none, the seed rows are stored first. A lock on the kind
+    /// keeps two first calls from both seeding.
+    /// </summary>
+    public static async Task<List<T>> ListOrSeedAsync<T>(Func<IEnumerable<T>> seed) where T : BaseEntity
+    {
+        await using (var connection = await OpenAsync())
+        await using (var transaction = await connection.BeginTransactionAsync())
+        {
+            await using (var command = Command(connection, "select pg_advisory_xact_lock(hashtext(@kind))", ("kind", Kind<T>())))
+                await command.ExecuteNonQueryAsync();
+            await using (var command = Command(connection, "select count(*) from entity where kind = @kind", ("kind", Kind<T>())))
+                if ((long)(await command.ExecuteScalarAsync())! == 0)
+                    foreach (var entity in seed())
+                    {
+                        await using var insert = Command(connection, "insert into entity(kind, data) values (@kind, @data)",
+                            ("kind", Kind<T>()), ("data", Json(entity)));
+                        await insert.ExecuteNonQueryAsync();
+                    }
+
+            await transaction.CommitAsync();
+        }
+
+        return await ListAsync<T>();
+    }
+
     public static async Task<List<T>> ListAsync<T>(Func<T, bool> where) where T : BaseEntity =>
         (await ListAsync<T>()).Where(where).ToList();
 

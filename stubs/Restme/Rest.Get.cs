@@ -9,10 +9,12 @@ public partial class Rest
 
     /// <summary>
     /// GETs the endpoint joined with the path: a string is the body as it came, a stream its bytes, else JSON;
-    /// nothing (default) when there is nothing at the path, as for a blob not stored yet.
+    /// nothing (default) when there is nothing at the path, as for a blob not stored yet (a blob container is made
+    /// first, as for an upload, since storage refuses a read in a container that does not exist).
     /// </summary>
     public async Task<T> GetAsync<T>(string path = "")
     {
+        if (Config.AzureStorageConnectionString != null) await ContainerAsync();
         using var response = await _http.GetAsync(Url(path));
         if (response.StatusCode == System.Net.HttpStatusCode.NotFound) return default;
         response.EnsureSuccessStatusCode();

@@ -25,14 +25,11 @@ public static class CurrencyCommand
 
     public static async Task<CurrencyCollection> GetTorroZoGlobalCurrenciesAsync()
     {
-        var currencies = await EntityStore.ListAsync<Currency>();
-        if (currencies.Count == 0)
-            foreach (var currency in GlobalCurrencies)
-                currencies.Add(await EntityStore.InsertAsync(new Currency
-                {
-                    Name = currency.Name, ThreeLetterCode = currency.ThreeLetterCode, Display = currency.Display,
-                    IsFiatCurrency = currency.IsFiatCurrency, Status = EntityStatus.Active
-                }));
+        var currencies = await EntityStore.ListOrSeedAsync(() => GlobalCurrencies.Select(currency => new Currency
+        {
+            Name = currency.Name, ThreeLetterCode = currency.ThreeLetterCode, Display = currency.Display,
+            IsFiatCurrency = currency.IsFiatCurrency, Status = EntityStatus.Active
+        }));
         return currencies.ToCollection<Currency, CurrencyCollection>();
     }
 

@@ -7,6 +7,7 @@ using TorroZo.Common.Payments.Stripe;
 using TorroZo.Common.Payments.Worldpay;
 using TorroZo.Common.Sales;
 using TorroZo.Core.Payments;
+using TorroZo.Core.Currencies;
 using TorroZo.Data;
 using TorroZo.Extensions;
 using TorroZo.Stubs.PayPal;
@@ -19,7 +20,7 @@ public class PaymentRunTests
     private static async Task<(PaymentSolution, PaymentTransaction)> Setup(PaymentSolutionType type, object config, decimal amount = 20m)
     {
         var accountId = TestHost.NewId();
-        var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "GBP" });
+        var currency = (await CurrencyManager.GetTorroZoGlobalCurrenciesAsync()).First(c => c.ThreeLetterCode == "GBP");
         var solution = await EntityStore.InsertAsync(new PaymentSolution { AccountId = accountId, SolutionType = type, SolutionSettingJson = config.JsonSerialize() });
         var customer = await EntityStore.InsertAsync(new Customer { OwnerAccountId = accountId, Name = "Buyer", PrimaryEmail = "b@example.com" });
         var order = await EntityStore.InsertAsync(new SalesOrder { AccountId = accountId, CustomerId = customer.Id, CurrencyThreeLetterCode = "GBP",

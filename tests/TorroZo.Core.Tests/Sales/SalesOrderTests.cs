@@ -15,6 +15,7 @@ using TorroZo.Core.Payments;
 using TorroZo.Core.Storage;
 using TorroZo.Core.Sales;
 using TorroZo.Core.Sales.MessageTemplates;
+using TorroZo.Core.Currencies;
 using TorroZo.Data;
 using TorroZo.Extensions;
 using TorroZo.Common.Payments.Paypal;
@@ -29,7 +30,7 @@ public class SalesOrderTests
     {
         var account = TestHost.NewId();
         var customerId = customer == null ? 0 : (await EntityStore.InsertAsync(new Customer { OwnerAccountId = account, Name = customer })).Id;
-        var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "GBP" });
+        var currency = (await CurrencyManager.GetTorroZoGlobalCurrenciesAsync()).First(c => c.ThreeLetterCode == "GBP");
         var solution = await EntityStore.InsertAsync(new PaymentSolution { AccountId = account, SolutionType = type,
             SolutionSettingJson = (config ?? new { }).JsonSerialize(), Status = EntityStatus.Active });
         return new SalesOrder { AccountId = account, CurrencyId = currency.Id, PaymentSolutionId = solution.Id, CustomerId = customerId,

@@ -4,6 +4,7 @@ using TorroZo.Common.Sales;
 using TorroZo.Common.Shipping;
 using TorroZo.Core.Sales;
 using TorroZo.Core.Tests.Products;
+using TorroZo.Core.Currencies;
 using TorroZo.Data;
 
 namespace TorroZo.Core.Tests.Sales;
@@ -15,7 +16,7 @@ public class SalesQuoteTests
     {
         using var chat = TestHost.StaffChat();
         var product = await Catalog.NewProductAsync("Mug");
-        var currency = await EntityStore.InsertAsync(new Currency { ThreeLetterCode = "EUR", Display = "€", IsFiatCurrency = true });
+        var currency = (await CurrencyManager.GetTorroZoGlobalCurrenciesAsync()).First(c => c.ThreeLetterCode == "EUR");
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Quotes", DefaultCurrencyId = currency.Id });
         var method = await EntityStore.InsertAsync(new ShippingMethod { AccountId = account.Id, Status = EntityStatus.Active });
         await EntityStore.InsertAsync(new ShippingRate { ShippingMethodId = method.Id, Rate = 5, TaxRate = 0.2m, Status = EntityStatus.Active,
