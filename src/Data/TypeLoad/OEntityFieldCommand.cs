@@ -23,12 +23,13 @@ public static class OEntityFieldCommand
     public static Task<EntityField> CreateFieldAsync(EntityField field) => EntityStore.InsertAsync(field);
     public static Task<EntityField> GetFieldAsync(long id, bool skipCache) => EntityStore.GetAsync<EntityField>(id);
 
-    /// <summary>Matches on Id, or on EntityIdReference when the Id is not set.</summary>
+    /// <summary>Matches on Id, or on EntityIdReference within the field's account, entity type and group when the Id is not set.</summary>
     public static async Task<EntityField> UpdateEntityFieldAsync(EntityField field)
     {
         if (field.Id <= 0)
         {
-            var stored = (await EntityStore.ListAsync<EntityField>(f => f.EntityIdReference == field.EntityIdReference)).FirstOrDefault();
+            var stored = (await EntityStore.ListAsync<EntityField>(f => f.EntityIdReference == field.EntityIdReference &&
+                f.AccountId == field.AccountId && f.EntityType == field.EntityType && f.GroupEntityId == field.GroupEntityId)).FirstOrDefault();
             if (stored == null) return null;
             field.Id = stored.Id;
         }

@@ -61,13 +61,15 @@ public class EntityTests
     [Fact]
     public async Task FieldDefinitionsNeedALoadedTypeAndAreFoundByTheirRecord()
     {
-        var account = TestHost.NewId();
-        var field = await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.Product, GroupEntityType = EntityType.Product, GroupEntityId = 42, Name = "Colour" });
+        var (account, reference) = (TestHost.NewId(), TestHost.NewId());
+        var theirs = await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = TestHost.NewId(), EntityType = EntityType.Product, GroupEntityType = EntityType.Product, GroupEntityId = 42, EntityIdReference = reference, Name = "Theirs" });
+        var field = await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.Product, GroupEntityType = EntityType.Product, GroupEntityId = 42, EntityIdReference = reference, Name = "Colour" });
         Assert.True(field.Id > 0);
         Assert.Null(await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.None, GroupEntityType = EntityType.Product, Name = "x" }));
         Assert.Null(await EntityFieldManager.CreateFieldAsync(new EntityField { AccountId = account, EntityType = EntityType.Product, GroupEntityType = EntityType.None, Name = "x" }));
-        field.Name = "Color";
-        Assert.Equal("Color", (await EntityFieldManager.UpdateFieldAsync(field)).Name);
+        (field.Name, field.Id) = ("Color", 0);
+        field.Id = (await EntityFieldManager.UpdateFieldAsync(field)).Id;
+        Assert.Equal("Theirs", (await EntityFieldManager.GetFieldAsync(theirs.Id)).Name);
         Assert.Equal("Color", Assert.Single(await EntityFieldManager.GetFieldsAsync(account, entityType: EntityType.Product, groupEntityId: 42)).Name);
         Assert.Equal("Color", (await EntityFieldManager.GetFieldAsync(field.Id)).Name);
         Assert.False(await EntityFieldManager.DeleteEntityFieldAsync(field.Id, accountId: account + 1));
