@@ -1,5 +1,9 @@
 using TorroZo.Common.Addresses;
 using TorroZo.Common.Shipping;
+using TorroZo.Data.Addresses;
+using TorroZo.Data.Countries;
+using TorroZo.Restme.GoogleUtils;
+using TorroZo.Restme.GoogleUtils.Models;
 
 namespace TorroZo.Data.Shippings;
 
@@ -38,8 +42,34 @@ public static class ShippingMethodCommand
     }
 
     /// <summary>
-    /// The account's Active methods that serve the country, site and sales channel given: a method with no links of a
-    /// kind is not limited by it.
+    /// The stored locations of every level where geocoding places the postcode, as ShippingMethodManager places it: with
+    /// the country's name appended, then alone when that names no place. None when geocoding fails.
+    /// </summary>
+    private static async Task<HashSet<long>> PostcodeLocationsAsync(string postcode, long countryId)
+    {
+        try
+        {
+            var country = (await CountryCommand.GetAllCountriesInSystemAsync()).FirstOrDefault(c => c.Id == countryId);
+            var geo = await GeocodingUtils.GetGeoAddressAsync(OeCore.Instance.GoogleMapApiKey, postcode.Trim() + ", " + country?.Name);
+            string[] Names(GeoAddress a) => [a?.CountryFullName, a?.RegionStateFullName, a?.CountyProvinceFullName, a?.TownCityFullName];
+            if (geo != null && Names(geo).All(n => n.IsNullOrEmpty()))
+                geo = await GeocodingUtils.GetGeoAddressAsync(OeCore.Instance.GoogleMapApiKey, postcode.Trim());
+            var ids = new HashSet<long>();
+            foreach (var (name, level) in Names(geo).Select((name, level) => (name, level)).Where(n => n.name.IsNotNullOrEmpty()))
+                if (await AddressLocationCommand.FindAddressLocationAsync(name, country?.Name ?? geo.CountryFullName, level, level == 3) is { } found)
+                    ids.Add(found.Id);
+            return ids;
+        }
+        catch (Exception e)
+        {
+            OeCore.LogWarning($"Failed placing postcode [{postcode}] of country [{countryId}]: {e.Message}", e);
+            return [];
+        }
+    }
+
+    /// <summary>
+    /// The account's Active methods that serve the country, site, sales channel and postcode given: a method with no links
+    /// of a kind is not limited by it.
     /// </summary>
     public static async Task<ShippingMethodCollection> GetEligibleShippingMethodsAsync(string postcode, long accountId, long countryId,
         long siteId, long salesChannelId)
@@ -49,10 +79,15 @@ public static class ShippingMethodCommand
         var channelLinks = await EntityStore.ListAsync<ShippingMethodSalesChannel>();
         bool Serves<T>(List<T> links, Func<T, long> method, Func<T, long> scope, long scopeId, long methodId) =>
             scopeId <= 0 || !links.Any(l => method(l) == methodId) || links.Any(l => method(l) == methodId && scope(l) == scopeId);
-        return await MethodsAsync(accountId, m => m.Status == EntityStatus.Active &&
+        var methods = await MethodsAsync(accountId, m => m.Status == EntityStatus.Active &&
             Serves(countryLinks, l => l.ShippingMethodId, l => l.CountryId, countryId, m.Id) &&
             Serves(siteLinks, l => l.ShippingMethodId, l => l.SiteId, siteId, m.Id) &&
             Serves(channelLinks, l => l.ShippingMethodId, l => l.SalesChannelId, salesChannelId, m.Id));
+        var locationLinks = await EntityStore.ListAsync<ShippingMethodLocation>(l => methods.Any(m => m.Id == l.ShippingMethodId));
+        if (postcode.IsNullOrEmpty() || locationLinks.Count == 0) return methods;
+        var places = await PostcodeLocationsAsync(postcode, countryId);
+        return methods.Where(m => locationLinks.All(l => l.ShippingMethodId != m.Id) ||
+            locationLinks.Any(l => l.ShippingMethodId == m.Id && places.Contains(l.AddressLocationId))).ToCollection<ShippingMethod, ShippingMethodCollection>();
     }
 
     /// <summary>Replaces the links of one scope with the methods given (null: none) and returns the scope's methods.</summary>

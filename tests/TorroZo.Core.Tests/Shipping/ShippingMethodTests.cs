@@ -60,6 +60,8 @@ public class ShippingMethodTests
 
         var found = await ShippingMethodManager.GetShippingMethodsAsync(new ShippingMethodAssociationData { AccountId = accountId, ShippingPostcode = "SW1A 1AA" });
         Assert.Equal(method.Id, Assert.Single(found).Id);
+        Assert.Equal(["Other", "Town"], (await ShippingMethodManager.GetEligibleShippingMethodsAsync("SW1A 1AA", accountId)).Select(m => m.Name));
+        Assert.Equal(["Other"], (await ShippingMethodManager.GetEligibleShippingMethodsAsync("OX1 1DP", accountId)).Select(m => m.Name));
     }
 
     [Fact]
