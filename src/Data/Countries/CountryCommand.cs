@@ -9,8 +9,14 @@ public static class CountryCommand
 {
     private const string Account = "Account", Site = "Site", SalesChannel = "SalesChannel";
 
+    /// <summary>The ISO 3166 countries of countries.csv (numeric code, two-letter code, name), seeded at first use.</summary>
     public static async Task<CountryCollection> GetAllCountriesInSystemAsync() =>
-        (await EntityStore.ListAsync<Country>()).OrderBy(c => c.Name).ToCollection<Country, CountryCollection>();
+        (await EntityStore.ListOrSeedAsync(() =>
+        {
+            using var csv = new StreamReader(typeof(CountryCommand).Assembly.GetManifestResourceStream("TorroZo.Core.Data.Countries.countries.csv")!);
+            return csv.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => line.Split(',', 3))
+                .Select(f => new Country { NumericIsoCode = f[0], TwoLetterIsoCode = f[1], Name = f[2], Status = EntityStatus.Active }).ToList();
+        })).OrderBy(c => c.Name).ToCollection<Country, CountryCollection>();
 
     private static async Task<CountryCollection> CountriesAsync(IEnumerable<long> ids)
     {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using TorroZo.Common.Directory;
 
 namespace TorroZo.Data.Languages;
@@ -6,8 +7,11 @@ public static class LanguageCommand
 {
     private const string Account = "Account", Site = "Site";
 
+    /// <summary>The languages of .NET's culture data (English name, neutral culture), seeded at first use.</summary>
     public static async Task<LanguageCollection> GetAllLanguagesInSystemAsync() =>
-        (await EntityStore.ListAsync<Language>()).OrderBy(l => l.Name).ToCollection<Language, LanguageCollection>();
+        (await EntityStore.ListOrSeedAsync(() => CultureInfo.GetCultures(CultureTypes.NeutralCultures).Where(c => c.Name != "")
+            .Select(c => new Language { Name = c.EnglishName, Culture = c.Name, Status = EntityStatus.Active })))
+        .OrderBy(l => l.Name).ToCollection<Language, LanguageCollection>();
 
     private static async Task<LanguageCollection> EnabledAsync(string scope, long scopeId)
     {

@@ -11,19 +11,25 @@ public class DirectoryScopeTests
     [Fact]
     public async Task EnabledCountriesAreSeededWithTheAccountDefaultPerScope()
     {
-        var (uk, fr) = (await EntityStore.InsertAsync(new Country { Name = "UK" }), await EntityStore.InsertAsync(new Country { Name = "France" }));
+        var (uk, fr) = await UkAndFranceAsync();
         var account = await EntityStore.InsertAsync(new TorroZoAccount { DefaultCountryId = uk.Id });
         var site = await SiteTests.NewSiteAsync(account.Id);
 
         Assert.Equal(uk.Id, Assert.Single(await CountryManager.GetEnabledCountriesAsync(new CountryAssociationData { AccountId = account.Id })).Id);
         Assert.Equal(uk.Id, Assert.Single(await CountryManager.GetEnabledCountriesAsync(new CountryAssociationData { AccountId = account.Id, SiteId = site.Id })).Id);
-        Assert.Contains(await CountryManager.GetAllCountriesInSystemAsync(), c => c.Id == fr.Id);
+        Assert.Equal(("United Kingdom", "826", "France"), (uk.Name, uk.NumericIsoCode, fr.Name));
+    }
+
+    private static async Task<(Country, Country)> UkAndFranceAsync()
+    {
+        var countries = await CountryManager.GetAllCountriesInSystemAsync();
+        return (countries.First(c => c.TwoLetterIsoCode == "GB"), countries.First(c => c.TwoLetterIsoCode == "FR"));
     }
 
     [Fact]
     public async Task CountryAssociationsReplaceTheSetOfTheMostSpecificScope()
     {
-        var (uk, fr) = (await EntityStore.InsertAsync(new Country { Name = "UK" }), await EntityStore.InsertAsync(new Country { Name = "France" }));
+        var (uk, fr) = await UkAndFranceAsync();
         var account = await EntityStore.InsertAsync(new TorroZoAccount { DefaultCountryId = uk.Id });
         long channelId = TestHost.NewId(), methodId = TestHost.NewId();
 
@@ -40,7 +46,8 @@ public class DirectoryScopeTests
     [Fact]
     public async Task EnabledLanguagesAreSeededAndReplacedPerSiteOrAccount()
     {
-        var (en, de) = (await EntityStore.InsertAsync(new Language { Name = "English" }), await EntityStore.InsertAsync(new Language { Name = "German" }));
+        var languages = await LanguageManager.GetAllLanguagesInSystemAsync();
+        var (en, de) = (languages.First(l => l.Culture == "en"), languages.First(l => l.Culture == "de"));
         var account = await EntityStore.InsertAsync(new TorroZoAccount { DefaultLanguageId = en.Id });
         var site = await SiteTests.NewSiteAsync(account.Id);
 
@@ -48,6 +55,5 @@ public class DirectoryScopeTests
         var set = await LanguageManager.BatchUpdateLanguageAssociationAsync(new LanguageAssociationData { AccountId = account.Id, SiteId = site.Id, Languages = [de, en] });
         Assert.Equal(["English", "German"], set.Select(l => l.Name));
         Assert.Equal(en.Id, Assert.Single(await LanguageManager.GetEnabledLanguagesAsync(new LanguageAssociationData { AccountId = account.Id })).Id);
-        Assert.Contains(await LanguageManager.GetAllLanguagesInSystemAsync(), l => l.Id == de.Id);
     }
 }

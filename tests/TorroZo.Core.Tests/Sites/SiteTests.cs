@@ -1,6 +1,7 @@
 using TorroZo.Common.Directory;
 using TorroZo.Common.Entities;
 using TorroZo.Common.Sites;
+using TorroZo.Core.Countries;
 using TorroZo.Core.Sites;
 using TorroZo.Core.Ui;
 using TorroZo.Data;
@@ -47,12 +48,12 @@ public class SiteTests
         var first = await OSiteManager.GetSiteCacheByFqdnAsync($"{site.SubDomainName}.torrozo.site");
         Assert.Equal((site.Id, 0), (first.Site.Id, first.Countries.Count));
 
-        var country = await EntityStore.InsertAsync(new Country { Name = "Cacheland" });
+        var country = (await CountryManager.GetAllCountriesInSystemAsync()).First(c => c.TwoLetterIsoCode == "FR");
         await OSiteManager.RebuildSiteCacheAsync(site.Id, enabledCountries: [country]);
         await EntityStore.InsertAsync(new EntityFieldValue { EntityType = EntityType.OSiteSettings, EntityId = site.Id, EntityFieldAlias = "title" });
 
         var cache = await OSiteManager.GetSiteCacheAsync(site.Id);
-        Assert.Equal(("Cacheland", "title"), (Assert.Single(cache.Countries).Name, Assert.Single(cache.SiteSettings).EntityFieldAlias));
+        Assert.Equal(("France", "title"), (Assert.Single(cache.Countries).Name, Assert.Single(cache.SiteSettings).EntityFieldAlias));
         Assert.Null(await OSiteManager.RebuildSiteCacheAsync(0));
     }
 
