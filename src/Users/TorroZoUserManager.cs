@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using TorroZo.Common.Addresses;
 using TorroZo.Common.Customers;
+using TorroZo.Common.Security;
 using TorroZo.Common.Users;
 using TorroZo.Common.Workflows;
 using TorroZo.Core.Users.MessageTemplates;
@@ -175,7 +176,7 @@ public static class TorroZoUserManager
         {
             if (manualPassword.IsNullOrEmpty())
             {
-                await ResetPasswordAsync(user.Id);
+                await ResetPasswordAsync(user.Id, requestedBySiteId, requestedByTorroZoAccountId, requestedByOperatorUserId);
             }
             else
             {
@@ -221,9 +222,12 @@ public static class TorroZoUserManager
     }
 
 
-    public static Task<bool> ResetPasswordAsync(long userId)
+    public static async Task<bool> ResetPasswordAsync(long userId, long siteId = 0, long ownerAccountId = 0,
+        long operatorUserId = 0)
     {
-        return Task.FromResult(true);
+        var token = await UserTokenManager.GenerateUserTokenAsync(userId, "oe:user:validation",
+            TorroZoTokens.User.Purpose.PasswordReset);
+        return SendPasswordResetEmail(userId, siteId, token?.Value, ownerAccountId, operatorUserId);
     }
 
     public static Task<TorroZoUserCollection> GetUsersAsync(int pageIndex,

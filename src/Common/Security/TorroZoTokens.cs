@@ -9,6 +9,8 @@ public static class TorroZoTokens
         {
             /// <summary>The purpose of a token that verifies the e-mail address; it changes with the address.</summary>
             public static string EmailActivation(string email) => $"email-activation:{email?.Trim().ToUpperInvariant()}";
+            /// <summary>The purpose of a token that lets the user set a new password.</summary>
+            public const string PasswordReset = "password-reset";
         }
     }
 }

@@ -1,4 +1,5 @@
 using TorroZo.Common.Accounts;
+using TorroZo.Common.Security;
 using TorroZo.Common.Users;
 using TorroZo.Common.Workflows;
 using TorroZo.Core.Tests.WorkflowTests;
@@ -15,8 +16,8 @@ public class UserLifecycleTests
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", Status = EntityStatus.Active });
         using var hook = TestHost.StaffChat();
         await WorkflowEngineTests.DesignAsync(account.Id, WorkflowExecutionTriggerType.User_UserCreated, "{% if user.Email != blank %}true{% endif %}", hook.Url);
-        await WorkflowEngineTests.DesignAsync(account.Id, WorkflowExecutionTriggerType.User_PasswordResetRequested,
-            "{% if password_reset_link contains 'token=t1' %}true{% endif %}", hook.Url);
+        var reset = await WorkflowEngineTests.DesignAsync(account.Id, WorkflowExecutionTriggerType.User_PasswordResetRequested,
+            "{% if password_reset_link contains 'https://127.0.0.1:5000/account/forgot-password/reset/' %}true{% endif %}", hook.Url);
 
         var created = await TorroZoUserManager.CreateUserAsync(new TorroZoUser { Username = "ann", Email = "ann@x.test" }, account.Id,
             userContactDetails: new Contact { FirstName = "Ann" }, password: "pw1");
@@ -36,8 +37,11 @@ public class UserLifecycleTests
         Assert.Equal("stamp", await TorroZoUserManager.GetSecurityStampAsync(user.Id));
         Assert.NotNull(await TorroZoUserManager.ValidateUserAsync(account.Id, "ann", "pw2"));
 
-        Assert.True(TorroZoUserManager.SendPasswordResetEmail(user.Id, 9, "t1", account.Id));
+        await TorroZoUserManager.UpdateUserAsync(user, account.Id, resetPassword: true, requestedBySiteId: 9, triggerWorkflow: false);
         Assert.Equal(2, hook.Bodies.Count); // the created user and the reset (the password changed event has no link)
+        var token = await UserTokenManager.GetTokenAsync(user.Id, "oe:user:validation", TorroZoTokens.User.Purpose.PasswordReset);
+        var workflow = Assert.Single(await EntityStore.ListAsync<Workflow>(w => w.WorkflowDefinitionId == reset.Definition.Id));
+        Assert.Contains($"reset/{user.Id}?token={token}", workflow.CurrentStageJsonInput);
 
         Assert.True(await TorroZoUserManager.GenerateUserAccessFingerprintAsync(account.Id, 9, user.Id, "fp"));
         Assert.Equal(user.Id, (await TorroZoUserManager.GetUserByFingerprintAsync(account.Id, 9, "fp")).Id);
