@@ -1,4 +1,5 @@
 using TorroZo.Common.Users;
+using TorroZo.Data.Accounts;
 
 namespace TorroZo.Core.Users;
 
@@ -9,6 +10,6 @@ public class TorroZoRoleManager
 	/// </summary>
 	public static Task<IList<string>> GetRolesForUserAsync(long userId)
 	{
-		return Task.FromResult<IList<string>>(new List<string>());
+		return AccountCustomRoleCommand.GetRolesForUserAsync(userId);
 	}
 }

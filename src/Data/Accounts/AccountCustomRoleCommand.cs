@@ -15,5 +15,12 @@ public static class AccountCustomRoleCommand
             && r.Name.MatchesKeywords(query.NameKeywords)))
         .Page<AccountCustomRole, AccountCustomRoleCollection>(query.PageIndex, query.PageSize);
 
+    /// <summary>The names of the custom roles the user is associated with.</summary>
+    public static async Task<IList<string>> GetRolesForUserAsync(long userId)
+    {
+        var roleIds = (await EntityStore.ListAsync<AccountUserRoleAssociation>(a => a.UserId == userId)).Select(a => a.RoleId).ToHashSet();
+        return (await EntityStore.ListAsync<AccountCustomRole>(r => roleIds.Contains(r.Id))).Select(r => r.Name).ToList();
+    }
+
     public static Task<bool> DeleteAccountCustomRoleAsync(long id) => EntityStore.DeleteAsync<AccountCustomRole>(id);
 }

@@ -35,7 +35,9 @@ public class CustomerUserTests
         Assert.Equal(created.UserId, (await TorroZoUserManager.GetUserAsync(new UserLogin { LoginProvider = "oidc", ProviderKey = "k" + created.UserId })).Id);
         await EntityStore.InsertAsync(new UserClaim { UserId = created.UserId, ClaimType = "role", ClaimValue = "buyer" });
         Assert.Equal("buyer", Assert.Single(await UserClaimManager.GetClaimsAsync(created.UserId)).ClaimValue);
-        Assert.Empty(await TorroZoRoleManager.GetRolesForUserAsync(created.UserId));
+        var role = await EntityStore.InsertAsync(new AccountCustomRole { AccountId = account.Id, Name = "Editor" });
+        await EntityStore.InsertAsync(new AccountUserRoleAssociation { AccountId = account.Id, UserId = created.UserId, RoleId = role.Id });
+        Assert.Equal(["Editor"], await TorroZoRoleManager.GetRolesForUserAsync(created.UserId));
 
         var hash = Crypto.HashPassword("pw2");
         Assert.True(await TorroZoUserManager.SetPasswordHashAsync(created.UserId, hash, account.Id));
