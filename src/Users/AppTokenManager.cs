@@ -8,10 +8,8 @@ public class AppTokenManager
 	public static ValueTask<AppToken?> FindByIdAsync(long id)
 		=> AppTokenCommand.FindByIdAsync(id);
 	
-	public static Task RevokeAsync(Guid id)
-	{
-		return Task.CompletedTask;
-	}
+	public static Task RevokeAsync(long id)
+		=> AppTokenCommand.RevokeAsync(id);
 
 	/// <summary>
 	/// Both subject and client must be non-empty. Otherwise the result is an empty sequence, never

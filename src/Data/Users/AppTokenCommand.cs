@@ -23,6 +23,8 @@ public static class AppTokenCommand
         return await EntityStore.InsertAsync(token);
     }
 
+    public static Task<AppToken> RevokeAsync(long id) => EntityStore.ChangeAsync<AppToken>(id, t => t.TokenStatus = "revoked");
+
     private static async IAsyncEnumerable<AppToken> ListAsync(Func<AppToken, bool> where)
     {
         foreach (var token in await EntityStore.ListAsync(where)) yield return token;

@@ -44,8 +44,11 @@ public class UserStoreTests
         Assert.Single(await AppAuthorizationManager.FindAsync(subject, appId).ToListAsync());
 
         await AppTokenManager.CreateAsync(new AppToken
-            { AppClientId = appId, ClientId = "c" + appId, AuthorizationId = auth.Id, Subject = subject, TokenType = AppTokenType.AccessToken });
-        Assert.Single(await AppTokenManager.FindAsync(subject, "c" + appId, null, AppTokenType.AccessToken).ToListAsync());
+            { AppClientId = appId, ClientId = "c" + appId, AuthorizationId = auth.Id, Subject = subject, TokenStatus = "valid", TokenType = AppTokenType.AccessToken });
+        var token = Assert.Single(await AppTokenManager.FindAsync(subject, "c" + appId, "valid", AppTokenType.AccessToken).ToListAsync());
+        await AppTokenManager.RevokeAsync(token.Id);
+        Assert.Empty(await AppTokenManager.FindAsync(subject, "c" + appId, "valid").ToListAsync());
+        Assert.Equal("revoked", (await AppTokenManager.FindByIdAsync(token.Id)).TokenStatus);
         Assert.Single(await AppTokenManager.FindByAuthorizationIdAsync(auth.Id).ToListAsync());
         Assert.Empty(await AppTokenManager.FindAsync(subject, "", null).ToListAsync());
     }
