@@ -42,7 +42,8 @@ public class SalesQuoteManager
                 item.ItemName = product.Name;
                 item.ProductSku = product.Sku;
                 item.SubtotalExclTax = item.Quantity * item.UnitPriceExclTax;
-                item.SubtotalTax = item.Quantity * item.SubtotalExclTax;
+                item.SubtotalTax = item.SubtotalExclTax *
+                    await product.GetProductTaxRateAsync(new Common.Accounts.TorroZoAccount { Id = accountId }, shippingCountryId);
                 // Resolve measure unit data if a custom measure unit is selected
                 if (item.MeasureUnitId > 0)
                 {

@@ -52,7 +52,7 @@ public static class CurrencyCommand
             .ToCollection<AccountCurrency, AccountCurrencyCollection>();
     }
 
-    /// <summary>Inserts or updates the account's row of the currency (Id is the currency id). The base currency is system defined.</summary>
+    /// <summary>Inserts or updates the account's row of the currency (Id is the currency id), returned as listed. The base currency is system defined.</summary>
     public static async Task<AccountCurrency> CreateOrUpdateAccountCurrency(AccountCurrency accountCurrency)
     {
         var record = (await EntityStore.ListAsync<AccountCurrencyRecord>(r =>
@@ -66,6 +66,7 @@ public static class CurrencyCommand
             await EntityStore.UpdateAsync(record);
         }
 
-        return accountCurrency;
+        return (await GetAccountCurrenciesAsync(accountCurrency.AccountId, accountCurrency.Status, false))
+            .FirstOrDefault(c => c.Id == accountCurrency.Id) ?? accountCurrency;
     }
 }
