@@ -20,6 +20,11 @@ public static class OeStoragePaths
     {
         public static string ProductPicture(long accountId, long productId, string fileName) => $"accounts/{accountId}/products/{productId}/{fileName}";
     }
+
+    public static class SalesOrders
+    {
+        public static string SalesDocPdf(long accountId, long orderId, string document) => $"accounts/{accountId}/salesorders/{orderId}/{document}.pdf";
+    }
 }
 
 public static class FileItemHelper

@@ -62,13 +62,19 @@ public static class SalesOrderCommand
         return SaveAsync(order, EntityStore.UpdateAsync);
     }
 
-    /// <summary>Stores the order without items and addresses, then its items; items it no longer has are deleted.</summary>
+    /// <summary>Stores the order without items and addresses (with its document paths), then its items; items it no longer has are deleted.</summary>
     private static async Task<SalesOrder> SaveAsync(SalesOrder order, Func<SalesOrder, Task<SalesOrder>> save)
     {
         var (items, shipping, billing) = (order.OrderItems ?? new(), order.ShippingAddress, order.BillingAddress);
         order.OrderTotal = order.OrderTotalExclTax + order.OrderTotalTax;
         (order.OrderItems, order.ShippingAddress, order.BillingAddress) = (null, null, null);
         var saved = await save(order);
+        if (saved != null && order.DocInvoicePdfPath == null)
+        {
+            string Path(string document) => OeStoragePaths.SalesOrders.SalesDocPdf(order.AccountId, order.Id, document);
+            (order.DocInvoicePdfPath, order.DocOrderPdfPath, order.DocPackingSlipPdfPath) = (Path("invoice"), Path("order"), Path("packingslip"));
+            await EntityStore.UpdateAsync(order);
+        }
         (order.OrderItems, order.ShippingAddress, order.BillingAddress) = (items, shipping, billing);
         if (saved == null) return null;
         foreach (var item in items)
@@ -87,6 +93,8 @@ public static class SalesOrderCommand
         var order = await EntityStore.GetAsync<SalesOrder>(id);
         if (order == null) return null;
         order.OrderItems = returnOrderItems ? await SalesOrderItemCommand.GetSalesOrderItemsAsync(id, skipCache) : new();
+        order.LatestPaymentTransactionId = (await EntityStore.ListAsync<PaymentTransaction>(t => t.SalesOrderId == id && t.Status != EntityStatus.Deleted))
+            .LastOrDefault()?.Id;
         if (returnAddressDetails)
         {
             order.ShippingAddress = await EntityStore.GetAsync<Address>(order.ShippingAddressId);

@@ -124,8 +124,8 @@ public class SalesOrderTests
     public async Task InvoicePdfIsRenderedFromTheAccountTemplateStoredAndThenServedFromStorage()
     {
         var order = await NewOrderAsync(PaymentSolutionType.Cash, customer: "Hal");
-        order.DocInvoicePdfPath = $"orders/{order.AccountId}/invoice.pdf";
         order = await SalesOrderManager.GetSalesOrderAsync((await SalesOrderManager.CreateSalesOrderAsync(order, triggerOrderWorkflowProcess: false)).OrderId);
+        Assert.Equal($"accounts/{order.AccountId}/salesorders/{order.Id}/invoice.pdf", order.DocInvoicePdfPath);
         Assert.Null(await SalesOrderManager.GenerateSalesDocPdfAsync(order, isInvoice: true));
         await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate { AccountId = order.AccountId, IsDocument = true,
             MessageType = TorroZoMessageType.PrintableDocument, SystemDefinedActionId = "msg.sales.order.invoice",
@@ -139,7 +139,7 @@ public class SalesOrderTests
         var helper = new SalesOrderMessageHelper(WorkflowExecutionTriggerType.DirectSystemTriggerFromClient, order.AccountId,
             systemEntityRecordId: order.Id).InjectParams();
         helper.ValidateMandatoryParams();
-        Assert.Equal(("Hal", 1), (helper.TargetCustomer.Name, helper.TargetSalesOrderItems.Count));
+        Assert.Equal(("Hal", 1, order.Id), (helper.TargetCustomer.Name, helper.TargetSalesOrderItems.Count, helper.TargetPaymentTransaction.SalesOrderId));
         var rendered = await MessageManager.SendMessageFromTemplateAsync(helper.GenerateInput(), order.AccountId,
             systemDefinedActionId: "msg.sales.order.invoice", saveMessage: false);
         Assert.Equal($"<p>Invoice {order.Id} for Hal</p>", rendered[0].Content);
