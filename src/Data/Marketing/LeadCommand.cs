@@ -2,6 +2,8 @@ using TorroZo.Common.Customers;
 using TorroZo.Common.Marketing;
 using TorroZo.Common.Sales;
 using TorroZo.Common.Users;
+using TorroZo.Data.Accounts;
+using TorroZo.Data.Customers;
 using TorroZo.Data.Sales;
 
 namespace TorroZo.Data.Marketing;
@@ -26,13 +28,16 @@ public static class LeadCommand
     public static async Task<bool> UpdateLeadPhotoAsync(long leadId, long photoFileItemId) =>
         await EntityStore.ChangeAsync<Lead>(leadId, l => l.PhotoFileItemId = photoFileItemId) != null;
 
-    /// <summary>Creates the customer and its contact in the lead's account, and marks the lead converted.</summary>
+    /// <summary>Creates the customer (in its channel's default group, as CustomerManager does) and its contact in the lead's account, and marks the lead converted.</summary>
     public static async Task<bool> ConvertCustomer(long leadId, long userId, Customer customer, Contact contact)
     {
         var lead = await GetLeadAsync(leadId);
         if (lead == null || customer == null || contact == null) return false;
         customer.OwnerAccountId = contact.OwnerAccountId = lead.OwnerAccountId;
-        customer = await EntityStore.InsertAsync(customer);
+        if (customer.AssociatedSalesChannelId <= 0)
+            customer.AssociatedSalesChannelId = (await AccountCommand.GetAccountAsync(lead.OwnerAccountId))?.DefaultSalesChannelId ?? 0;
+        var groupId = (await SalesChannelCommand.GetSalesChannelAsync(customer.AssociatedSalesChannelId))?.DefaultCustomerGroupId ?? 0;
+        customer = await CustomerCommand.CreateCustomerAsync(customer, groupId > 0 ? [groupId] : null);
         contact.AssociatedCustomerId = customer.Id;
         contact = await EntityStore.InsertAsync(contact);
         lead.ConvertedCustomerId = customer.Id;

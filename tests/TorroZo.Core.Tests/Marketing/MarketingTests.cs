@@ -1,5 +1,8 @@
+using TorroZo.Common.Accounts;
 using TorroZo.Common.Customers;
+using TorroZo.Common.Entities;
 using TorroZo.Common.Marketing;
+using TorroZo.Common.Sales;
 using TorroZo.Common.Users;
 using TorroZo.Core.Marketing;
 using TorroZo.Data;
@@ -53,7 +56,9 @@ public class MarketingTests
     [Fact]
     public async Task LeadIsUpdatedAndConvertedToACustomerWithContact()
     {
-        var accountId = TestHost.NewId();
+        var group = await EntityStore.InsertAsync(new EntityCategory { EntityType = EntityType.Customer, Status = EntityStatus.Active });
+        var channel = await EntityStore.InsertAsync(new SalesChannel { DefaultCustomerGroupId = group.Id, Status = EntityStatus.Active });
+        var accountId = (await EntityStore.InsertAsync(new TorroZoAccount { Name = "Leads", DefaultSalesChannelId = channel.Id })).Id;
         Assert.Null(await LeadManager.CreateLeadAsync(new Lead { OwnerAccountId = accountId }));
         var lead = await LeadManager.CreateLeadAsync(new Lead { OwnerAccountId = accountId, Name = "Big deal" });
         lead.Name = "Bigger deal";
@@ -66,7 +71,8 @@ public class MarketingTests
         Assert.Equal(77, converted.PhotoFileItemId);
         var contact = await TorroZo.Core.Users.ContactManager.GetContactAsync(converted.ConvertedContactId);
         Assert.Equal(converted.ConvertedCustomerId, contact.AssociatedCustomerId);
-        Assert.Equal(accountId, (await TorroZo.Core.Customers.CustomerManager.GetCustomerAsync(converted.ConvertedCustomerId)).OwnerAccountId);
+        Assert.Equal(converted.ConvertedCustomerId, Assert.Single(await TorroZo.Core.Customers.CustomerManager.GetCustomersAsync(new CustomerQuery
+            { OwnerAccountId = accountId, Status = EntityStatus.Active, CustomerGroupIds = [group.Id] })).Id);
 
         Assert.Equal(1, await LeadManager.DeleteLeadsAsync(accountId, [lead.Id]));
         Assert.False(await LeadManager.DeleteLeadAsync(lead.Id));
