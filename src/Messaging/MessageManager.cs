@@ -91,7 +91,7 @@ public static class MessageManager
                 case TorroZoMessageType.Webhook:
                     return await SendDynamicWebhookAsync(msgTemplate, paramObjects,
                         operatingAccountId, operatingUserId,
-                        associatedJobId, message as WebhookPayload,
+                        associatedJobId, message as WebhookPayload ?? new WebhookPayload { Id = message?.Id ?? 0 },
                         saveMessage);
 
                 case TorroZoMessageType.SMS:

@@ -119,6 +119,7 @@ public class JobManager
 
         try
         {
+            var sent = false;
             switch (job.JobType)
             {
                 case JobType.Notification:
@@ -131,12 +132,13 @@ public class JobManager
                         // template is looked up only when the job has no messages.
                         if (associatedMessages != null && associatedMessages.Count() > 0)
                         {
+                            sent = true;
                             foreach (var associatedMessage in associatedMessages)
                             {
                                 //send only for non sent messages
                                 if (!associatedMessage.IsSent)
                                 {
-                                    await TorroZo.Core.Messaging.MessageManager.SendMessageFromTemplateAsync(
+                                    sent &= (await TorroZo.Core.Messaging.MessageManager.SendMessageFromTemplateAsync(
                                         attachedStageInputObject,
                                         job.AccountId
                                         , job.SiteId
@@ -148,7 +150,7 @@ public class JobManager
                                         , associatedTemplateId: associatedMessage.AssociatedMessageTemplateId
                                         , message: associatedMessage
                                         , saveMessage: !(associatedMessage?.Id > 0)
-                                    );
+                                    ))?.Count > 0;
                                 }
                             }
                         }
@@ -165,7 +167,7 @@ public class JobManager
                             // is still unlocked below.
                             if (messageTemplate != null && messageTemplate.Id > 0)
                             {
-                                await TorroZo.Core.Messaging.MessageManager.SendMessageFromTemplateAsync(
+                                sent = (await TorroZo.Core.Messaging.MessageManager.SendMessageFromTemplateAsync(
                                     attachedStageInputObject,
                                     job.AccountId
                                     , job.SiteId
@@ -177,7 +179,7 @@ public class JobManager
                                     , associatedTemplateId: messageTemplate.Id
                                     , associatedTemplate: messageTemplate
                                     , saveMessage: true
-                                );
+                                ))?.Count > 0;
                             }
                         }
                     }
@@ -187,7 +189,7 @@ public class JobManager
                     // unlocked.
                     throw new NotSupportedException("Job Type [" + job.JobType.ToString() + "] Not Supported.");
             }
-            job.JobStatus = JobStatus.Completed;
+            if (sent) job.JobStatus = JobStatus.Completed;
         }
         catch (Exception e)
         {
@@ -196,7 +198,7 @@ public class JobManager
         }
 
         // Runs after success or failure alike, so a job never stays locked after an error.
-        // A job that failed is left InProgress.
+        // A job that failed or sent nothing is left InProgress for the next run.
         job.IsLocked = false;
         job = await JobManager.UpdateJobAsync(job);
 

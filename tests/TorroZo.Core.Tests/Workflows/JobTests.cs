@@ -9,7 +9,7 @@ namespace TorroZo.Core.Tests.WorkflowTests;
 public class JobTests
 {
     [Fact]
-    public async Task ANotificationJobResendsItsUnsentMessagesAndAnUnsupportedJobTypeIsLeftUnlocked()
+    public async Task ANotificationJobResendsItsUnsentMessagesUntilSentAndAnUnsupportedJobTypeIsLeftUnlocked()
     {
         var accountId = TestHost.NewId();
         var stage = await EntityStore.InsertAsync(new WorkflowDefinitionStage { Name = "s", Status = EntityStatus.Active });
@@ -31,6 +31,21 @@ public class JobTests
         var other = await JobManager.ProcessJobAsync(await JobManager.CreateNewJobAsync(NewJob(JobType.WorkflowScheduler)));
         Assert.Equal((JobStatus.InProgress, false), (other.JobStatus, other.IsLocked));
         Assert.Equal(other.Id, Assert.Single(await JobManager.GetJobsAsync(stage.Id, stage.Id, accountId)).Id);
+
+        using var hook = new TestHost.Listener { FailFirst = 4 };
+        var taskId = TestHost.NewId();
+        await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
+            { AccountId = accountId, AssociatedWorkflowTaskId = taskId, MessageType = TorroZoMessageType.Webhook, RecipientAddressesInString = hook.Url });
+        var hooked = NewJob(JobType.Notification);
+        hooked.AttemptedByWorkflowTaskId = taskId;
+        hooked = await JobManager.ProcessJobAsync(await JobManager.CreateNewJobAsync(hooked));
+        var payload = Assert.Single(await MessageManager.GetMessagesAsync(0, 0, associatedJobId: hooked.Id));
+        Assert.Equal((JobStatus.InProgress, false), (hooked.JobStatus, payload.IsSent));
+        hooked = await JobManager.ProcessJobAsync(hooked);
+        Assert.Equal((JobStatus.Completed, true, 5), (hooked.JobStatus, (await MessageManager.GetMessageAsync(payload.Id)).IsSent, hook.Bodies.Count));
+        var reminder = NewJob(JobType.Reminder);
+        reminder.AttemptedByWorkflowTaskId = TestHost.NewId();
+        Assert.Equal(JobStatus.InProgress, (await JobManager.ProcessJobAsync(await JobManager.CreateNewJobAsync(reminder))).JobStatus);
 
         workflow.Status = EntityStatus.Completed;
         await WorkflowManager.UpdateWorkflowAsync(workflow);
