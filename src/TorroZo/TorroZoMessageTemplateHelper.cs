@@ -365,6 +365,12 @@ public abstract class TorroZoMessageTemplateHelper : IOEliteMessageTemplateHelpe
             "OwnerAccountName", "AssociatedAccountName"
         });
 
+        Template.RegisterSafeType(typeof(TorroZo.Common.Promotions.Promotion), new[]
+        {
+            "Id", "Status", "AccountId", "Name", "PromotionType", "DiscountType", "Discount", "RequirePromotionCode",
+            "AssociatedSiteId", "AssociatedSalesChannelId", "PromotionStartOnUtc", "PromotionEndOnUtc"
+        });
+
 
         #endregion
 

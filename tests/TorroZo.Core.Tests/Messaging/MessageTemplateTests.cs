@@ -75,11 +75,13 @@ public class MessageTemplateTests
     public async Task PromotionAndSpamReportHelpersGiveTheirTemplateVariables()
     {
         var account = await EntityStore.InsertAsync(new TorroZoAccount { Name = "Shop", Status = EntityStatus.Active });
-        var promotion = await EntityStore.InsertAsync(new Promotion { AccountId = account.Id, Name = "Spring" });
+        var promotion = await EntityStore.InsertAsync(new Promotion { AccountId = account.Id, Name = "Spring", DiscountType = DiscountType.Percentage });
         const WorkflowExecutionTriggerType trigger = WorkflowExecutionTriggerType.OnAdd;
         var input = new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id).InjectParams().GenerateInput();
         Assert.Equal(("Spring", "Shop"), (((Promotion)input["Promotion"].Data).Name, ((TorroZoAccount)input["account"].Data).Name));
         Assert.Throws<TorroZoSecurityException>(() => new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id + 1).InjectParams().GenerateInput());
+        var document = new TorroZoMessageTemplate { Id = 1, MessageType = TorroZoMessageType.PrintableDocument, IsDocument = true, MessageContent = "{{ Promotion.name }} {{ Promotion.discount_type }}" };
+        Assert.Equal("Spring Percentage", Assert.Single(await MessageManager.SendMessageFromTemplateAsync(input, account.Id, associatedTemplate: document, saveMessage: false)).Content);
 
         var report = new OEMailSpamReportTemplateHelper(trigger, account.Id, systemEntityRecordId: 1).GenerateInput();
         Assert.Equal(account.Id, ((TorroZoAccount)report["account"].Data).Id);
