@@ -645,6 +645,7 @@ public static class MessageManager
         try
         {
             TwilioClient.Init(OeCore.InstanceDefault.TwilioAccountSid, OeCore.InstanceDefault.TwilioAuthToken);
+            TwilioClient.SetRestClient(OeCore.InstanceDefault.NewTwilioRestClient());
             var recipients = new List<string>();
             // Outside production the main recipient and cc numbers are dropped; only the
             // monitoring numbers receive the text.

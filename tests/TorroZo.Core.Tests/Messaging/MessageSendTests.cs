@@ -6,6 +6,7 @@ using TorroZo.Core.Messaging;
 using TorroZo.Core.Messaging.TemplateHelpers;
 using TorroZo.Core.Searchers;
 using TorroZo.Data;
+using TorroZo.Stubs.Twilio;
 
 namespace TorroZo.Core.Tests.MessagingTests;
 
@@ -81,6 +82,12 @@ public class MessageSendTests
         Assert.Single(await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), accountId, associatedTemplate: sms));
         var stored = Assert.Single(await MessageManager.GetMessagesAsync(0, 10, TorroZoMessageType.SMS, associatedTemplateId: sms.Id));
         Assert.Equal(("+442071234567", "Hi bob", true), (stored.RecipientAddressesInString, stored.Content, stored.IsSent));
+        Assert.Contains("Hi bob", TwilioStandIn.TextsTo(OeCore.Instance.SmsBccMonitorAddresses));
+        Assert.Empty(TwilioStandIn.TextsTo("+442071234567"));
+        OeCore.Instance.IsInProduction = true;
+        try { await MessageManager.SendMessageFromTemplateAsync(Vars("ann"), accountId, associatedTemplate: sms); }
+        finally { OeCore.Instance.IsInProduction = false; }
+        Assert.Equal(["Hi ann"], TwilioStandIn.TextsTo("+442071234567"));
 
         var document = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
             { AccountId = accountId, MessageType = TorroZoMessageType.PrintableDocument, IsDocument = true, MessageContent = "Invoice for {{ name }}" });
