@@ -91,7 +91,7 @@ public static class MessageManager
                 case TorroZoMessageType.Webhook:
                     return await SendDynamicWebhookAsync(msgTemplate, paramObjects,
                         operatingAccountId, operatingUserId,
-                        associatedJobId, message as WebhookPayload,
+                        associatedJobId, message as WebhookPayload ?? new WebhookPayload { Id = message?.Id ?? 0 },
                         saveMessage);
 
                 case TorroZoMessageType.SMS:
@@ -645,6 +645,7 @@ public static class MessageManager
         try
         {
             TwilioClient.Init(OeCore.InstanceDefault.TwilioAccountSid, OeCore.InstanceDefault.TwilioAuthToken);
+            TwilioClient.SetRestClient(OeCore.InstanceDefault.NewTwilioRestClient());
             var recipients = new List<string>();
             // Outside production the main recipient and cc numbers are dropped; only the
             // monitoring numbers receive the text.
