@@ -1,3 +1,4 @@
+using DnsClient;
 using MimeKit;
 using SendGrid.Helpers.Mail;
 using TorroZo.Common.Messaging;
@@ -8,18 +9,28 @@ public static class MailMessageCourierExtensions
 {
     /// <summary>
     /// The couriers that carry the written MIME message to its recipients: one per recipient domain,
-    /// each with a search index id of its own.
+    /// each with a search index id of its own, the domain's bare addresses and its MX hosts by preference.
     /// </summary>
-    public static Task<List<TorroZoMailMessageCourier>> GenerateCouriersAsync(this MimeMessage message, byte[] rawMessage,
+    public static async Task<List<TorroZoMailMessageCourier>> GenerateCouriersAsync(this MimeMessage message, byte[] rawMessage,
         string sender, IEnumerable<string> recipients, TorroZoMessageBackendStorageType storageType,
-        TorroZoMessagePurpose purpose = TorroZoMessagePurpose.Unknown) =>
-        Task.FromResult((recipients ?? []).Where(r => r.IsNotNullOrEmpty())
-            .GroupBy(r => r[(r.LastIndexOf('@') + 1)..].ToLowerInvariant())
-            .Select(domain => new TorroZoMailMessageCourier
+        TorroZoMessagePurpose purpose = TorroZoMessagePurpose.Unknown)
+    {
+        var couriers = new List<TorroZoMailMessageCourier>();
+        foreach (var domain in (recipients ?? []).Where(r => r.IsNotNullOrEmpty())
+                     .SelectMany(r => InternetAddressList.TryParse(r, out var list) ? list.Mailboxes : []).GroupBy(a => a.Domain.ToLowerInvariant()))
+        {
+            var mx = await OeCore.Instance.DnsLookup.QueryAsync(domain.Key, QueryType.MX);
+            couriers.Add(new TorroZoMailMessageCourier
             {
-                SearchIndexId = Guid.NewGuid().ToString("N"), OriginalSender = sender, Recipients = domain.ToList(),
-                OriginalMessage = rawMessage, Purpose = purpose, CreatedOnUtc = DateTime.UtcNow, Status = EntityStatus.Active
-            }).ToList());
+                SearchIndexId = Guid.NewGuid().ToString("N"), OriginalSender = sender, Recipients = domain.Select(a => a.ToString()).ToList(),
+                OriginalMessage = rawMessage, Purpose = purpose, CreatedOnUtc = DateTime.UtcNow, Status = EntityStatus.Active,
+                MxDeliveryRecord = new MxDeliveryRecord { MatchedRecipients = domain.Select(a => a.Address).ToList() },
+                MxRecipientHostsAvailable = mx.Answers.MxRecords().OrderBy(r => r.Preference).Select(r => r.Exchange.Value.TrimEnd('.')).ToList()
+            });
+        }
+
+        return couriers;
+    }
 
     public static MailboxAddress ToMailboxAddress(this EmailAddress address) => new(address.Name, address.Email);
 }

@@ -1,3 +1,5 @@
+using System.Net;
+using DnsClient;
 using TorroZo.Common.Sites;
 using TorroZo.Restme.GoogleUtils;
 
@@ -20,6 +22,10 @@ public partial class OeCore
     public string WildDuckServerApiKey { get; set; }
     public string CloudflareAccountName { get; set; }
     public string CloudflareGlobalApiKey { get; set; }
+    /// <summary>The DNS server ("host:port") of the MX and domain record lookups (null: the machine's resolvers).</summary>
+    public string DnsServer { get; set; }
+    private LookupClient _dnsLookup;
+    public LookupClient DnsLookup => _dnsLookup ??= DnsServer.IsNullOrEmpty() ? new LookupClient() : new LookupClient(IPEndPoint.Parse(DnsServer));
     /// <summary>The platform operator's own account.</summary>
     public long TorroZoAccountId { get; set; }
 

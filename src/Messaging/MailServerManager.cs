@@ -65,7 +65,7 @@ public class MailServerManager
             var hasMessageBeenPreviouslySent = (await MailMessageManager.GetPreviousResentMessageByAddressAsync(
                 sender: courier.OriginalSender, message: courier.OriginalMessage)).Find(c => c
                 .OriginalEmailResentMessageId.Equals(courier.OriginalEmailResentMessageId,
-                    StringComparison.InvariantCultureIgnoreCase));
+                    StringComparison.InvariantCultureIgnoreCase) && c.Recipients.SequenceEqual(courier.Recipients));
             courier.OriginalEmailResentMessageId = message.MessageUid;
             // message is already delivered in the original pattern , sending again will be counted as spam
 

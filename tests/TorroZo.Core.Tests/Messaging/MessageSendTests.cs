@@ -1,3 +1,5 @@
+using ARSoft.Tools.Net;
+using ARSoft.Tools.Net.Dns;
 using DotLiquid;
 using Nest;
 using Template = DotLiquid.Template;
@@ -6,6 +8,7 @@ using TorroZo.Core.Messaging;
 using TorroZo.Core.Messaging.TemplateHelpers;
 using TorroZo.Core.Searchers;
 using TorroZo.Data;
+using TorroZo.Stubs.Dns;
 
 namespace TorroZo.Core.Tests.MessagingTests;
 
@@ -29,24 +32,28 @@ public class MessageSendTests
     private static Dictionary<string, TorroZoMessageVariable> Vars(string name) => new() { ["name"] = new() { VariableName = "name", Data = name } };
 
     [Fact]
-    public async Task ATemplatedEmailIsQueuedAsACourierAndDeliveredToItsMxHost()
+    public async Task ATemplatedEmailIsQueuedAsCouriersPerDomainAndDeliveredToTheirMxHosts()
     {
         var tag = TestHost.NewId().ToString();
+        string shop = $"shop{tag}.example", gamma = $"gamma{tag}.example";
+        foreach (var (domain, preference, host) in new[] { (shop, 20, "localhost"), (shop, 10, "no-such-host.invalid"), (gamma, 5, "localhost") })
+            DnsStandIn.Records.Add(new MxRecord(DomainName.Parse(domain), 60, (ushort)preference, DomainName.Parse(host)));
         var template = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
         {
-            AccountId = TestHost.NewId(), MessageType = TorroZoMessageType.Email, RecipientAddressesInString = "{{ name }}@shop.example",
-            MessageSenderAddress = "noreply@shop.example", MessageTitle = "Hello {{ name }} " + tag, MessageContent = "<p>Hi</p>"
+            AccountId = TestHost.NewId(), MessageType = TorroZoMessageType.Email, RecipientAddressesInString = $"{{{{ name }}}}@{shop};dan@{gamma}",
+            IndividualMessageToRecipient = true, MessageSenderAddress = $"noreply@{shop}", MessageTitle = "Hello {{ name }}", MessageContent = "<p>Hi</p>"
         });
-        var message = Assert.Single(await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), template.AccountId, associatedTemplate: template));
-        Assert.Equal("bob@shop.example", (await MessageManager.GetMessageAsync(message.Id)).RecipientAddressesInString);
+        var message = (await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), template.AccountId, associatedTemplate: template))[0];
+        Assert.Equal($"\"bob@{shop}\" <bob@{shop}>", (await MessageManager.GetMessageAsync(message.Id)).RecipientAddressesInString);
 
-        var courier = Assert.Single(await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>("oemails_out", q => q.Term(c => c.TorroZoMessageId, message.Id)));
-        courier.MxRecipientHostsAvailable = ["no-such-host.invalid", "127.0.0.1"];
-        courier.MxDeliveryRecord = new MxDeliveryRecord { MatchedRecipients = courier.Recipients };
-        var dispatched = await MailServerManager.DispatchEmailMessageAsync(courier, "mx.shop.example", "127.0.0.1");
-
-        Assert.Equal([false, true], dispatched.DispatchResults.Select(r => r.IsMailDispatchedSuccessful));
-        Assert.Contains("bob@shop.example", await ReceivedAsync(tag));
+        var couriers = await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>("oemails_out", q => q.Term(c => c.TorroZoMessageId, message.Id));
+        var toShop = Assert.Single(couriers, c => c.MxDeliveryRecord.MatchedRecipients.SequenceEqual([$"bob@{shop}"]));
+        var toGamma = Assert.Single(couriers, c => c.MxDeliveryRecord.MatchedRecipients.SequenceEqual([$"dan@{gamma}"]));
+        Assert.Equal(["no-such-host.invalid", "localhost"], toShop.MxRecipientHostsAvailable);
+        Assert.Equal([false, true], (await MailServerManager.DispatchEmailMessageAsync(toShop, "mx.shop.example", "127.0.0.1")).DispatchResults.Select(r => r.IsMailDispatchedSuccessful));
+        Assert.Equal([true], (await MailServerManager.DispatchEmailMessageAsync(toGamma, "mx.shop.example", "127.0.0.1")).DispatchResults.Select(r => r.IsMailDispatchedSuccessful));
+        Assert.Contains("Hello bob", await ReceivedAsync($"bob@{shop}"));
+        Assert.Contains("Hello bob", await ReceivedAsync($"dan@{gamma}"));
         Assert.True((await SentAsync(message.Id)).IsSent);
     }
 
