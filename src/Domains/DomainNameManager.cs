@@ -214,16 +214,28 @@ public class DomainNameManager
         return null;
     }
 
+    /// <summary>Each name server of the domain's zone, mapped to the NS record found for it (null: none).</summary>
     private static async Task<Dictionary<NsRecord, NsRecord>> VerifyNsRecordsAsync(string rootDomain)
     {
-        var nsRecordMatches = new Dictionary<NsRecord, NsRecord>();
-        return nsRecordMatches;
+        using var cloudFlareClient = new CloudFlareClient(OeCore.Instance.CloudflareAccountName, OeCore.Instance.CloudflareGlobalApiKey);
+        var found = (await OeCore.Instance.DnsLookup.QueryAsync(rootDomain, QueryType.NS)).Answers.NsRecords().ToList();
+        return ((await GetZoneAsync(cloudFlareClient, rootDomain))?.NameServers ?? []).Select(DnsString.Parse).ToDictionary(
+            ns => new NsRecord(new ResourceRecordInfo(rootDomain, ResourceRecordType.NS, QueryClass.IN, 0, 0), ns),
+            ns => found.FirstOrDefault(f => f.NSDName.Value.Equals(ns.Value, StringComparison.OrdinalIgnoreCase)));
     }
 
+    /// <summary>Each TXT record of the domain's zone, mapped to the record with its text found at its name (null: none).</summary>
     private static async Task<Dictionary<DnsResourceRecord, DnsResourceRecord>> VerifyDnsRecordsAsync(string rootDomain)
     {
+        using var cloudFlareClient = new CloudFlareClient(OeCore.Instance.CloudflareAccountName, OeCore.Instance.CloudflareGlobalApiKey);
         var dnsRecordMatches = new Dictionary<DnsResourceRecord, DnsResourceRecord>();
-
+        var zone = await GetZoneAsync(cloudFlareClient, rootDomain);
+        foreach (var record in zone == null ? [] : (await cloudFlareClient.Zones.DnsRecords.GetAsync(zone.Id, new DnsRecordFilter { Type = DnsRecordType.Txt })).Result)
+            dnsRecordMatches[new TxtRecord(new ResourceRecordInfo(record.Name, ResourceRecordType.TXT, QueryClass.IN, record.Ttl ?? 0, 0), [record.Content], [record.Content])] =
+                (await OeCore.Instance.DnsLookup.QueryAsync(record.Name, QueryType.TXT)).Answers.TxtRecords().FirstOrDefault(t => string.Concat(t.Text) == record.Content);
         return dnsRecordMatches;
     }
+
+    private static async Task<Zone> GetZoneAsync(CloudFlareClient cloudFlareClient, string rootDomain) =>
+        (await cloudFlareClient.Zones.GetAsync(new ZoneFilter { Name = rootDomain }))?.Result?.FirstOrDefault(z => z.Name.Equals(rootDomain, StringComparison.OrdinalIgnoreCase));
 }

@@ -1,6 +1,6 @@
 // Replacement of CloudFlare.Client (not served by the registry): instead of calling the Cloudflare
-// API it keeps each account's zones and DNS records in memory. Record names are stored as full names:
-// a name not ending in the zone's is taken as relative to it.
+// API it keeps each account's zones (with the name servers it assigns) and DNS records in memory.
+// Record names are stored as full names: a name not ending in the zone's is taken as relative to it.
 using CloudFlare.Client.Api.Result;
 using CloudFlare.Client.Api.Zones;
 using CloudFlare.Client.Api.Zones.DnsRecord;
@@ -35,7 +35,7 @@ public class CloudFlareClient : IDisposable
         {
             lock (zones)
                 return Task.FromResult(Ok<IReadOnlyList<Zone>>(zones.Where(z => filter?.Name == null || z.Name.Equals(filter.Name, StringComparison.OrdinalIgnoreCase))
-                    .Select(z => new Zone { Id = z.Id, Name = z.Name }).ToList()));
+                    .Select(z => new Zone { Id = z.Id, Name = z.Name, NameServers = z.NameServers }).ToList()));
         }
 
         public Task<CloudFlareResult<Zone>> AddAsync(NewZone newZone, CancellationToken ct = default)
@@ -44,7 +44,8 @@ public class CloudFlareClient : IDisposable
             {
                 if (zones.Any(z => z.Name.Equals(newZone.Name, StringComparison.OrdinalIgnoreCase)))
                     return Task.FromResult(new CloudFlareResult<Zone>());
-                var zone = new Zone { Id = Guid.NewGuid().ToString("N"), Name = newZone.Name.ToLowerInvariant() };
+                var zone = new Zone
+                    { Id = Guid.NewGuid().ToString("N"), Name = newZone.Name.ToLowerInvariant(), NameServers = ["ns1.cloudflare.example", "ns2.cloudflare.example"] };
                 zones.Add(zone);
                 return Task.FromResult(Ok(zone));
             }

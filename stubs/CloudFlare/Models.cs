@@ -19,6 +19,7 @@ namespace CloudFlare.Client.Api.Zones
     {
         public string Id { get; set; }
         public string Name { get; set; }
+        public IReadOnlyList<string> NameServers { get; set; }
     }
 
     public class NewZone

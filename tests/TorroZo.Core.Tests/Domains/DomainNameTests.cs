@@ -1,3 +1,4 @@
+using ARSoft.Tools.Net.Dns;
 using CloudFlare.Client;
 using CloudFlare.Client.Api.Zones;
 using CloudFlare.Client.Api.Zones.DnsRecord;
@@ -8,6 +9,9 @@ using TorroZo.Core.Domains;
 using TorroZo.Core.Messaging;
 using TorroZo.Core.Platform;
 using TorroZo.Restme.WildDuck.Apis;
+using TorroZo.Stubs.Dns;
+using DnsName = ARSoft.Tools.Net.DomainName;
+using FoundTxt = DnsClient.Protocol.TxtRecord;
 
 namespace TorroZo.Core.Tests.Domains;
 
@@ -52,19 +56,32 @@ public class DomainNameTests
     }
 
     [Fact]
-    public async Task SiteDomainsAreAppliedToTheIngressAndVerifiedWithEmptySummaries()
+    public async Task SiteDomainsAreAppliedToTheIngressAndTheirDnsIsVerifiedAgainstTheZone()
     {
         SiteStandIns.StartKubernetes();
         long accountId = TestHost.NewId(), siteId = TestHost.NewId();
         var a = await CreateAsync(accountId, $"a{siteId}.example.com", siteId);
-        await CreateAsync(accountId, $"b{siteId}.example.com", siteId);
+        var b = await CreateAsync(accountId, $"b{siteId}.example.com", siteId);
 
         Assert.Equal(2, (await DomainNameManager.RefreshSiteAssociationsAsync(siteId)).Count);
         var ingress = await (await KubernetesManager.GetK8SAsync()).ReadNamespacedIngressAsync($"b{siteId}.example.com", "default");
         Assert.Equal($"b{siteId}.example.com", ingress.Spec.Rules[0].Host);
 
+        using var cloudflare = new CloudFlareClient(OeCore.Instance.CloudflareAccountName, OeCore.Instance.CloudflareGlobalApiKey);
+        var zone = (await cloudflare.Zones.AddAsync(new NewZone { Name = a.RootDomainName })).Result;
+        foreach (var text in new[] { "v=spf1 -all", "site-verification=1" })
+            await cloudflare.Zones.DnsRecords.AddAsync(zone.Id, new NewDnsRecord { Name = "@", Type = DnsRecordType.Txt, Content = text });
+        var name = DnsName.Parse(a.RootDomainName);
+        foreach (var record in new DnsRecordBase[] { new NsRecord(name, 60, DnsName.Parse(zone.NameServers[0])), new NsRecord(name, 60, DnsName.Parse("ns.elsewhere.example")),
+                     new TxtRecord(name, 60, "v=spf1 -all"), new TxtRecord(name, 60, "site-verification=2") })
+            DnsStandIn.Records.Add(record);
+
         var summary = await DomainNameManager.VerifyDomainDns(a.Id);
-        Assert.Empty(summary.NsRecordMatches);
+        Assert.Equal([(zone.NameServers[0] + ".", zone.NameServers[0] + "."), (zone.NameServers[1] + ".", null)],
+            summary.NsRecordMatches.Select(m => (m.Key.NSDName.Value, m.Value?.NSDName.Value)));
+        Assert.Equal([("v=spf1 -all", "v=spf1 -all"), ("site-verification=1", null)],
+            summary.DnsRecordMatches.Select(m => (((FoundTxt)m.Key).Text.Single(), (m.Value as FoundTxt)?.Text.Single())));
+        Assert.Empty((await DomainNameManager.VerifyDomainDns(b.Id)).NsRecordMatches);
         Assert.Null(await DomainNameManager.VerifyDomainDns(a.Id + 100_000_000));
     }
 }
