@@ -8,5 +8,5 @@ public class SalesChannelSearchFilter
     public long ChannelCategoryId { get; set; }
     public string NameKeywords { get; set; }
     public EntityStatus? Status { get; set; }
-    public SalesChannelType[] ChannelTypes { get; set; }
+    public SalesChannelType[] ChannelTypes { get; set; } = [];
 }

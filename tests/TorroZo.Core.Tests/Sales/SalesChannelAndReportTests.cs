@@ -15,6 +15,7 @@ public class SalesChannelAndReportTests
     public async Task FirstRetailListingSeedsTheDefaultChannelAndCategory()
     {
         var account = TestHost.NewId();
+        Assert.Empty(await SalesChannelManager.GetSalesChannelsAsync(new SalesChannelSearchFilter { AccountId = account }));
         var filter = new SalesChannelSearchFilter { AccountId = account, ChannelTypes = [SalesChannelType.InternetRetail] };
         var channel = Assert.Single(await SalesChannelManager.GetSalesChannelsAsync(filter));
         Assert.Single(await SalesChannelManager.GetSalesChannelsAsync(filter));
