@@ -349,7 +349,7 @@ public static class SalesOrderManager
         // compare the two to see what changed.
         foreach (var item in updateResponse.Order.OrderItems)
         {
-            var product = await ProductManager.GetProductAsync(item.ProductId);
+            var product = await ProductManager.GetProductAsync(item.ProductId, item.ProductVariantId);
             if (product.StockControlEnabled)
             {
                 // Stock is compared in base volume units, so the requested quantity is first

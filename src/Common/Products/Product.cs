@@ -24,7 +24,7 @@ public class Product : BaseEntity
     public long ProductCategoryId { get; set; }
     public long DefaultPictureFileItemId { get; set; }
     public List<long> PromotedToSalesChannelIds { get; set; } = new();
-    /// <summary>Shows the variant's details on the product: it becomes the default variant, with its prices and tax category.</summary>
+    /// <summary>Shows the variant's details on the product: it becomes the default variant, with its prices, tax category and out-of-stock flag.</summary>
     public void AssignVariantDetails(ProductVariant variant)
     {
         if (variant == null) return;
@@ -32,5 +32,6 @@ public class Product : BaseEntity
         CurrentUnitPrice = variant.CurrentUnitPrice ?? CurrentUnitPrice;
         PreviousUnitPrice = variant.PreviousUnitPrice ?? PreviousUnitPrice;
         if (variant.TaxCategoryId > 0) TaxCategoryId = variant.TaxCategoryId;
+        ForceOutOfStock |= variant.ForceOutOfStock;
     }
 }

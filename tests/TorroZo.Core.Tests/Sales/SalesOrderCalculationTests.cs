@@ -31,6 +31,8 @@ public class SalesOrderCalculationTests
         Task<Product> ProductAsync(bool stock, bool outOfStock) => EntityStore.InsertAsync(new Product { AccountId = account.Id, TaxCategoryId = 4,
             StockControlEnabled = stock, ForceOutOfStock = outOfStock, Status = EntityStatus.Active });
         var (limited, plain, gone) = (await ProductAsync(true, false), await ProductAsync(false, false), await ProductAsync(false, true));
+        await EntityStore.InsertAsync(new ProductVariant { ProductId = plain.Id, Status = EntityStatus.Active });
+        var forced = await EntityStore.InsertAsync(new ProductVariant { ProductId = plain.Id, Status = EntityStatus.Active, ForceOutOfStock = true });
         await EntityStore.InsertAsync(new ProductStock { AccountId = account.Id, ProductId = limited.Id, Volume = 3 });
         await EntityStore.InsertAsync(new TaxRate { AccountId = account.Id, CountryId = 44, TaxCategoryId = 4, Rate = 0.2m, Status = EntityStatus.Active });
         var method = await EntityStore.InsertAsync(new ShippingMethod { AccountId = account.Id, Status = EntityStatus.Active });
@@ -43,13 +45,14 @@ public class SalesOrderCalculationTests
             OrderItems = [
                 new SalesOrderItem { Id = 1, ProductId = limited.Id, Quantity = 5, UnitPriceExclTax = 10, SubtotalExclTax = 50 },
                 new SalesOrderItem { Id = 2, ProductId = plain.Id, Quantity = 1, UnitPriceExclTax = 20, SubtotalExclTax = 20 },
-                new SalesOrderItem { Id = 3, ProductId = gone.Id, Quantity = 1, UnitPriceExclTax = 9, SubtotalExclTax = 9 }] };
+                new SalesOrderItem { Id = 3, ProductId = gone.Id, Quantity = 1, UnitPriceExclTax = 9, SubtotalExclTax = 9 },
+                new SalesOrderItem { Id = 4, ProductId = plain.Id, ProductVariantId = forced.Id, Quantity = 1, UnitPriceExclTax = 9, SubtotalExclTax = 9 }] };
         var shipTo = new Address { CountryId = 44, ZipPostcode = "N1" };
 
         var result = await SalesOrderManager.CalculateSalesOrderAsync(order, shippingAddress: shipTo);
         var calculated = result.Order;
         Assert.Equal(3, Assert.Single(result.UpdatedOrderItems).Quantity);
-        Assert.Equal(3, Assert.Single(result.RemovedOrderItems).Id);
+        Assert.Equal([3L, 4L], result.RemovedOrderItems.Select(i => i.Id));
         Assert.Equal(5, order.OrderItems[0].Quantity);
         Assert.Equal((50m, 10m), (calculated.ItemsSubtotalExclTax, calculated.ItemsSubtotalTax));
         Assert.Equal(method.Id, Assert.Single(result.EligibleShippingMethods).Id);
