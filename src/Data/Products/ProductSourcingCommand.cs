@@ -16,7 +16,10 @@ public static class ProductSourcingCommand
         (await ProductVariantCommand.GetVariantsAsync(new ProductVariantQuery
             { ProductId = query.ProductId, Statuses = [EntityStatus.Active], PageIndex = query.PageIndex, PageSize = query.PageSize })).ToCollection<ProductVariant, ProductVariantCollection>();
 
-    /// <summary>Copies the product into the account, priced at its price of the price group (its default price when the group has none).</summary>
+    /// <summary>
+    /// Copies the product into the account, priced at its price of the price group (its default price when the group has none), without the
+    /// source account's channels, tax and product categories and units.
+    /// </summary>
     public static async Task<bool> ImportProductAsync(ProductSourcingImportParam param)
     {
         var source = await ProductCommand.GetProductAsync(param.ProductId);
@@ -24,7 +27,9 @@ public static class ProductSourcingCommand
         var copy = source.JsonSerialize().JsonDeserialize<Product>();
         copy.Id = 0;
         copy.AccountId = param.AccountId;
-        copy.DefaultStockMeasureUnitId = 0;
+        copy.DefaultStockMeasureUnitId = copy.TaxCategoryId = copy.ProductCategoryId = 0;
+        copy.BaseMeasureUnit = null;
+        copy.PromotedToSalesChannelIds = [];
         copy.SpecificationTemplateEntityId = source.Id;
         copy.CurrentUnitPrice = (await EntityStore.ListAsync<TierPrice>(p => p.ProductId == source.Id && p.ProductVariantId == 0 &&
             p.TierPriceGroupId == param.PriceGroupId && p.Status == EntityStatus.Active)).FirstOrDefault() ?? source.CurrentUnitPrice;

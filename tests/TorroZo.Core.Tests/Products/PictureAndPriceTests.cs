@@ -49,12 +49,14 @@ public class PictureAndPriceTests
     public async Task ProductIsSourcedImportedAndApprovedForAPromoter()
     {
         var product = await Catalog.NewProductAsync("Mug");
+        await ProductManager.TorroZoPromoterAsync(product.AccountId, [product.Id], 55);
         var buyer = TestHost.NewId();
         Assert.Contains(await ProductSourcingManager.GetProductsAsync(new ProductQuery { AccountId = buyer, NameKeywords = "Mug" }), p => p.Id == product.Id);
         Assert.Equal("Mug", (await ProductSourcingManager.GetProductAsync(product.Id)).Name);
         Assert.Empty(await ProductSourcingManager.GetProductVariantsAsync(new ProductVariantQuery { ProductId = product.Id }));
         Assert.True(await ProductSourcingManager.ImportProductAsync(new ProductSourcingImportParam { AccountId = buyer, ProductId = product.Id }));
-        Assert.Equal(10, Assert.Single(await ProductManager.GetProductsAsync(new ProductQuery { AccountId = buyer })).CurrentUnitPrice.UnitPrice);
+        var imported = Assert.Single(await ProductManager.GetProductsAsync(new ProductQuery { AccountId = buyer }));
+        Assert.Equal((10m, 0L, 0), (imported.CurrentUnitPrice.UnitPrice, imported.TaxCategoryId, imported.PromotedToSalesChannelIds.Count));
 
         var promoter = TestHost.NewId();
         var association = new PromoterProductAssociation { PromoterAccountId = promoter, SalesChannelType = SalesChannelType.InternetRetail };
