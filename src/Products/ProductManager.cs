@@ -35,7 +35,7 @@ public static class ProductManager
     /// <summary>
     /// Clones a product together with its extra measure units, attributes and attribute values. It
     /// returns the reloaded clone, or null if any step fails. Steps that succeeded before a failure
-    /// are not rolled back. ownerAccountId is not read.
+    /// are not rolled back. The clone belongs to ownerAccountId.
     /// </summary>
     public static async Task<Product> CloneProductAsync(long productId, long ownerAccountId)
     {
@@ -54,6 +54,7 @@ public static class ProductManager
                     .JsonDeserialize<Product>();
                 // Id must be 0, otherwise CreateProductAsync refuses the product and returns null.
                 newProduct.Id = 0;
+                newProduct.AccountId = ownerAccountId;
                 newProduct.CreatedOnUtc = DateTime.UtcNow;
                 newProduct.UpdatedOnUtc = DateTime.UtcNow;
                 // A clone of a template is never a template itself. It keeps a link to the source
@@ -76,7 +77,7 @@ public static class ProductManager
                     if (success)
                     {
                         var otherMeasureUnits = units
-                            ?.Where(item => item.BaseMeasureUnitId != product.BaseMeasureUnit?.Id);
+                            ?.Where(item => item.Id != product.BaseMeasureUnit?.Id);
                         if (otherMeasureUnits != null && otherMeasureUnits.Count() > 0)
                         {
                             foreach (var unit in otherMeasureUnits)
@@ -96,7 +97,7 @@ public static class ProductManager
 
                     var attributes = await GetProductAttributesAsync(productId, true);
                     var attributeValues =
-                        await GetProductAttributeValuesAsync(productId, skipCache: true);
+                        (await GetProductAttributeValuesAsync(productId, skipCache: true)).DistinctBy(item => item.Id);
                     var newAttributes = new EntityFieldCollection();
                     var newAttributeValues = new EntityFieldValueCollection();
                     var attributeGroups = new EntityFieldGroupCollection();
@@ -133,6 +134,7 @@ public static class ProductManager
                             newAttribute.Id = 0;
                             newAttribute.EntityId = newProduct.Id;
                             newAttribute.ClonedFromFieldId = attribute.Id;
+                            newAttribute.AccountId = newProduct.AccountId;
                             newAttribute = await EntityFieldManager.CreateFieldAsync(newAttribute);
                             success = success && newAttribute?.Id > 0;
                             if (success)
@@ -152,6 +154,7 @@ public static class ProductManager
                                         newValue.EntityId = newProduct.Id;
                                         newValue.EntityFieldId = newAttribute.Id;
                                         newValue.ClonedFromValueId = attrValue.Id;
+                                        newValue.AccountId = newProduct.AccountId;
                                         newAttributeValues.Add(newValue);
                                     }
                                 }
@@ -294,7 +297,7 @@ public static class ProductManager
                             {
                                 newAttributes.Add(newAttribute);
                                 var attrValues = attributeValues?
-                                    .Where(item => item.EntityFieldId == attribute.Id);
+                                    .Where(item => item.EntityFieldId == attribute.Id).DistinctBy(item => item.Id);
                                 if (attrValues != null && attrValues.Count() > 0)
                                 {
                                     foreach (var attrValue in attrValues)
@@ -312,7 +315,7 @@ public static class ProductManager
 
                         if (success
                             && attributeValues?.Count() > 0
-                            && newAttributeValues?.Count == attributeValues.Count())
+                            && newAttributeValues?.Count == attributeValues.DistinctBy(item => item.Id).Count())
                         {
                             success = success &&
                                       (await EntityFieldValueManager.UpdateValuesAsync(newAttributeValues))?.Count ==

@@ -2,7 +2,8 @@ using TorroZo.Common.Inventory;
 
 namespace TorroZo.Data.Inventory;
 
-/// <summary>A product's measure units: each row links a measure unit to the product with its volume in the base unit; the Id read back is the measure unit's.</summary>
+/// <summary>A product's measure units: each row links a measure unit to the product with its volume in the base unit (the first linked is the base
+/// until another is made so); the Id read back is the measure unit's.</summary>
 public static class ProductMeasureUnitCommand
 {
     private class ProductMeasureUnitLink : BaseEntity
@@ -31,7 +32,7 @@ public static class ProductMeasureUnitCommand
     {
         var all = await Links(productId);
         if (all.Any(l => l.MeasureUnitId == unitId)) return null;
-        var link = await EntityStore.InsertAsync(new ProductMeasureUnitLink { ProductId = productId, MeasureUnitId = unitId, VolumeToBaseUnit = volumeToBaseUnit, IsBaseUnit = isBaseUnit });
+        var link = await EntityStore.InsertAsync(new ProductMeasureUnitLink { ProductId = productId, MeasureUnitId = unitId, VolumeToBaseUnit = volumeToBaseUnit, IsBaseUnit = isBaseUnit || all.Count == 0 });
         all.Add(link);
         return await ReadAsync(link, all);
     }

@@ -42,14 +42,14 @@ public static class ProductAttributeCombinationCommand
     public static async Task<bool> DeleteCombinationAttributeValueAsync(long id, long valueId) =>
         await EntityStore.ChangeAsync<ProductAttributeCombination>(id, c => c.AttributeValueIds.Remove(valueId)) != null;
 
-    /// <summary>Makes the product's combinations the given set: those already stored (same checksum) stay, the others go.</summary>
+    /// <summary>Makes the product's combinations the given set, one a checksum: those already stored (same checksum) stay, the others go.</summary>
     public static async Task<ProductAttributeCombinationCollection> RegenerateCombinationsAsync(long productId,
         Dictionary<ProductAttributeCombination, long[]> combinations)
     {
         var stored = await EntityStore.ListAsync<ProductAttributeCombination>(c => c.ProductId == productId);
         var checksums = combinations.Keys.Select(c => c.CombinationValueChecksum).ToHashSet();
         await EntityStore.DeleteManyAsync<ProductAttributeCombination>(stored.Where(c => !checksums.Contains(c.CombinationValueChecksum)).Select(c => c.Id));
-        foreach (var (combination, ids) in combinations.Where(c => stored.All(s => s.CombinationValueChecksum != c.Key.CombinationValueChecksum)))
+        foreach (var (combination, ids) in combinations.Where(c => stored.All(s => s.CombinationValueChecksum != c.Key.CombinationValueChecksum)).DistinctBy(c => c.Key.CombinationValueChecksum))
             await CreateCombinationAsync(combination, ids);
         return await GetCombinationsAsync(0, 0, productId, null, null, null);
     }

@@ -7,7 +7,7 @@ namespace TorroZo.Data.Products;
 
 public static class ProductCommand
 {
-    /// <summary>Stores the product and its current unit price (as the default tier price); Undefined status becomes Active.</summary>
+    /// <summary>Stores the product, its current unit price (as the default tier price) and its base measure unit; Undefined status becomes Active.</summary>
     public static async Task<Product> CreateProductAsync(Product product, bool updateStatus)
     {
         if (product.Status == EntityStatus.Undefined) product.Status = EntityStatus.Active;
@@ -25,6 +25,8 @@ public static class ProductCommand
             if (price.Status == EntityStatus.Undefined) price.Status = EntityStatus.Active;
             await EntityStore.InsertAsync(price);
         }
+
+        if (product.BaseMeasureUnit?.Id > 0) await ProductMeasureUnitCommand.CreateUnitAsync(product.Id, product.BaseMeasureUnit.Id, 1, true);
 
         return await GetProductAsync(product.Id);
     }

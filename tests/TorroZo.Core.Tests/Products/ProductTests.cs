@@ -74,12 +74,14 @@ public class ProductTests
 
         var clone = await ProductManager.CloneProduct(product.Id);
         Assert.NotEqual(product.Id, clone.Id);
-        Assert.Equal((1, 10m), (clone.TotalVariants, clone.CurrentUnitPrice.UnitPrice));
+        Assert.Equal((1, 10m, 2, true), (clone.TotalVariants, clone.CurrentUnitPrice.UnitPrice, clone.DefaultVariant.AttributeValueIds.Count, clone.BaseMeasureUnit?.IsBaseUnit));
         var cloneValues = await ProductManager.GetProductAttributeValuesAsync(clone.Id);
-        Assert.NotEmpty(cloneValues);
+        Assert.Equal(3, cloneValues.Count);
         Assert.All(cloneValues, v => Assert.Contains(v.ClonedFromValueId, values.Select(s => s.Id)));
-        var copy = await ProductManager.CloneProductAsync(product.Id, product.AccountId);
-        Assert.Equal((0, 2), (copy.TotalVariants, (await ProductManager.GetProductAttributesAsync(copy.Id)).Count));
+        var owner = TestHost.NewId();
+        var copy = await ProductManager.CloneProductAsync(product.Id, owner);
+        Assert.Equal((0, 2, owner, true), (copy.TotalVariants, (await ProductManager.GetProductAttributesAsync(copy.Id)).Count, copy.AccountId, copy.BaseMeasureUnit?.IsBaseUnit));
+        Assert.Equal(3, (await ProductManager.GetProductAttributeValuesAsync(copy.Id)).Count);
         Assert.True(await ProductVariantManager.DeleteVariantAsync(variants[1].Id));
         Assert.Null(await ProductManager.CloneProduct(0));
     }
@@ -89,6 +91,7 @@ public class ProductTests
     {
         var product = await Catalog.NewProductAsync();
         var values = await AddAttributesAsync(product);
+        await ProductVariantManager.RegenerateVariantsAsync(product.Id);
         var combinations = await ProductAttributeCombinationManager.RegenerateCombinationsAsync(product.Id);
         Assert.Equal(["SH-S-RED", "SH-S-BLUE"], combinations.Select(c => c.CombinationSku));
         Assert.Equal(2, (await ProductAttributeCombinationManager.RegenerateCombinationsAsync(product.Id)).Count);
