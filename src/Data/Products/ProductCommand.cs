@@ -31,14 +31,18 @@ public static class ProductCommand
         return await GetProductAsync(product.Id);
     }
 
-    /// <summary>The product with its default variant, current price, base unit, variant count and stock unit filled in.</summary>
+    /// <summary>
+    /// The product with its default variant (the first Active one not forced out of stock; the product is out of stock when even that
+    /// one is), current price, base unit, variant count and stock unit filled in.
+    /// </summary>
     public static async Task<Product> GetProductAsync(long productId, bool attemptDifferentVariant = false)
     {
         var product = await EntityStore.GetAsync<Product>(productId);
         if (product == null) return null;
         var variants = await EntityStore.ListAsync<ProductVariant>(v => v.ProductId == productId && v.Status != EntityStatus.Deleted);
         product.TotalVariants = variants.Count;
-        product.DefaultVariant = variants.FirstOrDefault(v => v.Status == EntityStatus.Active) ?? variants.FirstOrDefault();
+        product.DefaultVariant = variants.OrderBy(v => v.Status != EntityStatus.Active).ThenBy(v => v.ForceOutOfStock).FirstOrDefault();
+        product.ForceOutOfStock |= product.DefaultVariant?.ForceOutOfStock == true;
         product.CurrentUnitPrice = (await EntityStore.ListAsync<TierPrice>(p => p.ProductId == productId && p.ProductVariantId == 0 &&
             p.IsDefaultPrice && p.Status == EntityStatus.Active)).FirstOrDefault() ?? product.CurrentUnitPrice;
         product.BaseMeasureUnit = (await ProductMeasureUnitCommand.GetUnitsAsync(0, 0, productId, 0, 0, null, EntityStatus.Active))

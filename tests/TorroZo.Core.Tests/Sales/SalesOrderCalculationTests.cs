@@ -31,8 +31,8 @@ public class SalesOrderCalculationTests
         Task<Product> ProductAsync(bool stock, bool outOfStock) => EntityStore.InsertAsync(new Product { AccountId = account.Id, TaxCategoryId = 4,
             StockControlEnabled = stock, ForceOutOfStock = outOfStock, Status = EntityStatus.Active });
         var (limited, plain, gone) = (await ProductAsync(true, false), await ProductAsync(false, false), await ProductAsync(false, true));
-        await EntityStore.InsertAsync(new ProductVariant { ProductId = plain.Id, Status = EntityStatus.Active });
         var forced = await EntityStore.InsertAsync(new ProductVariant { ProductId = plain.Id, Status = EntityStatus.Active, ForceOutOfStock = true });
+        await EntityStore.InsertAsync(new ProductVariant { ProductId = plain.Id, Status = EntityStatus.Active });
         await EntityStore.InsertAsync(new ProductStock { AccountId = account.Id, ProductId = limited.Id, Volume = 3 });
         await EntityStore.InsertAsync(new TaxRate { AccountId = account.Id, CountryId = 44, TaxCategoryId = 4, Rate = 0.2m, Status = EntityStatus.Active });
         var method = await EntityStore.InsertAsync(new ShippingMethod { AccountId = account.Id, Status = EntityStatus.Active });
