@@ -2,14 +2,28 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
 using RabbitMQ.Client;
+using TorroZo.Stubs.Dns;
+using TorroZo.Stubs.Elastic;
+using TorroZo.Stubs.Stripe;
+using TorroZo.Stubs.Twilio;
 
 namespace TorroZo.Core.Tests;
 
-/// <summary>Loads the test settings once (the stand-in hosts may load them first), before any test runs, and hands out fresh ids.</summary>
+/// <summary>
+/// Loads the test settings and starts the stand-in servers of Elasticsearch, Stripe, Twilio and DNS, pointing their settings where
+/// they listen, before any test runs; hands out fresh ids.
+/// </summary>
 public static class TestHost
 {
     [ModuleInitializer]
-    public static void Init() { if (OeCore.Instance == null) OeCore.Initialize(Path.Combine(AppContext.BaseDirectory, "settings.json")); }
+    public static void Init()
+    {
+        var core = OeCore.Initialize(Path.Combine(AppContext.BaseDirectory, "settings.json"));
+        core.ElasticSearchUri = ElasticStandIn.Start(core.ElasticSearchUri);
+        core.StripeApiBase = StripeStandIn.Start(core.StripeApiBase).TrimEnd('/');
+        core.TwilioApiBase = TwilioStandIn.Start(core.TwilioApiBase).TrimEnd('/');
+        core.DnsServer = DnsStandIn.Start();
+    }
 
     private static long _next = DateTime.UtcNow.Ticks / 10_000 % 1_000_000_000 * 1000;
 
