@@ -13,14 +13,16 @@ public static class OSiteProductCommand
         var links = await EntityStore.ListAsync<OSiteProductCategoryAssociation>(a => (siteId <= 0 || a.SiteId == siteId) &&
             (categoryId <= 0 || a.EntityCategoryId == categoryId));
         var categories = (await EntityStore.ListAsync<OSiteNavigationItem>()).ToDictionary(c => c.Id);
-        var pictures = (await EntityStore.ListAsync<ProductPicture>(x => x.IsDefaultPicture)).OrderBy(x => x.ProductVariantId).ToList();
-        var files = (await EntityStore.ListAsync<FileItem>(f => pictures.Any(x => x.FileItemId == f.Id))).ToDictionary(f => f.Id);
+        var pictures = (await EntityStore.ListAsync<ProductPicture>(x => x.IsDefaultPicture)).OrderBy(x => x.ProductVariantId)
+            .DistinctBy(x => x.ProductId).ToDictionary(x => x.ProductId, x => x.FileItemId);
+        var fileIds = pictures.Values.ToHashSet();
+        var files = (await EntityStore.ListAsync<FileItem>(f => fileIds.Contains(f.Id))).ToDictionary(f => f.Id);
         return (await EntityStore.ListAsync<Product>(p => product(p) && (siteId <= 0 && categoryId <= 0 || links.Any(a => a.EntityId == p.Id))))
             .Select(p =>
             {
                 var siteProduct = p.JsonSerialize().JsonDeserialize<OSiteProduct>();
                 siteProduct.SiteId = siteId;
-                siteProduct.DefaultPictureFileItemId = pictures.FirstOrDefault(x => x.ProductId == p.Id)?.FileItemId ?? 0;
+                siteProduct.DefaultPictureFileItemId = pictures.GetValueOrDefault(p.Id);
                 if (files.TryGetValue(siteProduct.DefaultPictureFileItemId, out var file))
                     (siteProduct.DefaultPictureDirectAccessPath, siteProduct.DefaultPictureDirectAccessDomain) = (file.DirectAccessPath, file.DirectAccessDomain);
                 siteProduct.AssociatedSiteProductCategories.AddRange(links.Where(a => a.EntityId == p.Id && categories.ContainsKey(a.EntityCategoryId))
