@@ -56,16 +56,16 @@ namespace TorroZo.Core.Jobs
         }
         
         /// <summary>
-        /// Skipped jobs are returned unchanged. A job that passes the gates is marked Processing
-        /// and locked, persisted, run, then unlocked and persisted again. Passing carryLockCheck as
-        /// false lets a locked job run anyway.
+        /// Skipped jobs, and jobs with no id or account, are returned unchanged. A job that passes
+        /// the gates is marked Processing and locked, persisted, run (then marked Processed), then
+        /// unlocked and persisted again. Passing carryLockCheck as false lets a locked job run anyway.
         /// </summary>
         public static async Task<Job> ProcessJobAsync(Job job, 
             Dictionary<string,TorroZoMessageVariable> attachedStageInputObject = null,
             object attachedStageOutputObject = null,
             bool carryUpdate=true, bool carryLockCheck = true)
         {
-            if(!(job?.Id > 0))
+            if(!(job?.Id > 0 && job.AccountId > 0))
                 return job;
             if(job.JobType == JobType.NonSpecific ||
                 job.JobType == JobType.Undetermined)
@@ -82,8 +82,7 @@ namespace TorroZo.Core.Jobs
             job.LastAttemptedOnUtc = DateTime.UtcNow;
             job.IsLocked = true;
             // The lock is stored before any sending so other callers that check IsLocked skip this
-            // job while it runs. If the update returns null, the switch below throws inside the
-            // try and is only logged.
+            // job while it runs.
             job = await UpdateJobAsync(job: job);
             try
             {
@@ -94,7 +93,7 @@ namespace TorroZo.Core.Jobs
                         //send message
                         TorroZoMessageCollection associatedMessages =
                             await MessageManager.GetMessagesAsync(messageType: null,
-                                workflowDefinitionId: job.Id);
+                                associatedJobId: job.Id);
                         // Count() enumerates the collection; an empty or null result falls through
                         // to the template lookup for the task.
                         if (associatedMessages != null && associatedMessages.Count() > 0)
@@ -140,7 +139,7 @@ namespace TorroZo.Core.Jobs
                     default:
                         throw new NotSupportedException("Job Type [" + job.JobType.ToString() + "] Not Supported.");
                 }
-                
+                job.JobStatus = JobStatus.Processed;
                 
             }
             catch (Exception e)

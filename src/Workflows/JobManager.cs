@@ -80,8 +80,8 @@ public class JobManager
         object attachedStageOutputObject = null,
         bool carryUpdate = true, bool carryLockCheck = true)
     {
-        // A null job, or one with no Id, is handed back unchanged and is never stored.
-        if (!(job?.Id > 0))
+        // A null job, or one with no Id or account, is handed back unchanged and is never stored.
+        if (!(job?.Id > 0 && job.AccountId > 0))
         {
             return job;
         }

@@ -46,6 +46,8 @@ public class JobTests
         var reminder = NewJob(JobType.Reminder);
         reminder.AttemptedByWorkflowTaskId = TestHost.NewId();
         Assert.Equal(JobStatus.InProgress, (await JobManager.ProcessJobAsync(await JobManager.CreateNewJobAsync(reminder))).JobStatus);
+        var unowned = new Job { Id = TestHost.NewId(), JobType = JobType.Notification, WorkflowStatus = EntityStatus.Active, CurrentWorkflowStageStatus = EntityStatus.Active };
+        Assert.Same(unowned, await JobManager.ProcessJobAsync(unowned));
 
         workflow.Status = EntityStatus.Completed;
         await WorkflowManager.UpdateWorkflowAsync(workflow);
