@@ -84,12 +84,12 @@ namespace TorroZo;
                                                     targetWorkflowDefinitionId: transition.WorkflowDefinitionId,
                                                     targetStageId: transition.TransitToStageId,
                                                     targetSystemEntityRecordId: systemEntityRecordId,
-                                                    targetCustomEntityId: customEntityId
+                                                    targetCustomEntityId: customEntityRecordId
                                                 );
 
-                                                // if prev stage already succeeded/scheduled to execute, do nothing
+                                                // if prev stage already succeeded/scheduled to execute, skip this transition
                                                 if (prevStageJobs?.Count > 0)
-                                                    return;
+                                                    continue;
                                             }
 
                                             // Id stays unset here; ScheduleWorkflowAsync treats Id
@@ -536,7 +536,7 @@ namespace TorroZo;
                         // Counts whole intervals elapsed. For example, 10 hours at an interval of
                         // 3 gives 3, which stops further runs only when the cycle length is below
                         // 3.
-                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalHoursBetween(referenceTime)) / stage.ExecutionScheduleCyclePeriodInterval;
+                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalHoursBetween(stage.ExecutionScheduleStartDateTime)) / stage.ExecutionScheduleCyclePeriodInterval;
                         if (totalExecutions > stage.ExecutionScheduleCycleLength)
                         {
                             return DateTime.MaxValue;
@@ -552,7 +552,7 @@ namespace TorroZo;
                     {
                         var referenceTime = currentTimeUtc > stage.ExecutionScheduleStartDateTime ? currentTimeUtc : stage.ExecutionScheduleStartDateTime;
 
-                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalDaysBetween(referenceTime)) / stage.ExecutionScheduleCyclePeriodInterval;
+                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalDaysBetween(stage.ExecutionScheduleStartDateTime)) / stage.ExecutionScheduleCyclePeriodInterval;
                         if (totalExecutions > stage.ExecutionScheduleCycleLength)
                         {
                             return DateTime.MaxValue;
@@ -565,7 +565,7 @@ namespace TorroZo;
                     {
                         var referenceTime = currentTimeUtc > stage.ExecutionScheduleStartDateTime ? currentTimeUtc : stage.ExecutionScheduleStartDateTime;
 
-                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalWeeksBetween(referenceTime)) / stage.ExecutionScheduleCyclePeriodInterval;
+                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalWeeksBetween(stage.ExecutionScheduleStartDateTime)) / stage.ExecutionScheduleCyclePeriodInterval;
                         if (totalExecutions > stage.ExecutionScheduleCycleLength)
                         {
                             return DateTime.MaxValue;
@@ -580,7 +580,7 @@ namespace TorroZo;
                     {
                         var referenceTime = currentTimeUtc > stage.ExecutionScheduleStartDateTime ? currentTimeUtc : stage.ExecutionScheduleStartDateTime;
 
-                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalMonthsBetween(referenceTime)) / stage.ExecutionScheduleCyclePeriodInterval;
+                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalMonthsBetween(stage.ExecutionScheduleStartDateTime)) / stage.ExecutionScheduleCyclePeriodInterval;
                         if (totalExecutions > stage.ExecutionScheduleCycleLength)
                         {
                             return DateTime.MaxValue;
@@ -593,8 +593,8 @@ namespace TorroZo;
                     {
                         var referenceTime = currentTimeUtc > stage.ExecutionScheduleStartDateTime ? currentTimeUtc : stage.ExecutionScheduleStartDateTime;
 
-                        // Elapsed time is counted in months here, while the next run adds years.
-                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalMonthsBetween(referenceTime)) / stage.ExecutionScheduleCyclePeriodInterval;
+                        // Elapsed years are counted as whole twelve-month spans.
+                        var totalExecutions = (referenceTime > currentTimeUtc ? 0 : currentTimeUtc.TotalMonthsBetween(stage.ExecutionScheduleStartDateTime) / 12) / stage.ExecutionScheduleCyclePeriodInterval;
                         if (totalExecutions > stage.ExecutionScheduleCycleLength)
                         {
                             return DateTime.MaxValue;

@@ -145,7 +145,7 @@ public static class WorkflowManager
                                                                              transition.WorkflowDefinitionId,
                                                                              transition.TransitToStageId,
                                                                              systemEntityRecordId,
-                                                                             customEntityId);
+                                                                             customEntityRecordId);
                                     if (uncompletedProcessJobs?.Count > 0)
                                     {
                                         continue;

@@ -26,14 +26,14 @@ public static class JobCommand
     public static Task<Job> GetWorkflowTaskJobAsync(long taskId, long workflowId) =>
         FirstAsync(j => j.AttemptedByWorkflowId == workflowId && j.AttemptedByWorkflowTaskId == taskId);
 
-    /// <summary>The unfinished jobs of the definition's workflows standing at the stage for the record or custom entity.</summary>
+    /// <summary>The unfinished jobs of the definition's workflows standing at the stage for the system or custom entity record.</summary>
     public static async Task<JobCollection> GetJobsAsync(long workflowDefinitionId, long transitToStageId,
-        long systemEntityRecordId, long customEntityId)
+        long systemEntityRecordId, long customEntityRecordId)
     {
         var workflows = (await EntityStore.ListAsync<Workflow>(w => w.WorkflowDefinitionId == workflowDefinitionId
                 && w.CurrentStageId == transitToStageId
                 && (systemEntityRecordId <= 0 || w.SystemEntityRecordId == systemEntityRecordId)
-                && (customEntityId <= 0 || w.TargetCustomEntityId == customEntityId)))
+                && (customEntityRecordId <= 0 || w.CustomEntityRecordId == customEntityRecordId)))
             .Select(w => w.Id).ToHashSet();
         var result = new JobCollection();
         foreach (var job in await EntityStore.ListAsync<Job>(j => workflows.Contains(j.AttemptedByWorkflowId)

@@ -62,6 +62,29 @@ public class WorkflowEngineTests
     }
 
     [Fact]
+    public async Task AControlledStageIsStartedOnceForEachCustomEntityRecordAndOtherMatchesStillStart()
+    {
+        var accountId = TestHost.NewId();
+        var definition = await WorkflowDefinitionManager.CreateDefinitionAsync(new WorkflowDefinition { AccountId = accountId, TargetCustomEntityId = 7 });
+        var stages = new List<WorkflowDefinitionStage>();
+        foreach (var trigger in new[] { WorkflowExecutionTriggerType.Controlled, WorkflowExecutionTriggerType.Immediate })
+        {
+            stages.Add(await WorkflowDefinitionStageManager.CreateWorkflowStageAsync(new WorkflowDefinitionStage
+                { WorkflowDefinitionId = definition.Id, Name = "held", ExecutionTriggerType = trigger, ManualProgressToNextStage = true }));
+            await WorkflowTransitionManager.CreateNewTransitionAsync(new WorkflowTransition
+            {
+                AccountId = accountId, WorkflowDefinitionId = definition.Id, TransitToStageId = stages[^1].Id, CriteriaScript = "true",
+                ExecutionTriggerType = WorkflowExecutionTriggerType.OrderCreatedOnClient, CriteriaTranslatorType = WorkflowTransitionCriteriaTranslatorType.DotLiquidTemplate
+            });
+        }
+        foreach (var record in new long[] { 1, 1, 2 })
+            await WorkflowManager.ProcessImmediateWorkflowAsync(accountId, WorkflowExecutionTriggerType.OrderCreatedOnClient, customEntityId: 7, customEntityRecordId: record);
+        var workflows = await EntityStore.ListAsync<Workflow>(w => w.WorkflowDefinitionId == definition.Id);
+        Assert.Equal([1, 2], workflows.Where(w => w.CurrentStageId == stages[0].Id).Select(w => w.CustomEntityRecordId).Order());
+        Assert.Equal([1, 1, 2], workflows.Where(w => w.CurrentStageId == stages[1].Id).Select(w => w.CustomEntityRecordId).Order());
+    }
+
+    [Fact]
     public async Task AnEventStartsAMatchingWorkflowWhichRunsItsTaskAndAdvancesToItsEnd()
     {
         var accountId = TestHost.NewId();
