@@ -62,9 +62,9 @@ public class MeasureUnitManager
     {
         var units = await MeasureUnitCommand.GetUnitsAsync(pageIndex, pageSize, accountId, unitGroupId,
                                                            unitName, EntityStatus.Active);
-        // A filtered query that finds nothing returns as is, so only an unfiltered empty result
-        // for an account triggers seeding.
-        if (units?.Count > 0 || unitGroupId != 0L || unitName.IsNotNullOrEmpty())
+        // A filtered query that finds nothing, or a page past the last, returns as is, so only an
+        // unfiltered lookup with no units at all for an account triggers seeding.
+        if (units?.TotalRecordsCount > 0 || unitGroupId != 0L || unitName.IsNotNullOrEmpty())
         {
             return units;
         }

@@ -62,9 +62,9 @@ public class ProductMeasureUnitManager
         var units = await ProductMeasureUnitCommand.GetUnitsAsync(pageIndex, pageSize, productId,
                                                                   accountId, unitGroupId, unitName,
                                                                   EntityStatus.Active);
-        // Any filter, including an account Id, returns the result unchanged, so seeding happens
-        // only for an unfiltered lookup by product.
-        if (units?.Count > 0 || unitGroupId != 0L || unitName.IsNotNullOrEmpty() ||
+        // Any filter, including an account Id, or a page past the last returns the result
+        // unchanged, so seeding happens only for an unfiltered lookup of a product with no units.
+        if (units?.TotalRecordsCount > 0 || unitGroupId != 0L || unitName.IsNotNullOrEmpty() ||
             accountId != 0L)
         {
             return units;

@@ -1,5 +1,6 @@
 using TorroZo.Common.Inventory;
 using TorroZo.Core.Inventory;
+using TorroZo.Core.Products;
 using TorroZo.Core.Tests.Products;
 
 namespace TorroZo.Core.Tests.Inventory;
@@ -28,6 +29,7 @@ public class InventoryTests
         var account = TestHost.NewId();
         var units = await MeasureUnitManager.GetUnitsAsync(0, 0, account);
         Assert.Equal(["Unit", "Piece", "Pair", "Box", "Pack"], units.Select(u => u.Name));
+        Assert.Empty(await MeasureUnitManager.GetUnitsAsync(2, 5, account));
         Assert.Equal(5, (await MeasureUnitManager.GetUnitsAsync(0, 0, account)).Count);
         var dozen = await MeasureUnitManager.CreateUnitAsync(new MeasureUnit { AccountId = account, Name = "Dozen", Status = EntityStatus.Active });
         dozen.PluralName = "Dozens";
@@ -52,6 +54,10 @@ public class InventoryTests
         Assert.Equal(1m / 6, (await ProductMeasureUnitManager.GetUnitAsync(product.Id, units[0].Id)).VolumeToBaseUnit);
         Assert.True(await ProductMeasureUnitManager.DeleteUnitAsync(product.Id, units[0].Id));
         Assert.False(await ProductMeasureUnitManager.DeleteUnitAsync(product.Id, units[0].Id));
+        product.DefaultStockMeasureUnitId = units[0].Id;
+        await ProductManager.UpdateProductAsync(product);
+        Assert.Empty(await ProductMeasureUnitManager.GetUnitsAsync(2, 5, product.Id));
+        Assert.Single(await ProductMeasureUnitManager.GetUnitsAsync(0, 0, product.Id));
     }
 
     [Fact]
