@@ -164,9 +164,10 @@ public static class ProductStockManager
                                 }
                                 else
                                 {
-                                    // The loaded row must carry the requested Id; a missing row
-                                    // therefore fails here.
-                                    if (operationLog.ProductStockId != stock!.Id)
+                                    // The loaded row must carry the requested Id and belong to
+                                    // the requested product; a missing row therefore fails here.
+                                    if (operationLog.ProductStockId != stock?.Id ||
+                                        stock.ProductId             != operationLog.ProductId)
                                     {
                                         throw new
                                             TorroZoSecurityException("Unable to update requested stock",

@@ -88,6 +88,11 @@ public class InventoryTests
         await Assert.ThrowsAsync<TorroZoSecurityException>(() => ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, box.Id, stock.Id)));
         Assert.Null(await ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, units[0].Id, stock.Id), product.AccountId + 1));
         Assert.Null(await ProductStockManager.OperateProductStockAsync(Op(StockOperationType.StockIn, 1, units[0].Id, stock.Id), 0, 8));
+        var other = await Catalog.NewProductAsync();
+        var theirs = Op(StockOperationType.BatchVolumeUpdate, 0, units[0].Id, stock.Id);
+        theirs.ProductId = other.Id;
+        await Assert.ThrowsAsync<TorroZoSecurityException>(() => ProductStockManager.OperateProductStockAsync(theirs, other.AccountId));
+        Assert.Equal(3, (await ProductStockManager.GetProductStocksAsync(0, 0, product.AccountId, product.Id))[0].Volume);
         Assert.True(await TestHost.QueuedAsync("ProductStockUpdatedPostProcess", TestHost.JobAbout<ProductStock>(product.Id)));
     }
 }
