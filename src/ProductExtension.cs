@@ -110,7 +110,7 @@ public static class ProductExtension
 
         if (productAccountHaveVat)
         {
-            if (priceCalculationMethod == PriceVatCalculationType.NotSet)
+            if (priceCalculationMethod != PriceVatCalculationType.NotSet)
             {
                 unitPriceToUseAsBase = priceToCompute;
                 var productTaxRate = await product.GetProductTaxRateAsync(account, taxCountryId);

@@ -78,6 +78,8 @@ public class PictureAndPriceTests
         Assert.Equal(0.25m, await new SalesOrderItem { ProductId = product.Id }.GetProductTaxRateAsync(account, 44));
         Assert.Equal(0.25m, await new ProductVariant { Id = 1, TaxCategoryId = product.TaxCategoryId }.GetProductTaxRateAsync(account, 44));
         Assert.Equal(16, await product.DisplayPriceAsync(account, null, itemOrderQuantity: 2, taxCountryId: 44));
+        Assert.Equal(25, await product.DisplayPriceAsync(new TorroZoAccount { Id = account.Id, ProductPriceVatCalculationType = PriceVatCalculationType.TaxExcludedPrice },
+            null, itemOrderQuantity: 2, taxCountryId: 44));
 
         foreach (var (discount, type) in new[] { (0.1m, DiscountType.Percentage), (3m, DiscountType.FixedValue) })
         {
