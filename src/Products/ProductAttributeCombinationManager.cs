@@ -145,8 +145,8 @@ namespace TorroZo.Core.Products
                                 
                                 // The checksum orders the value ids before joining them, so it
                                 // does not depend on the order of the values in the set. Ids 12
-                                // and 5 join to "512" either way.
-                                string combinationChecksum = EncryptHelper.MD5Encrypt(string.Join(string.Empty, 
+                                // and 5 join to "5,12" either way.
+                                string combinationChecksum = EncryptHelper.MD5Encrypt(string.Join(",", 
                                     combinationValues.OrderBy(item => item.Id).Select(item => item.Id)));
                                 
                                 ProductAttributeCombination newCombination = new ProductAttributeCombination()
