@@ -62,7 +62,7 @@ public static class ProductManager
                 if (product.IsSpecificationTemplate)
                 {
                     newProduct.IsSpecificationTemplate = false;
-                    newProduct.SpecificationTemplateEntityId = product.SpecificationTemplateEntityId;
+                    newProduct.SpecificationTemplateEntityId = product.Id;
                 }
 
                 newProduct = await CreateProductAsync(newProduct);
@@ -435,10 +435,10 @@ public static class ProductManager
                     var result = new ProductCollection();
                     foreach (var variant in variants)
                     {
-                        // A product with several matching variants appears once for each of them.
-                        // AssignVariantDetails runs on the same instance every time, so the last
-                        // variant's details win.
-                        var product = products.FirstOrDefault(item => item.Id == variant.ProductId);
+                        // A product with several matching variants appears once for each of them,
+                        // each entry a copy of the product filled with its own variant's details.
+                        var product = products.FirstOrDefault(item => item.Id == variant.ProductId)
+                            ?.JsonSerialize().JsonDeserialize<Product>();
                         if (product != null && product.Id > 0)
                         {
                             product.AssignVariantDetails(variant);

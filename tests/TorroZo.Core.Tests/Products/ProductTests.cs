@@ -63,6 +63,10 @@ public class ProductTests
         var red = variants[0];
         red.Barcode = "5012345678900";
         await ProductVariantManager.UpdateVariantAsync(red);
+        variants[1].Barcode = red.Barcode;
+        await ProductVariantManager.UpdateVariantAsync(variants[1]);
+        Assert.Equal([red.Id, variants[1].Id], (await ProductManager.GetProductsAsync(new ProductQuery
+            { AccountId = product.AccountId, NameKeywords = red.Barcode, UniqueProductOrVariantSearch = true })).Select(p => p.DefaultVariant.Id));
         Assert.True((await ProductVariantManager.ForceVariantStockAsync(red.Id, true)).ForceOutOfStock);
         Assert.Equal(EntityStatus.InActive, (await ProductVariantManager.ChangeVariantStatusAsync(variants[1].Id, EntityStatus.InActive)).Status);
         Assert.True(await ProductVariantManager.DeleteVariantAttributeValueAsync(red.Id, values[2].Id));
@@ -78,9 +82,12 @@ public class ProductTests
         var cloneValues = await ProductManager.GetProductAttributeValuesAsync(clone.Id);
         Assert.Equal(3, cloneValues.Count);
         Assert.All(cloneValues, v => Assert.Contains(v.ClonedFromValueId, values.Select(s => s.Id)));
+        product.IsSpecificationTemplate = true;
+        await ProductManager.UpdateProductAsync(product);
         var owner = TestHost.NewId();
         var copy = await ProductManager.CloneProductAsync(product.Id, owner);
-        Assert.Equal((0, 2, owner, true), (copy.TotalVariants, (await ProductManager.GetProductAttributesAsync(copy.Id)).Count, copy.AccountId, copy.BaseMeasureUnit?.IsBaseUnit));
+        Assert.Equal((0, 2, owner, true, product.Id), (copy.TotalVariants, (await ProductManager.GetProductAttributesAsync(copy.Id)).Count, copy.AccountId,
+            copy.BaseMeasureUnit?.IsBaseUnit, copy.SpecificationTemplateEntityId));
         Assert.Equal(3, (await ProductManager.GetProductAttributeValuesAsync(copy.Id)).Count);
         Assert.True(await ProductVariantManager.DeleteVariantAsync(variants[1].Id));
         Assert.Null(await ProductManager.CloneProduct(0));
