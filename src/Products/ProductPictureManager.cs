@@ -43,9 +43,17 @@ public class ProductPictureManager
                             DirectAccessPath = OeStoragePaths.Products.ProductPicture(accountId, productId,file.FileName),
                             DirectAccessDomain = OeCore.InstanceDefault.ProductImagesStorageEndpoint,
                         };
-                        // A file whose storage record comes back null or without an id is skipped
-                        // and never linked to the product.
-                        fileItem = await FileItemManager.CreateFileItemAsync(fileItem, file.Data, true);
+                        // A file whose storage record comes back null or without an id, or whose
+                        // storage throws, is skipped and never linked to the product.
+                        try
+                        {
+                            fileItem = await FileItemManager.CreateFileItemAsync(fileItem, file.Data, true);
+                        }
+                        catch (Exception ex)
+                        {
+                            OeCore.LogError(ex.Message, ex.StackTrace);
+                            fileItem = null;
+                        }
                         if (fileItem != null && fileItem.Id > 0)
                         {
                             try
