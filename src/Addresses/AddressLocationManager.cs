@@ -1,22 +1,25 @@
 using Newtonsoft.Json.Linq;
 using TorroZo.Common.Addresses;
+using TorroZo.Core.Countries;
 using TorroZo.Data.Addresses;
 
 namespace TorroZo.Core.Addresses;
 
 public class AddressLocationManager
 {
-    public static Task<AddressLocation> FindAddressLocationAsync(string locationName, string countryName, int level = 0,
+    public static async Task<AddressLocation> FindAddressLocationAsync(string locationName, string countryName, int level = 0,
         bool getFirstIfMoreThanOne = false, long countryId = 0)
     {
-        // Needs a name, a country id or name, and a non-negative level. countryId only passes this
-        // check and is not sent to the lookup.
+        // Needs a name, a country id or name, and a non-negative level. Without a country name,
+        // the name of the country with that id is looked up.
         if (locationName.IsNotNullOrEmpty() && (countryId > 0 || countryName.IsNotNullOrEmpty()) && level >= 0)
         {
-            return AddressLocationCommand.FindAddressLocationAsync(locationName, countryName, level, getFirstIfMoreThanOne);
+            if (countryName.IsNullOrEmpty())
+                countryName = (await CountryManager.GetAllCountriesInSystemAsync())?.FirstOrDefault(c => c.Id == countryId)?.Name;
+            return await AddressLocationCommand.FindAddressLocationAsync(locationName, countryName, level, getFirstIfMoreThanOne);
         }
 
-        return Task.FromResult<AddressLocation>(null);
+        return null;
     }
 
     public static Task<AddressLocation> GetAddressLocationAsync(long locationId)
@@ -33,11 +36,10 @@ public class AddressLocationManager
     {
         if (originAddress.IsNotNullOrEmpty())
         {
-            // The address is put into the query string without URL encoding.
-            var path = $"json?key={OeCore.Instance.GoogleMapApiKey}&address={originAddress}";
+            var path = $"json?key={OeCore.Instance.GoogleMapApiKey}&address={Uri.EscapeDataString(originAddress)}";
             if (region.IsNotNullOrEmpty())
             {
-                path += $"&region={region}";
+                path += $"&region={Uri.EscapeDataString(region)}";
             }
 
             return await GetGeoAddressAsync(path);
@@ -48,16 +50,14 @@ public class AddressLocationManager
 
     public static async Task<GoogleGeoAddress> GetGeoAddressAsync(decimal lat, decimal lng)
     {
-        // Decimals use the current culture's format, which may write a comma as the decimal
-        // separator.
-        return await GetGeoAddressAsync($"json?key={OeCore.Instance.GoogleMapApiKey}&latlng={lat},{lng}");
+        return await GetGeoAddressAsync(FormattableString.Invariant($"json?key={OeCore.Instance.GoogleMapApiKey}&latlng={lat},{lng}"));
     }
 
     /// <summary>
     /// Takes a path relative to the Google Geocoding base URL and returns only the first result, or
     /// null when there are none.
     /// </summary>
-    public static async Task<GoogleGeoAddress> GetGeoAddressAsync(string path)
+    private static async Task<GoogleGeoAddress> GetGeoAddressAsync(string path)
     {
         using (var rest = new Rest(new Uri(OeCore.Instance.GoogleGeocodingEndpoint)))
         {
@@ -86,7 +86,7 @@ public class AddressLocationManager
     {
         using (var rest = new Rest(new Uri(OeCore.Instance.GeoNamesEndpoint)))
         {
-            var path = $"findNearbyPlaceNameJSON?lat={lat}&lng={lng}&radius={radius}&username=YOUR_GEONAMES_USERNAME";
+            var path = FormattableString.Invariant($"findNearbyPlaceNameJSON?lat={lat}&lng={lng}&radius={radius}&username=YOUR_GEONAMES_USERNAME");
             var jsonData = await rest.GetAsync<string>(path);
             if (jsonData.IsNotNullOrEmpty())
             {

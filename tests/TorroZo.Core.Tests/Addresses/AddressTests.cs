@@ -44,12 +44,16 @@ public class AddressTests
         SiteStandIns.StartGeo();
         var geo = await AddressLocationManager.GetGeoAddressAsync("OX1 1DP", "uk");
         Assert.Equal("Oxford, OX1 1DP, United Kingdom", geo.FormattedAddress);
+        Assert.Equal(geo.FormattedAddress, (await AddressLocationManager.GetGeoAddressAsync("OX1 1DP")).FormattedAddress);
+        Assert.Equal(geo.FormattedAddress, (await AddressLocationManager.GetGeoAddressAsync("Flat #2, OX1 1DP", "uk")).FormattedAddress);
         Assert.Equal("Oxford", (await AddressLocationManager.GetGeoNamesAsync(51.75m, -1.25m, 10))[0].Name);
 
         var saved = await AddressLocationManager.SaveAddressLocationAsync([geo]);
         Assert.Equal(["United Kingdom", "England", "Oxfordshire", "Oxford"], saved.Select(l => l.Name));
         var county = await AddressLocationManager.FindAddressLocationAsync("oxfordshire", "United Kingdom", 2);
         Assert.Equal(saved[2].Id, county.Id);
+        var uk = (await TorroZo.Core.Countries.CountryManager.GetAllCountriesInSystemAsync()).First(c => c.TwoLetterIsoCode == "GB");
+        Assert.Equal(county.Id, (await AddressLocationManager.FindAddressLocationAsync("oxfordshire", null, 2, countryId: uk.Id)).Id);
         Assert.Equal(saved[1].Id, (await AddressLocationManager.GetAddressLocationAsync(county.Id)).ParentLocationId);
     }
 }
