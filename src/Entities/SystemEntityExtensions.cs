@@ -38,7 +38,7 @@ public static class SystemEntityExtensions
             propertyMapperObject = importExportConfig.EntityAssociations.JsonSerialize(true)
                 .JsonDeserialize<List<KeyValuePair<string, string>>>(true);
         if (reader != null)
-            foreach (var propertyMapper in propertyMapperObject.Where(v => v.Key.IsNotNullOrEmpty()))
+            foreach (var propertyMapper in propertyMapperObject.Where(v => v.Key.IsNotNullOrEmpty() && v.Value.IsNotNullOrEmpty()))
             {
                 var readerValue = reader[propertyMapper.Value];
                 var longTypeIntegerValue = readerValue.GetLongIntegerValueFromObject();

@@ -101,7 +101,7 @@ public class EntityTests
         var config = new ImportExportConfig
         {
             CsvHeaderMappers = [new("FirstName", "First"), new("PrimaryEmail", "Mail"), new("Unknown", "Mail"), new("LastName", "Last")],
-            EntityAssociations = [new("AssociatedCustomerId", "Customer")]
+            EntityAssociations = [new("AssociatedCustomerId", "Customer"), new("AssociatedLeadId", "")]
         };
         using var csv = new CsvHelper.CsvReader(new StringReader("First,Last,Mail,Customer\n\"\"\"Ann\"\"\",,\"\"\"ann@example.com\"\"\",12\n"),
             System.Globalization.CultureInfo.InvariantCulture);
