@@ -69,16 +69,15 @@ public class CartItemManager
 			items.AddRange(updatedItems);
 			
 			var promotionCriteria = new PromotionCriterionCollection();
-			// Promotion criteria are loaded only when no account id is passed, using the account
-			// of the first merged item; otherwise the collection stays empty and no price is
-			// changed.
+			// Promotion criteria are loaded for the account passed, or when none is passed, for
+			// the account of the first merged item.
 			if (accountId <= 0)
 			{
 				accountId = items.FirstOrDefault()!.AccountId;
-				promotionCriteria =
-					await PromotionCriterionManager.GetPromotionCriteriaByAccountAsync(accountId,
-						false);
 			}
+			promotionCriteria =
+				await PromotionCriterionManager.GetPromotionCriteriaByAccountAsync(accountId,
+					false);
 
 			if (promotionCriteria != null)
 			{

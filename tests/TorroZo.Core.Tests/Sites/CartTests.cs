@@ -26,7 +26,7 @@ public class CartTests
             DiscountType = DiscountType.AllTimeFixedPrice, AssociatedProductId = 7, Discount = 6 });
 
         var merged = await CartItemManager.GetCartItemsAsync(0, 0, CartType.ShoppingCart, accountId, cartFingerprint: fingerprint);
-        Assert.Equal([(first.Id, 5m, 9m), (merged[1].Id, 1m, 9m)], merged.Select(i => (i.Id, i.Quantity, i.UnitPrice)));
+        Assert.Equal([(first.Id, 5m, 6m), (merged[1].Id, 1m, 9m)], merged.Select(i => (i.Id, i.Quantity, i.UnitPrice)));
         var priced = await CartItemManager.GetCartItemsAsync(0, 0, CartType.ShoppingCart, 0, cartFingerprint: fingerprint);
         Assert.Equal([6m, 9m], priced.Select(i => i.UnitPrice));
     }
