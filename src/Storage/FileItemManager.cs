@@ -682,8 +682,8 @@ namespace TorroZo.Core.Storage
                         streamReader.BaseStream.Position = 0;
                     }
 
-                    // The false argument leaves streamReader open after the CsvReader is disposed.
-                    using (var reader = new CsvReader(streamReader, CultureInfo.InvariantCulture, false))
+                    // The true argument leaves streamReader open after the CsvReader is disposed.
+                    using (var reader = new CsvReader(streamReader, CultureInfo.InvariantCulture, true))
                     {
                         reader.Read();
                         reader.ReadHeader();
@@ -696,9 +696,7 @@ namespace TorroZo.Core.Storage
                             Headers = reader.HeaderRecord?.ToList(),
                             Records = new List<string[]>()
                         };
-                        // The check i <= exampleRecords lets one extra row through: the default of
-                        // 5 yields up to 6 records.
-                        while (reader.Read() && i <= exampleRecords)
+                        while (reader.Read() && i < exampleRecords)
                         {
                             // A row that throws is skipped and does not count toward the sample
                             // size.

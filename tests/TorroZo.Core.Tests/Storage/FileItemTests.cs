@@ -81,8 +81,10 @@ public class FileItemTests
         var ended = Assert.Single(await FileItemManager.GetImportExportFileItemList(new ImportExportFileItemQuery { AccountId = account }));
         Assert.Equal((ImportExportFileResult.Succeeded, "2 rows"), (ended.Result, ended.LastExecutionLog));
 
-        var snapshot = FileItemManager.GetCsvSnapshot(new StreamReader(Text("Name,Email\na,1\nb,2\nc,3\nd,4")), 1);
+        var csvReader = new StreamReader(Text("Name,Email\na,1\nb,2\nc,3\nd,4"));
+        var snapshot = FileItemManager.GetCsvSnapshot(csvReader, 1);
         Assert.Equal(["Name", "Email"], snapshot.Headers);
-        Assert.Equal([["a", "1"], ["b", "2"]], snapshot.Records);
+        Assert.Equal([["a", "1"]], snapshot.Records);
+        Assert.True(csvReader.BaseStream.CanRead);
     }
 }
