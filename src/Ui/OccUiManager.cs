@@ -14,8 +14,7 @@ public class OccUiManager
 {
     /// <summary>
     /// The dashboard entry is always present. Every other section needs a positive accountId, and
-    /// the operations section needs the operator's account id as well. With accountId 0 and a
-    /// default operator id of 0, the operations section is added without the account sections.
+    /// the operations section needs the operator's account id as well.
     /// </summary>
     public static async Task<OccUiNavigationSetting> GetUserNavigationSettingAsync(long userId, long accountId)
     {
@@ -272,8 +271,6 @@ public class OccUiManager
                         {
                             new()
                             {
-                                // Both children of this Settings group use the Id "shipping", so
-                                // anything that looks up items by Id cannot tell them apart.
                                 Id = "shipping"
                                 , Title = "Shipping"
                                 , Type = "basic"
@@ -283,7 +280,7 @@ public class OccUiManager
                             }
                             ,new()
                             {
-                                Id = "shipping"
+                                Id = "sales-channels"
                                 , Title = "Sales Channels"
                                 , Type = "basic"
                                 , Translate = "NAV.APPS.FULFILLMENT.SETTINGS.SALES_CHANNELS"
@@ -358,9 +355,7 @@ public class OccUiManager
             });
         }
 
-        // The comparison is not guarded by accountId > 0, so it only depends on accountId
-        // equalling the configured operator account id.
-        if (accountId == OeCore.InstanceDefault.TorroZoAccountId)
+        if (accountId > 0 && accountId == OeCore.InstanceDefault.TorroZoAccountId)
         {
              basicSetting.Default.Add(await GetOccOperationsOccUiNavigationItemAsync());
         }
@@ -534,9 +529,6 @@ public class OccUiManager
                     {
                         new()
                         {
-                            // The child ids repeat within a site: "-pages" is used for both Pages
-                            // and Posts, and "-files" for both File Manager and Settings. Only the
-                            // Links are unique.
                             Id = $"sites-{site.Id}-dash"
                             , Title = "Dashboard"
                             , Type = "basic"
@@ -557,7 +549,7 @@ public class OccUiManager
                         ,
                         new()
                         {
-                            Id = $"sites-{site.Id}-pages"
+                            Id = $"sites-{site.Id}-posts"
                             , Title = "Posts"
                             , Type = "basic"
                             , Translate = "NAV.APPS.WEB.SITES.POSTS.TITLE"
@@ -588,7 +580,7 @@ public class OccUiManager
                         
                         new()
                         {
-                            Id = $"sites-{site.Id}-files"
+                            Id = $"sites-{site.Id}-settings"
                             , Title = "Settings"
                             , Type = "basic"
                             , Translate = "NAV.APPS.WEB.SITES.SETTING"
