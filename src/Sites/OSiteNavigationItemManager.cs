@@ -120,7 +120,7 @@ public class OSiteNavigationItemManager
         // Two refresh jobs are queued, one for the item and one for its site.
         OeCore.InstanceDefault.QueueJob<OSiteNavigationItem>(TorroZo.Common.Workflows.JobQueueType.UpdateOSiteProperty, navItem.Id);
         OeCore.InstanceDefault.QueueJob<OSite>(TorroZo.Common.Workflows.JobQueueType.UpdateOSiteProperty,
-            navItem.SiteId);
+            savedNavItem.SiteId);
         return savedNavItem;
     }
 
