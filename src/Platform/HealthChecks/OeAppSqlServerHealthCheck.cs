@@ -47,6 +47,10 @@ public class OeAppSqlServerHealthCheck : IHealthCheck
                     sw.Restart();
                     return HealthCheckResult.Healthy();
                 }
+
+                PerformanceUtils.CheckAndAlertPerformance(sw, "SQL Server basic query Health Check returned no result.",
+                    ExpectedMaxExecutionTime, LogLevel.Critical);
+                return HealthCheckResult.Unhealthy("SQL Server query health check returned no result.");
             }
             catch (Exception e)
             {
