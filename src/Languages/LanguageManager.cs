@@ -38,11 +38,10 @@ public class LanguageManager
             if (result?.Count > 0)
                 return result;
             loadedSite = await OSiteManager.GetSiteAsync(request.SiteId);
-            // The site's language fallback comes from the account named in the request, not from
-            // the site's AccountId.
+            // The site's language fallback comes from the site's own account.
             if (loadedSite != null && loadedSite.Id > 0 && loadedSite?.AccountId > 0)
             {
-                loadedAccount = await AccountManager.GetAccountAsync(request.AccountId, false);
+                loadedAccount = await AccountManager.GetAccountAsync(loadedSite.AccountId, false);
                 var isAccountAssociated = loadedAccount?.DefaultLanguageId > 0;
                 if (isAccountAssociated)
                 {
