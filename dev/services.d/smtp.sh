@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # SMTP relay and the receiving (MX) host of the mail tests: Debian's python3-aiosmtpd on 127.0.0.1:2526, with
-# STARTTLS on a local certificate that the system trusts (the relay checks it); each message is written to the
-# maildir /tmp/smtp/maildir, where the tests read it.
+# STARTTLS on a local certificate for 127.0.0.1 that the system trusts (the relay and the couriers check it); each
+# message is written to the maildir /tmp/smtp/maildir, where the tests read it.
 set -euo pipefail
 if ! /usr/bin/python3 -c "import aiosmtpd" 2>/dev/null; then
   apt-get update -qq

@@ -24,7 +24,7 @@ public partial class OeCore
     // that get the messages outside production.
     public string PlatformTransactionalEmailSmtpHost { get; set; }
     public int PlatformTransactionalEmailSmtpHostPort { get; set; } = 25;
-    public string PlatformMarketingEmailSmtpUser { get; set; }
+    public string PlatformTransactionalEmailSmtpUser { get; set; }
     public string PlatformTransactionalEmailSmtpPassword { get; set; }
     public string SendGridApiSecret { get; set; }
     /// <summary>SendGrid's API address (null: SendGrid's own).</summary>

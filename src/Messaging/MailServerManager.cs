@@ -99,7 +99,7 @@ public class MailServerManager
                                   .ConfigureAwait(continueOnCapturedContext: false) ??
                               throw new TorroZoException(message:
                                   $"[E100002] UNABLE TO CONVERT PAYLOAD INTO MAILMESSAGE, messageId is {message?.Id}");
-            var sender = mimeMessage.Sender;
+            var sender = mimeMessage.Sender ?? mimeMessage.From.Mailboxes.FirstOrDefault();
             var subject = mimeMessage.Subject;
             var recipients = courier.MxDeliveryRecord?.MatchedRecipients?.Select(selector: c =>
                 MailboxAddress.Parse(c)).Where(c => c != null).ToList();
@@ -117,10 +117,9 @@ public class MailServerManager
             {
                 #region Trying Mail Deliver => otherMailserverName
 
-                var mailClient = new SmtpClient();
+                using var mailClient = new SmtpClient();
                 try
                 {
-                    mailClient.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
                     mailClient.LocalDomain = serverFqdn;
                     await mailClient.ConnectAsync(host: mailServerName, port: OeCore.Instance.MxDeliveryPort, options: SecureSocketOptions.Auto)
                         .ConfigureAwait(continueOnCapturedContext: false);
@@ -133,6 +132,10 @@ public class MailServerManager
 
 
                     mailClient.MessageSent += async (o, args) => {
+                        courier.AddDispatchAttemptResult(dispatchResult: new TorroZoDispatchResult(
+                            mailServer: new TorroZoMailServer(serverName: mailServerName,
+                                publicIpAddress: currentIp),
+                            isMailDispatchedSuccessful: true, exception: null));
                         OeCore.LogInformation(
                             message:
                             $"Breeze. Message {courier.SearchIndexId} {string.Join(',', mimeMessage.From?.Mailboxes)} => {string.Join(',', courier?.MxDeliveryRecord?.MatchedRecipients)} : {args?.Response} ");
@@ -145,10 +148,6 @@ public class MailServerManager
                     // Start the message sending process
                     var sendMessageContinuation =
                         await mailClient.SendAsync(message: mimeMessage).ConfigureAwait(false);
-                    courier.AddDispatchAttemptResult(dispatchResult: new TorroZoDispatchResult(
-                        mailServer: new TorroZoMailServer(serverName: mailServerName,
-                            publicIpAddress: currentIp),
-                        isMailDispatchedSuccessful: true, exception: null));
                     await PlatformIndex.IndexUpdateAsync(modal: courier,
                         indexName: "oemails_out");
                     break;

@@ -174,8 +174,8 @@ public static class MessageManager
                     var senderUser = await TorroZoUserManager.GetPrimaryAdminUserAsync(operatingAccountId);
                     senderEmailAddress = GetEmailAddress(senderUser);
                     // GetEmailAddress(user) always joins first and last name with a space, so Name
-                    // is rarely empty here.
-                    if (senderEmailAddress.Name.IsNullOrEmpty())
+                    // is rarely empty here; without a user there is no address.
+                    if (senderEmailAddress != null && senderEmailAddress.Name.IsNullOrEmpty())
                     {
                         senderEmailAddress.Name =
                             $"{senderUser?.AssociatedContactFirstName} {senderUser?.AssociatedContactLastName}"
@@ -187,7 +187,7 @@ public static class MessageManager
                     var senderCustomer = await TorroZoUserManager.GetUserAsync(operatingUserId) ??
                                          await TorroZoUserManager.GetPrimaryAdminUserAsync(operatingAccountId);
                     senderEmailAddress = GetEmailAddress(senderCustomer);
-                    if (senderEmailAddress.Name.IsNullOrEmpty())
+                    if (senderEmailAddress != null && senderEmailAddress.Name.IsNullOrEmpty())
                     {
                         senderEmailAddress.Name =
                             $"{senderCustomer?.AssociatedContactFirstName} {senderCustomer?.AssociatedContactLastName}"
@@ -253,6 +253,13 @@ public static class MessageManager
                 {
                     foreach (var recepientAddress in recepientAddresses)
                     {
+                        // Each recipient after the first gets a new message of its own.
+                        if (!ReferenceEquals(recepientAddress, recepientAddresses[0]))
+                        {
+                            message = message.JsonSerialize().JsonDeserialize<TorroZoMessage>();
+                            message.Id = 0;
+                        }
+
                         // Title and content are rendered again for each recipient with the same
                         // values, so they match parsedSubject and parsedContent.
                         message.Title = DotLiquid.Template.Parse(msgTemplate.MessageTitle).Render(hashedObjects);
@@ -260,8 +267,7 @@ public static class MessageManager
                         message.RecipientAddressesInString =
                             $"\"{recepientAddress?.Name}\" <{recepientAddress?.Email}>";
                         message.SenderAddress = $"\"{senderEmailAddress?.Name}\" <{senderEmailAddress?.Email}>";
-                        // Only the first iteration saves; after that message.Id is positive, so
-                        // later recipients reuse and overwrite the same message object.
+                        // Each new message is saved; an existing one (Id > 0) keeps its id.
                         if (saveMessage && message.Id <= 0)
                         {
                             var result = await CreateNewMessageAsync(message);
@@ -618,16 +624,15 @@ public static class MessageManager
                             Status = EntityStatus.Active,
                             AssociatedJobId = associatedJobId
                         };
-                        // After the first save, message is the created record; later recipients go
-                        // through the update branch above rather than creating new rows.
-                        message = await CreateNewMessageAsync(oeMessage);
+                        // Each recipient gets a record of its own; message stays the one supplied.
+                        await CreateNewMessageAsync(oeMessage);
                     }
                 }
 
                 if (recepientAddress.IsNotNullOrEmpty() && senderPhoneNumber.IsNotNullOrEmpty())
                 {
                     if (await SendSmsAsync(senderPhoneNumber, recepientAddress,
-                    null, TorroZoMonitoringSmsNumbers, parsedSubject, parsedContent, updateMessageIdOnCompletion: message?.Id ?? 0))
+                    null, TorroZoMonitoringSmsNumbers, parsedSubject, parsedContent, updateMessageIdOnCompletion: (oeMessage ?? message)?.Id ?? 0))
                     {
                         // Adds oeMessage, which stays null when an existing message was supplied.
                         messageResult.Add(oeMessage);
@@ -671,7 +676,8 @@ public static class MessageManager
             }
 
             // A failure for one number is logged and the rest still get the text; the message is
-            // marked as sent even when every send failed.
+            // not marked as sent when every send failed.
+            var failures = 0;
             recipients.ForEach(recipient =>
             {
                 try
@@ -684,9 +690,11 @@ public static class MessageManager
                 }
                 catch (Exception exc)
                 {
+                    failures++;
                     OeCore.LogError(exc.Message, exc);
                 }
             });
+            if (failures > 0 && failures == recipients.Count) return false;
 
             // Returns false for a message id of zero or less, so a sent but unsaved SMS reports
             // failure.
@@ -782,19 +790,26 @@ public static class MessageManager
                         await mimeMessage.WriteToAsync(ms);
                         ms.Position = 0;
                         await MessageCommand.SavePayloadAsync(updateMessageIdOnCompletion, ms.ToArray(), mimeMessage.MessageId);
-                        // generate mail couriers to upload all mail to index for validation and future references
+                        // generate mail couriers to upload all mail to index for validation and future references,
+                        // for the recipients set on msg above
                         var recipients = new List<string>();
-                        toEmails?.ForEach(item =>
+                        msg.Personalizations?[0].Tos?.ForEach(item =>
                         {
                             recipients.Add(item.Email);
                         });
 
-                        bccEmails?.ForEach(item =>
+                        msg.Personalizations?[0].Ccs?.ForEach(item =>
+                        {
+                            recipients.Add(item.Email);
+                        });
+
+                        msg.Personalizations?[0].Bccs?.ForEach(item =>
                         {
                             recipients.Add(item.Email);
                         });
                         var couriers = await mimeMessage.GenerateCouriersAsync(ms.ToArray(), msg.From.Email,
                             recipients, TorroZoMessageBackendStorageType.SearchEngine, messagePurpose);
+                        var queued = false;
                         foreach (var msgCourier in couriers)
                         {
                             // add entry index into search engine
@@ -821,6 +836,7 @@ public static class MessageManager
                                         response.OriginalException);
                                     msgCourier.OriginalMessage = null; // remove original message before queueing
                                     OeCore.Instance.QueueJob(JobQueueType.GeneralMessageCourierJob, msgCourier);
+                                    queued = true;
                                 }
                                 else
                                 {
@@ -843,10 +859,10 @@ public static class MessageManager
                             }
                         }
 
-                        // Returns true once couriers are generated, whether or not indexing
-                        // succeeded; the mark-as-sent step is handed to the queued courier job
-                        // through RequireMarkAsSentIfSuccessful.
-                        return true;
+                        // Returns true once a courier is indexed and queued, else the other
+                        // transports and the next attempt follow; the mark-as-sent step is handed
+                        // to the queued courier job through RequireMarkAsSentIfSuccessful.
+                        if (queued) return true;
                     }
                     finally
                     {
@@ -874,12 +890,11 @@ public static class MessageManager
                         await smtpClient.ConnectAsync(OeCore.InstanceDefault.PlatformTransactionalEmailSmtpHost,
                             OeCore.InstanceDefault.PlatformTransactionalEmailSmtpHostPort,
                             MailKit.Security.SecureSocketOptions.StartTls);
-                        // Authentication is attempted only when the marketing SMTP user is set;
-                        // that user is paired with the transactional password.
-                        if (OeCore.InstanceDefault.PlatformMarketingEmailSmtpUser.IsNotNullOrEmpty())
+                        // Authentication is attempted only when the transactional SMTP user is set.
+                        if (OeCore.InstanceDefault.PlatformTransactionalEmailSmtpUser.IsNotNullOrEmpty())
                         {
                             await smtpClient.AuthenticateAsync(
-                                OeCore.InstanceDefault.PlatformMarketingEmailSmtpUser,
+                                OeCore.InstanceDefault.PlatformTransactionalEmailSmtpUser,
                                 OeCore.InstanceDefault.PlatformTransactionalEmailSmtpPassword);
                         }
 
@@ -894,15 +909,13 @@ public static class MessageManager
                                 Text = content
                             }
                         };
-                        // From was already set in the initializer, so the sender mailbox is added
-                        // a second time here.
-                        smtpMessage.From.Add(msg.From.ToMailboxAddress());
-                        toEmails?.ForEach(item =>
+                        msg.Personalizations?[0].Tos?.ForEach(item =>
                         {
                             smtpMessage.To.Add(item.ToMailboxAddress());
                         });
 
-                        bccEmails?.ForEach(item => { smtpMessage.Bcc.Add(item.ToMailboxAddress()); });
+                        msg.Personalizations?[0].Ccs?.ForEach(item => { smtpMessage.Cc.Add(item.ToMailboxAddress()); });
+                        msg.Personalizations?[0].Bccs?.ForEach(item => { smtpMessage.Bcc.Add(item.ToMailboxAddress()); });
                         await smtpClient.SendAsync(smtpMessage);
                         await smtpClient.DisconnectAsync(true);
                         return true;
@@ -1015,7 +1028,7 @@ public static class MessageManager
 
     private static EmailAddress GetEmailAddress(TorroZoUser user)
     {
-        return new(user.Email, user.AssociatedContactFirstName + " " + user.AssociatedContactLastName);
+        return user == null ? null : new(user.Email, user.AssociatedContactFirstName + " " + user.AssociatedContactLastName);
     }
 
     public static EmailAddress GetEmailAddress(string email, string displayName = null)

@@ -37,25 +37,31 @@ public class MessageSendTests
     {
         var tag = TestHost.NewId().ToString();
         string shop = $"shop{tag}.example", gamma = $"gamma{tag}.example";
-        foreach (var (domain, preference, host) in new[] { (shop, 20, "localhost"), (shop, 10, "no-such-host.invalid"), (gamma, 5, "localhost") })
+        foreach (var (domain, preference, host) in new[] { (shop, 20, "127.0.0.1"), (shop, 10, "no-such-host.invalid"), (gamma, 5, "127.0.0.1") })
             DnsStandIn.Records.Add(new MxRecord(DomainName.Parse(domain), 60, (ushort)preference, DomainName.Parse(host)));
         var template = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
         {
             AccountId = TestHost.NewId(), MessageType = TorroZoMessageType.Email, RecipientAddressesInString = $"{{{{ name }}}}@{shop};dan@{gamma}",
             IndividualMessageToRecipient = true, MessageSenderAddress = $"noreply@{shop}", MessageTitle = "Hello {{ name }}", MessageContent = "<p>Hi</p>"
         });
-        var message = (await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), template.AccountId, associatedTemplate: template))[0];
-        Assert.Equal($"\"bob@{shop}\" <bob@{shop}>", (await MessageManager.GetMessageAsync(message.Id)).RecipientAddressesInString);
+        var messages = await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), template.AccountId, associatedTemplate: template);
+        Assert.Equal([$"\"bob@{shop}\" <bob@{shop}>", $"\"dan@{gamma}\" <dan@{gamma}>"],
+            (await Task.WhenAll(messages.Select(m => MessageManager.GetMessageAsync(m.Id)))).Select(m => m.RecipientAddressesInString));
 
-        var couriers = await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>("oemails_out", q => q.Term(c => c.TorroZoMessageId, message.Id));
-        var toShop = Assert.Single(couriers, c => c.MxDeliveryRecord.MatchedRecipients.SequenceEqual([$"bob@{shop}"]));
-        var toGamma = Assert.Single(couriers, c => c.MxDeliveryRecord.MatchedRecipients.SequenceEqual([$"dan@{gamma}"]));
-        Assert.Equal(["no-such-host.invalid", "localhost"], toShop.MxRecipientHostsAvailable);
+        async Task<TorroZoMailMessageCourier> CourierOf(TorroZoMessage m) =>
+            Assert.Single(await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>("oemails_out", q => q.Term(c => c.TorroZoMessageId, m.Id)));
+        var (toShop, toGamma) = (await CourierOf(messages[0]), await CourierOf(messages[1]));
+        Assert.Equal([$"bob@{shop}", $"dan@{gamma}"], toShop.MxDeliveryRecord.MatchedRecipients.Concat(toGamma.MxDeliveryRecord.MatchedRecipients));
+        Assert.Equal(["no-such-host.invalid", "127.0.0.1"], toShop.MxRecipientHostsAvailable);
         Assert.Equal([false, true], (await MailServerManager.DispatchEmailMessageAsync(toShop, "mx.shop.example", "127.0.0.1")).DispatchResults.Select(r => r.IsMailDispatchedSuccessful));
         Assert.Equal([true], (await MailServerManager.DispatchEmailMessageAsync(toGamma, "mx.shop.example", "127.0.0.1")).DispatchResults.Select(r => r.IsMailDispatchedSuccessful));
         Assert.Contains("Hello bob", await ReceivedAsync($"bob@{shop}"));
         Assert.Contains("Hello bob", await ReceivedAsync($"dan@{gamma}"));
-        Assert.True((await SentAsync(message.Id)).IsSent);
+        Assert.True((await SentAsync(messages[0].Id)).IsSent);
+        Assert.Contains("\"IsMailDispatchedSuccessful\":true", (await SentAsync(messages[1].Id)).ResponseContent);
+
+        (template.MessageSenderAddress, template.MessageSenderType) = ("", TorroZoMessageSenderType.SysAdmin); // the account has no admin
+        Assert.Empty(await MessageManager.SendMessageFromTemplateAsync(Vars("bob"), template.AccountId, associatedTemplate: template));
     }
 
     [Fact]
@@ -65,7 +71,9 @@ public class MessageSendTests
         var from = MessageManager.GetEmailAddress("ann@shop.example", "Ann");
         Assert.True(await MessageManager.SendEmailAsync(from, [MessageManager.GetEmailAddress("bob@shop.example")], null, null,
             "Relay " + tag, "<p>Hi</p>", useInternalMailDispatcher: false, useSmtpRelay: true));
-        Assert.Contains("bob@shop.example", await ReceivedAsync("Relay " + tag));
+        var relayed = await ReceivedAsync("Relay " + tag);
+        Assert.Contains("monitor@shop.example", relayed);
+        Assert.DoesNotContain("bob@shop.example", relayed);
 
         using var sendGrid = new TestHost.Listener();
         OeCore.Instance.SendGridApiHost = sendGrid.Url;
@@ -75,6 +83,18 @@ public class MessageSendTests
         Assert.Contains("monitor@shop.example", sendGrid.Bodies[0]);
         Assert.DoesNotContain("bob@shop.example", sendGrid.Bodies[0]);
         Assert.True((await MessageManager.GetMessageAsync(stored.Id)).IsSent);
+
+        // The internal dispatcher: couriers for the monitor outside production, for every recipient (cc too) in production.
+        Assert.True(await MessageManager.SendEmailAsync(from, [MessageManager.GetEmailAddress("bob@shop.example")], null, null, "Out", "<p>Hi</p>", stored.Id));
+        OeCore.Instance.IsInProduction = true;
+        try { Assert.True(await MessageManager.SendEmailAsync(from, [MessageManager.GetEmailAddress("bob@shop.example")], [MessageManager.GetEmailAddress("cy@shop.example")], null, "Out", "<p>Hi</p>", stored.Id)); }
+        finally { OeCore.Instance.IsInProduction = false; }
+        Assert.Equal(["bob@shop.example,cy@shop.example", "monitor@shop.example"], (await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>("oemails_out",
+            q => q.Term(c => c.TorroZoMessageId, stored.Id))).Select(c => string.Join(",", c.MxDeliveryRecord.MatchedRecipients)).Order());
+        var elastic = OeCore.Instance.Elastic;
+        OeCore.Instance.Elastic = new ElasticClient(new Uri("http://127.0.0.1:9")); // the search index is down
+        try { Assert.False(await MessageManager.SendEmailAsync(from, [MessageManager.GetEmailAddress("bob@shop.example")], null, null, "Down", "<p>Hi</p>")); }
+        finally { OeCore.Instance.Elastic = elastic; }
     }
 
     [Fact]
@@ -95,6 +115,10 @@ public class MessageSendTests
         try { await MessageManager.SendMessageFromTemplateAsync(Vars("ann"), accountId, associatedTemplate: sms); }
         finally { OeCore.Instance.IsInProduction = false; }
         Assert.Equal(["Hi ann"], TwilioStandIn.TextsTo("+442071234567"));
+        sms.RecipientAddressesInString = "+442071234567;+442071234566";
+        var two = await MessageManager.SendMessageFromTemplateAsync(Vars("cy"), accountId, associatedTemplate: sms);
+        Assert.Equal(["+442071234567", "+442071234566"], (await Task.WhenAll(two.Select(m => MessageManager.GetMessageAsync(m.Id)))).Select(m => m.RecipientAddressesInString));
+        Assert.False(await MessageManager.SendSmsAsync(sms.MessageSenderAddress, null, null, [OeCore.Instance.SmsBccMonitorAddresses], null, "", stored.Id)); // Twilio refuses an empty text
 
         var document = await MessageTemplateManager.CreateNewTemplateAsync(new TorroZoMessageTemplate
             { AccountId = accountId, MessageType = TorroZoMessageType.PrintableDocument, IsDocument = true, MessageContent = "Invoice for {{ name }}" });
