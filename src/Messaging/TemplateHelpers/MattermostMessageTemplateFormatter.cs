@@ -29,9 +29,8 @@ public static class MattermostMessageTemplateFormatter
 		if (config != null &&
 		    config.MessageFormat == TemplateMessageFormat.Mattermost)
 		{
-			// Dereferenced without a null check; a template with no class name throws here,
-			// outside the try blocks.
-			var templateName = msgTemplate.AssociatedWorkflowSystemDefinitionFullClassName;
+			// A template with no class name matches none of the types below.
+			var templateName = msgTemplate.AssociatedWorkflowSystemDefinitionFullClassName ?? string.Empty;
 
 			// Exact match on the full type name decides which record key ("order", "payment",
 			// "customer") is read from the data.
@@ -59,7 +58,7 @@ public static class MattermostMessageTemplateFormatter
 									$"**Order Sub Total:**  {order.CurrencyDisplay} {order.ItemsSubtotalExclTax:N2}\n" +
 									$"**Shipping Cost:**  {order.CurrencyDisplay} {((order.ShippingCostTax + order.ShippingCostExclTax) - (order.ShippingCostDiscountTax + order.ShippingCostDiscountExclTax)):N2}\n" +
 									$"**TOTAL:** {order.CurrencyDisplay} {order.OrderTotal:N2}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
 								break;
 
 							case WorkflowExecutionTriggerType.OnUpdate:
@@ -72,19 +71,19 @@ public static class MattermostMessageTemplateFormatter
 									$"**Order Sub Total:**  {order.CurrencyDisplay} {order.ItemsSubtotalExclTax:N2}\n" +
 									$"**Shipping Cost:**  {order.CurrencyDisplay} {((order.ShippingCostTax + order.ShippingCostExclTax) - (order.ShippingCostDiscountTax + order.ShippingCostDiscountExclTax)):N2}\n" +
 									$"**TOTAL:** {order.CurrencyDisplay} {order.OrderTotal:N2}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
 								break;
 
 							case WorkflowExecutionTriggerType.OnDelete:
 								mattermostFormattedData.Add("text",
 									$"{GENERAL_DELETE_EMOJI} {order.AccountName} Order #**{order.Id}** deleted.\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
 								break;
 
 							default:
 								mattermostFormattedData.Add("text",
 									$"{GENERAL_ALERT_EMOJI} {order.AccountName} Order Event Triggered: #**{order.Id}**\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/sales/order/{order.Id}")}|click here for details>");
 								break;
 						}
 					}
@@ -113,7 +112,7 @@ public static class MattermostMessageTemplateFormatter
 									$":money_with_wings: {payment.AccountName} New Payment Transaction #**{payment.Id}** created.\n" +
 									$"**Status:** {payment.PaymentStatus.ToString()}\n" +
 									$"**TOTAL:** {payment.CurrencyThreeLetterCode} {payment.Amount:N2}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
 								break;
 
 							case WorkflowExecutionTriggerType.OnUpdate:
@@ -121,19 +120,19 @@ public static class MattermostMessageTemplateFormatter
 									$"{GENERAL_TIP_EMOJI} {payment.AccountName} Payment Transaction #**{payment.Id}** updated.\n" +
 									$"**Status:** {payment.PaymentStatus.ToString()}\n" +
 									$"**TOTAL:** {payment.CurrencyThreeLetterCode} {payment.Amount:N2}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
 								break;
 
 							case WorkflowExecutionTriggerType.OnDelete:
 								mattermostFormattedData.Add("text",
 									$"{GENERAL_DELETE_EMOJI} {payment.AccountName}  Payment Transaction #**{payment.Id}** deleted.\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
 								break;
 
 							default:
 								mattermostFormattedData.Add("text",
 									$"{GENERAL_ALERT_EMOJI} {payment.AccountName} Payment Transaction Event Triggered: #**{payment.Id}**\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/payment/{payment.Id}")}|click here for details>");
 								break;
 						}
 					}
@@ -162,7 +161,7 @@ public static class MattermostMessageTemplateFormatter
 									$"*Country:*  {customer.Country}\n" +
 									$"*Office phone:*  {customer.OfficePhone}\n" +
 									$"*Email:*  {customer.PrimaryEmail}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
 								break;
 
 							case WorkflowExecutionTriggerType.OnUpdate:
@@ -172,20 +171,20 @@ public static class MattermostMessageTemplateFormatter
 									$"*Country:*  {customer.Country}\n" +
 									$"*Office phone:*  {customer.OfficePhone}\n" +
 									$"*Email:*  {customer.PrimaryEmail}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
 								break;
 
 							case WorkflowExecutionTriggerType.OnDelete:
 								mattermostFormattedData.Add("text",
 									$"{GENERAL_DELETE_EMOJI} {customer.OwnerAccountName} Customer *{customer.Id}* deleted.\n" +
 									$"*Name:*  {customer.Name}\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
 								break;
 
 							default:
 								mattermostFormattedData.Add("text",
 									$"{GENERAL_ALERT_EMOJI} {customer.OwnerAccountName} Customer Event Triggered: #**{customer.Id}**\n" +
-									$"<{HttpUtility.UrlEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
+									$"<{HttpUtility.UrlPathEncode($"https://console.shopdesk.example/ucp/customer/{customer.Id}")}|click here for details>");
 								break;
 						}
 					}

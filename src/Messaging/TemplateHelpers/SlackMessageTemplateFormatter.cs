@@ -37,9 +37,8 @@ public static class SlackMessageTemplateFormatter
                 MessageFormat: TemplateMessageFormat.Slack
             })
         {
-            // This is compared with Equals on the instance, so a null class name throws here,
-            // outside every try block, and the exception reaches the caller.
-            var mapToTypeName = msgTemplate.AssociatedWorkflowSystemDefinitionFullClassName;
+            // A template with no class name matches none of the types below.
+            var mapToTypeName = msgTemplate.AssociatedWorkflowSystemDefinitionFullClassName ?? string.Empty;
             // Types are matched by full class name, so renaming or moving SalesOrder,
             // PaymentTransaction or Customer stops that branch from matching.
             if (mapToTypeName.Equals(typeof(SalesOrder).FullName))
@@ -70,7 +69,7 @@ public static class SlackMessageTemplateFormatter
                                                            + $"**Order Sub Total:**  {salesOrderObj.CurrencyDisplay} {salesOrderObj.ItemsSubtotalExclTax:N2}\n"
                                                            + $"**Shipping Cost:**  {salesOrderObj.CurrencyDisplay} {(salesOrderObj.ShippingCostTax + salesOrderObj.ShippingCostExclTax) - (salesOrderObj.ShippingCostDiscountTax + salesOrderObj.ShippingCostDiscountExclTax):N2}\n"
                                                            + $"**TOTAL:** {salesOrderObj.CurrencyDisplay} {salesOrderObj.OrderTotal:N2}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
                                 break;
                             case WorkflowExecutionTriggerType.PostUpdate:
                                 // Same body as the create message, with only the emoji and
@@ -83,20 +82,20 @@ public static class SlackMessageTemplateFormatter
                                                            + $"**Order Sub Total:**  {salesOrderObj.CurrencyDisplay} {salesOrderObj.ItemsSubtotalExclTax:N2}\n"
                                                            + $"**Shipping Cost:**  {salesOrderObj.CurrencyDisplay} {(salesOrderObj.ShippingCostTax + salesOrderObj.ShippingCostExclTax) - (salesOrderObj.ShippingCostDiscountTax + salesOrderObj.ShippingCostDiscountExclTax):N2}\n"
                                                            + $"**TOTAL:** {salesOrderObj.CurrencyDisplay} {salesOrderObj.OrderTotal:N2}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
                                 break;
                             case WorkflowExecutionTriggerType.PostDelete:
                                 // The delete message carries only the Id and the link, since the
                                 // record's other fields are not shown.
                                 _formattedData.Add("text", $"{GENERAL_DELETE_EMOJI}  Order #**{salesOrderObj.Id}** deleted.\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
                                 break;
                             default:
                                 // Any trigger other than create, update or delete gets a generic
                                 // alert message.
                                 _formattedData.Add("text", $"{GENERAL_ALERT_EMOJI} Order Event Triggered: #**{salesOrderObj.Id}**\n"
                                                            + "**Check Order Details for further details**\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/sales/order/{salesOrderObj.Id}")}|click here for details>");
                                 break;
                         }
                     }
@@ -120,27 +119,27 @@ public static class SlackMessageTemplateFormatter
                         switch (msgTemplate.AssociatedWorkflowStageExecutionTriggerType)
                         {
                             case WorkflowExecutionTriggerType.PostCreate:
-                                // The first of the two TOTAL lines shows the payment status and
-                                // the second shows the currency code and amount.
+                                // The status line comes first, then the TOTAL line with the
+                                // currency code and amount.
                                 _formattedData.Add("text", $":money_with_wings: New Payment Transaction #**{paymentTransactionObj.Id}** created.\n"
-                                                           + $"**TOTAL:** {paymentTransactionObj.PaymentStatus.ToString()}\n"
+                                                           + $"**Status:** {paymentTransactionObj.PaymentStatus.ToString()}\n"
                                                            + $"**TOTAL:** {paymentTransactionObj.CurrencyThreeLetterCode} {paymentTransactionObj.Amount:N2}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
                                 break;
                             case WorkflowExecutionTriggerType.PostUpdate:
                                 _formattedData.Add("text", $"{GENERAL_TIP_EMOJI}  Payment Transaction #**{paymentTransactionObj.Id}** updated.\n"
-                                                           + $"**TOTAL:** {paymentTransactionObj.PaymentStatus.ToString()}\n"
+                                                           + $"**Status:** {paymentTransactionObj.PaymentStatus.ToString()}\n"
                                                            + $"**TOTAL:** {paymentTransactionObj.CurrencyThreeLetterCode} {paymentTransactionObj.Amount:N2}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
                                 break;
                             case WorkflowExecutionTriggerType.PostDelete:
                                 _formattedData.Add("text", $"{GENERAL_DELETE_EMOJI}  Payment Transaction #**{paymentTransactionObj.Id}** deleted.\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
                                 break;
                             default:
                                 _formattedData.Add("text", $"{GENERAL_ALERT_EMOJI} Payment Transaction Event Triggered: #**{paymentTransactionObj.Id}**\n"
                                                            + "**Check Order Details for further details**\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/payment/{paymentTransactionObj.Id}")}|click here for details>");
                                 break;
                         }
                     }
@@ -167,7 +166,7 @@ public static class SlackMessageTemplateFormatter
                                                            + $"*Country:*  {customerObj.Country}\n"
                                                            + $"*Office phone:*  {customerObj.OfficePhone}\n"
                                                            + $"*Email:*  {customerObj.PrimaryEmail}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
                                 break;
                             case WorkflowExecutionTriggerType.PostUpdate:
                                 _formattedData.Add("text", $"{GENERAL_TIP_EMOJI}  Customer *{customerObj.Id}* updated.\n"
@@ -175,18 +174,18 @@ public static class SlackMessageTemplateFormatter
                                                            + $"*Country:*  {customerObj.Country}\n"
                                                            + $"*Office phone:*  {customerObj.OfficePhone}\n"
                                                            + $"*Email:*  {customerObj.PrimaryEmail}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
                                 break;
                             case WorkflowExecutionTriggerType.PostDelete:
                                 // The delete message keeps the customer's name next to the Id.
                                 _formattedData.Add("text", $"{GENERAL_DELETE_EMOJI} Customer *{customerObj.Id}* deleted.\n"
                                                            + $"*Name:*  {customerObj.Name}\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
                                 break;
                             default:
                                 _formattedData.Add("text", $"{GENERAL_ALERT_EMOJI} Customer Event Triggered: #**{customerObj.Id}**\n"
                                                            + "**Check Order Details for further details**\n"
-                                                           + $"<{HttpUtility.UrlEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
+                                                           + $"<{HttpUtility.UrlPathEncode($"https://portal.shop-admin.example/ucp/customer/{customerObj.Id}")}|click here for details>");
                                 break;
                         }
                     }

@@ -61,14 +61,18 @@ public class MessageTemplateTests
         Assert.Equal(["customer"], (await template.GetWebhookDataAsync(variables)).Keys);
         Assert.Equal(HttpMethod.Put, template.GetWebhookHttpMethod());
 
+        template.TemplateJsonConfig = "{\"MessageFormat\":1}";
+        Assert.Empty(await template.GetWebhookDataAsync(variables)); // no class name
         template.AssociatedWorkflowStageExecutionTriggerType = WorkflowExecutionTriggerType.OnAdd;
         template.AssociatedWorkflowSystemDefinitionFullClassName = typeof(Customer).FullName;
-        template.TemplateJsonConfig = "{\"MessageFormat\":1}";
         var chat = await template.GetWebhookDataAsync(variables);
         Assert.Contains("Acme", (string)chat["text"]);
+        Assert.Contains("<https://console.shopdesk.example/ucp/customer/3|", (string)chat["text"]);
         template.AssociatedWorkflowStageExecutionTriggerType = WorkflowExecutionTriggerType.PostUpdate;
         template.TemplateJsonConfig = "{\"MessageFormat\":0}";
-        Assert.Contains("Customer *3* updated", (string)(await template.GetWebhookDataAsync(variables))["text"]);
+        var slack = (string)(await template.GetWebhookDataAsync(variables))["text"];
+        Assert.Contains("Customer *3* updated", slack);
+        Assert.Contains("<https://portal.shop-admin.example/ucp/customer/3|", slack);
     }
 
     [Fact]
