@@ -81,7 +81,7 @@ public class DomainNameManager
                             Selector = "torrozo"
                         });
                 }
-                else if (createDnsRecordIfNotExist)
+                else if (createDnsRecordIfNotExist && existingId.IsNotNullOrEmpty())
                 {
                     wdDkimInformation = await WdDkimApi.GetDkimKeyAsync(MailAccountManager.WdApi, existingId);
                 }
