@@ -81,7 +81,7 @@ public class DomainNameManager
                             Selector = "torrozo"
                         });
                 }
-                else if (createDnsRecordIfNotExist && existingId.IsNotNullOrEmpty())
+                else if (createDnsRecordIfNotExist)
                 {
                     wdDkimInformation = await WdDkimApi.GetDkimKeyAsync(MailAccountManager.WdApi, existingId);
                 }
