@@ -61,14 +61,18 @@ public class MessageTemplateTests
         Assert.Equal(["customer"], (await template.GetWebhookDataAsync(variables)).Keys);
         Assert.Equal(HttpMethod.Put, template.GetWebhookHttpMethod());
 
+        template.TemplateJsonConfig = "{\"MessageFormat\":1}";
+        Assert.Empty(await template.GetWebhookDataAsync(variables)); // no class name
         template.AssociatedWorkflowStageExecutionTriggerType = WorkflowExecutionTriggerType.OnAdd;
         template.AssociatedWorkflowSystemDefinitionFullClassName = typeof(Customer).FullName;
-        template.TemplateJsonConfig = "{\"MessageFormat\":1}";
         var chat = await template.GetWebhookDataAsync(variables);
         Assert.Contains("Acme", (string)chat["text"]);
+        Assert.Contains("<https://console.shopdesk.example/ucp/customer/3|", (string)chat["text"]);
         template.AssociatedWorkflowStageExecutionTriggerType = WorkflowExecutionTriggerType.PostUpdate;
         template.TemplateJsonConfig = "{\"MessageFormat\":0}";
-        Assert.Contains("Customer *3* updated", (string)(await template.GetWebhookDataAsync(variables))["text"]);
+        var slack = (string)(await template.GetWebhookDataAsync(variables))["text"];
+        Assert.Contains("Customer *3* updated", slack);
+        Assert.Contains("<https://portal.shop-admin.example/ucp/customer/3|", slack);
     }
 
     [Fact]
@@ -80,6 +84,7 @@ public class MessageTemplateTests
         var input = new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id).InjectParams().GenerateInput();
         Assert.Equal(("Spring", "Shop"), (((Promotion)input["Promotion"].Data).Name, ((TorroZoAccount)input["account"].Data).Name));
         Assert.Throws<TorroZoSecurityException>(() => new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id + 1).InjectParams().GenerateInput());
+        Assert.Throws<TorroZoException>(() => new PromotionMessageHelper(trigger, systemEntityRecordId: promotion.Id)); // no owner account
         var document = new TorroZoMessageTemplate { Id = 1, MessageType = TorroZoMessageType.PrintableDocument, IsDocument = true, MessageContent = "{{ Promotion.name }} {{ Promotion.discount_type }}" };
         Assert.Equal("Spring Percentage", Assert.Single(await MessageManager.SendMessageFromTemplateAsync(input, account.Id, associatedTemplate: document, saveMessage: false)).Content);
 
