@@ -110,11 +110,10 @@ public static class PromotionExtensions
         switch (criterion.PromotionType)
         {
             case PromotionType.GiftCardOrVoucher:
-                // account is dereferenced here, so gift card or voucher criteria need a non-null
-                // account.
+                // Without an account, the criterion's own account is used.
                 allCriteria = await PromotionCriterionManager.GetPromotionCriteriaAsync(new()
                 {
-                    AccountId = account.Id,
+                    AccountId = account?.Id ?? criterion.AccountId,
                     PromotionId = criterion.PromotionId
                 });
                 if (order is not null && sandboxItems.Count(item => allCriteria?.Count(c =>
@@ -144,13 +143,16 @@ public static class PromotionExtensions
                             (item.ProductVariantId == criterion.AssociatedProductVariantId ||
                              criterion.AssociatedProductVariantId <= 0));
                 // If no order line matches, this sum is null. Any active minimum or maximum then
-                // fails its comparison and no discount is given.
+                // fails its comparison and no discount is given. A line added to the copy above
+                // already holds the quantity to add, so it is counted once.
                 var totalQuantityToAdd = sandboxItem?.Quantity * sandboxItem?.MeasureVolumeInBaseUnit +
-                                         itemOrderQuantityToAdd * itemOrderQuantityVolumeInBaseUnit;
+                                         (order?.OrderItems?.Contains(sandboxItem) == true
+                                             ? itemOrderQuantityToAdd * itemOrderQuantityVolumeInBaseUnit
+                                             : decimal.Zero);
                 if ((criterion.MinimumItemQuantity > 0 &&
-                     !((decimal)criterion.MinimumItemQuantity < totalQuantityToAdd)) ||
+                     !((decimal)criterion.MinimumItemQuantity <= totalQuantityToAdd)) ||
                     (criterion.MaximumItemQuantity > 0 &&
-                     !((decimal)criterion.MaximumItemQuantity > totalQuantityToAdd)))
+                     !((decimal)criterion.MaximumItemQuantity >= totalQuantityToAdd)))
                     break;
 
                 if (criterion.AssociatedShippingMethodId > 0 &&
@@ -258,16 +260,14 @@ public static class PromotionExtensions
                 }
                 else if (vatReverseCharged)
                     discountVatValue = default;
-                // Only the first criterion that passes the promotion-code check is used. Later
-                // criteria are never compared, despite the running maximum.
-                return new()
-                {
-                    AmountExclTax = maxDiscountValue,
-                    AmountTax = discountVatValue
-                };
             }
 
-            return new();
+            // The largest discount of the criteria that pass the promotion-code check is used.
+            return new()
+            {
+                AmountExclTax = maxDiscountValue,
+                AmountTax = discountVatValue
+            };
     }
 
     /// <summary>
@@ -322,8 +322,8 @@ public static class PromotionExtensions
                     maxDiscountValue = Math.Max(criterion.Discount, maxDiscountValue);
                     break;
                 case DiscountType.Percentage:
-                    // The percentage is taken from the items subtotal, not from the shipping cost.
-                    maxDiscountValue = Math.Max(order.ItemsSubtotalExclTax * criterion.Discount,
+                    // The percentage is taken from the shipping cost.
+                    maxDiscountValue = Math.Max(order.ShippingCostExclTax * criterion.Discount,
                         maxDiscountValue);
                     break;
                 // Custom treats Discount as the shipping price left to pay. For example, shipping
@@ -347,16 +347,14 @@ public static class PromotionExtensions
             }
             else if (vatReverseCharged)
                 discountVatValue = default;
-            // As with items, only the first criterion that has a valid code is applied.
-            return new()
-            {
-                AmountExclTax = maxDiscountValue,
-                AmountTax = discountVatValue
-            };
         }
 
-
-        return new DiscountAmount();
+        // As with items, the largest discount of the criteria that have a valid code is applied.
+        return new()
+        {
+            AmountExclTax = maxDiscountValue,
+            AmountTax = discountVatValue
+        };
     }
 
     #region Convenient access
@@ -446,7 +444,7 @@ public static class PromotionExtensions
             else if (criterion.DiscountType == DiscountType.Custom)
                 discountValue = orderSubTotal - criterion.Discount;
 
-            // Unlike the two methods above, this keeps the largest discount across all criteria
+            // Like the two methods above, this keeps the largest discount across all criteria
             // that have a valid code.
             discount.AmountExclTax = Math.Max(discountValue, discount.AmountExclTax);
         }

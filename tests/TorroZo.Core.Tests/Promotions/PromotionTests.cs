@@ -94,6 +94,19 @@ public class PromotionTests
         var product = new Product { Id = 5, CurrentUnitPrice = new TierPrice() };
         Assert.Equal(10, await mix.GetDiscountedPriceAsync(new TorroZoAccount { Id = account }, 10, null, itemOrderQuantityToAdd: 2, forProductNotInOrder: product));
         Assert.Equal(8, await mix.GetDiscountedPriceAsync(new TorroZoAccount { Id = account }, 10, null, itemOrderQuantityToAdd: 4, forProductNotInOrder: product));
+        mix.MaximumItemQuantity = 5;
+        foreach (var quantity in new[] { 3m, 5 })
+            Assert.Equal(8, await mix.GetDiscountedPriceAsync(new TorroZoAccount { Id = account }, 10, null, itemOrderQuantityToAdd: quantity, forProductNotInOrder: product));
+        var voucher = new PromotionCriterion { Id = 2, PromotionId = promotion.Id, PromotionType = PromotionType.GiftCardOrVoucher };
+        Assert.Equal(10, await voucher.GetDiscountedPriceAsync(null, 10, null));
+
+        PromotionCriterion Criterion(PromotionType type, DiscountType discountType, decimal value) =>
+            new() { PromotionType = type, Status = EntityStatus.Active, DiscountType = discountType, Discount = value };
+        order.ShippingCostExclTax = 10;
+        Assert.Equal(15, (await order.RecalculateOrderLevelDiscountAsync(null, [Criterion(PromotionType.OrderTotalDiscount, DiscountType.FixedValue, 5),
+            Criterion(PromotionType.OrderTotalDiscount, DiscountType.FixedValue, 15)])).AmountExclTax);
+        Assert.Equal(5, (await order.RecalculateShippingCostDiscountAsync(null, [Criterion(PromotionType.FreeShipping, DiscountType.FixedValue, 3),
+            Criterion(PromotionType.FreeShipping, DiscountType.Percentage, 0.5m)])).AmountExclTax);
     }
 
     [Fact]
