@@ -36,6 +36,19 @@ public static class PaymentTransactionManager
             if (transaction?.Id > 0L && paymentTransaction.MetaData != null)
                 transaction.MetaData = paymentTransaction.MetaData;
 
+            // The created event is queued once the create succeeded, whether or not an authorise
+            // or charge was requested.
+            if (transaction?.Id > 0L && triggerTransactionWorkflowProcess)
+                OeCore.Instance.QueueJob<PaymentMessageHelper>(JobQueueType.SystemHighP1Queue,
+                                                               messageHelper: new PaymentMessageHelper(
+                                                                                  WorkflowExecutionTriggerType
+                                                                                     .PaymentRecordCreated,
+                                                                                  transaction.AccountId,
+                                                                                  operatorUserId: operatedByUserId,
+                                                                                  systemEntityRecordId: transaction
+                                                                                     .Id)
+                                                                              .InjectParams(currentPaymentTransaction: transaction));
+
             if (transaction?.Id > 0L && (attemptPaymentAuthorise || attemptPaymentCharge))
             {
                 // Solution priority: the method's solution first, then an explicit solution, then
@@ -46,9 +59,9 @@ public static class PaymentTransactionManager
                                            .PaymentSolutionId);
                     if (paymentSolution?.Id > 0L)
                     {
-                        // These ids go on the caller's object, not on the stored copy used below.
-                        paymentTransaction.PaymentSolutionId = paymentMethod.PaymentSolutionId;
-                        paymentTransaction.PaymentMethodId = paymentMethod.Id;
+                        // These ids go on the stored copy that the gateway is given below.
+                        transaction.PaymentSolutionId = paymentMethod.PaymentSolutionId;
+                        transaction.PaymentMethodId = paymentMethod.Id;
                     }
                 }
                 else if (paymentSolution?.Id > 0L)
@@ -60,21 +73,15 @@ public static class PaymentTransactionManager
                         await PaymentSolutionManager.GetPaymentSolutionAsync(paymentTransaction.PaymentSolutionId);
                 }
 
-                // The created event is queued only when an authorise or charge was requested and
-                // the create succeeded.
-                if (transaction?.Id > 0L && triggerTransactionWorkflowProcess)
-                    OeCore.Instance.QueueJob<PaymentMessageHelper>(JobQueueType.SystemHighP1Queue,
-                                                                   messageHelper: new PaymentMessageHelper(
-                                                                                      WorkflowExecutionTriggerType
-                                                                                         .PaymentRecordCreated,
-                                                                                      transaction.AccountId,
-                                                                                      operatorUserId: operatedByUserId,
-                                                                                      systemEntityRecordId: transaction
-                                                                                         .Id)
-                                                                                  .InjectParams(currentPaymentTransaction: transaction));
-                // A zero amount counts as paid, so no gateway call is made. This status is only in
-                // memory until the update below.
-                if (transaction.Amount == decimal.Zero) transaction.PaymentStatus = PaymentStatus.Paid;
+                // A zero amount counts as paid, so no gateway call is made; the paid status is
+                // stored at once, with both attempt flags off.
+                if (transaction.Amount == decimal.Zero)
+                {
+                    transaction.PaymentStatus = PaymentStatus.Paid;
+                    transaction = await UpdateTransactionAsync(transaction, false, false,
+                                                               triggerTransactionWorkflowProcess:
+                                                               triggerTransactionWorkflowProcess);
+                }
 
                 // Paid, overdue and declined transactions are never sent to the gateway again.
                 if (paymentSolution?.Id > 0L && transaction.PaymentStatus != PaymentStatus.Paid &&
@@ -128,8 +135,8 @@ public static class PaymentTransactionManager
                         await PaymentSolutionManager.GetPaymentSolutionAsync(paymentMethod.PaymentSolutionId);
                     if (paymentSolution?.Id > 0L)
                     {
-                        paymentTransaction.PaymentSolutionId = paymentMethod.PaymentSolutionId;
-                        paymentTransaction.PaymentMethodId = paymentMethod.Id;
+                        transaction.PaymentSolutionId = paymentMethod.PaymentSolutionId;
+                        transaction.PaymentMethodId = paymentMethod.Id;
                     }
                 }
                 else if (paymentSolution?.Id > 0L)
@@ -141,8 +148,12 @@ public static class PaymentTransactionManager
                         await PaymentSolutionManager.GetPaymentSolutionAsync(paymentTransaction.PaymentSolutionId);
                 }
 
-                // A zero amount is marked paid and kept away from the gateway, as on creation.
-                if (transaction.Amount == decimal.Zero) transaction.PaymentStatus = PaymentStatus.Paid;
+                // A zero amount is marked paid, stored and kept away from the gateway, as on creation.
+                if (transaction.Amount == decimal.Zero)
+                {
+                    transaction.PaymentStatus = PaymentStatus.Paid;
+                    transaction = await PaymentTransactionCommand.UpdateTransactionAsync(transaction);
+                }
 
                 if (paymentSolution?.Id > 0L && transaction.PaymentStatus != PaymentStatus.Paid &&
                     transaction.PaymentStatus != PaymentStatus.Overdue &&
@@ -161,7 +172,7 @@ public static class PaymentTransactionManager
                 }
             }
 
-            // Update events are queued whether or not a payment was attempted, unlike on creation.
+            // Update events are queued whether or not a payment was attempted, as on creation.
             if (transaction?.Id > 0L && triggerTransactionWorkflowProcess)
             {
                 OeCore.Instance.QueueJob<PaymentMessageHelper>(JobQueueType.SystemHighP1Queue,
@@ -304,8 +315,12 @@ public static class PaymentTransactionManager
                                      SalesOrderId = order.Id,
                                      Status = EntityStatus.Active,
                                      UpdatedOnUtc = DateTime.UtcNow,
-                                     PaymentMethodId = order.PaymentMethodId,
-                                     PaymentSolutionId = order.PaymentSolutionId,
+                                     PaymentMethodId = selectedPaymentMethodId > 0L
+                                                           ? selectedPaymentMethodId
+                                                           : order.PaymentMethodId,
+                                     PaymentSolutionId = selectedSolutionId > 0L
+                                                             ? selectedSolutionId
+                                                             : order.PaymentSolutionId,
                                      PaymentSolutionType = order.PaymentSolutionType,
                                      BillingAddressId = order.BillingAddressId,
                                      ShippingAddressId = order.ShippingAddressId,
@@ -314,9 +329,11 @@ public static class PaymentTransactionManager
                                                               ? order.CustomerContactMobileNumber
                                                               : order.CustomerPhoneNumber
                                  };
-            // voidOrderOnPaymentFailure is not passed on. This call sends no payment method, so
-            // the solution comes from the order's PaymentSolutionId.
+            // voidOrderOnPaymentFailure is not passed on. The selected method's solution comes
+            // first, then the selected solution, then the order's PaymentSolutionId.
             return await CreateNewTransactionAsync(newTransaction, attemptPaymentAuthorise, attemptPaymentCharge,
+                                                   paymentMethod: await PaymentMethodManager
+                                                      .GetPaymentMethodAsync(selectedPaymentMethodId),
                                                    paymentReturnUrl: paymentReturnUrl,
                                                    paymentCancellationUrl: paymentCancellationUrl,
                                                    triggerTransactionWorkflowProcess: true,

@@ -5,6 +5,7 @@ using TorroZo.Core.Payments;
 using TorroZo.Core.Payments.MessageTemplates;
 using TorroZo.Core.Sales;
 using TorroZo.Core.Tests.Sales;
+using TorroZo.Data;
 using TorroZo.Extensions;
 
 namespace TorroZo.Core.Tests.Payments;
@@ -33,6 +34,15 @@ public class PaymentTransactionTests
         Assert.Equal(EntityStatus.Deleted, (await PaymentTransactionManager.GetTransactionAsync(transaction.Id)).Status);
         Assert.Single(await PaymentTransactionManager.GetTransactionsAsync(0, 0, order.AccountId));
         Assert.Null(await PaymentTransactionManager.CreateNewTransactionAsync(new PaymentTransaction { AccountId = order.AccountId }));
+        PaymentTransaction Bare() => new() { AccountId = order.AccountId, CurrencyId = transaction.CurrencyId, CustomerId = transaction.CustomerId, Amount = 5 };
+        var recorded = await PaymentTransactionManager.CreateNewTransactionAsync(Bare());
+        Assert.True(await TestHost.QueuedAsync("SystemHighP1Queue", $"\"TargetPaymentTransactionId\":{recorded.Id}"));
+        var free = Bare();
+        free.Amount = 0;
+        free = await PaymentTransactionManager.CreateNewTransactionAsync(free, attemptPaymentCharge: true);
+        Assert.Equal(PaymentStatus.Paid, (await PaymentTransactionManager.GetTransactionAsync(free.Id)).PaymentStatus);
+        var other = await EntityStore.InsertAsync(new PaymentSolution { AccountId = order.AccountId, SolutionType = PaymentSolutionType.Offline });
+        Assert.Equal(other.Id, (await PaymentTransactionManager.CreatePaymentTransactionByOrderAsync(placed.OrderId, other.Id)).PaymentSolutionId);
 
         var helper = new PaymentMessageHelper(WorkflowExecutionTriggerType.PaymentRecordCreated, order.AccountId,
             systemEntityRecordId: transaction.Id).InjectParams();
