@@ -72,8 +72,11 @@ public class PaymentManager
                         paypalClient = paypalConfig.IsProduction
                             ? new PayPalHttpClient(new LiveEnvironment(paypalConfig.ClientId, paypalConfig.Secret))
                             : new PayPalHttpClient(new SandboxEnvironment(paypalConfig.ClientId, paypalConfig.Secret));
+                        // A transaction without an order is priced as an empty order: its whole
+                        // amount goes into the handling fee below.
                         var salesOrder =
-                            await SalesOrderManager.GetSalesOrderAsync(paymentTransaction.SalesOrderId, true);
+                            await SalesOrderManager.GetSalesOrderAsync(paymentTransaction.SalesOrderId, true) ??
+                            new SalesOrder();
                         var billingAddress =
                             await AddressManager.GetAddressAsync(salesOrder?.ShippingAddressId ?? 0);
 

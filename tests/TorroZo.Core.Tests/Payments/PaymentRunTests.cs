@@ -63,6 +63,10 @@ public class PaymentRunTests
         PayPalStandIn.Approve(id, "P1");
         t = await PaymentManager.ExecutePaymentAsync(t, solution, true, true);
         Assert.Equal(PaymentStatus.Paid, t.PaymentStatus);
+
+        var (_, orderless) = await Setup(PaymentSolutionType.PaypalWebApi, new PaypalWebApiConfigData { ClientId = "c", Secret = "s" });
+        orderless.SalesOrderId = 0;
+        Assert.NotNull((await PaymentManager.ExecutePaymentAsync(orderless, solution, true, true)).JsonTransactionResult);
     }
 
     [Fact]
