@@ -144,13 +144,14 @@ public class StripeManager
             {
                 var paymentIntentService = new PaymentIntentService(client: stripeConfigData.Client());
                 // Amount is in the currency's minor unit: 12.345 becomes 1234.5, rounded to 1234
-                // by banker's rounding. captureImmediately is not sent, so Stripe's default
-                // capture applies.
+                // by banker's rounding. Without captureImmediately the payment is only authorised
+                // (manual capture); with it, Stripe's default capture applies.
                 paymentIntent = await paymentIntentService.CreateAsync(options: new PaymentIntentCreateOptions()
                 {
                     Amount = (int)(Math.Round(amount * 100)),
                     Customer = paymentSettings.CustomerId,
                     Currency = currencyThreeLetterCode,
+                    CaptureMethod = captureImmediately ? null : "manual",
                     ReturnUrl = scaReturnUrl,
                 });
             }

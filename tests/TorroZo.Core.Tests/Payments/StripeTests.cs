@@ -26,6 +26,7 @@ public class StripeTests
         var charge = await StripeManagerLegacy.Charge(Config, setting, 12.34m, "gbp", captureImmediately: false);
         Assert.Equal(1234, charge.Amount);
         Assert.False(charge.Captured);
+        Assert.Equal("manual", (await StripeManager.CreatePaymentIntentAsync(Config, setting, 12.34m, "gbp", captureImmediately: false)).CaptureMethod);
         Assert.Null(StripeManagerLegacy.Charge(null, setting, 1, "gbp"));
     }
 
