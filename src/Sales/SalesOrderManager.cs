@@ -193,7 +193,7 @@ public static class SalesOrderManager
         if (order.OrderTotal > 0
             && (paymentMethodUsed?.Status == EntityStatus.Active || paymentSolution?.Id > 0))
         {
-            transactionResult.PaymentSolutionType = paymentSolution.SolutionType;
+            transactionResult.PaymentSolutionType = paymentSolution?.SolutionType ?? paymentMethodUsed.SolutionType;
             transaction = new PaymentTransaction()
             {
                 AccountId = newOrder.AccountId,
@@ -383,8 +383,9 @@ public static class SalesOrderManager
             foreach (var item in foundOrderItems)
             {
                 // Because items are changed in place on the same copied collection, this lookup
-                // finds the same object. Quantities only ever go down.
-                var orderItem = updateResponse.Order.OrderItems.FirstOrDefault(ci => ci.Id == item.Id);
+                // finds the same object, even for unsaved items that share an Id of 0. Quantities
+                // only ever go down.
+                var orderItem = updateResponse.Order.OrderItems.FirstOrDefault(ci => ci == item);
                 if (orderItem.Quantity > item.Quantity)
                 {
                     orderItem.Quantity = item.Quantity;
@@ -396,9 +397,9 @@ public static class SalesOrderManager
         {
             foreach (var item in outOfStockOrderItems)
             {
-                // Items are matched by Id, so unsaved items that share an Id of 0 can match the
-                // wrong entry.
-                var orderItem = updateResponse.Order.OrderItems.FirstOrDefault(ci => ci.Id == item.Id);
+                // Items are matched as the same object, so unsaved items that share an Id of 0
+                // cannot match the wrong entry.
+                var orderItem = updateResponse.Order.OrderItems.FirstOrDefault(ci => ci == item);
                 updateResponse.Order.OrderItems.Remove(orderItem);
             }
         }
@@ -825,9 +826,8 @@ public static class SalesOrderManager
                     dateFrom = dateTo!.Value.AddYears(-1);
                 }
 
-                // Monthly buckets start at 01:01:01 on the 1st. Orders in the first hour and
-                // minute of a month therefore fall into the previous bucket.
-                var monthlyDate = new DateTime(dateFrom.Value.Year, dateFrom.Value.Month, 1, 1, 1, 1);
+                // Monthly buckets start at midnight on the 1st.
+                var monthlyDate = new DateTime(dateFrom.Value.Year, dateFrom.Value.Month, 1);
                 dateTo = DateTime.SpecifyKind(dateTo!.Value, DateTimeKind.Utc);
                 monthlyDate = DateTime.SpecifyKind(monthlyDate, DateTimeKind.Utc);
                 var monthlyIndex = 1;

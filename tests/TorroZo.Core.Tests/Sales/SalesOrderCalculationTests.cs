@@ -61,6 +61,8 @@ public class SalesOrderCalculationTests
             calculated.ShippingCostDiscountExclTax, calculated.ShippingCostDiscountTax));
         Assert.Equal(["SHIPFREE"], calculated.AppliedCouponCodes);
         Assert.Equal((45m, 9m, "GB1"), (calculated.OrderTotalExclTax, calculated.OrderTotalTax, calculated.CustomerVatNumber));
+        foreach (var item in order.OrderItems) item.Id = 0;
+        Assert.Equal([limited.Id, plain.Id], (await SalesOrderManager.CalculateSalesOrderAsync(order, shippingAddress: shipTo)).Order.OrderItems.Select(i => i.ProductId));
 
         customer.EuTaxReverseChargeAllowed = true;
         await EntityStore.UpdateAsync(customer);

@@ -75,6 +75,10 @@ public class SalesOrderTests
         var second = await SalesOrderManager.CreateSalesOrderAsync(order);
         Assert.Equal(PaymentStatus.Paid, second.PaymentStatus);
         Assert.NotEqual(first.PaymentMethodId, second.PaymentMethodId);
+
+        (order.Id, order.PaymentSolutionId) = (0, 0);
+        var unsolved = await SalesOrderManager.CreateSalesOrderAsync(order, paymentCashData: new PaymentCashData { CashReceipt = 24, TotalReceivable = 24 });
+        Assert.Equal((PaymentSolutionType.Cash, PaymentStatus.Pending), (unsolved.PaymentSolutionType, unsolved.PaymentStatus));
     }
 
     [Fact]
