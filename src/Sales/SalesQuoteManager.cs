@@ -88,10 +88,9 @@ public class SalesQuoteManager
                         break;
                     case Common.Shipping.ShippingRateCalculationType.PercentageWithAllOrder
                     or Common.Shipping.ShippingRateCalculationType.FixedPercentageOrOrder:
+                        // A percentage of the subtotal is already in the quote's currency.
                         quote.ShippingCostExclTax = quote.ItemsSubtotalExclTax *
-                                                    shippingRate.Rate *
-                                                    shippingRate.RateCurrencyExchangeRateToBase /
-                                                    currency.ExchangeRateToBaseCurrency;
+                                                    shippingRate.Rate;
                         break;
                     case Common.Shipping.ShippingRateCalculationType.FixedWithQuantity:
                         quote.ShippingCostExclTax = quote.QuoteItems?.Sum(item => item.Quantity) *

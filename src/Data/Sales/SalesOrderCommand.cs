@@ -148,14 +148,16 @@ public static class SalesOrderCommand
                 && c.ExcludeCountryIds?.Contains(countryId) != true
                 && (!(c.LimitedToSiteIds?.Count > 0) || c.LimitedToSiteIds.Contains(order.AssociatedSiteId)));
         if (rate == null) return new ShippingCost();
+        // Fixed rates are converted from the rate's currency; a percentage of the subtotal is already in the order's.
+        var toOrderCurrency = rate.RateCurrencyExchangeRateToBase / (order.CurrencyRateToBaseCurrency > 0 ? order.CurrencyRateToBaseCurrency : 1);
         var amount = rate.RateCalculationType switch
         {
-            ShippingRateCalculationType.FixedWithAllOrder => rate.Rate,
+            ShippingRateCalculationType.FixedWithAllOrder => rate.Rate * toOrderCurrency,
             ShippingRateCalculationType.PercentageWithAllOrder or ShippingRateCalculationType.FixedPercentageOrOrder =>
                 order.ItemsSubtotalExclTax * rate.Rate,
-            ShippingRateCalculationType.FixedWithQuantity => order.OrderItems.Sum(i => i.Quantity) * rate.Rate,
+            ShippingRateCalculationType.FixedWithQuantity => order.OrderItems.Sum(i => i.Quantity) * rate.Rate * toOrderCurrency,
             _ => 0m
-        } * rate.RateCurrencyExchangeRateToBase / (order.CurrencyRateToBaseCurrency > 0 ? order.CurrencyRateToBaseCurrency : 1);
+        };
         return new ShippingCost { TotalExclTax = amount, Tax = amount * rate.TaxRate };
     }
 }

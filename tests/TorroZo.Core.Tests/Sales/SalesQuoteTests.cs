@@ -39,6 +39,10 @@ public class SalesQuoteTests
         Assert.Equal((picture.FileItemId, $"accounts/{product.AccountId}/products/{product.Id}/mug.png"),
             (quote.QuoteItems[0].DefaultPictureFileItemId, quote.QuoteItems[0].DefaultPictureDirectAccessPath));
         Assert.Contains(chat.Bodies, b => b.Contains($"Quote Id {quote.Id} - from Fay Ltd"));
+        var percent = await EntityStore.InsertAsync(new ShippingMethod { AccountId = account.Id, Status = EntityStatus.Active });
+        await EntityStore.InsertAsync(new ShippingRate { ShippingMethodId = percent.Id, Rate = 0.1m, RateCurrencyExchangeRateToBase = 2, Status = EntityStatus.Active,
+            RateCalculationType = ShippingRateCalculationType.PercentageWithAllOrder });
+        Assert.Equal(3m, (await SalesQuoteManager.RecalculateSalesQuoteAsync(quote, account.Id, currency.Id, 9, 0, 3, 0, shippingCountryId: 44, shippingMethodId: percent.Id)).ShippingCostExclTax);
         Assert.Null(await SalesQuoteManager.CreateNewQuoteAsync(new Quote { AccountId = account.Id, CustomerId = 9, SalesChannelId = 3 }));
     }
 }
