@@ -100,7 +100,7 @@ public class PaymentSolutionManager
                                                                             EntityStatus? status = null)
     {
         if (accountId <= 0L) return Task.FromResult(new PaymentSolutionCollection());
-        // The status argument is passed over; only active solutions are returned.
-        return PaymentSolutionCommand.GetPaymentSolutionsAsync(accountId, siteId, status: EntityStatus.Active);
+        // Without a status, only active solutions are returned.
+        return PaymentSolutionCommand.GetPaymentSolutionsAsync(accountId, siteId, status: status ?? EntityStatus.Active);
     }
 }

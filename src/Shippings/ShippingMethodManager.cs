@@ -28,7 +28,8 @@ public class ShippingMethodManager
     /// A null request or an account id of zero or less yields an empty collection. Otherwise a
     /// default option may be created when the account has none.
     /// </summary>
-    public static Task<ShippingMethodCollection> GetShippingMethodsAsync(ShippingMethodAssociationData request)
+    public static Task<ShippingMethodCollection> GetShippingMethodsAsync(ShippingMethodAssociationData request,
+        bool createDefault = true)
     {
         if (request?.AccountId > 0)
         {
@@ -38,7 +39,7 @@ public class ShippingMethodManager
                 request.SiteId,
                 request.AddressLocationId,
                 request.ShippingPostcode,
-                true,
+                createDefault,
                 request.SkipCache);
         }
 
@@ -350,13 +351,13 @@ public class ShippingMethodManager
         }
 
         // When nothing was associated, including a null or zero-account request, the current
-        // method list is returned instead. That list may create a default option. The
-        // createDefault argument is not used here.
+        // method list is returned instead. That list creates a default option only when
+        // createDefault is set.
         if (updateResult?.Count > 0)
         {
             return updateResult;
         }
 
-        return await GetShippingMethodsAsync(request);
+        return await GetShippingMethodsAsync(request, createDefault);
     }
 }

@@ -66,7 +66,7 @@ namespace TorroZo.Core.Taxes
 
 		public static Task<bool> DeleteTaxRateAsync(long rateId)
 		{
-			if (rateId >= 0)
+			if (rateId > 0)
 			{
 				return TaxCommand.DeleteTaxRateAsync(rateId);
 			}

@@ -26,7 +26,7 @@ public class PaymentSolutionTests
         await PaymentSolutionManager.UpdateOrCreatePaymentSolutionAsync(
             new PaymentSolution { AccountId = accountId, SolutionType = PaymentSolutionType.PaypalWebApi, Status = EntityStatus.InActive },
             JObject.FromObject(new { ClientId = "id", Secret = "secret" }));
-        Assert.Equal(stripe.Id, Assert.Single(await PaymentSolutionManager.GetPaymentSolutionsAsync(accountId, status: EntityStatus.InActive)).Id);
+        Assert.Equal(stripe.Id, Assert.Single(await PaymentSolutionManager.GetPaymentSolutionsAsync(accountId)).Id);
 
         await Assert.ThrowsAsync<NotSupportedException>(() => PaymentSolutionManager.UpdateOrCreatePaymentSolutionAsync(
             new PaymentSolution { AccountId = accountId, SolutionType = PaymentSolutionType.StripeTerminal }));
