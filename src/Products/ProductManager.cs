@@ -467,8 +467,7 @@ public static class ProductManager
             return false;
         }
 
-        var result = await ProductCommand.UpdateProductStatusAsync(productId, newStatus);
-        return result;
+        return await ProductCommand.UpdateProductStatusAsync(productId, newStatus);
     }
 
     public static async Task<bool> UpdateProductStatusAsync(long[] productIds, EntityStatus newStatus)
