@@ -45,8 +45,7 @@ public class ProductCategoryManager
             // unchanged.
             if (newCategory is not null)
             {
-                var newCategories = new ProductCategoryCollection { newCategory };
-                return newCategories;
+                return new ProductCategoryCollection { newCategory };
             }
         }
 
