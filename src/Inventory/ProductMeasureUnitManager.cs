@@ -80,7 +80,7 @@ public class ProductMeasureUnitManager
                 // The seeded unit is the base unit, so its volume to the base unit is 1.
                 var unit = await ProductMeasureUnitCommand.CreateUnitAsync(productId,
                                                        productQuery.DefaultStockMeasureUnitId,
-                                                       (decimal)1,
+                                                       1,
                                                        isBaseUnit: true);
                 units = new ProductMeasureUnitCollection();
                 if (unit != null)

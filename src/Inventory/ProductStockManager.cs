@@ -66,7 +66,7 @@ public static class ProductStockManager
         // all locations.
         var stock = await GetProductStocksAsync(0, 0, accountId, productId, variantId,
                                               inventoryLocationId > 0 ? new[] { inventoryLocationId } : null);
-        return (decimal)(stock?.Count > 0 ? stock.Sum(item => item.EffectiveVolumeInBaseUnit) : (decimal)0);
+        return stock?.Count > 0 ? stock.Sum(item => item.EffectiveVolumeInBaseUnit) : 0;
     }
 
 

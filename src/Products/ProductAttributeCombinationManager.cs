@@ -136,7 +136,7 @@ namespace TorroZo.Core.Products
                         if (entityFieldIds.Count > 0)
                         {
                             List<List<ProductAttributeValue>> aggregatedCombinationValues =
-                                GenerateValueCombinations(entityFieldValues, ((ProductAttributeValue) entityFieldValues[0]).EntityFieldId);
+                                GenerateValueCombinations(entityFieldValues, entityFieldValues[0].EntityFieldId);
                             
                             foreach (List<ProductAttributeValue> combinationValues in aggregatedCombinationValues)
                             {
