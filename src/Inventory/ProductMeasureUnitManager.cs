@@ -72,14 +72,14 @@ public class ProductMeasureUnitManager
 
         if (productId > 0L)
         {
-            var productQuery = await ProductCommand.GetProductAsync(productId);
+            var product = await ProductCommand.GetProductAsync(productId);
             // The Id comparison ensures the default unit is taken from the requested product and
             // not from some other record.
-            if (productQuery != null && productQuery.Id == productId)
+            if (product != null && product.Id == productId)
             {
                 // The seeded unit is the base unit, so its volume to the base unit is 1.
                 var unit = await ProductMeasureUnitCommand.CreateUnitAsync(productId,
-                                                       productQuery.DefaultStockMeasureUnitId,
+                                                       product.DefaultStockMeasureUnitId,
                                                        1,
                                                        isBaseUnit: true);
                 units = new ProductMeasureUnitCollection();
