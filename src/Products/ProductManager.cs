@@ -341,7 +341,7 @@ public static class ProductManager
                             // Collects the ids of the source attribute values that belong to this
                             // variant. They are then matched against the copies built for the new
                             // product.
-                            var eid = attributeValues
+                            var sourceValueIds = attributeValues
                                 .Where(p => p.ProductVariantId == variation.Id)
                                 .Select(p => p.Id)
                                 .ToList();
@@ -349,7 +349,7 @@ public static class ProductManager
                             // its cloned copy through ClonedFromValueId. A source value with no
                             // clone yields nothing, so the new variant may get fewer values than
                             // the source.
-                            var evids = newAttributeValues.Where(p => eid.Contains(p.ClonedFromValueId))
+                            var evids = newAttributeValues.Where(p => sourceValueIds.Contains(p.ClonedFromValueId))
                                 .Select(p => p.Id)
                                 .ToArray();
                             variation.ProductId = newProduct.Id;
