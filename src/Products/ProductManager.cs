@@ -349,11 +349,11 @@ public static class ProductManager
                             // its cloned copy through ClonedFromValueId. A source value with no
                             // clone yields nothing, so the new variant may get fewer values than
                             // the source.
-                            var evids = newAttributeValues.Where(p => sourceValueIds.Contains(p.ClonedFromValueId))
+                            var newValueIds = newAttributeValues.Where(p => sourceValueIds.Contains(p.ClonedFromValueId))
                                 .Select(p => p.Id)
                                 .ToArray();
                             variation.ProductId = newProduct.Id;
-                            var newVariation = await ProductVariantManager.CreateVariantAsync(variation, evids);
+                            var newVariation = await ProductVariantManager.CreateVariantAsync(variation, newValueIds);
 
                             /* Now Cloning the Variant Prices created previously */
                             var priceTier = tierPrices?
