@@ -137,7 +137,7 @@ public static class MessageManager
         var emailConfig = msgTemplate.TemplateJsonConfig?.JsonDeserialize<EmailMessageConfig>();
 
         // prepare recipient addresses
-        var recepientAddresses = GetEmailAddresses(message?.RecipientAddresses ??
+        var recipientAddresses = GetEmailAddresses(message?.RecipientAddresses ??
                                                    msgTemplate.RecipientAddresses ??
                                                    new List<string>());
 
@@ -156,7 +156,7 @@ public static class MessageManager
                 .Select(item => item.PrimaryEmail).ToList();
             if (customerEmails?.Count > 0)
             {
-                recepientAddresses = GetEmailAddresses(customerEmails);
+                recipientAddresses = GetEmailAddresses(customerEmails);
             }
         }
 
@@ -243,18 +243,18 @@ public static class MessageManager
             };
         }
 
-        if (recepientAddresses?.Count > 0 || msgTemplate.IsDocument)
+        if (recipientAddresses?.Count > 0 || msgTemplate.IsDocument)
         {
             // Individual mode archives one message per recipient through the search index; shared
             // mode sends a single e-mail to all recipients.
             if (msgTemplate.IndividualMessageToRecipient)
             {
-                if (recepientAddresses?.Count > 0)
+                if (recipientAddresses?.Count > 0)
                 {
-                    foreach (var recepientAddress in recepientAddresses)
+                    foreach (var recipientAddress in recipientAddresses)
                     {
                         // Each recipient after the first gets a new message of its own.
-                        if (!ReferenceEquals(recepientAddress, recepientAddresses[0]))
+                        if (!ReferenceEquals(recipientAddress, recipientAddresses[0]))
                         {
                             message = message.JsonSerialize().JsonDeserialize<TorroZoMessage>();
                             message.Id = 0;
@@ -265,7 +265,7 @@ public static class MessageManager
                         message.Title = DotLiquid.Template.Parse(msgTemplate.MessageTitle).Render(hashedObjects);
                         message.Content = DotLiquid.Template.Parse(msgTemplate.MessageContent).Render(hashedObjects);
                         message.RecipientAddressesInString =
-                            $"\"{recepientAddress?.Name}\" <{recepientAddress?.Email}>";
+                            $"\"{recipientAddress?.Name}\" <{recipientAddress?.Email}>";
                         message.SenderAddress = $"\"{senderEmailAddress?.Name}\" <{senderEmailAddress?.Email}>";
                         // Each new message is saved; an existing one (Id > 0) keeps its id.
                         if (saveMessage && message.Id <= 0)
@@ -279,7 +279,7 @@ public static class MessageManager
 
                         // Only entries with both a recipient and a sender e-mail are archived and
                         // queued; documents are returned even without them.
-                        if (recepientAddress?.Email.IsNotNullOrEmpty() == true && senderEmailAddress?.Email.IsNotNullOrEmpty() == true)
+                        if (recipientAddress?.Email.IsNotNullOrEmpty() == true && senderEmailAddress?.Email.IsNotNullOrEmpty() == true)
                         {
                             await UploadMessageToStorageBackendAsync(message, true, TorroZoMessageBackendStorageType.SearchEngine);
                             messageResult.Add(message);
@@ -299,7 +299,7 @@ public static class MessageManager
             {
                 // The message is saved before sending so its id can be passed to the sender and
                 // marked as sent once delivery succeeds.
-                message.RecipientAddressesInString ??= string.Join(";", recepientAddresses.Select(a => a.Email));
+                message.RecipientAddressesInString ??= string.Join(";", recipientAddresses.Select(a => a.Email));
                 if (saveMessage && message.Id <= 0)
                 {
                     var result = await CreateNewMessageAsync(message);
@@ -309,10 +309,10 @@ public static class MessageManager
                     }
                 }
 
-                if (recepientAddresses?.Count > 0 && senderEmailAddress?.Email.IsNotNullOrEmpty() == true)
+                if (recipientAddresses?.Count > 0 && senderEmailAddress?.Email.IsNotNullOrEmpty() == true)
                 {
                     if (await SendEmailAsync(from: senderEmailAddress,
-                            toEmails: recepientAddresses,
+                            toEmails: recipientAddresses,
                             ccEmails: null, bccEmails: null, subject: parsedSubject, content: parsedContent,
                             updateMessageIdOnCompletion: message?.Id ?? 0))
                     {
@@ -484,7 +484,7 @@ public static class MessageManager
         paramObjects = paramObjects ?? new Dictionary<string, TorroZoMessageVariable>();
         // The recipient string is used as-is as an absolute URI; a relative or malformed value
         // throws here and is not caught.
-        var recepientAddresses = new Uri(msgTemplate.RecipientAddressesInString);
+        var recipientAddresses = new Uri(msgTemplate.RecipientAddressesInString);
         var parsedData = await Messaging.TemplateHelpers.WebhookSafeguard.GetWebhookDataAsync(msgTemplate, paramObjects);
         if (savePayload)
         {
@@ -531,7 +531,7 @@ public static class MessageManager
         if (msgTemplate.RecipientAddressesInString.IsNotNullOrEmpty())
         {
             if (await SendWebhookAsync(
-                    endpoint: recepientAddresses,
+                    endpoint: recipientAddresses,
                     httpMethod: Messaging.TemplateHelpers.WebhookSafeguard.GetWebhookHttpMethod(msgTemplate),
                     objectData: parsedData,
                     updateMessageIdOnCompletion: payload?.Id ?? 0))
@@ -568,7 +568,7 @@ public static class MessageManager
             DotLiquid.Template.Parse(msgTemplate.RecipientAddressesInString).Render(hashedObjects);
 
         // prepare recipient addresses
-        var recepientAddresses = GetPhoneNumbers(message?.RecipientAddresses ??
+        var recipientAddresses = GetPhoneNumbers(message?.RecipientAddresses ??
                                                  msgTemplate.RecipientAddresses ??
                                                  new List<string>());
         // prepare sender address
@@ -582,9 +582,9 @@ public static class MessageManager
             senderPhoneNumber = OeCore.InstanceDefault?.TwilioDefaultSmsNumber;
         }
 
-        if (recepientAddresses?.Count > 0)
+        if (recipientAddresses?.Count > 0)
         {
-            foreach (var recepientAddress in recepientAddresses)
+            foreach (var recipientAddress in recipientAddresses)
             {
                 var parsedSubject =
                     DotLiquid.Template.Parse(msgTemplate.MessageTitle).Render(hashedObjects);
@@ -601,7 +601,7 @@ public static class MessageManager
                         message.AssociatedMessageTemplateId = msgTemplate.Id;
                         // With an existing message every recipient overwrites the same record, so
                         // only the last recipient's details are kept.
-                        message.RecipientAddressesInString = recepientAddress;
+                        message.RecipientAddressesInString = recipientAddress;
                         message.SenderAddress = senderPhoneNumber;
                         message.Title = parsedSubject;
                         message.Content = parsedContent;
@@ -617,7 +617,7 @@ public static class MessageManager
                             MessageType = msgTemplate.MessageType,
                             CreatedByUserId = operatingUserId,
                             AssociatedMessageTemplateId = msgTemplate.Id,
-                            RecipientAddressesInString = recepientAddress,
+                            RecipientAddressesInString = recipientAddress,
                             SenderAddress = senderPhoneNumber,
                             Title = parsedSubject,
                             Content = parsedContent,
@@ -629,9 +629,9 @@ public static class MessageManager
                     }
                 }
 
-                if (recepientAddress.IsNotNullOrEmpty() && senderPhoneNumber.IsNotNullOrEmpty())
+                if (recipientAddress.IsNotNullOrEmpty() && senderPhoneNumber.IsNotNullOrEmpty())
                 {
-                    if (await SendSmsAsync(senderPhoneNumber, recepientAddress,
+                    if (await SendSmsAsync(senderPhoneNumber, recipientAddress,
                     null, TorroZoMonitoringSmsNumbers, parsedSubject, parsedContent, updateMessageIdOnCompletion: (oeMessage ?? message)?.Id ?? 0))
                     {
                         // Adds oeMessage, which stays null when an existing message was supplied.
