@@ -682,11 +682,10 @@ public static class MessageManager
             {
                 try
                 {
-                    var message = content;
-                    var result = MessageResource.Create(
+                    MessageResource.Create(
                         to: new Twilio.Types.PhoneNumber(recipient),
                         from: new Twilio.Types.PhoneNumber(from),
-                        body: message);
+                        body: content);
                 }
                 catch (Exception exc)
                 {
