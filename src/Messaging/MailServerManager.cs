@@ -86,8 +86,8 @@ public class MailServerManager
                     query: q => samedayMatchQuery);
             if (hasMessageBeenPreviouslySent is not null)
             {
-                var message1 = await hasMessageBeenPreviouslySent.GetOriginalMessageObjectAsync();
-                if (message1.ContentHashKey.Equals(message?.ContentHashKey,
+                var previousMessage = await hasMessageBeenPreviouslySent.GetOriginalMessageObjectAsync();
+                if (previousMessage.ContentHashKey.Equals(message?.ContentHashKey,
                         StringComparison.InvariantCultureIgnoreCase))
                 {
                     // original sent mail record exists 
