@@ -62,7 +62,7 @@ public class MailServerManager
             if (!courier.OriginalEmailResentMessageId.IsNotNullOrEmpty())
                 courier.OriginalEmailResentMessageId = message.MessageUid;
 
-            var hasMessageBeenPreviouslySent = (await MailMessageManager.GetPreviousResentMessageByAddressAsync(
+            var previouslySentCourier = (await MailMessageManager.GetPreviousResentMessageByAddressAsync(
                 sender: courier.OriginalSender, message: courier.OriginalMessage)).Find(c => c
                 .OriginalEmailResentMessageId.Equals(courier.OriginalEmailResentMessageId,
                     StringComparison.InvariantCultureIgnoreCase) && c.Recipients.SequenceEqual(courier.Recipients));
@@ -84,9 +84,9 @@ public class MailServerManager
                 await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>(
                     indexName: "oemails_out",
                     query: q => samedayMatchQuery);
-            if (hasMessageBeenPreviouslySent is not null)
+            if (previouslySentCourier is not null)
             {
-                var previousMessage = await hasMessageBeenPreviouslySent.GetOriginalMessageObjectAsync();
+                var previousMessage = await previouslySentCourier.GetOriginalMessageObjectAsync();
                 if (previousMessage.ContentHashKey.Equals(message?.ContentHashKey,
                         StringComparison.InvariantCultureIgnoreCase))
                 {
