@@ -146,8 +146,7 @@ public class MailServerManager
                             indexName: "oemails_out");
                     };
                     // Start the message sending process
-                    var sendMessageContinuation =
-                        await mailClient.SendAsync(message: mimeMessage).ConfigureAwait(false);
+                    await mailClient.SendAsync(message: mimeMessage).ConfigureAwait(false);
                     await PlatformIndex.IndexUpdateAsync(modal: courier,
                         indexName: "oemails_out");
                     break;
