@@ -122,7 +122,9 @@ public class MailAccountManager
                                                                       string nextCursor = null,
                                                                       string previousCursor = null)
    {
-      var resp = await WdMessageApi.GetMessagesAsync(WdApi, mailboxUserId, mailboxId, new GetMessagesRequest
+      // The raw response is returned, including failures, so callers must check Success
+      // themselves.
+      return await WdMessageApi.GetMessagesAsync(WdApi, mailboxUserId, mailboxId, new GetMessagesRequest
       {
          Limit = pageSize,
          Mailbox = mailboxId,
@@ -135,9 +137,6 @@ public class MailAccountManager
          MetaData = includeMetaData,
          ThreadCounters = includeThreadMessageCount
       });
-      // The raw response is returned, including failures, so callers must check Success
-      // themselves.
-      return resp;
    }
 
    public static async Task<TorroZoMailMessageCourierCollection> GetQuarantineMessagesAsync(int pageIndex,
@@ -146,12 +145,11 @@ public class MailAccountManager
                                                                                                   DateTime? receivedOnUtcFrom = null,
                                                                                                   bool searchDroppedEmails = false)
    {
-      var resp = await MessageCommand.GetTorroZoMailQuarantinedMessagesAsync(pageIndex,
+      return await MessageCommand.GetTorroZoMailQuarantinedMessagesAsync(pageIndex,
                                                                             pageSize,
                                                                             recipientMailbox,
                                                                             receivedOnUtcFrom,
                                                                             searchDroppedEmails);
-      return resp;
    }
 
 
