@@ -17,6 +17,5 @@ public static class MailAccountExtensions
       }
 
       account.LoginPassword = null;
-      account.LoginPassword = null;
    }
 }
