@@ -202,12 +202,11 @@ public class DomainNameManager
             // rather than a summary.
             if (domain?.Id == domainId)
             {
-                var dnsVerification = new DomainVerificationSummary
+                return new DomainVerificationSummary
                 {
                     NsRecordMatches = await VerifyNsRecordsAsync(domain.RootDomainName),
                     DnsRecordMatches = await VerifyDnsRecordsAsync(domain.RootDomainName)
                 };
-                return dnsVerification;
             }
         }
 
