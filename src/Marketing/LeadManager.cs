@@ -43,8 +43,8 @@ public static class LeadManager
     public static async Task<int> DeleteLeadsAsync(long ownerAccountId, long[] leadIds)
         => await LeadCommand.DeleteLeadsAsync(ownerAccountId, leadIds);
 
-    public static async Task<LeadCollection> GetLeadsAsync(LeadQuery sea)
-        => await LeadCommand.GetLeadsAsync(sea);
+    public static async Task<LeadCollection> GetLeadsAsync(LeadQuery query)
+        => await LeadCommand.GetLeadsAsync(query);
 
     public static async Task<bool> UpdateLeadPhotoAsync(long leadId, long photoFileItemId)
         => await LeadCommand.UpdateLeadPhotoAsync(leadId, photoFileItemId);
