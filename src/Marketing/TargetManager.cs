@@ -9,9 +9,9 @@ namespace TorroZo.Core.Marketing;
 /// </summary>
 public static class TargetManager
 {
-    public static async Task<Target> GetTargetAsync(long Id)
+    public static async Task<Target> GetTargetAsync(long targetId)
     {
-        return await TargetCommand.GetTargetAsync(Id);
+        return await TargetCommand.GetTargetAsync(targetId);
     }
 
     public static async Task<Target> CreateTargetAsync(Target target)
