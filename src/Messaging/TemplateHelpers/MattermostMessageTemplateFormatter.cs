@@ -30,11 +30,11 @@ public static class MattermostMessageTemplateFormatter
 		    config.MessageFormat == TemplateMessageFormat.Mattermost)
 		{
 			// A template with no class name matches none of the types below.
-			var templateName = msgTemplate.AssociatedWorkflowSystemDefinitionFullClassName ?? string.Empty;
+			var mapToTypeName = msgTemplate.AssociatedWorkflowSystemDefinitionFullClassName ?? string.Empty;
 
 			// Exact match on the full type name decides which record key ("order", "payment",
 			// "customer") is read from the data.
-			if (templateName.Equals(typeof(SalesOrder).FullName))
+			if (mapToTypeName.Equals(typeof(SalesOrder).FullName))
 			{
 				// Failures while building text are logged, not rethrown; the caller gets the
 				// dictionary as it stood.
@@ -96,7 +96,7 @@ public static class MattermostMessageTemplateFormatter
 						$"Parsing [order] object in Mattermost formatter failed. MsgTmpId: {msgTemplate?.Id}\n {ex.Message} \n {ex.StackTrace}");
 				}
 			}
-			else if (templateName.Equals(typeof(PaymentTransaction).FullName))
+			else if (mapToTypeName.Equals(typeof(PaymentTransaction).FullName))
 			{
 				try
 				{
@@ -143,7 +143,7 @@ public static class MattermostMessageTemplateFormatter
 						$"Parsing [paymentTransaction] object in Mattermost formatter failed. MsgTmpId: {msgTemplate?.Id}\n {ex.Message} \n {ex.StackTrace}");
 				}
 			}
-			else if (templateName.Equals(typeof(Customer).FullName))
+			else if (mapToTypeName.Equals(typeof(Customer).FullName))
 			{
 				try
 				{
