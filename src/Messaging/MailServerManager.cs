@@ -73,8 +73,8 @@ public class MailServerManager
                 Query<TorroZoMailMessageCourier>.Term(field:
                         Infer.Field<TorroZoMailMessageCourier>(c => c.OriginalEmailResentMessageId),
                     value: courier.OriginalEmailResentMessageId)
-                && Query<TorroZoMailMessageCourier>.DateRange(dr1 =>
-                    dr1.Field(field: Infer
+                && Query<TorroZoMailMessageCourier>.DateRange(dr =>
+                    dr.Field(field: Infer
                             .Field<IPlatformIndexModel>(c => c.UpdatedDateUtc))
                         .GreaterThanOrEquals(
                             DateTime.UtcNow.DateTimeToTorroZoTimestamp(daysToAdd: -0)));
