@@ -62,7 +62,7 @@ public class MailServerManager
             if (!courier.OriginalEmailResentMessageId.IsNotNullOrEmpty())
                 courier.OriginalEmailResentMessageId = message.MessageUid;
 
-            var hasMessageBeenPreviouslySent = (await MailMessageManager.GetPreviousResentMessageByAddressAsync(
+            var previouslySentCourier = (await MailMessageManager.GetPreviousResentMessageByAddressAsync(
                 sender: courier.OriginalSender, message: courier.OriginalMessage)).Find(c => c
                 .OriginalEmailResentMessageId.Equals(courier.OriginalEmailResentMessageId,
                     StringComparison.InvariantCultureIgnoreCase) && c.Recipients.SequenceEqual(courier.Recipients));
@@ -73,8 +73,8 @@ public class MailServerManager
                 Query<TorroZoMailMessageCourier>.Term(field:
                         Infer.Field<TorroZoMailMessageCourier>(c => c.OriginalEmailResentMessageId),
                     value: courier.OriginalEmailResentMessageId)
-                && Query<TorroZoMailMessageCourier>.DateRange(dr1 =>
-                    dr1.Field(field: Infer
+                && Query<TorroZoMailMessageCourier>.DateRange(dr =>
+                    dr.Field(field: Infer
                             .Field<IPlatformIndexModel>(c => c.UpdatedDateUtc))
                         .GreaterThanOrEquals(
                             DateTime.UtcNow.DateTimeToTorroZoTimestamp(daysToAdd: -0)));
@@ -84,10 +84,10 @@ public class MailServerManager
                 await PlatformIndex.IndexQueryAsync<TorroZoMailMessageCourier>(
                     indexName: "oemails_out",
                     query: q => samedayMatchQuery);
-            if (hasMessageBeenPreviouslySent is not null)
+            if (previouslySentCourier is not null)
             {
-                var message1 = await hasMessageBeenPreviouslySent.GetOriginalMessageObjectAsync();
-                if (message1.ContentHashKey.Equals(message?.ContentHashKey,
+                var previousMessage = await previouslySentCourier.GetOriginalMessageObjectAsync();
+                if (previousMessage.ContentHashKey.Equals(message?.ContentHashKey,
                         StringComparison.InvariantCultureIgnoreCase))
                 {
                     // original sent mail record exists 
@@ -146,8 +146,7 @@ public class MailServerManager
                             indexName: "oemails_out");
                     };
                     // Start the message sending process
-                    var sendMessageContinuation =
-                        await mailClient.SendAsync(message: mimeMessage).ConfigureAwait(false);
+                    await mailClient.SendAsync(message: mimeMessage).ConfigureAwait(false);
                     await PlatformIndex.IndexUpdateAsync(modal: courier,
                         indexName: "oemails_out");
                     break;
