@@ -48,9 +48,7 @@ public static class OSiteProductManager
 
     public static Task<OSiteProductCollection> GetSiteProductsAsync(SiteProductSearchQuery filters)
     {
-        var result = OSiteProductCommand.GetSiteProductsAsync(filters);
-
-        return result;
+        return OSiteProductCommand.GetSiteProductsAsync(filters);
     }
 
     /// <summary>
