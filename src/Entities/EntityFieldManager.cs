@@ -64,8 +64,7 @@ public partial class EntityFieldManager
 
     public static async Task<EntityField> GetFieldAsync(long id, bool skipCache = false)
     {
-        var field = await OEntityFieldCommand.GetFieldAsync(id, skipCache);
-        return field;
+        return await OEntityFieldCommand.GetFieldAsync(id, skipCache);
     }
 
 
@@ -101,8 +100,7 @@ public partial class EntityFieldManager
     {
         if (0 >= entityFieldId)
             return false;
-        var done = await OEntityFieldCommand.DeleteEntityFieldAsync(entityFieldId, accountId, entityType,
+        return await OEntityFieldCommand.DeleteEntityFieldAsync(entityFieldId, accountId, entityType,
             entityGroupEntityId);
-        return done;
     }
 }
