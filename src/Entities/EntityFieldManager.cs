@@ -4,7 +4,7 @@ using TorroZo.Data.TypeLoad;
 
 namespace TorroZo.Core.Entities;
 
-public partial class EntityFieldManager
+public class EntityFieldManager
 {
     /// <summary>
     /// Returns an empty collection without querying only when every filter is at its "unset" value.

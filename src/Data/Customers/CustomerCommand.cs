@@ -4,7 +4,7 @@ using TorroZo.Common.Entities;
 
 namespace TorroZo.Data.Customers;
 
-public static partial class CustomerCommand
+public static class CustomerCommand
 {
     /// <summary>The customers of the account (in any of the groups, when given).</summary>
     public static async Task<CustomerCollection> GetCustomersAsync(CustomerQuery query)
