@@ -51,7 +51,7 @@ public class EntityFieldManager
         // A null newField maps to default(EntityType), which fails the loaded-type check. So the
         // later dereferences of newField only run on a non-null field.
         if (!OeCore.TypeLoader.EntityTypeExistsAndLoaded(newField?.EntityType ?? default) ||
-            0 == newField?.GroupEntityType || 0 > newField?.GroupEntityId)
+            EntityType.NotDefined == newField?.GroupEntityType || 0 > newField?.GroupEntityId)
             return null;
         // A custom sub-type id is only accepted when its custom entity type is defined in the
         // system defaults.
