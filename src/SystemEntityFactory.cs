@@ -4,11 +4,11 @@ public class SystemEntityFactory
 {
     public static Task<BaseEntity> CreateSystemEntityAsync(Type type, object data)
     {
-        var messageEntityBuilder = GetEntityBuilder(type);
+        var entityBuilder = GetEntityBuilder(type);
         // With no matching builder, the result is null rather than an exception.
-        return messageEntityBuilder == null
+        return entityBuilder == null
             ? Task.FromResult<BaseEntity>(null)
-            : messageEntityBuilder.CreateSystemEntityAsync(data);
+            : entityBuilder.CreateSystemEntityAsync(data);
     }
 
     /// <summary>
