@@ -175,13 +175,13 @@ public class CartItemManager
 	}
 	
 	public static Task<bool> ClearCartItemsAsync(long accountId, CartType cartType, long currentUserId,
-		string oesConfigClientFingerprint, Guid oesConfigLocalCartId)
+		string clientFingerprint, Guid localCartId)
 	{
-		if (accountId > 0 && ((currentUserId > 0) || oesConfigClientFingerprint.IsNotNullOrEmpty() ||
-		    GuidUtils.IsNotNullOrEmpty(oesConfigLocalCartId)))
+		if (accountId > 0 && ((currentUserId > 0) || clientFingerprint.IsNotNullOrEmpty() ||
+		    GuidUtils.IsNotNullOrEmpty(localCartId)))
 		{
 			return CartItemCommand.ClearCartItemsAsync(accountId, cartType, currentUserId, 
-				oesConfigClientFingerprint, oesConfigLocalCartId);
+				clientFingerprint, localCartId);
 		}
 		return Task.FromResult(false);
 	}
