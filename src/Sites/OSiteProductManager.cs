@@ -211,12 +211,12 @@ public static class OSiteProductManager
     /// After a successful update the product is read back with rebuildCache set, so cached copies
     /// pick up the change. The returned value is not used.
     /// </summary>
-    public static async Task<bool> UpdateSiteProductAndRoute(OSiteProductAndRoute opar)
+    public static async Task<bool> UpdateSiteProductAndRoute(OSiteProductAndRoute productAndRoute)
     {
-        bool ret = await OSiteProductCommand.UpdateSiteProductAndRoute(opar);
+        bool ret = await OSiteProductCommand.UpdateSiteProductAndRoute(productAndRoute);
         if (ret)
         {
-            _ = await OSiteProductCommand.GetSiteProductAsync(opar.EntityId, opar.SiteId, rebuildCache: true);
+            _ = await OSiteProductCommand.GetSiteProductAsync(productAndRoute.EntityId, productAndRoute.SiteId, rebuildCache: true);
         }
 
         return ret;
