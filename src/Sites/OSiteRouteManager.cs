@@ -119,17 +119,17 @@ public class OSiteRouteManager
         if (permalink.IsNullOrEmpty() || permalink == "/")
         {
             // check if it maps to home post
-            var navItemResults = await OSiteNavigationItemManager.GetHomePageNavigationItemAsync(siteId);
-            if (navItemResults != null && navItemResults.Id > 0)
+            var homeNavItem = await OSiteNavigationItemManager.GetHomePageNavigationItemAsync(siteId);
+            if (homeNavItem != null && homeNavItem.Id > 0)
             {
                 return new OSiteRoute
                 {
                     DomainExpression = domain,
-                    EntityCategoryId = navItemResults.SitePostCategoryId,
+                    EntityCategoryId = homeNavItem.SitePostCategoryId,
                     Status = EntityStatus.Approved,
-                    SiteContentType = navItemResults.SiteContentType,
+                    SiteContentType = homeNavItem.SiteContentType,
                     SiteId = siteId,
-                    SiteContentId = navItemResults.SiteContentId,
+                    SiteContentId = homeNavItem.SiteContentId,
                     UrlExpression = permalink
                 };
             }
