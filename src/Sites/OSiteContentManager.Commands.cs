@@ -140,17 +140,17 @@ public partial class OSiteContentManager
 					// A JSON round trip gives a separate object, so editing the copy leaves the
 					// fetched content unchanged. Setting Id to 0 makes the next save create a new
 					// record instead of overwriting the original.
-					var tmpContent = content.JsonSerialize().JsonDeserialize<OSiteContent>();
-					tmpContent.Id = 0;
-					tmpContent.CreatedOnUtc = DateTime.UtcNow;
-					tmpContent.UpdatedOnUtc = DateTime.UtcNow;
-					tmpContent.OriginalContentId = contentId;
-					tmpContent.LanguageId = languageId;
+					var contentCopy = content.JsonSerialize().JsonDeserialize<OSiteContent>();
+					contentCopy.Id = 0;
+					contentCopy.CreatedOnUtc = DateTime.UtcNow;
+					contentCopy.UpdatedOnUtc = DateTime.UtcNow;
+					contentCopy.OriginalContentId = contentId;
+					contentCopy.LanguageId = languageId;
 					// If creating the copy fails, the default-language content is returned
 					// instead.
-					tmpContent = await CreateContentAsync(tmpContent);
-					if (tmpContent?.Id > 0)
-						content = tmpContent;
+					contentCopy = await CreateContentAsync(contentCopy);
+					if (contentCopy?.Id > 0)
+						content = contentCopy;
 				}
 			}
 
