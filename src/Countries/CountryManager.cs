@@ -29,10 +29,10 @@ public class CountryManager
                     var acc = await Accounts.AccountManager.GetAccountAsync(request.AccountId);
                     if (acc?.DefaultCountryId > 0)
                     {
-                        var associatedCountries = (await AssociateCountryToSalesChannelAsync(
+                        var countriesAssociated = (await AssociateCountryToSalesChannelAsync(
                             request.SalesChannelId,
                             [acc.DefaultCountryId]))?.Count > 0;
-                        if (associatedCountries)
+                        if (countriesAssociated)
                         {
                             result = await CountryCommand.GetEnabledCountriesBySalesChannelAsync(request.SalesChannelId);
                         }
@@ -53,10 +53,10 @@ public class CountryManager
                         var acc = await Accounts.AccountManager.GetAccountAsync(request.AccountId);
                         if (acc?.DefaultCountryId > 0)
                         {
-                            var associatedCountries = (await AssociateCountryToSiteAsync(
+                            var countriesAssociated = (await AssociateCountryToSiteAsync(
                                 request.SiteId,
                                 [acc.DefaultCountryId]))?.Count > 0;
-                            if (associatedCountries)
+                            if (countriesAssociated)
                             {
                                 result = await CountryCommand.GetEnabledCountriesBySiteAsync(request.SiteId);
                             }
@@ -72,10 +72,10 @@ public class CountryManager
                     var acc = await Accounts.AccountManager.GetAccountAsync(request.AccountId);
                     if (acc?.DefaultCountryId > 0)
                     {
-                        var associatedCountries = (await AssociateCountryToShippingMethodAsync(
+                        var countriesAssociated = (await AssociateCountryToShippingMethodAsync(
                             request.ShippingMethodId,
                             [acc.DefaultCountryId]))?.Count > 0;
-                        if (associatedCountries)
+                        if (countriesAssociated)
                         {
                             result = await CountryCommand.GetEnabledCountriesByShippingMethodAsync(request.ShippingMethodId);
                         }
@@ -90,9 +90,9 @@ public class CountryManager
                     var acc = await Accounts.AccountManager.GetAccountAsync(request.AccountId);
                     if (acc?.DefaultCountryId > 0)
                     {
-                        var associatedCountries =
+                        var countriesAssociated =
                             (await AssociateCountryToAccountAsync(request.AccountId, [acc.DefaultCountryId]))?.Count > 0;
-                        if (associatedCountries)
+                        if (countriesAssociated)
                         {
                             // The re-read omits SkipCache, unlike the first read above.
                             result = await CountryCommand.GetEnabledCountriesByAccountAsync(request.AccountId);
