@@ -18,7 +18,7 @@ public class CustomerMessageHelper : TorroZoMessageTemplateHelper
     /// </summary>
     public long TargetCustomerId => TargetCustomer?.Id ?? SystemEntityRecordId;
 
-    private readonly TorroZoMessageVariable _varNewCustomer = new TorroZoMessageVariable
+    private readonly TorroZoMessageVariable _varTargetCustomer = new TorroZoMessageVariable
     {
         Name = "Target Customer",
         Description = "Target Customer Object",
@@ -50,7 +50,7 @@ public class CustomerMessageHelper : TorroZoMessageTemplateHelper
     {
         TargetCustomer = currentCustomer ?? CustomerManager.GetCustomerAsync(TargetCustomerId).GetAwaiter()
             .GetResult();
-        _varNewCustomer.Data = TargetCustomer;
+        _varTargetCustomer.Data = TargetCustomer;
         if (currentCustomer != null)
         {
             // Keeps the record id in step with the injected customer so ValidateMandatoryParams
@@ -58,7 +58,7 @@ public class CustomerMessageHelper : TorroZoMessageTemplateHelper
             SystemEntityRecordId = currentCustomer.Id;
         }
 
-        AddMessageVariables([_varNewCustomer]);
+        AddMessageVariables([_varTargetCustomer]);
         return this;
     }
 
