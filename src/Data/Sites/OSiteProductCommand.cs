@@ -8,7 +8,7 @@ namespace TorroZo.Data.Sites;
 /// <summary>Products as sites show them: a product is on a site through its site category associations.</summary>
 public static class OSiteProductCommand
 {
-    private static async Task<List<OSiteProduct>> SiteProductsAsync(Func<Product, bool> product, long siteId, long categoryId)
+    private static async Task<List<OSiteProduct>> SiteProductsAsync(Func<Product, bool> filter, long siteId, long categoryId)
     {
         var links = await EntityStore.ListAsync<OSiteProductCategoryAssociation>(a => (siteId <= 0 || a.SiteId == siteId) &&
             (categoryId <= 0 || a.EntityCategoryId == categoryId));
@@ -17,7 +17,7 @@ public static class OSiteProductCommand
             .DistinctBy(x => x.ProductId).ToDictionary(x => x.ProductId, x => x.FileItemId);
         var fileIds = pictures.Values.ToHashSet();
         var files = (await EntityStore.ListAsync<FileItem>(f => fileIds.Contains(f.Id))).ToDictionary(f => f.Id);
-        return (await EntityStore.ListAsync<Product>(p => product(p) && (siteId <= 0 && categoryId <= 0 || links.Any(a => a.EntityId == p.Id))))
+        return (await EntityStore.ListAsync<Product>(p => filter(p) && (siteId <= 0 && categoryId <= 0 || links.Any(a => a.EntityId == p.Id))))
             .Select(p =>
             {
                 var siteProduct = p.JsonSerialize().JsonDeserialize<OSiteProduct>();
