@@ -4,7 +4,7 @@ using TorroZo.Data.TypeLoad;
 
 namespace TorroZo.Core.Entities;
 
-public partial class EntityFieldManager
+public class EntityFieldManager
 {
     /// <summary>
     /// Returns an empty collection without querying only when every filter is at its "unset" value.
@@ -51,7 +51,7 @@ public partial class EntityFieldManager
         // A null newField maps to default(EntityType), which fails the loaded-type check. So the
         // later dereferences of newField only run on a non-null field.
         if (!OeCore.TypeLoader.EntityTypeExistsAndLoaded(newField?.EntityType ?? default) ||
-            0 == newField?.GroupEntityType || 0 > newField?.GroupEntityId)
+            EntityType.NotDefined == newField?.GroupEntityType || 0 > newField?.GroupEntityId)
             return null;
         // A custom sub-type id is only accepted when its custom entity type is defined in the
         // system defaults.
@@ -64,8 +64,7 @@ public partial class EntityFieldManager
 
     public static async Task<EntityField> GetFieldAsync(long id, bool skipCache = false)
     {
-        var field = await OEntityFieldCommand.GetFieldAsync(id, skipCache);
-        return field;
+        return await OEntityFieldCommand.GetFieldAsync(id, skipCache);
     }
 
 
@@ -101,8 +100,7 @@ public partial class EntityFieldManager
     {
         if (0 >= entityFieldId)
             return false;
-        var done = await OEntityFieldCommand.DeleteEntityFieldAsync(entityFieldId, accountId, entityType,
+        return await OEntityFieldCommand.DeleteEntityFieldAsync(entityFieldId, accountId, entityType,
             entityGroupEntityId);
-        return done;
     }
 }
