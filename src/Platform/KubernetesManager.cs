@@ -100,12 +100,12 @@ public class KubernetesManager
             // Only the first document of the template is used, and it must deserialize as an
             // ingress.
             var ingress = resultList[0] as V1Ingress;
-            V1Ingress newSecret;
+            V1Ingress appliedIngress;
             try
             {
                 // Replace is tried first; any exception, not just not-found, falls through to
                 // create, and a failure there propagates.
-                newSecret = await (await GetK8SAsync()).ReplaceNamespacedIngressAsync(ingress, rootDomain, kubernetesNamespace);
+                appliedIngress = await (await GetK8SAsync()).ReplaceNamespacedIngressAsync(ingress, rootDomain, kubernetesNamespace);
             }
             catch (Exception)
             {
@@ -114,10 +114,10 @@ public class KubernetesManager
                  *probably ingress does not exists so create a new one
                  *===========================================================
                  */
-                newSecret = await (await GetK8SAsync()).CreateNamespacedIngressAsync(ingress, kubernetesNamespace);
+                appliedIngress = await (await GetK8SAsync()).CreateNamespacedIngressAsync(ingress, kubernetesNamespace);
             }
 
-            return newSecret != null;
+            return appliedIngress != null;
         }
 
         return false;
