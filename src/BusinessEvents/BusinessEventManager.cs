@@ -8,9 +8,9 @@ namespace TorroZo.Core.BusinessEvents;
 /// </summary>
 public class BusinessEventManager
 {
-    public static Task<BusinessEvent> GetBusinessEventAsync(long Id)
+    public static Task<BusinessEvent> GetBusinessEventAsync(long businessEventId)
     {
-        return BusinessEventCommand.GetBusinessEventAsync(Id);
+        return BusinessEventCommand.GetBusinessEventAsync(businessEventId);
     }
 
     public static Task<BusinessEvent> CreateBusinessEventAsync(BusinessEvent businessEvent)
