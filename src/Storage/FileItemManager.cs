@@ -410,8 +410,7 @@ namespace TorroZo.Core.Storage
             if (newlyCreatedCssMasterFile?.Id > 0 &&
                 newlyCreatedJsMasterFile?.Id > 0)
             {
-                var results = new FileItemCollection {newlyCreatedCssMasterFile, newlyCreatedJsMasterFile, newlyCreatedJsMasterCustomFile, newlyCreatedCssMasterCustomFile};
-                return results;
+                return new FileItemCollection {newlyCreatedCssMasterFile, newlyCreatedJsMasterFile, newlyCreatedJsMasterCustomFile, newlyCreatedCssMasterCustomFile};
             }
 
             return new FileItemCollection();
