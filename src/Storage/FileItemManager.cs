@@ -101,7 +101,7 @@ namespace TorroZo.Core.Storage
                 // the upload then throws, the record stays without content.
                 if (result?.Id > 0)
                 {
-                    switch ((newFileItem.StorageType))
+                    switch (newFileItem.StorageType)
                     {
                         case StorageType.BizGeneric:
                         case StorageType.BizDiagram:
@@ -621,7 +621,7 @@ namespace TorroZo.Core.Storage
                 return null;
             }
 
-            using (var stream = await (data))
+            using (var stream = await data)
             {
                 if (stream != null && stream.Length > 0)
                 {
