@@ -1,7 +1,6 @@
 using System.Text;
 using Newtonsoft.Json;
 
-// Helpers that other areas write too, with the same signatures: keep one copy of each on a merge.
 namespace TorroZo.Extensions;
 
 public static partial class JsonExtensions
