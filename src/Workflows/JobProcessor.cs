@@ -10,16 +10,16 @@ namespace TorroZo.Core.Workflows;
 /// </summary>
 public sealed class JobProcessor
 {
-    public JobProcessor(OeCore oeCoreCore)
+    public JobProcessor(OeCore oeCore)
     {
         // Construction fails when RabbitMQ is not initialized, so a processor never exists without
         // an active broker.
-        if (!oeCoreCore.RabbitMq.Initialized)
+        if (!oeCore.RabbitMq.Initialized)
         {
             throw new TorroZoException("Job runner require active rabbmitMq. Failed.", false);
         }
 
-        OeCore = oeCoreCore;
+        OeCore = oeCore;
         Runners = new List<IJobProcessor>();
         RunnerTasks = new List<Task>();
     }
