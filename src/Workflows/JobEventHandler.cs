@@ -12,15 +12,15 @@ namespace TorroZo.Core.Workflows
     public sealed class JobEventHandler : IJobEventHandler
     {
         public OeCore            OeCore { get; set; }
-        public JobEventHandler(OeCore oeCoreCore)
+        public JobEventHandler(OeCore oeCore)
         {
             // Construction fails unless RabbitMQ is already initialized, so Handle never starts
             // listeners without a broker.
-            if (oeCoreCore.RabbitMq.Initialized == false)
+            if (oeCore.RabbitMq.Initialized == false)
             {
                 throw new TorroZoException("Job handler require active rabbmitMq. Failed.");
             }
-            OeCore            = oeCoreCore;
+            OeCore            = oeCore;
             Handlers          = new List<IJobProcessor>();
             HandlerTasks      = new List<Task>();
         }
