@@ -13,16 +13,16 @@ namespace TorroZo.Core.Workflows
     {
         public OeCore OeCore { get; set; }
 
-        public WorkflowEventHandler(OeCore oeCoreCore)
+        public WorkflowEventHandler(OeCore oeCore)
         {
             // Construction fails when RabbitMq is not initialized, so a handler never exists
             // without it.
-            if (!oeCoreCore.RabbitMq.Initialized)
+            if (!oeCore.RabbitMq.Initialized)
             {
                 throw new TorroZoException("Job handler require active rabbmitMq. Failed.");
             }
 
-            OeCore     = oeCoreCore;
+            OeCore     = oeCore;
             Processors = new();
         }
 
