@@ -148,8 +148,7 @@ namespace TorroZo.Core.Jobs
             }
             // Runs after both success and failure, so a failed job does not stay locked.
             job.IsLocked = false;
-            job = await UpdateJobAsync(job);
-            return job;
+            return await UpdateJobAsync(job);
         }
     }
 }

@@ -200,8 +200,6 @@ public class JobManager
         // Runs after success or failure alike, so a job never stays locked after an error.
         // A job that failed or sent nothing is left InProgress for the next run.
         job.IsLocked = false;
-        job = await JobManager.UpdateJobAsync(job);
-
-        return job;
+        return await JobManager.UpdateJobAsync(job);
     }
 }
