@@ -718,10 +718,10 @@ public static class WorkflowManager
                         ? currentTimeUtc
                         : stage.ExecutionScheduleStartDateTime;
                     // Elapsed years are counted as whole twelve-month spans.
-                    var yearsMonthsBetween = yearsFromStartDate > currentTimeUtc
+                    var totalYearsBetween = yearsFromStartDate > currentTimeUtc
                         ? 0
                         : DateTimeUtils.TotalMonthsBetween(currentTimeUtc, stage.ExecutionScheduleStartDateTime) / 12;
-                    if ((yearsMonthsBetween / stage.ExecutionScheduleCyclePeriodInterval) >
+                    if ((totalYearsBetween / stage.ExecutionScheduleCyclePeriodInterval) >
                         stage.ExecutionScheduleCycleLength)
                     {
                         // this means we are reaching the end of the cycle, no further processing is to be executed
