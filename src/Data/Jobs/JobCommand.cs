@@ -30,13 +30,13 @@ public static class JobCommand
     public static async Task<JobCollection> GetJobsAsync(long workflowDefinitionId, long transitToStageId,
         long systemEntityRecordId, long customEntityRecordId)
     {
-        var workflows = (await EntityStore.ListAsync<Workflow>(w => w.WorkflowDefinitionId == workflowDefinitionId
+        var workflowIds = (await EntityStore.ListAsync<Workflow>(w => w.WorkflowDefinitionId == workflowDefinitionId
                 && w.CurrentStageId == transitToStageId
                 && (systemEntityRecordId <= 0 || w.SystemEntityRecordId == systemEntityRecordId)
                 && (customEntityRecordId <= 0 || w.CustomEntityRecordId == customEntityRecordId)))
             .Select(w => w.Id).ToHashSet();
         var result = new JobCollection();
-        foreach (var job in await EntityStore.ListAsync<Job>(j => workflows.Contains(j.AttemptedByWorkflowId)
+        foreach (var job in await EntityStore.ListAsync<Job>(j => workflowIds.Contains(j.AttemptedByWorkflowId)
                      && j.JobStatus is not (JobStatus.Completed or JobStatus.Failed or JobStatus.Archived)))
             result.Add(await WithWorkflowAsync(job));
         result.TotalRecordsCount = result.Count;
