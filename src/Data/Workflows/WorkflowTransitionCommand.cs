@@ -28,13 +28,13 @@ public static class WorkflowTransitionCommand
         WorkflowExecutionTriggerType? triggerType, long? transitFromStageId, string entityFullClassName, long customEntityId,
         long siteId, long salesChannelId, bool skipCache = false)
     {
-        var definitions = (await EntityStore.ListAsync<WorkflowDefinition>(d => d.AccountId == accountId && d.Status == EntityStatus.Active
+        var definitionIds = (await EntityStore.ListAsync<WorkflowDefinition>(d => d.AccountId == accountId && d.Status == EntityStatus.Active
                 && (d.TargetSystemEntityFullClassName.IsNullOrEmpty() || entityFullClassName.IsNullOrEmpty() || d.TargetSystemEntityFullClassName == entityFullClassName)
                 && (d.TargetCustomEntityId <= 0 || customEntityId <= 0 || d.TargetCustomEntityId == customEntityId)
                 && (d.SiteId <= 0 || siteId <= 0 || d.SiteId == siteId)
                 && (d.SalesChannelId <= 0 || salesChannelId <= 0 || d.SalesChannelId == salesChannelId)))
             .Select(d => d.Id).ToHashSet();
-        return await ListAsync(t => definitions.Contains(t.WorkflowDefinitionId) && t.Status == EntityStatus.Active
+        return await ListAsync(t => definitionIds.Contains(t.WorkflowDefinitionId) && t.Status == EntityStatus.Active
                                     && (transitFromStageId == null ? t.TransitFromStageId <= 0 : t.TransitFromStageId == transitFromStageId)
                                     && (triggerType == null || t.ExecutionTriggerType == triggerType));
     }
