@@ -27,8 +27,8 @@ public static class SalesChannelManager
 
 	public static async Task<SalesChannelCollection> GetSalesChannelsAsync(SalesChannelSearchFilter filter)
 	{
-		var tmpResult = await SalesChannelCommand.GetSalesChannelsAsync(filter);
-		if (tmpResult?.Count > 0) return tmpResult;
+		var channels = await SalesChannelCommand.GetSalesChannelsAsync(filter);
+		if (channels?.Count > 0) return channels;
 		// A default InternetRetail channel is created only for an unfiltered first-page request of
 		// one account whose only requested type is InternetRetail and that found nothing.
 		if (filter.PageIndex <= 0 && filter.PageIndex <= 0 && filter.AccountId > 0 && filter.ChannelCategoryId == 0 &&
