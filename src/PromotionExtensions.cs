@@ -71,10 +71,10 @@ public static class PromotionExtensions
         List<SalesOrderItem> sandboxItems = new List<SalesOrderItem>();
         if (order?.OrderItems?.Count > 0)
         {
-            SalesOrderItem[] tmpItems = new SalesOrderItem[order.OrderItems.Count];
-            order.OrderItems.CopyTo(tmpItems);
-            if (tmpItems.Length > 0)
-                sandboxItems.AddRange(tmpItems);
+            SalesOrderItem[] orderItemsCopy = new SalesOrderItem[order.OrderItems.Count];
+            order.OrderItems.CopyTo(orderItemsCopy);
+            if (orderItemsCopy.Length > 0)
+                sandboxItems.AddRange(orderItemsCopy);
         }
 
         // A product or line not yet in the order is added to the copy, so quantity rules can see
