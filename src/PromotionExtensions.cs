@@ -150,9 +150,9 @@ public static class PromotionExtensions
                                              ? itemOrderQuantityToAdd * itemOrderQuantityVolumeInBaseUnit
                                              : decimal.Zero);
                 if ((criterion.MinimumItemQuantity > 0 &&
-                     !((decimal)criterion.MinimumItemQuantity <= totalQuantityToAdd)) ||
+                     !(criterion.MinimumItemQuantity <= totalQuantityToAdd)) ||
                     (criterion.MaximumItemQuantity > 0 &&
-                     !((decimal)criterion.MaximumItemQuantity >= totalQuantityToAdd)))
+                     !(criterion.MaximumItemQuantity >= totalQuantityToAdd)))
                     break;
 
                 if (criterion.AssociatedShippingMethodId > 0 &&

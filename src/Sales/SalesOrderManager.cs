@@ -360,7 +360,7 @@ public static class SalesOrderManager
                 {
                     // Quantity is rounded down to whole units of the item's measure. A result of 0
                     // sends the item to the out-of-stock list instead of the reduced list.
-                    item.Quantity = (decimal) Convert.ToInt32(Math.Floor(maxAllowedQuantity/item.MeasureVolumeInBaseUnit));
+                    item.Quantity = Convert.ToInt32(Math.Floor(maxAllowedQuantity/item.MeasureVolumeInBaseUnit));
                     item.SubtotalExclTax = item.Quantity * item.UnitPriceExclTax;
                     if (item.Quantity > 0)
                     {
