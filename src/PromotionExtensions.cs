@@ -413,18 +413,18 @@ public static class PromotionExtensions
             return new();
 
         decimal orderSubTotal = default;
-        decimal taxPercentage = default;
+        decimal orderSubTotalTax = default;
         // Only these two types set a base. Any other type leaves the base at zero, so percentage
         // discounts come out as zero.
         if (promotionType == PromotionType.OrderTotalDiscount)
         {
             orderSubTotal = order.ItemsSubtotalExclTax;
-            taxPercentage = order.ItemsSubtotalTax;
+            orderSubTotalTax = order.ItemsSubtotalTax;
         }
         else if (promotionType == PromotionType.FreeShipping)
         {
             orderSubTotal = order.ShippingCostExclTax;
-            taxPercentage = order.ShippingCostTax;
+            orderSubTotalTax = order.ShippingCostTax;
         }
 
         foreach (var criterion in applicablePromotionCriterion)
@@ -440,7 +440,7 @@ public static class PromotionExtensions
                 discountValue = accountProductPriceVatCalculationType == PriceVatCalculationType.ExcludingVat ||
                                 orderSubTotal <= decimal.Zero
                     ? criterion.Discount
-                    : criterion.Discount / (decimal.One + taxPercentage / orderSubTotal);
+                    : criterion.Discount / (decimal.One + orderSubTotalTax / orderSubTotal);
             else if (criterion.DiscountType == DiscountType.Custom)
                 discountValue = orderSubTotal - criterion.Discount;
 
@@ -452,7 +452,7 @@ public static class PromotionExtensions
         // VAT is split proportionally. For example, a discount of 10 on a base of 100 with 20 tax
         // gives 2.
         discount.AmountTax = orderSubTotal > decimal.Zero
-            ? discount.AmountExclTax / orderSubTotal * taxPercentage
+            ? discount.AmountExclTax / orderSubTotal * orderSubTotalTax
             : default;
 
         // A negative result, such as a Custom target above the base, clears both amounts rather
