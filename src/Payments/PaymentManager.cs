@@ -489,7 +489,7 @@ public class PaymentManager
                         var paymentTransactionResult = paymentTransaction.JsonTransactionResult.JsonDeserialize<PaymentTransactionResult>() ?? new PaymentTransactionResult();
                         paymentTransactionResult.StripePublicKey = stripeConfig.IsProduction ? stripeConfig.PublishableKey : stripeConfig.TestPublishableKey;
                         var skipConfirmFlag = false;
-                        var setupIntentCreateFlag = false;
+                        var paymentIntentCreateFlag = false;
                         // Once a transaction is Paid, re-fetching the setup and payment intents
                         // from Stripe is skipped.
                         var skipIntentConfirmationResults = paymentTransaction?.PaymentStatus == PaymentStatus.Paid;
@@ -538,18 +538,18 @@ public class PaymentManager
                                 // either no intent is stored, or the stored one has no customer.
                                 if (stripeSettings.PaymentIntent?.CustomerId.IsNotNullOrEmpty()!=true && paymentTransaction?.PaymentStatus == PaymentStatus.Pending)
                                 {
-                                    setupIntentCreateFlag = true;
+                                    paymentIntentCreateFlag = true;
                                 }
                             }
                             else
                             {
                                 if (paymentTransaction?.PaymentStatus == PaymentStatus.Pending)
                                 {
-                                    setupIntentCreateFlag = true;
+                                    paymentIntentCreateFlag = true;
                                 }
                             }
 
-                            if (setupIntentCreateFlag)
+                            if (paymentIntentCreateFlag)
                             {
                                 stripeSettings.PaymentIntent = await StripeManager
                                     .CreatePaymentIntentAsync(stripeConfig, stripeSettings, paymentTransaction.Amount,
@@ -559,7 +559,7 @@ public class PaymentManager
                             
                             // Any of these conditions tells the client that it must still confirm
                             // the payment in the browser.
-                            if (setupIntentCreateFlag || skipConfirmFlag 
+                            if (paymentIntentCreateFlag || skipConfirmFlag 
                                 || paymentTransaction?.PaymentStatus == PaymentStatus.Pending)                                
                             {
                                 paymentTransactionResult.StripeRequiresAction = true;
