@@ -167,7 +167,6 @@ public class PaymentManager
                             {
                                 var paypalGatewayResponse =
                                     await paypalClient.Execute(requestPaypalPayment.RequestBody(paypalPayment));
-                                var paypalStatusCode = paypalGatewayResponse.StatusCode;
                                 paypalPayment = paypalGatewayResponse.Result<Payment>();
                                 if (paypalPayment is not null)
                                 {
