@@ -271,7 +271,7 @@ public class PaymentManager
                         // The hosted purchase URL is only built and stored here; no call is made
                         // to the provider. The test host and test mode are used whenever the
                         // setting is not production.
-                        var finalPaymentMessage = $"https://secure{(worldpayData.IsProduction
+                        var worldpayPurchaseUrl = $"https://secure{(worldpayData.IsProduction
                             ? ""
                             : "-test")}.worldpay.com/wcc/purchase" +
                                                   $"?instId={worldpayData.InstallationId}" +
@@ -284,18 +284,18 @@ public class PaymentManager
                         {
                             // The callback is URL-encoded because it travels inside the query
                             // string of another URL.
-                            finalPaymentMessage += "&MC_callback=" + System.Web.HttpUtility.UrlEncode(returnUrl);
+                            worldpayPurchaseUrl += "&MC_callback=" + System.Web.HttpUtility.UrlEncode(returnUrl);
                         }
 
                         if (!worldpayData.IsProduction)
                         {
-                            finalPaymentMessage +=
+                            worldpayPurchaseUrl +=
                                 "&testMode=100";
                         }
 
                         var worldpayResponse = new PaymentTransactionResult()
                         {
-                            ExtractedRedirectUrl = finalPaymentMessage,
+                            ExtractedRedirectUrl = worldpayPurchaseUrl,
                             ExtractedResponseUrl =
                                 $"https://api.torrozo.io/payments/globalpayments/{paymentTransaction.Id}/process?returnUrl={returnUrl}",
                         };
