@@ -44,10 +44,10 @@ public class PaymentMethodManager
             solution.SolutionType == PaymentSolutionType.StripePaymentIntents ||
             cardData != null)
         {
-            var dataString = await PaymentManager.CreatePaymentCardDataAsync(solution, cardData, customer);
+            var methodSetting = await PaymentManager.CreatePaymentCardDataAsync(solution, cardData, customer);
             // A null result leaves MethodSettingJson as the caller sent it.
-            if (dataString != null) 
-                paymentMethod.MethodSettingJson = dataString.JsonSerialize();
+            if (methodSetting != null) 
+                paymentMethod.MethodSettingJson = methodSetting.JsonSerialize();
         }
 
         return await PaymentMethodCommand.CreatePaymentMethodAsync(paymentMethod);
