@@ -266,9 +266,9 @@ public class ShippingMethodManager
                 skipCache: skipCache);
         // True when statuses is non-empty. The default may only be created when no statuses were
         // given, or exactly Active and Draft.
-        var statusArray = statuses?.Length > 0;
-        var isActiveStatuses = !statusArray || (
-            statusArray == true && statuses.Length == 2 &&
+        var hasStatuses = statuses?.Length > 0;
+        var isActiveStatuses = !hasStatuses || (
+            hasStatuses == true && statuses.Length == 2 &&
             statuses.Contains(EntityStatus.Active) &&
             statuses.Contains(EntityStatus.Draft));
         // Filtered queries never create a default. An empty result with a status, country or site
