@@ -120,13 +120,13 @@ public class ShippingMethodManager
 
         // Holds at most two locations: the explicit location id, if it resolves, plus the most
         // specific level found from the postcode.
-        var locationIdsToSearch = new List<AddressLocation>();
+        var locationsToSearch = new List<AddressLocation>();
         if (locationId > 0)
         {
             var addressLocation = await AddressLocationManager.GetAddressLocationAsync(locationId);
             if (addressLocation is not null && addressLocation.Id > 0)
             {
-                locationIdsToSearch.Add(addressLocation);
+                locationsToSearch.Add(addressLocation);
             }
         }
 
@@ -241,19 +241,19 @@ public class ShippingMethodManager
             // both found means only the town is added.
             if (countryTownAddress?.Id > 0)
             {
-                locationIdsToSearch.Add(countryTownAddress);
+                locationsToSearch.Add(countryTownAddress);
             }
             else if (countryLv2Address?.Id > 0)
             {
-                locationIdsToSearch.Add(countryLv2Address);
+                locationsToSearch.Add(countryLv2Address);
             }
             else if (countryLv1Address?.Id > 0)
             {
-                locationIdsToSearch.Add(countryLv1Address);
+                locationsToSearch.Add(countryLv1Address);
             }
             else if (countryLv0Address?.Id > 0)
             {
-                locationIdsToSearch.Add(countryLv0Address);
+                locationsToSearch.Add(countryLv0Address);
             }
         }
 
@@ -262,7 +262,7 @@ public class ShippingMethodManager
                 statuses,
                 countryId,
                 siteId,
-                locationIdsToSearch,
+                locationsToSearch,
                 skipCache: skipCache);
         // True when statuses is non-empty. The default may only be created when no statuses were
         // given, or exactly Active and Draft.
