@@ -1,13 +1,5 @@
 #region
 
-#region
-
-#endregion
-
-#endregion
-
-#region
-
 using System.Threading.Tasks;
 using TorroZo.Common.Shipping;
 using TorroZo.Data.Shippings;
