@@ -78,7 +78,7 @@ public static class SalesOrderManager
             return null;
         }
 
-        var transactionResult = new SalesOrderCreationResult();
+        var creationResult = new SalesOrderCreationResult();
         // The order is persisted before any user, payment or workflow work. Later failures leave
         // this order in place.
         var newOrder = await SalesOrderCommand.CreateSalesOrderAsync(order, newCustomer, newContact, newBillingAddress,
@@ -88,9 +88,9 @@ public static class SalesOrderManager
             return null;
         }
 
-        transactionResult.OrderId = newOrder!.Id;
-        transactionResult.CustomerContactId = newOrder.CustomerContactId;
-        transactionResult.CustomerId = newOrder.CustomerId;
+        creationResult.OrderId = newOrder!.Id;
+        creationResult.CustomerContactId = newOrder.CustomerContactId;
+        creationResult.CustomerId = newOrder.CustomerId;
         TorroZoUser? newUser = null;
         // Creating a user needs an email and the customer id just saved. If creation fails, the
         // order still proceeds, just without a NewUserId.
@@ -118,7 +118,7 @@ public static class SalesOrderManager
                 );
             if (newUserResult.Result == UserActionResultDescriber.Success)
             {
-                transactionResult.NewUserId = newUserResult.UserId;
+                creationResult.NewUserId = newUserResult.UserId;
             }
         }
 
@@ -184,7 +184,7 @@ public static class SalesOrderManager
 
         if (paymentMethodUsed?.Id > 0)
         {
-            transactionResult.PaymentMethodId = paymentMethodUsed.Id;
+            creationResult.PaymentMethodId = paymentMethodUsed.Id;
         }
 
         PaymentTransaction? transaction = null;
@@ -193,7 +193,7 @@ public static class SalesOrderManager
         if (order.OrderTotal > 0
             && (paymentMethodUsed?.Status == EntityStatus.Active || paymentSolution?.Id > 0))
         {
-            transactionResult.PaymentSolutionType = paymentSolution?.SolutionType ?? paymentMethodUsed.SolutionType;
+            creationResult.PaymentSolutionType = paymentSolution?.SolutionType ?? paymentMethodUsed.SolutionType;
             transaction = new PaymentTransaction()
             {
                 AccountId = newOrder.AccountId,
@@ -226,10 +226,10 @@ public static class SalesOrderManager
                 createdViaDomainFqdn);
             if (transaction?.Id > 0)
             {
-                transactionResult.PaymentTransactionId = transaction.Id;
-                transactionResult.PaymentTransactionResult =
+                creationResult.PaymentTransactionId = transaction.Id;
+                creationResult.PaymentTransactionResult =
                     transaction.JsonTransactionResult?.JsonDeserialize<PaymentTransactionResult>();
-                transactionResult.PaymentStatus = transaction.PaymentStatus;
+                creationResult.PaymentStatus = transaction.PaymentStatus;
             }
 
             // A payment failure voids and archives the order only when the caller asks for it.
@@ -241,7 +241,7 @@ public static class SalesOrderManager
                 if (await UpdateSalesOrderStatusAsync(new[] { newOrder.Id }, OrderStatus.Void,
                         EntityStatus.Archived))
                 {
-                    transactionResult.OrderStatus = OrderStatus.Void;
+                    creationResult.OrderStatus = OrderStatus.Void;
                 }
             }
 
@@ -255,7 +255,7 @@ public static class SalesOrderManager
                 if (await UpdateSalesOrderStatusAsync(new[] { newOrder.Id }, OrderStatus.WaitingForShippingAddress,
                         EntityStatus.Active))
                 {
-                    transactionResult.OrderStatus =
+                    creationResult.OrderStatus =
                         OrderStatus.WaitingForShippingAddress;
                 }
             }
@@ -293,7 +293,7 @@ public static class SalesOrderManager
         OeCore.Instance.QueueJob(JobQueueType.WarehouseProductStockSalesActionHandler, newOrder);
         OeCore.Instance.QueueJob(JobQueueType.WarehouseProductStockQuickViewUpdateHandler, newOrder);
         OeCore.Instance.QueueJob(JobQueueType.WarehouseProductStockUpdateHandler, newOrder);
-        return transactionResult;
+        return creationResult;
     }
 
     #region Sales Orders
