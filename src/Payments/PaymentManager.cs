@@ -310,7 +310,7 @@ public class PaymentManager
                         .JsonDeserialize<GlobalPaymentsWebApiConfigData>();
                     if (globalPaymentsData is not null)
                     {
-                        var service = new GpEcomConfig
+                        var gpEcomConfig = new GpEcomConfig
                         {
                             // Set credentials
                             MerchantId = globalPaymentsData.MerchantId,
@@ -334,7 +334,7 @@ public class PaymentManager
                             returnUrl =
                                 $"https://{(OeCore.Instance.IsInProduction ? "api" : "api-sandbox")}.torrozo.io/shopping/payments/globalpayments/{paymentTransaction.Id}/results?site={createdViaDomainFqdn}";
 
-                            service.HostedPaymentConfig.ResponseUrl = returnUrl;
+                            gpEcomConfig.HostedPaymentConfig.ResponseUrl = returnUrl;
                         }
 
 
@@ -353,7 +353,7 @@ public class PaymentManager
 
                         try
                         {
-                            var hostedService = new HostedService(service);
+                            var hostedService = new HostedService(gpEcomConfig);
 
                             var authorization = hostedService.Charge(paymentTransaction.Amount)
                                 .WithCurrency(paymentTransaction.CurrencyThreeLetterCode)
@@ -392,8 +392,8 @@ public class PaymentManager
                             var finalResult = new PaymentTransactionResult()
                             {
                                 JsonResult = serialisedAuthorisation,
-                                ExtractedRedirectUrl = service.ServiceUrl,
-                                ExtractedResponseUrl = service.HostedPaymentConfig.ResponseUrl,
+                                ExtractedRedirectUrl = gpEcomConfig.ServiceUrl,
+                                ExtractedResponseUrl = gpEcomConfig.HostedPaymentConfig.ResponseUrl,
                             };
                             paymentTransaction.JsonTransactionResult =
                                 finalResult.JsonSerialize();
