@@ -77,7 +77,7 @@ public class PaymentManager
                         var salesOrder =
                             await SalesOrderManager.GetSalesOrderAsync(paymentTransaction.SalesOrderId, true) ??
                             new SalesOrder();
-                        var billingAddress =
+                        var shippingAddress =
                             await AddressManager.GetAddressAsync(salesOrder?.ShippingAddressId ?? 0);
 
                         var total = paymentTransaction.Amount;
@@ -131,7 +131,7 @@ public class PaymentManager
                                                 HandlingFee = handlingFee.ToString("0.00", CultureInfo.InvariantCulture)
                                             }
                                         },
-                                        ItemList = salesOrder.ToPaypalItemList(billingAddress),
+                                        ItemList = salesOrder.ToPaypalItemList(shippingAddress),
                                         Custom =
                                             $"AccountId [{paymentTransaction.AccountId}], OrderId [{paymentTransaction.SalesOrderId}], CustomerId {paymentTransaction.CustomerId}",
                                     }
