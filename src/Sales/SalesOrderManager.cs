@@ -343,7 +343,7 @@ public static class SalesOrderManager
                 associateSite?.DefaultCurrencyId ?? salesChannel?.DefaultCurrencyId ?? account?.DefaultCurrencyId ?? 0;
         }
 
-        var foundOrderItems = new SalesOrderItemCollection();
+        var reducedOrderItems = new SalesOrderItemCollection();
         var outOfStockOrderItems = new SalesOrderItemCollection();
         // Items are changed on the copied order, never on the caller's order. The caller can
         // compare the two to see what changed.
@@ -364,7 +364,7 @@ public static class SalesOrderManager
                     item.SubtotalExclTax = item.Quantity * item.UnitPriceExclTax;
                     if (item.Quantity > 0)
                     {
-                        foundOrderItems.Add(item);    
+                        reducedOrderItems.Add(item);    
                     }
                     else
                     {
@@ -378,9 +378,9 @@ public static class SalesOrderManager
             }
         }
 
-        if (foundOrderItems.Count > 0)
+        if (reducedOrderItems.Count > 0)
         {
-            foreach (var item in foundOrderItems)
+            foreach (var item in reducedOrderItems)
             {
                 // Because items are changed in place on the same copied collection, this lookup
                 // finds the same object, even for unsaved items that share an Id of 0. Quantities
@@ -404,7 +404,7 @@ public static class SalesOrderManager
             }
         }
         
-        updateResponse.UpdatedOrderItems = foundOrderItems;
+        updateResponse.UpdatedOrderItems = reducedOrderItems;
         updateResponse.RemovedOrderItems = outOfStockOrderItems;
         
         // The tax country comes from the billing or shipping address, depending on the account's
