@@ -71,10 +71,10 @@ public static class PromotionExtensions
         List<SalesOrderItem> sandboxItems = new List<SalesOrderItem>();
         if (order?.OrderItems?.Count > 0)
         {
-            SalesOrderItem[] tmpItems = new SalesOrderItem[order.OrderItems.Count];
-            order.OrderItems.CopyTo(tmpItems);
-            if (tmpItems.Length > 0)
-                sandboxItems.AddRange(tmpItems);
+            SalesOrderItem[] orderItemsCopy = new SalesOrderItem[order.OrderItems.Count];
+            order.OrderItems.CopyTo(orderItemsCopy);
+            if (orderItemsCopy.Length > 0)
+                sandboxItems.AddRange(orderItemsCopy);
         }
 
         // A product or line not yet in the order is added to the copy, so quantity rules can see
@@ -150,9 +150,9 @@ public static class PromotionExtensions
                                              ? itemOrderQuantityToAdd * itemOrderQuantityVolumeInBaseUnit
                                              : decimal.Zero);
                 if ((criterion.MinimumItemQuantity > 0 &&
-                     !((decimal)criterion.MinimumItemQuantity <= totalQuantityToAdd)) ||
+                     !(criterion.MinimumItemQuantity <= totalQuantityToAdd)) ||
                     (criterion.MaximumItemQuantity > 0 &&
-                     !((decimal)criterion.MaximumItemQuantity >= totalQuantityToAdd)))
+                     !(criterion.MaximumItemQuantity >= totalQuantityToAdd)))
                     break;
 
                 if (criterion.AssociatedShippingMethodId > 0 &&
@@ -413,18 +413,18 @@ public static class PromotionExtensions
             return new();
 
         decimal orderSubTotal = default;
-        decimal taxPercentage = default;
+        decimal orderSubTotalTax = default;
         // Only these two types set a base. Any other type leaves the base at zero, so percentage
         // discounts come out as zero.
         if (promotionType == PromotionType.OrderTotalDiscount)
         {
             orderSubTotal = order.ItemsSubtotalExclTax;
-            taxPercentage = order.ItemsSubtotalTax;
+            orderSubTotalTax = order.ItemsSubtotalTax;
         }
         else if (promotionType == PromotionType.FreeShipping)
         {
             orderSubTotal = order.ShippingCostExclTax;
-            taxPercentage = order.ShippingCostTax;
+            orderSubTotalTax = order.ShippingCostTax;
         }
 
         foreach (var criterion in applicablePromotionCriterion)
@@ -440,7 +440,7 @@ public static class PromotionExtensions
                 discountValue = accountProductPriceVatCalculationType == PriceVatCalculationType.ExcludingVat ||
                                 orderSubTotal <= decimal.Zero
                     ? criterion.Discount
-                    : criterion.Discount / (decimal.One + taxPercentage / orderSubTotal);
+                    : criterion.Discount / (decimal.One + orderSubTotalTax / orderSubTotal);
             else if (criterion.DiscountType == DiscountType.Custom)
                 discountValue = orderSubTotal - criterion.Discount;
 
@@ -452,7 +452,7 @@ public static class PromotionExtensions
         // VAT is split proportionally. For example, a discount of 10 on a base of 100 with 20 tax
         // gives 2.
         discount.AmountTax = orderSubTotal > decimal.Zero
-            ? discount.AmountExclTax / orderSubTotal * taxPercentage
+            ? discount.AmountExclTax / orderSubTotal * orderSubTotalTax
             : default;
 
         // A negative result, such as a Custom target above the base, clears both amounts rather

@@ -77,7 +77,7 @@ public class PaymentManager
                         var salesOrder =
                             await SalesOrderManager.GetSalesOrderAsync(paymentTransaction.SalesOrderId, true) ??
                             new SalesOrder();
-                        var billingAddress =
+                        var shippingAddress =
                             await AddressManager.GetAddressAsync(salesOrder?.ShippingAddressId ?? 0);
 
                         var total = paymentTransaction.Amount;
@@ -131,7 +131,7 @@ public class PaymentManager
                                                 HandlingFee = handlingFee.ToString("0.00", CultureInfo.InvariantCulture)
                                             }
                                         },
-                                        ItemList = salesOrder.ToPaypalItemList(billingAddress),
+                                        ItemList = salesOrder.ToPaypalItemList(shippingAddress),
                                         Custom =
                                             $"AccountId [{paymentTransaction.AccountId}], OrderId [{paymentTransaction.SalesOrderId}], CustomerId {paymentTransaction.CustomerId}",
                                     }
@@ -167,7 +167,6 @@ public class PaymentManager
                             {
                                 var paypalGatewayResponse =
                                     await paypalClient.Execute(requestPaypalPayment.RequestBody(paypalPayment));
-                                var paypalStatusCode = paypalGatewayResponse.StatusCode;
                                 paypalPayment = paypalGatewayResponse.Result<Payment>();
                                 if (paypalPayment is not null)
                                 {
@@ -272,7 +271,7 @@ public class PaymentManager
                         // The hosted purchase URL is only built and stored here; no call is made
                         // to the provider. The test host and test mode are used whenever the
                         // setting is not production.
-                        var finalPaymentMessage = $"https://secure{(worldpayData.IsProduction
+                        var worldpayPurchaseUrl = $"https://secure{(worldpayData.IsProduction
                             ? ""
                             : "-test")}.worldpay.com/wcc/purchase" +
                                                   $"?instId={worldpayData.InstallationId}" +
@@ -285,18 +284,18 @@ public class PaymentManager
                         {
                             // The callback is URL-encoded because it travels inside the query
                             // string of another URL.
-                            finalPaymentMessage += "&MC_callback=" + System.Web.HttpUtility.UrlEncode(returnUrl);
+                            worldpayPurchaseUrl += "&MC_callback=" + System.Web.HttpUtility.UrlEncode(returnUrl);
                         }
 
                         if (!worldpayData.IsProduction)
                         {
-                            finalPaymentMessage +=
+                            worldpayPurchaseUrl +=
                                 "&testMode=100";
                         }
 
                         var worldpayResponse = new PaymentTransactionResult()
                         {
-                            ExtractedRedirectUrl = finalPaymentMessage,
+                            ExtractedRedirectUrl = worldpayPurchaseUrl,
                             ExtractedResponseUrl =
                                 $"https://api.torrozo.io/payments/globalpayments/{paymentTransaction.Id}/process?returnUrl={returnUrl}",
                         };
@@ -311,7 +310,7 @@ public class PaymentManager
                         .JsonDeserialize<GlobalPaymentsWebApiConfigData>();
                     if (globalPaymentsData is not null)
                     {
-                        var service = new GpEcomConfig
+                        var gpEcomConfig = new GpEcomConfig
                         {
                             // Set credentials
                             MerchantId = globalPaymentsData.MerchantId,
@@ -335,7 +334,7 @@ public class PaymentManager
                             returnUrl =
                                 $"https://{(OeCore.Instance.IsInProduction ? "api" : "api-sandbox")}.torrozo.io/shopping/payments/globalpayments/{paymentTransaction.Id}/results?site={createdViaDomainFqdn}";
 
-                            service.HostedPaymentConfig.ResponseUrl = returnUrl;
+                            gpEcomConfig.HostedPaymentConfig.ResponseUrl = returnUrl;
                         }
 
 
@@ -354,7 +353,7 @@ public class PaymentManager
 
                         try
                         {
-                            var hostedService = new HostedService(service);
+                            var hostedService = new HostedService(gpEcomConfig);
 
                             var authorization = hostedService.Charge(paymentTransaction.Amount)
                                 .WithCurrency(paymentTransaction.CurrencyThreeLetterCode)
@@ -393,8 +392,8 @@ public class PaymentManager
                             var finalResult = new PaymentTransactionResult()
                             {
                                 JsonResult = serialisedAuthorisation,
-                                ExtractedRedirectUrl = service.ServiceUrl,
-                                ExtractedResponseUrl = service.HostedPaymentConfig.ResponseUrl,
+                                ExtractedRedirectUrl = gpEcomConfig.ServiceUrl,
+                                ExtractedResponseUrl = gpEcomConfig.HostedPaymentConfig.ResponseUrl,
                             };
                             paymentTransaction.JsonTransactionResult =
                                 finalResult.JsonSerialize();
@@ -489,7 +488,7 @@ public class PaymentManager
                         var paymentTransactionResult = paymentTransaction.JsonTransactionResult.JsonDeserialize<PaymentTransactionResult>() ?? new PaymentTransactionResult();
                         paymentTransactionResult.StripePublicKey = stripeConfig.IsProduction ? stripeConfig.PublishableKey : stripeConfig.TestPublishableKey;
                         var skipConfirmFlag = false;
-                        var setupIntentCreateFlag = false;
+                        var paymentIntentCreateFlag = false;
                         // Once a transaction is Paid, re-fetching the setup and payment intents
                         // from Stripe is skipped.
                         var skipIntentConfirmationResults = paymentTransaction?.PaymentStatus == PaymentStatus.Paid;
@@ -538,18 +537,18 @@ public class PaymentManager
                                 // either no intent is stored, or the stored one has no customer.
                                 if (stripeSettings.PaymentIntent?.CustomerId.IsNotNullOrEmpty()!=true && paymentTransaction?.PaymentStatus == PaymentStatus.Pending)
                                 {
-                                    setupIntentCreateFlag = true;
+                                    paymentIntentCreateFlag = true;
                                 }
                             }
                             else
                             {
                                 if (paymentTransaction?.PaymentStatus == PaymentStatus.Pending)
                                 {
-                                    setupIntentCreateFlag = true;
+                                    paymentIntentCreateFlag = true;
                                 }
                             }
 
-                            if (setupIntentCreateFlag)
+                            if (paymentIntentCreateFlag)
                             {
                                 stripeSettings.PaymentIntent = await StripeManager
                                     .CreatePaymentIntentAsync(stripeConfig, stripeSettings, paymentTransaction.Amount,
@@ -559,7 +558,7 @@ public class PaymentManager
                             
                             // Any of these conditions tells the client that it must still confirm
                             // the payment in the browser.
-                            if (setupIntentCreateFlag || skipConfirmFlag 
+                            if (paymentIntentCreateFlag || skipConfirmFlag 
                                 || paymentTransaction?.PaymentStatus == PaymentStatus.Pending)                                
                             {
                                 paymentTransactionResult.StripeRequiresAction = true;
