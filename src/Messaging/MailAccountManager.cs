@@ -146,10 +146,10 @@ public class MailAccountManager
                                                                                                   bool searchDroppedEmails = false)
    {
       return await MessageCommand.GetTorroZoMailQuarantinedMessagesAsync(pageIndex,
-                                                                            pageSize,
-                                                                            recipientMailbox,
-                                                                            receivedOnUtcFrom,
-                                                                            searchDroppedEmails);
+                                                                        pageSize,
+                                                                        recipientMailbox,
+                                                                        receivedOnUtcFrom,
+                                                                        searchDroppedEmails);
    }
 
 
