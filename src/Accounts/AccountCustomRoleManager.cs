@@ -44,9 +44,9 @@ public class AccountCustomRoleManager
     /// <summary>
     /// The query is passed through unchecked.
     /// </summary>
-    public static async Task<AccountCustomRoleCollection> GetAccountCustomRolesAsync(AccountCustomRoleQuery sea)
+    public static async Task<AccountCustomRoleCollection> GetAccountCustomRolesAsync(AccountCustomRoleQuery query)
     {
-        return await AccountCustomRoleCommand.GetAccountCustomRolesAsync(sea);
+        return await AccountCustomRoleCommand.GetAccountCustomRolesAsync(query);
     }
 
     public static async Task<bool> DeleteAccountCustomRoleAsync(long id)

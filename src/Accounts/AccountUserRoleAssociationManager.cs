@@ -29,9 +29,9 @@ public class AccountUserRoleAssociationManager
     }
 
     public static async Task<AccountUserRoleAssociationCollection> GetAccountUserRoleAssociationsAsync(
-        AccountUserRoleAssociationQuery sea)
+        AccountUserRoleAssociationQuery query)
     {
-        return await AccountUserRoleAssociationCommand.GetAccountUserRoleAssociationsAsync(sea);
+        return await AccountUserRoleAssociationCommand.GetAccountUserRoleAssociationsAsync(query);
     }
 
     public static async Task<bool> DeleteAccountUserRoleAssociationAsync(long id)

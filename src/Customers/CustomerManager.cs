@@ -16,13 +16,13 @@ namespace TorroZo.Core.Customers;
 /// </summary>
 public class CustomerManager
 {
-    public static Task<CustomerCollection> GetCustomersAsync(CustomerQuery sea)
+    public static Task<CustomerCollection> GetCustomersAsync(CustomerQuery query)
     {
         // Without an owner account no query is run, so callers get an empty collection rather than
         // a cross-account listing.
-        if (sea.OwnerAccountId > 0)
+        if (query.OwnerAccountId > 0)
         {
-            return CustomerCommand.GetCustomersAsync(sea);
+            return CustomerCommand.GetCustomersAsync(query);
         }
 
         return Task.FromResult(new CustomerCollection());

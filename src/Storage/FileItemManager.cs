@@ -648,9 +648,9 @@ namespace TorroZo.Core.Storage
             return Task.FromResult(new FileItemCollection());
         }
 
-        public static Task<ImportExportFileItemCollection> GetImportExportFileItemList(ImportExportFileItemQuery sea)
+        public static Task<ImportExportFileItemCollection> GetImportExportFileItemList(ImportExportFileItemQuery query)
         {
-            return FileItemCommand.GetImportExportFileItemList(sea);
+            return FileItemCommand.GetImportExportFileItemList(query);
         }
 
         public static void UpdateImortExportStart(long fileItemId)
