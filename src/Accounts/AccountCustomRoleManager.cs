@@ -31,11 +31,11 @@ public class AccountCustomRoleManager
         return await Task.FromResult<AccountCustomRole>(null);
     }
 
-    public static async Task<AccountCustomRole> GetAccountCustomRoleAsync(long AccountCustomRoleId)
+    public static async Task<AccountCustomRole> GetAccountCustomRoleAsync(long accountCustomRoleId)
     {
-        if (AccountCustomRoleId > 0)
+        if (accountCustomRoleId > 0)
         {
-            return await AccountCustomRoleCommand.GetAccountCustomRoleAsync(AccountCustomRoleId);
+            return await AccountCustomRoleCommand.GetAccountCustomRoleAsync(accountCustomRoleId);
         }
 
         return await Task.FromResult<AccountCustomRole>(null);

@@ -22,10 +22,10 @@ public class AccountUserRoleAssociationManager
     }
 
     public static async Task<AccountUserRoleAssociation> GetAccountUserRoleAssociationAsync(
-        long AccountUserRoleAssociationId)
+        long accountUserRoleAssociationId)
     {
         return await AccountUserRoleAssociationCommand.GetAccountUserRoleAssociationAsync(
-            AccountUserRoleAssociationId);
+            accountUserRoleAssociationId);
     }
 
     public static async Task<AccountUserRoleAssociationCollection> GetAccountUserRoleAssociationsAsync(

@@ -31,21 +31,21 @@ public class PromotionCodeManager
         return PromotionCodeCommand.GetPromotionCodesAsync(filter);
     }
 
-    public static Task<PromotionCode> GetPromotionCodeAsync(long Id)
+    public static Task<PromotionCode> GetPromotionCodeAsync(long promotionCodeId)
     {
-        return PromotionCodeCommand.GetPromotionCodeAsync(Id);
+        return PromotionCodeCommand.GetPromotionCodeAsync(promotionCodeId);
     }
 
-    public static Task<PromotionCode> CreatePromotionCode(PromotionCode Code)
+    public static Task<PromotionCode> CreatePromotionCode(PromotionCode code)
     {
         return
-            PromotionCodeCommand.CreatePromotionCode(Code);
+            PromotionCodeCommand.CreatePromotionCode(code);
     }
 
-    public static Task<PromotionCode> UpdatePromotionCode(PromotionCode Code)
+    public static Task<PromotionCode> UpdatePromotionCode(PromotionCode code)
     {
         return
-            PromotionCodeCommand.UpdatePromotionCode(Code);
+            PromotionCodeCommand.UpdatePromotionCode(code);
     }
 
     public static async Task<bool> DeletePromotionCodeAsync(long id)

@@ -10,9 +10,9 @@ public class PromotionCriterionManager
         return PromotionCriterionCommand.GetPromotionCriteriaAsync(filter);
     }
 
-    public static Task<PromotionCriterion> GetPromotionCriterionAsync(long Id)
+    public static Task<PromotionCriterion> GetPromotionCriterionAsync(long criterionId)
     {
-        return PromotionCriterionCommand.GetPromotionCriterionAsync(Id);
+        return PromotionCriterionCommand.GetPromotionCriterionAsync(criterionId);
     }
 
     public static Task<PromotionCriterion> CreatePromotionCriterion(PromotionCriterion criterion)

@@ -10,9 +10,9 @@ namespace TorroZo.Core.Shipping;
 /// </summary>
 public static class ShippingMethodSiteManager
 {
-    public static async Task<ShippingMethodSite> CreateShippingMethodSiteAsync(ShippingMethodSite ShippingMethodSite)
+    public static async Task<ShippingMethodSite> CreateShippingMethodSiteAsync(ShippingMethodSite shippingMethodSite)
     {
-        return await ShippingMethodSiteCommand.CreateShippingMethodSiteAsync(ShippingMethodSite);
+        return await ShippingMethodSiteCommand.CreateShippingMethodSiteAsync(shippingMethodSite);
     }
 
     public static async Task<ShippingMethodSiteCollection> GetShippingMethodSitesAsync(
