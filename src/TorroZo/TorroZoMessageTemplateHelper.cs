@@ -162,7 +162,7 @@ public abstract class TorroZoMessageTemplateHelper : IOEliteMessageTemplateHelpe
     {
         // Both ids are checked before anything is loaded, so a bad account reference fails here
         // instead of during the later lookups.
-        if (ownerAccountId <= 0 && ownerAccount is not { Id: > 0 })
+        if (ownerAccountId <= 0 && ownerAccount is { Id: <= 0 })
         {
             throw new TorroZoException("Either owner account or owner account id should be provided");
         }

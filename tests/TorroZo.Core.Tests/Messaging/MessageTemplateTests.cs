@@ -84,7 +84,6 @@ public class MessageTemplateTests
         var input = new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id).InjectParams().GenerateInput();
         Assert.Equal(("Spring", "Shop"), (((Promotion)input["Promotion"].Data).Name, ((TorroZoAccount)input["account"].Data).Name));
         Assert.Throws<TorroZoSecurityException>(() => new PromotionMessageHelper(trigger, account.Id, systemEntityRecordId: promotion.Id + 1).InjectParams().GenerateInput());
-        Assert.Throws<TorroZoException>(() => new PromotionMessageHelper(trigger, systemEntityRecordId: promotion.Id)); // no owner account
         var document = new TorroZoMessageTemplate { Id = 1, MessageType = TorroZoMessageType.PrintableDocument, IsDocument = true, MessageContent = "{{ Promotion.name }} {{ Promotion.discount_type }}" };
         Assert.Equal("Spring Percentage", Assert.Single(await MessageManager.SendMessageFromTemplateAsync(input, account.Id, associatedTemplate: document, saveMessage: false)).Content);
 

@@ -43,5 +43,7 @@ public class CustomerUserTests
         Assert.True(await TorroZoUserManager.SetPasswordHashAsync(created.UserId, hash, account.Id));
         Assert.Equal(hash, await TorroZoUserManager.GetPasswordHashAsync(created.UserId));
         Assert.Single(hook.Bodies); // the password changed notice's workflow
+        Assert.True(await TorroZoUserManager.SetPasswordHashAsync(created.UserId, hash)); // the account is the user's own
+        Assert.Equal(2, hook.Bodies.Count);
     }
 }
